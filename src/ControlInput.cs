@@ -1,0 +1,6 @@
+internal class ControlInput
+{
+	internal int Button;
+
+	internal int Axe;
+}

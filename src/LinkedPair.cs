@@ -1,0 +1,14 @@
+internal class LinkedPair
+{
+	internal HitResult First;
+
+	internal HitResult Last;
+
+	internal int Count;
+
+	internal void Clear()
+	{
+		Last = (First = null);
+		Count = 0;
+	}
+}
