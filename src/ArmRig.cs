@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using Aura2API;
 using RootMotion.FinalIK;
 
 using Type = System.Type;

@@ -305,17 +305,17 @@ internal partial class CCourt
 			{
 				Aces = ConfigStore.Config.GetInt("Game", "NbTieBreakPoint", 7, true);
 				Rank = ConfigStore.Config.GetInt("Game", "NbMasterTbPoint", CloseRange, true);
-				Ball &= CourtFlags.PersistentMask;
+				Ball &= global::CourtFlags.PersistentMask;
 				if (ConfigStore.Config.GetBool("Game", "FastRun", false))
 				{
-					Ball |= CourtFlags.FastRun;
+					Ball |= global::CourtFlags.FastRun;
 				}
 			}
 			else
 			{
 				Aces = 7;
 				Rank = CloseRange;
-				Ball = CourtFlags.None;
+				Ball = global::CourtFlags.None;
 				PlayerController.SweetSpotMin = FixedFactory.FromPercent(DefaultAlpha);
 				PlayerController.SweetSpotMax = FixedFactory.FromPercent(5);
 				PlayerController.SweetSpotBonus = FixedFactory.FromPercent(125);
@@ -690,7 +690,7 @@ internal partial class CCourt
 		AimController.Aiming = AimMode.Off;
 		AimController.AimStep = 0;
 		LeftPlayerId = -1;
-		Result = CourtFlags.None;
+		Result = global::CourtFlags.None;
 		Seed = 0;
 		BaseX = 0;
 		CourtZone13 = CourtZone11 = Fixed.FromInt(0);

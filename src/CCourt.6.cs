@@ -140,7 +140,7 @@ internal partial class CCourt
         }
         break;
     }
-    if (this.ActiveSeat != -1 && (this.ActionMode == ActionKind.bkv && (this.Phase == MatchPhase.bjw || this.CallIndex != 0 && this.Ball2.ShotMode == GameMode2.Hazard) || this.Phase == MatchPhase.bju))
+    if (this.ActiveSeat != -1 && (this.ActionMode == global::ActionKind.bkv && (this.Phase == MatchPhase.bjw || this.CallIndex != 0 && this.Ball2.ShotMode == GameMode2.Hazard) || this.Phase == MatchPhase.bju))
     {
       for (int index = 0; index < 4; ++index)
       {
@@ -484,7 +484,7 @@ internal partial class CCourt
 
   internal void Service()
   {
-    if (this.ActionMode >= ActionKind.bkw)
+    if (this.ActionMode >= global::ActionKind.bkw)
       this.Ball2.AdvanceFrame();
     for (int index = 0; index < 4; ++index)
     {
@@ -495,7 +495,7 @@ internal partial class CCourt
       {
         if (player.Profile.Soul == PlayerRole.fdp)
         {
-          if (this.ActiveIndex == player.CourtSlot && this.ActionMode < ActionKind.bkx)
+          if (this.ActiveIndex == player.CourtSlot && this.ActionMode < global::ActionKind.bkx)
             player.UpdateMovement2();
           else if (player.ActionCost != 0)
           {
@@ -512,7 +512,7 @@ internal partial class CCourt
             player.UpdateMovement(MoveFlags.be, false, 0);
           }
         }
-        else if (this.ActiveIndex == player.CourtSlot && this.ActionMode < ActionKind.bkx)
+        else if (this.ActiveIndex == player.CourtSlot && this.ActionMode < global::ActionKind.bkx)
           player.UpdateStroke();
         else
           player.UpdateMovement();
@@ -521,7 +521,7 @@ internal partial class CCourt
       }
     }
     this.UpdateCameraRig();
-    if (this.ActionMode == ActionKind.bks)
+    if (this.ActionMode == global::ActionKind.bks)
     {
       // The serve falls to the teammate (seat ^ 2) when the nominal server is not an
       // fdp-controlled player.
@@ -551,10 +551,10 @@ internal partial class CCourt
       else
       {
         ConfigStore.Config.eni("Intern", "IG_Message", -1.0);
-        this.ActionMode = ActionKind.bkp;
+        this.ActionMode = global::ActionKind.bkp;
       }
     }
-    if (this.ActionMode == ActionKind.bku)
+    if (this.ActionMode == global::ActionKind.bku)
     {
       if (Fixed.deg(CGameTe.MatchTimer, this.NextPointTime))
       {
@@ -568,7 +568,7 @@ internal partial class CCourt
     }
     else if (this.Ball2.BounceCount != 0)
     {
-      this.ActionMode = ActionKind.bkt;
+      this.ActionMode = global::ActionKind.bkt;
       if (this.Ball2.ShotMode != 0 || this.Ball2.BallState != 0)
       {
         // A second valid bounce with a shot in play starts the rally. Otherwise the fault deadline
@@ -579,7 +579,7 @@ internal partial class CCourt
           this.StartPoint(-1, true);
           return;
         }
-        this.ActionMode = ActionKind.bku;
+        this.ActionMode = global::ActionKind.bku;
         this.NextPointTime = Fixed.ddk(CGameTe.MatchTimer, DistanceScale).dcm();
         if (this.Ball2.ShotMode != 0)
         {

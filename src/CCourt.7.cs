@@ -1,5 +1,4 @@
 using System;
-using OPS.Obfuscator.Attribute;
 using UnityEngine;
 
 internal partial class CCourt
@@ -225,7 +224,7 @@ internal partial class CCourt
 		}
 		// The first bounce entry is used once the ball has bounced, otherwise the second.
 		int stepSlot = (this.Ball2.BounceCount != 0) ? 0 : 1;
-		if (this.CallIndex != 0 && this.ActionMode == ActionKind.bkv && this.Ball2.BounceSteps[stepSlot] != -1 && this.LeftTeam == HitResult.bhx && (this.Ball2.BounceCount != 0 || (((Fixed.def(FixedMath.dbi(this.Ball2.CourtMode), 1189) && Fixed.def(Fixed.ddo(this.Ball2.CourtMode, this.Ball2.PrevState.y), 0)) || (Fixed.def(FixedMath.dbi(this.Ball2.PositionX), edgeLimit) && Fixed.def(Fixed.ddo(this.Ball2.PositionX, this.Ball2.PrevState.x), 0))) && Fixed.def(this.Ball2.Depth, 40))))
+		if (this.CallIndex != 0 && this.ActionMode == global::ActionKind.bkv && this.Ball2.BounceSteps[stepSlot] != -1 && this.LeftTeam == HitResult.bhx && (this.Ball2.BounceCount != 0 || (((Fixed.def(FixedMath.dbi(this.Ball2.CourtMode), 1189) && Fixed.def(Fixed.ddo(this.Ball2.CourtMode, this.Ball2.PrevState.y), 0)) || (Fixed.def(FixedMath.dbi(this.Ball2.PositionX), edgeLimit) && Fixed.def(Fixed.ddo(this.Ball2.PositionX, this.Ball2.PrevState.x), 0))) && Fixed.def(this.Ball2.Depth, 40))))
 		{
 			Fixed arrivalTime = Fixed.ddj(Fixed.deh(this.Ball2.BounceSteps[stepSlot], CGameTe.FrameTimeMs), this.Ball2.StepClock);
 			FixedVector landing = this.Ball2.GetStep(this.Ball2.BounceSteps[stepSlot], false, false).Pos;
@@ -320,7 +319,7 @@ internal partial class CCourt
 		{
 			winner = team;
 		}
-		else if ((this.Ball & CourtFlags.bpe) != CourtFlags.po)
+		else if ((this.Ball & global::CourtFlags.bpe) != global::CourtFlags.po)
 		{
 			winner = 0;
 		}
@@ -390,7 +389,7 @@ internal partial class CCourt
 				this.ChangeEnds();
 			}
 		}
-		this.ActionMode = ActionKind.bkv;
+		this.ActionMode = global::ActionKind.bkv;
 		if (this.CallIndex == 0)
 		{
 			for (int i = 0; i < 4; i++)

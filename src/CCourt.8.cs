@@ -1011,21 +1011,21 @@ internal partial class CCourt
             {
             if ( Input.GetKey( KeyCode.BackQuote ) && Input.GetKey( KeyCode.RightShift ) && Input.GetKey( KeyCode.KeypadMinus ) )
                 {
-                if ( ( Ball & CourtFlags.WinAllPoints ) == 0 )
+                if ( ( Ball & global::CourtFlags.WinAllPoints ) == 0 )
                     {
                     CGameTe.ShowInfoBoard( "WinAllPoints", System.Array.Empty<object>() );
-                    Result = CourtFlags.WinAllPoints;
+                    Result = global::CourtFlags.WinAllPoints;
                     }
-                Ball |= CourtFlags.WinAllPoints;
+                Ball |= global::CourtFlags.WinAllPoints;
                 }
             else if ( Input.GetKey( KeyCode.LeftControl ) && Input.GetKey( KeyCode.LeftAlt ) && Input.GetKey( KeyCode.Keypad0 ) )
                 {
-                if ( ( Ball & CourtFlags.WinAllPoints ) != 0 )
+                if ( ( Ball & global::CourtFlags.WinAllPoints ) != 0 )
                     {
                     CGameTe.ShowInfoBoard( "NormalPoints", System.Array.Empty<object>() );
-                    Result = CourtFlags.WinAllPoints;
+                    Result = global::CourtFlags.WinAllPoints;
                     }
-                Ball &= ~CourtFlags.WinAllPoints;
+                Ball &= ~global::CourtFlags.WinAllPoints;
                 }
             }
 
@@ -1104,7 +1104,7 @@ internal partial class CCourt
                     }
                 else if ( ModeName == "mtbozo" )
                     {
-                    Ball ^= CourtFlags.Bozo;
+                    Ball ^= global::CourtFlags.Bozo;
                     for ( int index = 0; index < 4; ++index )
                         {
                         PlayerController player = Players[index];
@@ -1115,8 +1115,8 @@ internal partial class CCourt
                             player.ApplyImpactIk( true );
                             }
                         }
-                    CGameTe.ShowInfoBoard( ( ( Ball & CourtFlags.Bozo ) != 0 ) ? "Bozo" : "NoBozo", System.Array.Empty<object>() );
-                    Result = CourtFlags.Bozo;
+                    CGameTe.ShowInfoBoard( ( ( Ball & global::CourtFlags.Bozo ) != 0 ) ? "Bozo" : "NoBozo", System.Array.Empty<object>() );
+                    Result = global::CourtFlags.Bozo;
                     }
                 else if ( ModeName == "mtwin" && CurrentPlayer < FadeFrames * 2 - 1 )
                     {
@@ -1131,19 +1131,19 @@ internal partial class CCourt
                     if ( ReturnBlock[0] >= FadeFrames )
                         ConfigStore.Config.SetDouble( "Intern", "Retired", 1.0 );
                     CGameTe.ShowInfoBoard( "CheatingSet", System.Array.Empty<object>() );
-                    Result = CourtFlags.CheatSet;
+                    Result = global::CourtFlags.CheatSet;
                     }
                 else if ( ModeName == "mtkil" )
                     {
                     ConfigStore.Config.SetDouble( "Intern", "Retired", 1.0 );
                     ReturnBlock[0] = FadeFrames;
                     FinishMatch( 0, false );
-                    Result = CourtFlags.Killed;
+                    Result = global::CourtFlags.Killed;
                     }
                 else if ( ModeName == "mtrun" )
                     {
-                    Ball ^= CourtFlags.HighSpeed;
-                    if ( ( Ball & CourtFlags.HighSpeed ) != 0 )
+                    Ball ^= global::CourtFlags.HighSpeed;
+                    if ( ( Ball & global::CourtFlags.HighSpeed ) != 0 )
                         {
                         CGameTe.ShowInfoBoard( "HighSpeed", System.Array.Empty<object>() );
                         }
@@ -1151,16 +1151,16 @@ internal partial class CCourt
                         {
                         CGameTe.ShowInfoBoard( "NormalSpeed", System.Array.Empty<object>() );
                         }
-                    Result = CourtFlags.HighSpeed;
+                    Result = global::CourtFlags.HighSpeed;
                     }
                 else if ( ModeName == "mtall" )
                     {
-                    if ( ( Ball & CourtFlags.WinAllPoints ) == 0 )
+                    if ( ( Ball & global::CourtFlags.WinAllPoints ) == 0 )
                         CGameTe.ShowInfoBoard( "WinAllPoints", System.Array.Empty<object>() );
                     else
                         CGameTe.ShowInfoBoard( "NormalPoints", System.Array.Empty<object>() );
-                    Ball ^= CourtFlags.WinAllPoints;
-                    Result = CourtFlags.WinAllPoints;
+                    Ball ^= global::CourtFlags.WinAllPoints;
+                    Result = global::CourtFlags.WinAllPoints;
                     }
                 else
                     {

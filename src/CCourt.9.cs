@@ -733,7 +733,7 @@ internal partial class CCourt
 			}
 		}
 		// Per-frame events are cleared after writing so they are not recorded twice.
-		Result = CourtFlags.oz;
+		Result = global::CourtFlags.oz;
 		LeftPlayerId = -1;
 		Seed = 0;
 		CanStrike = false;
@@ -1066,21 +1066,21 @@ internal partial class CCourt
 			default:
 				CAssert.Check(false);
 				break;
-			case CourtFlags.bpe:
+			case global::CourtFlags.bpe:
 				text = "mtall";
 				break;
-			case CourtFlags.bpf:
+			case global::CourtFlags.bpf:
 				text = "mtrun";
 				break;
-			case CourtFlags.bpe | CourtFlags.bpf:
+			case global::CourtFlags.bpe | global::CourtFlags.bpf:
 				break;
-			case CourtFlags.bpg:
+			case global::CourtFlags.bpg:
 				text = "mtwin";
 				break;
-			case CourtFlags.bph:
+			case global::CourtFlags.bph:
 				text = "mtbozo";
 				break;
-			case CourtFlags.bpi:
+			case global::CourtFlags.bpi:
 				text = "mtkil";
 				break;
 			}
@@ -1089,7 +1089,7 @@ internal partial class CCourt
 				ModeName = text;
 				ApplyCheatCode(true);
 			}
-			Result = CourtFlags.oz;
+			Result = global::CourtFlags.oz;
 		}
 		if (ExpectedSeat != 0)
 		{

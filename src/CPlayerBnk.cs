@@ -864,7 +864,7 @@ internal class CPlayerBnk {
 		if (b != PotentialScope.Ignore) {
 			Competitor sta = CGame.WorldTour.GetPlayer(TourNum);
 			if (sta.Human) {
-				r = Mathf.Min(r, CGame.WorldTour.GetZoneCell(sta).cmd[(int)a]);
+				r = Mathf.Min(r, CGame.WorldTour.GetZoneCell(sta).Ratings[(int)a]);
 			}
 
 			if (sta.Promoted) {
@@ -874,7 +874,7 @@ internal class CPlayerBnk {
 						// Promoted players' potential moves from their own value toward the
 						// agenda's target across the 52 weeks.
 						float w = stge.Index / 52f;
-						float pot = Mathf.Lerp(Potential[(int)a], stge.cmd[(int)a], w);
+						float pot = Mathf.Lerp(Potential[(int)a], stge.SkillGain[(int)a], w);
 						r = Mathf.Min(r, pot);
 					}
 				}
@@ -961,7 +961,7 @@ internal class CPlayerBnk {
 			if (CGame.WorldTour.GetZoneCell(sta).Category == TourLevel.fni) {
 				float def = ConfigStore.Config.ene("WT_Training", TournamentScheduler.cze[CGame.WorldTour.Calendar.Difficulty], 100);
 				for (int i = 0; i < 42; i++) {
-					Potential[i] = TournamentScheduler.bhl((SkillKind)i) ? 100 : def;
+					Potential[i] = TournamentScheduler.IsSkillDisabled((SkillKind)i) ? 100 : def;
 				}
 			} else {
 				for (int i = 0; i < 42; i++) {
@@ -1838,6 +1838,10 @@ internal class CPlayerBnk {
 	internal string Name = string.Empty;
 	internal string cls = string.Empty;
 	internal string clt = string.Empty;
+	internal string ShortName { get { return cls; } }
+	internal string DisplayName { get { return clt; } }
+	internal string LastName { get { return Name.Substring(Mathf.Min(NameSplitIndex, Name.Length)).TrimStart(); } }
+	internal string UpperName { get { return LastName.ToUpperInvariant(); } }
 	internal string Strategy = "-1";
 	internal float[] Skill = new float[42];
 	internal float[] BaseSkills = new float[42];
@@ -1857,6 +1861,8 @@ internal class CPlayerBnk {
 		new float[] { 1200,  75, 0.05f, 0.50f, 0.80f, 1.25f }
 	};
 	
+	internal static string[] dxm { get { return SkillNames; } }
+
 	internal static string[] SkillNames = new string[] {
 		"Forehand_Power",
 		"Forehand_Consistency",

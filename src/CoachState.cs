@@ -1511,6 +1511,9 @@ internal class CoachState
 			internal float PrecisionScale;
 			internal int SessionCount;
 			internal bool Tiredness;
+			internal bool fem { get { return this.Tiredness; } set { this.Tiredness = value; } }
+			internal float fek { get { return this.BallDiffScale; } set { this.BallDiffScale = value; } }
+			internal byte fei { get { return this.SubLevel; } set { this.SubLevel = value; } }
 			/// <summary>
 			/// Index 0 is unused; indices 1 to 3 hold total shots, outs and winners.
 			/// </summary>

@@ -301,6 +301,6 @@ internal class Competitor
 	/// </summary>
 	internal int GetRank(int index, TourLevel level)
 	{
-		return Compet[index].Rank[(int)level][0].ckc;
+		return Compet[index].Rank[(int)level][0].Pos;
 	}
 }

@@ -33,7 +33,7 @@ internal partial class TournamentScheduler
 		internal	TournamentScheduler.GameMode2		GameMode;
 		internal	uint				Flags;
 		internal	uint				SecondFlags;
-				TournamentScheduler.CurrentMode		Service	= new TournamentScheduler.CurrentMode();
+		internal	TournamentScheduler.CurrentMode		Service	= new TournamentScheduler.CurrentMode();
 
 		internal void Reset()
 		{
@@ -514,6 +514,7 @@ internal partial class TournamentScheduler
 	internal enum CategoryKind
 	{
 		None, Win3, Loss3, Tie, Walkover, Retired3,
+		CountryCup = Tie, DoubleElimination = Walkover, Consolation = Retired3,
 	}
 
 	internal class MatchRecord
@@ -776,6 +777,7 @@ internal partial class TournamentScheduler
 		internal int[]				SecondServeWins	= new int[2];	// Win Second Serve
 		internal int[]				BreakPoints	= new int[2];	// break point
 		internal int[]				NetApproaches	= new int[2];	// net approach
+		internal int[]				ServePoints	{ get { return this.FirstServeWins; } }	// FirstServeWins, as the match simulation calls it
 	}
 
 	internal class Bracket3

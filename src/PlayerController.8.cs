@@ -1,8 +1,5 @@
 using System;
 using UnityEngine;
-using SelfContained;
-using ASPA;
-using ASP;
 
 #pragma warning disable 0219
 #pragma warning disable 0414

@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using Aura2API;
 
 using Type = System.Type;
 using MethodInfo = System.Reflection.MethodInfo;

@@ -46,11 +46,11 @@ internal partial class TournamentScheduler
 					int targetSlot = ((RankCounts[kind][1][slot] >= info.SeedRanks[kind]) ? fixture.SeedIndex : (slot + MaxSlots));
 					int breakthroughWeek = FindBreakthroughWeek(targetSlot, kind);
 					// If the human's injury rest reaches past the week the player could break
-					// through, the entry is withdrawn and the player is told. The ffk flag keeps
+					// through, the entry is withdrawn and the player is told. The Retired flag keeps
 					// the later "not entered" message loop from reporting the same player again.
 					if (GetInjuryRest(competitor.TourNum, true, true) >= breakthroughWeek)
 					{
-						GetZoneCell(competitor).ffk = true;
+						GetZoneCell(competitor).Retired = true;
 						OpenMenu(MessageKind.Skill22, -1, kind, playerId, fixture.BnkNum, 0f, false);
 						continue;
 					}
@@ -195,7 +195,7 @@ internal partial class TournamentScheduler
 			// Any player who chose this tournament but ended up in neither the singles nor the
 			// doubles main or qualifying draw, and was not already told of a withdrawal, gets a
 			// not-entered message.
-			if (GetTournamentForWeek(other, info.Week, -1) == fixture.BnkNum && ArchiveRanks[0][(int)other.TourNum] != fixture.BnkNum && ArchiveRanks[0][(int)other.TourNum] != fixture.BnkNum + day && ArchiveRanks[1][(int)other.TourNum] != fixture.BnkNum && ArchiveRanks[1][(int)other.TourNum] != fixture.BnkNum + day && !GetZoneCell(other).ffk)
+			if (GetTournamentForWeek(other, info.Week, -1) == fixture.BnkNum && ArchiveRanks[0][(int)other.TourNum] != fixture.BnkNum && ArchiveRanks[0][(int)other.TourNum] != fixture.BnkNum + day && ArchiveRanks[1][(int)other.TourNum] != fixture.BnkNum && ArchiveRanks[1][(int)other.TourNum] != fixture.BnkNum + day && !GetZoneCell(other).Retired)
 			{
 				OpenMenu(MessageKind.Skill8, slot, kind, FindTourNumber(k, -1), 2f, 0f, false);
 			}
@@ -676,7 +676,7 @@ internal partial class TournamentScheduler
 					}
 					CAssert.Check(entrant.Rating == -1 || entrant.Rating == fixture.BnkNum || IsHumanSeat(value), "");
 					entrant.Rating = fixture.BnkNum;
-					entrant.Compet[kind].Flags = default(CompetitionFlag);
+					entrant.Compet[kind].Flags = default(Competition.CompetitionFlag);
 					entrant.Compet[kind].LostRound = -1;
 					entrant.Compet[kind].StartRound = (sbyte)slot;
 					entrant.Compet[kind].Seed = -1;

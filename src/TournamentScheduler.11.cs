@@ -771,7 +771,7 @@ internal partial class TournamentScheduler
 	}
 
 	/// <summary>
-	/// Builds a fixture from the archive into the reusable buffer del[bufferIndex]. Repeating a
+	/// Builds a fixture from the archive into the reusable buffer TourFixtures[bufferIndex]. Repeating a
 	/// request with the same bank, competition, qualif and year returns the buffer as it is.
 	/// NbRound 0 means no draw is available: the event is inactive that year, not yet played, or
 	/// not archived.
@@ -781,7 +781,7 @@ internal partial class TournamentScheduler
 		TournamentScheduler.TournamentInfo info = this.SetCurrentEntry(bankNum);
 		TournamentScheduler.CategoryInfo category = this.Categories[(int)info.Category];
 		TournamentScheduler.BracketNode node = info.DrawSettings[compet][qualif ? 1 : 0];
-		TournamentScheduler.Fixture fixture = this.del[bufferIndex];
+		TournamentScheduler.Fixture fixture = this.TourFixtures[bufferIndex];
 		if (yearIndex < 0)
 		{
 			yearIndex = (int)this.Calendar.StartOffset;
@@ -876,7 +876,7 @@ internal partial class TournamentScheduler
 			{
 				if (playerId >= 0)
 				{
-					TournamentScheduler.BankSnapshot snapshot = this.FindRankTable(playerId, (int)category.Tour, rankYear);
+					TournamentScheduler.BankSnapshot snapshot = this.FindRankTable(playerId, category.Tour, rankYear);
 					CAssert.Check(snapshot != null, "");
 					if (snapshot != null)
 					{
@@ -895,7 +895,7 @@ internal partial class TournamentScheduler
 				{
 					if (playerId >= 0)
 					{
-						TournamentScheduler.BankSnapshot partnerSnapshot = this.FindRankTable(playerId, (int)category.Tour, rankYear);
+						TournamentScheduler.BankSnapshot partnerSnapshot = this.FindRankTable(playerId, category.Tour, rankYear);
 						CAssert.Check(partnerSnapshot != null, "");
 						if (partnerSnapshot != null)
 						{
@@ -978,13 +978,13 @@ internal partial class TournamentScheduler
 			}
 			CAssert.Check(read == (int)node.NbMatch * 2 - (int)node.NbPlayer, "");
 			BinaryStream.Align((int)node.Weight2);
-			if (fixture.DrawEntries == null || fixture.DrawEntries.Length < (int)node.NbPlayer)
+			if (fixture.SetScores == null || fixture.SetScores.Length < (int)node.NbPlayer)
 			{
-				fixture.DrawEntries = ArrayUtil.CreateArray<TournamentScheduler.DrawEntry>((int)node.NbPlayer, true);
+				fixture.SetScores = ArrayUtil.CreateArray<TournamentScheduler.DrawEntry>((int)node.NbPlayer, true);
 			}
 			for (int m = 0; m < (int)node.NbPlayer; m++)
 			{
-				fixture.DrawEntries[m].ReadFrom(stream);
+				fixture.SetScores[m].ReadFrom(stream);
 			}
 		}
 		else

@@ -402,7 +402,7 @@ internal partial class TournamentScheduler
         {
             for (int mode = 0; mode < 2; mode++)
             {
-                float[] norms = CPlayerBnk.gap[tour + mode * 2];
+                float[] norms = CPlayerBnk.RankCurves[tour + mode * 2];
                 string sectionName = "WT_SkillNorm" + ((tour != 0) ? "Wta" : "Atp") + ((mode != 0) ? "RT" : string.Empty);
                 for (int skill = 0; skill < 6; skill++)
                 {

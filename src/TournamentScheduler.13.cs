@@ -62,10 +62,10 @@ internal partial class TournamentScheduler {
                         // NbRound is 1 here, so NbSubRound is half the players, which equals
                         // NbMatch.
                         gs.NbSubRound = (byte)(gs.NbPlayer >> gs.NbRound);
-                        // cie[l] is the index of the first match of round l; each round has half
+                        // Rounds[l] is the index of the first match of round l; each round has half
                         // the matches of the previous one.
                         for(l = r = 0; l <= gs.NbRound; l++) {
-                            gs.cie[l] = (byte)r;
+                            gs.Rounds[l] = (byte)r;
                             r += gs.NbMatch >> l;
                         }
                     } else {
@@ -97,7 +97,7 @@ internal partial class TournamentScheduler {
                                 // Group days come first; each day takes Draw/2 match slots, and
                                 // there are Draw/2 - 1 days per group.
                                 for(l = r = 0; l < (tt.Draw[qual] >> 1) - 1; l++) {
-                                    gs.cie[l] = (byte)r;
+                                    gs.Rounds[l] = (byte)r;
                                     r += tt.Draw[qual] >> 1;
                                 }
                                 z = l;
@@ -105,7 +105,7 @@ internal partial class TournamentScheduler {
                                 // 2) gives 2 then 1 for NbRound 2; a NbRound below 2 makes the
                                 // shift count negative.
                                 for(l = 0; l < gs.NbRound; l++) {
-                                    gs.cie[l + z] = (byte)r;
+                                    gs.Rounds[l + z] = (byte)r;
                                     r += 1 << (gs.NbRound - l - 2);
                                 }
                                 // NbRound grows to cover both the group days and the knockout
@@ -124,7 +124,7 @@ internal partial class TournamentScheduler {
                             // The loop writes NbRound + 1 entries, and the extra entry marks the
                             // end of the last round.
                             for(l = r = 0; l <= gs.NbRound; l++) {
-                                gs.cie[l] = (byte)r;
+                                gs.Rounds[l] = (byte)r;
                                 r += n2 >> l;
                                 // For Consolation one extra slot is reserved after the last round
                                 // for the extra match counted below.
@@ -362,9 +362,9 @@ internal partial class TournamentScheduler {
     {
         int i = 0;
         for(; i < 2; i++) {
-            del[i].Year = -1;
-            del[i].Phase = -1;
-            del[i].Round = 0;
+            TourFixtures[i].Year = -1;
+            TourFixtures[i].Phase = -1;
+            TourFixtures[i].Round = 0;
         }
         for(i = 0; i < Deadlines.Length; i++) {
             Deadlines[i].Player = -1;
@@ -503,7 +503,7 @@ internal partial class TournamentScheduler {
             ArchiveRanks[k] = new int[newSize];
         }
         for(int l = 0; l < PlayerRecords.Length; l++) {
-            PlayerRecords[l] = ArrayFactory.CreateBankQuotaArray(newSize);
+            PlayerRecords[l] = global::ArrayFactory.CreateBankQuotaArray(newSize);
         }
         Debug.LogFormat("Extended player bank from {0} to {1} players", PlayerCount4, newSize);
         PlayerCount4 = newSize;
@@ -587,10 +587,10 @@ internal partial class TournamentScheduler {
             for(int k = 0; k < CountryCount2; k++) {
                 string key;
                 switch((TournamentScheduler.CountryCode)j) {
-                    case TournamentScheduler.CountryCode.CountryName:
+                    case TournamentScheduler.CountryCode.Slow:
                         key = Countries[k].Country2;
                         break;
-                    case TournamentScheduler.CountryCode.TwoLetterCode:
+                    case TournamentScheduler.CountryCode.Medium:
                         key = Countries[k].FirstName;
                         break;
                     case TournamentScheduler.CountryCode.ThreeLetterCode:
@@ -856,14 +856,14 @@ internal partial class TournamentScheduler {
     /// are loaded or the code is "none", and 0 (the first country) when the code is unknown. Code
     /// must not be null.
     /// </summary>
-    internal int FindCountryIndex(string code, TournamentScheduler.CountryCode kind = TournamentScheduler.CountryCode.TwoLetterCode, string context = "unknown")
+    internal int FindCountryIndex(string code, TournamentScheduler.CountryCode kind = TournamentScheduler.CountryCode.Medium, string context = "unknown")
     {
         if(CountryCount2 == 0) {
             return -1;
         }
         // A three-letter code is looked up as ISO alpha-3 even when the caller asked for two
         // letters.
-        if(code.Length == 3 && kind == TournamentScheduler.CountryCode.TwoLetterCode) { // For a 3 char code we search in iso 3
+        if(code.Length == 3 && kind == TournamentScheduler.CountryCode.Medium) { // For a 3 char code we search in iso 3
             kind = TournamentScheduler.CountryCode.ThreeLetterCode;
         }
 

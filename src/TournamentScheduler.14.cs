@@ -121,45 +121,45 @@ internal partial class TournamentScheduler
 				if (section != null)
 				{
 					formation.NbPreset = section.GetInt("NbPreset", 0, true);
-					formation.Slots[j].TypeCount = section.GetInt("NbTypeFull", -1, true);
-					if (formation.Slots[j].TypeCount < 0)
+					formation.Slots[j].Length = section.GetInt("NbTypeFull", -1, true);
+					if (formation.Slots[j].Length < 0)
 					{
-						formation.Slots[j].TypeCount = section.GetInt("NbType", 0, true);
+						formation.Slots[j].Length = section.GetInt("NbType", 0, true);
 					}
-					formation.Slots[j].ModelCount = section.GetInt("NbModel", 0, true);
+					formation.Slots[j].Delay = section.GetInt("NbModel", 0, true);
 					bool listTexture = section.GetBool("ListTexture", false);
-					if (formation.Slots[j].ModelCount < 0)
+					if (formation.Slots[j].Delay < 0)
 					{
-						formation.Slots[j].ModelCounts = new int[formation.Slots[j].TypeCount];
+						formation.Slots[j].Steps = new int[formation.Slots[j].Length];
 						if (listTexture)
 						{
-							formation.Slots[j].TextureTables = new Localizer.AnimationTable[formation.Slots[j].TypeCount];
+							formation.Slots[j].Targets = new Localizer.AnimationTable[formation.Slots[j].Length];
 						}
-						for (int k = 0; k < formation.Slots[j].TypeCount; k++)
+						for (int k = 0; k < formation.Slots[j].Length; k++)
 						{
 							if (listTexture)
 							{
-								formation.Slots[j].TextureTables[k] = Localizer.LoadTable("Outfit/" + section.Name + (k + 1).ToString(), null);
-								formation.Slots[j].ModelCounts[k] = formation.Slots[j].TextureTables[k].Count();
+								formation.Slots[j].Targets[k] = Localizer.LoadTable("Outfit/" + section.Name + (k + 1).ToString(), null);
+								formation.Slots[j].Steps[k] = formation.Slots[j].Targets[k].Count();
 							}
 							else
 							{
-								formation.Slots[j].ModelCounts[k] = section.GetInt("NbModel" + (k + 1).ToString(), 0, true);
+								formation.Slots[j].Steps[k] = section.GetInt("NbModel" + (k + 1).ToString(), 0, true);
 							}
 						}
 					}
 					else if (listTexture)
 					{
-						formation.Slots[j].TextureTable = Localizer.LoadTable("Outfit/" + section.Name, null);
-						formation.Slots[j].TypeCount = formation.Slots[j].TextureTable.Count();
+						formation.Slots[j].Target = Localizer.LoadTable("Outfit/" + section.Name, null);
+						formation.Slots[j].Length = formation.Slots[j].Target.Count();
 					}
-					formation.Slots[j].HasTextureList = listTexture;
-					// FirstType 0 reserves type 0 as "none", so TypeCount gains one extra entry.
+					formation.Slots[j].Enabled = listTexture;
+					// FirstType 0 reserves type 0 as "none", so Length gains one extra entry.
 					formation.IsLocked = (section.GetInt("FirstType", 0, true) == 0);
-					formation.Slots[j].BaseTypeCount = formation.Slots[j].TypeCount;
+					formation.Slots[j].Start = formation.Slots[j].Length;
 					if (formation.IsLocked)
 					{
-						formation.Slots[j].TypeCount++;
+						formation.Slots[j].Length++;
 					}
 					if (shared)
 					{
@@ -247,7 +247,7 @@ internal partial class TournamentScheduler
 				outfit.Grade += 1;
 			}
 			bool disabled = formation.IsDisabled(this.TourIndex);
-			if (formation.Slots[this.TourIndex].ModelCount != 0)
+			if (formation.Slots[this.TourIndex].Delay != 0)
 			{
 				float roll = random.NextFloat();
 				if (i == 1)
@@ -275,7 +275,7 @@ internal partial class TournamentScheduler
 				}
 				else
 				{
-					int count = (!disabled) ? formation.Slots[this.TourIndex].ModelCount : formation.Slots[this.TourIndex].TypeCount;
+					int count = (!disabled) ? formation.Slots[this.TourIndex].Delay : formation.Slots[this.TourIndex].Length;
 					if (i == 9)
 					{
 						if (count == 3)
@@ -330,7 +330,7 @@ internal partial class TournamentScheduler
 			}
 			if (disabled)
 			{
-				outfit.Tint = (byte)Mathf.Min(formation.Slots[this.TourIndex].TypeCount - 1, (int)outfit.Tint);
+				outfit.Tint = (byte)Mathf.Min(formation.Slots[this.TourIndex].Length - 1, (int)outfit.Tint);
 			}
 			float pick = 0f;
 			int type = (int)outfit.Tint;
@@ -339,8 +339,8 @@ internal partial class TournamentScheduler
 				type--;
 			}
 			// For disabled slots, the model count comes from the chosen type, and a locked
-			// formation's reserved type 0 has none. Otherwise the slot's TypeCount is used.
-			int modelCount = disabled ? ((type < 0) ? 0 : formation.Slots[this.TourIndex].ModelCounts[type]) : formation.Slots[this.TourIndex].TypeCount;
+			// formation's reserved type 0 has none. Otherwise the slot's Length is used.
+			int modelCount = disabled ? ((type < 0) ? 0 : formation.Slots[this.TourIndex].Steps[type]) : formation.Slots[this.TourIndex].Length;
 			ushort model = 0;
 			if (modelCount != 0)
 			{
@@ -395,9 +395,9 @@ internal partial class TournamentScheduler
 					model += 1;
 				}
 			}
-			if (formation.Slots[this.TourIndex].HasTextureList)
+			if (formation.Slots[this.TourIndex].Enabled)
 			{
-				outfit.Key = ((type < 0 || model == 0) ? "0" : ((formation.Slots[this.TourIndex].TextureTables != null) ? formation.Slots[this.TourIndex].TextureTables[type].Entries[model - 1].Name : formation.Slots[this.TourIndex].TextureTable.Entries[model - 1].Name));
+				outfit.Key = ((type < 0 || model == 0) ? "0" : ((formation.Slots[this.TourIndex].Targets != null) ? formation.Slots[this.TourIndex].Targets[type].Entries[model - 1].Name : formation.Slots[this.TourIndex].Target.Entries[model - 1].Name));
 			}
 			else
 			{
@@ -1108,9 +1108,9 @@ internal partial class TournamentScheduler
 
 	internal bool ResolveState(ref CodeState state, string path)
 	{
-		if (state == CodeState.Unknown)
+		if (state == CodeState.Low)
 		{
-			state = ((FileUtil.Locate(path) != null) ? CodeState.Medium : CodeState.Missing);
+			state = ((FileUtil.Locate(path) != null) ? CodeState.Medium : CodeState.High);
 		}
 		return state == CodeState.Medium;
 	}

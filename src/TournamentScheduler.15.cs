@@ -218,7 +218,7 @@ internal partial class TournamentScheduler {
                     player.TourNum = unchecked((Int16)playerIndex);
                     player.Name = section.elz("Name", "NoName");
                     value = section.elz("Country", "US");
-                    player.Country = unchecked((Int16)this.FindCountryIndex(value, TournamentScheduler.CountryCode.TwoLetterCode, player.Name));
+                    player.Country = unchecked((Int16)this.FindCountryIndex(value, TournamentScheduler.CountryCode.Medium, player.Name));
                     String style = section.elz("Style", "Defender").ToLowerInvariant();
                     player.Style = PlayStyle.fvr;
                     int i = 0;

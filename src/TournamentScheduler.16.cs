@@ -65,7 +65,7 @@ internal partial class TournamentScheduler
 			TournamentScheduler.CategoryInfo category = this.Categories[(int)tour.Category];
 			if (sortMode == TournamentScheduler.ChangeReason.Heavy)
 			{
-				CategoryGroup group = this.GetCategoryGroup(category);
+				CategoryGroup group = GetCategoryGroup(category);
 				if (group != currentGroup)
 				{
 					currentGroup = group;
@@ -370,8 +370,8 @@ internal partial class TournamentScheduler
 						tour.Category + 1
 					});
 				}
-				tour.Country = (short)this.FindCountryIndex(section.GetString("Country", "US", true), TournamentScheduler.CountryCode.TwoLetterCode, tour.Name);
-				tour.CountryPlayer = (short)this.FindCountryIndex(section.GetString("CountryPlayer", "None", true), TournamentScheduler.CountryCode.TwoLetterCode, "unknown");
+				tour.Country = (short)this.FindCountryIndex(section.GetString("Country", "US", true), TournamentScheduler.CountryCode.Medium, tour.Name);
+				tour.CountryPlayer = (short)this.FindCountryIndex(section.GetString("CountryPlayer", "None", true), TournamentScheduler.CountryCode.Medium, "unknown");
 				tour.Tier = (sbyte)UnityEngine.Mathf.Max(0, section.GetInt("MaxPlrPerCountry", 0, true));
 				tour.ZonePlayer = (sbyte)(section.GetInt("ZonePlayer", 0, true) - 1);
 				tour.SurfaceSpeed = section.GetFloat("SurfaceSpeed", 2f, true);

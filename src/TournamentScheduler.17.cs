@@ -509,14 +509,14 @@ internal partial class TournamentScheduler
             for (int j = 0; j < 42; j++)
             {
                 // Juniors start with enabled skills at 20 and disabled ones at 100.
-                _tourGamesGeneric.cmd[j] = IsSkillDisabled((SkillKind)j) ? 100f : 20f;
+                _tourGamesGeneric.Ratings[j] = IsSkillDisabled((SkillKind)j) ? 100f : 20f;
             }
         }
         else if (bNewPlayer)
         {
             for (int j = 0; j < 42; j++)
             {
-                _tourGamesGeneric.cmd[j] = 100f;
+                _tourGamesGeneric.Ratings[j] = 100f;
             }
         }
         else
@@ -527,7 +527,7 @@ internal partial class TournamentScheduler
                 // LerpUnclamped extrapolates. At difficulty 3 the factor is 1, giving the
                 // Potential value. Lower difficulty moves past Potential, away from 100, and
                 // higher difficulty moves toward 100 and beyond.
-                _tourGamesGeneric.cmd[j] = Mathf.LerpUnclamped(100f,
+                _tourGamesGeneric.Ratings[j] = Mathf.LerpUnclamped(100f,
                     _curPlayerBankFromNrPlayerInTournament.Potential[j], (3f - Calendar.Difficulty) * BaseScale2 + 1f);
             }
         }

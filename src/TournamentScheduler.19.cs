@@ -50,7 +50,7 @@ internal partial class TournamentScheduler
 			// injury can be rolled.
 			chance *= 1f - (float)this.CupSettingsInstance.Season * 0.125f;
 		}
-		bool injured = this.RandomFloat() < chance;
+		bool injured = RandomFloat() < chance;
 		// Training never injures in phase 0, or in the Fair phase while condition is below 50.
 		if (training && (this.CurrentPhase == 0 || (this.CurrentPhase == TournamentScheduler.Outlook.Fair && bank.Skill[ConditionSkill] < 50f)))
 		{
@@ -89,7 +89,7 @@ internal partial class TournamentScheduler
 			}
 			// Exponent 20 / (condition + 5) pulls the roll toward 0 at low condition and toward 1
 			// at high condition; condition 15 gives exponent 1, condition 35 gives 0.5.
-			float roll = Mathf.Pow(this.RandomFloat(), 20f / (condition + 5f));
+			float roll = Mathf.Pow(RandomFloat(), 20f / (condition + 5f));
 			// At condition 25 or below the roll is also capped at condition / 100, so a player in
 			// good shape never draws a long injury.
 			if (condition <= 25f)
@@ -187,7 +187,7 @@ internal partial class TournamentScheduler
 							}
 							// The draw lies in [0, totalWeight), and pass 1 stops at the first
 							// entry that brings remaining to zero or below.
-							remaining = this.RandomIntBelow(totalWeight);
+							remaining = RandomIntBelow(totalWeight);
 						}
 					}
 				}
@@ -236,7 +236,7 @@ internal partial class TournamentScheduler
 			}
 			else if (!player.Human)
 			{
-				float pick = this.RandomFloat();
+				float pick = RandomFloat();
 				state.InjuryGravity = (global::InjuryLevel)((pick < 0.65f) ? 2 : 3);
 			}
 			else
@@ -380,7 +380,7 @@ internal partial class TournamentScheduler
 					form = Mathf.Max((j != 0) ? 0f : 5f, form * 0.45f + 0.1f - this.PlayerStates[i ^ 1].GroupBonuses[2] * 0.5f) * 0.01f;
 					form = FixedMath.Clamp01(form) * 2f;
 					form *= power * 2.5f;
-					form *= this.ComputeBlend(weights, TournamentScheduler.StyleFactorsA);
+					form *= ComputeBlend(weights, TournamentScheduler.StyleFactorsA);
 					if (weights[42] > 0f)
 					{
 						form = Mathf.Min(BaseWinChance, form * (1f + BaseScale2 * FixedMath.Clamp01(weights[42] * this.PlayerStates[i].Player2.Talent[4] / 100f)));
@@ -424,7 +424,7 @@ internal partial class TournamentScheduler
 				}
 				if (style != PlayStyle.AllCourt)
 				{
-					form *= this.ComputeBlend(weights, TournamentScheduler.StyleFactorsC);
+					form *= ComputeBlend(weights, TournamentScheduler.StyleFactorsC);
 				}
 				else
 				{
@@ -469,7 +469,7 @@ internal partial class TournamentScheduler
 				form = pool * 0.1f;
 				if (j == 0)
 				{
-					form *= this.ComputeBlend(weights, TournamentScheduler.StyleFactorsF);
+					form *= ComputeBlend(weights, TournamentScheduler.StyleFactorsF);
 					form *= TournamentScheduler.dir[(int)style];
 				}
 				else
@@ -525,11 +525,11 @@ internal partial class TournamentScheduler
 			// positive gap gives less than 1 and faster random serves.
 			float exponent = Mathf.Log(Mathf.Clamp(serveRange - serveSkill, -0.99f, 0.99f) * 0.5f + 0.5f);
 			exponent /= Mathf.Log(0.5f);
-			form = 0.9f + 0.05f * (1f + weights[42]) * 0.5f + 0.05f * Mathf.Pow(this.RandomFloat(), exponent);
+			form = 0.9f + 0.05f * (1f + weights[42]) * 0.5f + 0.05f * Mathf.Pow(RandomFloat(), exponent);
 			stat.FastestServe = Mathf.Max(stat.FastestServe, speed * form);
-			form = 0.8f + 0.025f * (1f + weights[42]) * 0.5f + 0.1f * Mathf.Pow(0.45f + 0.1f * this.RandomFloat(), exponent);
+			form = 0.8f + 0.025f * (1f + weights[42]) * 0.5f + 0.1f * Mathf.Pow(0.45f + 0.1f * RandomFloat(), exponent);
 			stat.AvgFirstSpeed += speed * form;
-			form = 0.65f + 0.0125f * (1f + weights[42]) * 0.5f + BusinessWeight * Mathf.Pow(0.45f + 0.1f * this.RandomFloat(), exponent);
+			form = 0.65f + 0.0125f * (1f + weights[42]) * 0.5f + BusinessWeight * Mathf.Pow(0.45f + 0.1f * RandomFloat(), exponent);
 			stat.AvgSecondSpeed += speed * form;
 			if (i >= 2)
 			{

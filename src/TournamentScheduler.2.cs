@@ -158,14 +158,14 @@ internal partial class TournamentScheduler
                         TournamentScheduler.weekSlots[slotIndex] = (sbyte)weekCount;
                         if (phase != TournamentScheduler.RankPhase.Shown)
                         {
-                            // Outside the shown phase, the previous Pos is kept in RankChange. The
+                            // Outside the shown phase, the previous Pos is kept in Wins. The
                             // ranking loop below then turns it into a movement value.
-                            pairing.RankChange = pairing.Pos;
+                            pairing.Wins = pairing.Pos;
                         }
                         pairing.Pos = (short)((ushort)slotIndex);
                     }
                 }
-                pairing.BonusTotal = 0;
+                pairing.TotalBonus = 0;
                 pairing.TotalPoint = 0;
                 pairing.Group4 = 0;
                 int weakestWeek = -1;
@@ -300,7 +300,7 @@ internal partial class TournamentScheduler
                     }
                     gear[bestWeek].Set(markFlag, BitOffset.Second);
                     pairing.TotalPoint += (ushort)bestPoints;
-                    pairing.BonusTotal += (ushort)bestPoints;
+                    pairing.TotalBonus += (ushort)bestPoints;
                 }
                 if (refreshOnly)
                 {
@@ -387,20 +387,20 @@ internal partial class TournamentScheduler
                 // Pairings with equal total, bonus and partner-week count share the position of
                 // the one above them. For example, totals 900, 800, 800, 700 give positions 0, 1,
                 // 1, 3.
-                if ((int)current.TotalPoint == (int)previous.TotalPoint && (int)current.BonusTotal == (int)previous.BonusTotal && (int)current.Group4 == (int)previous.Group4)
+                if ((int)current.TotalPoint == (int)previous.TotalPoint && (int)current.TotalBonus == (int)previous.TotalBonus && (int)current.Group4 == (int)previous.Group4)
                 {
                     current.Pos = previous.Pos;
                 }
             }
-            // In the shown phase, RankChange becomes the old position minus the new one. A pair
+            // In the shown phase, Wins becomes the old position minus the new one. A pair
             // with no earlier position keeps -1. Other phases use 9999 to mean "new".
-            if (phase == TournamentScheduler.RankPhase.Shown && (int)current.RankChange != -1)
+            if (phase == TournamentScheduler.RankPhase.Shown && (int)current.Wins != -1)
             {
-                current.RankChange -= (short)current.Pos;
+                current.Wins -= (short)current.Pos;
             }
             else if (phase != TournamentScheduler.RankPhase.Shown)
             {
-                current.RankChange = 9999;
+                current.Wins = 9999;
             }
             Competitor first = this.GetPlayer((int)current.StartRank);
             Competitor second = this.GetPlayer((int)current.EndRank);
@@ -1043,7 +1043,7 @@ internal partial class TournamentScheduler
                 {
                     // Skill 18 uses a uniform offset of plus or minus spread around its baseline,
                     // rounded to an integer and clamped to 0..100.
-                    spread = Mathf.RoundToInt((this.RandomFloat() * 2f - 1f) * (float)spread);
+                    spread = Mathf.RoundToInt((RandomFloat() * 2f - 1f) * (float)spread);
                     bank.Skill[i] = Mathf.Clamp((float)(TournamentScheduler.SkillBaselines[style, 0, i] + spread), 0f, 100f);
                 }
                 else if (!CPlayerBnk.TrainableSkills[i])
@@ -1061,7 +1061,7 @@ internal partial class TournamentScheduler
             {
                 // Talent 30 is set only when it is still zero. It becomes 1 nine times out of ten
                 // and -1 otherwise.
-                bank.Talent[30] = ((this.RandomFloat() < 0.9f) ? 1f : -1f);
+                bank.Talent[30] = ((RandomFloat() < 0.9f) ? 1f : -1f);
             }
             if (neutralStyle && bank.Style != PlayStyle.Attacker && bank.Style != PlayStyle.Counter && bank.Style != PlayStyle.Baseline)
             {
@@ -1102,6 +1102,6 @@ internal partial class TournamentScheduler
                 index++;
             }
         }
-        this.ResetPlayerSkills(bank, true, -1f);
+        ResetPlayerSkills(bank, true, -1f);
     }
 }

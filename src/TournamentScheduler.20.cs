@@ -119,7 +119,7 @@ internal partial class TournamentScheduler
 						// The chance for the side is 0.5 * (0.5 + sideWeight / (sideWeight +
 						// otherWeight)), so it stays between 0.25 and 0.75. For example, weights 2
 						// and 1 give 0.5 * (0.5 + 0.667) = 0.583.
-						sideWins = (this.RandomFloat() < 0.5f * (0.5f + sideWeight / (sideWeight + otherWeight)));
+						sideWins = (RandomFloat() < 0.5f * (0.5f + sideWeight / (sideWeight + otherWeight)));
 					}
 				}
 				break;
@@ -154,7 +154,7 @@ internal partial class TournamentScheduler
 			if (sideWins)
 			{
 				int secondServe = 0;
-				if (this.RandomFloat() < this.CupSettingsInstance.Timings[0])
+				if (RandomFloat() < this.CupSettingsInstance.Timings[0])
 				{
 					sideStats.FirstServes[0]++;
 					sideStats.FirstServeWins[0]++;
@@ -168,10 +168,10 @@ internal partial class TournamentScheduler
 				}
 				// The ace chance uses index 2 for a first serve and index 3 for a second serve.
 				// The same offset applies at index 5 for winners and at index 7 for errors.
-				if (this.RandomFloat() < this.CupSettingsInstance.Timings[2 + secondServe])
+				if (RandomFloat() < this.CupSettingsInstance.Timings[2 + secondServe])
 				{
 					sideStats.Aces++;
-					this.PlayerStates[playerIndex].Player2.IncrementStat(EAchievementStat.Aces);
+					this.PlayerStates[playerIndex].Player2.AddStat(EAchievementStat.Aces);
 					if (breakPoint)
 					{
 						this.PlayerStates[playerIndex].Player2.UnlockAchievement(EAchievement.AceOnBreakPoint);
@@ -195,15 +195,15 @@ internal partial class TournamentScheduler
 						this.SendMatchEvent(side, TournamentScheduler.MatchEvent.Option0);
 					}
 				}
-				else if (this.RandomFloat() < this.CupSettingsInstance.Timings[5 + secondServe])
+				else if (RandomFloat() < this.CupSettingsInstance.Timings[5 + secondServe])
 				{
-					if (this.RandomFloat() < this.CupSettingsInstance.Timings[9])
+					if (RandomFloat() < this.CupSettingsInstance.Timings[9])
 					{
 						sideStats.Winners++;
-						if (this.RandomFloat() < this.CupSettingsInstance.Timings[13])
+						if (RandomFloat() < this.CupSettingsInstance.Timings[13])
 						{
 							otherStats.NetApproaches[1]++;
-							if (this.RandomFloat() < this.CupSettingsInstance.Timings[21])
+							if (RandomFloat() < this.CupSettingsInstance.Timings[21])
 							{
 								this.SendMatchEvent(side, TournamentScheduler.MatchEvent.Option7);
 							}
@@ -220,7 +220,7 @@ internal partial class TournamentScheduler
 					else
 					{
 						otherStats.UnforcedErrors++;
-						if (this.RandomFloat() < this.CupSettingsInstance.Timings[17])
+						if (RandomFloat() < this.CupSettingsInstance.Timings[17])
 						{
 							otherStats.NetApproaches[1]++;
 							this.SendMatchEvent(opponent, TournamentScheduler.MatchEvent.Option6);
@@ -235,13 +235,13 @@ internal partial class TournamentScheduler
 				{
 					sideStats.NetApproaches[0]++;
 					sideStats.NetApproaches[1]++;
-					if (this.RandomFloat() < this.CupSettingsInstance.Timings[10])
+					if (RandomFloat() < this.CupSettingsInstance.Timings[10])
 					{
 						sideStats.Winners++;
-						if (this.RandomFloat() < this.CupSettingsInstance.Timings[15])
+						if (RandomFloat() < this.CupSettingsInstance.Timings[15])
 						{
 							otherStats.NetApproaches[1]++;
-							if (this.RandomFloat() < this.CupSettingsInstance.Timings[21])
+							if (RandomFloat() < this.CupSettingsInstance.Timings[21])
 							{
 								this.SendMatchEvent(side, TournamentScheduler.MatchEvent.Option11);
 							}
@@ -258,10 +258,10 @@ internal partial class TournamentScheduler
 					else
 					{
 						otherStats.UnforcedErrors++;
-						if (this.RandomFloat() < this.CupSettingsInstance.Timings[18])
+						if (RandomFloat() < this.CupSettingsInstance.Timings[18])
 						{
 							otherStats.NetApproaches[1]++;
-							if (this.RandomFloat() < this.CupSettingsInstance.Timings[22])
+							if (RandomFloat() < this.CupSettingsInstance.Timings[22])
 							{
 								this.SendMatchEvent(opponent, TournamentScheduler.MatchEvent.Option13);
 							}
@@ -270,7 +270,7 @@ internal partial class TournamentScheduler
 								this.SendMatchEvent(opponent, TournamentScheduler.MatchEvent.Option14);
 							}
 						}
-						else if (this.RandomFloat() < this.CupSettingsInstance.Timings[22])
+						else if (RandomFloat() < this.CupSettingsInstance.Timings[22])
 						{
 							this.SendMatchEvent(opponent, TournamentScheduler.MatchEvent.Option9);
 						}
@@ -284,7 +284,7 @@ internal partial class TournamentScheduler
 			else
 			{
 				int secondServe = 0;
-				if (this.RandomFloat() < this.CupSettingsInstance.Timings[1])
+				if (RandomFloat() < this.CupSettingsInstance.Timings[1])
 				{
 					sideStats.FirstServes[0]++;
 					sideStats.FirstServeWins[1] += 1;
@@ -295,21 +295,21 @@ internal partial class TournamentScheduler
 					sideStats.SecondServeWins[1] += 1;
 				}
 				// A double fault is possible only after a missed first serve.
-				if (secondServe != 0 && this.RandomFloat() < this.CupSettingsInstance.Timings[4])
+				if (secondServe != 0 && RandomFloat() < this.CupSettingsInstance.Timings[4])
 				{
 					sideStats.DoubleFaults++;
 					this.SendMatchEvent(side, TournamentScheduler.MatchEvent.Option2);
 				}
-				else if (this.RandomFloat() < this.CupSettingsInstance.Timings[7 + secondServe])
+				else if (RandomFloat() < this.CupSettingsInstance.Timings[7 + secondServe])
 				{
-					if (this.RandomFloat() < this.CupSettingsInstance.Timings[11])
+					if (RandomFloat() < this.CupSettingsInstance.Timings[11])
 					{
 						sideStats.UnforcedErrors++;
-						if (this.RandomFloat() < this.CupSettingsInstance.Timings[19])
+						if (RandomFloat() < this.CupSettingsInstance.Timings[19])
 						{
 							otherStats.NetApproaches[0]++;
 							otherStats.NetApproaches[1]++;
-							if (this.RandomFloat() < this.CupSettingsInstance.Timings[21])
+							if (RandomFloat() < this.CupSettingsInstance.Timings[21])
 							{
 								this.SendMatchEvent(side, TournamentScheduler.MatchEvent.Option9);
 							}
@@ -326,7 +326,7 @@ internal partial class TournamentScheduler
 					else
 					{
 						otherStats.Winners++;
-						if (this.RandomFloat() < this.CupSettingsInstance.Timings[19])
+						if (RandomFloat() < this.CupSettingsInstance.Timings[19])
 						{
 							otherStats.NetApproaches[0]++;
 							otherStats.NetApproaches[1]++;
@@ -341,14 +341,14 @@ internal partial class TournamentScheduler
 				else
 				{
 					sideStats.NetApproaches[1]++;
-					if (this.RandomFloat() < this.CupSettingsInstance.Timings[12])
+					if (RandomFloat() < this.CupSettingsInstance.Timings[12])
 					{
 						sideStats.UnforcedErrors++;
-						if (this.RandomFloat() < this.CupSettingsInstance.Timings[20])
+						if (RandomFloat() < this.CupSettingsInstance.Timings[20])
 						{
 							otherStats.NetApproaches[0]++;
 							otherStats.NetApproaches[1]++;
-							if (this.RandomFloat() < this.CupSettingsInstance.Timings[21])
+							if (RandomFloat() < this.CupSettingsInstance.Timings[21])
 							{
 								this.SendMatchEvent(side, TournamentScheduler.MatchEvent.Option13);
 							}
@@ -365,11 +365,11 @@ internal partial class TournamentScheduler
 					else
 					{
 						otherStats.Winners++;
-						if (this.RandomFloat() < this.CupSettingsInstance.Timings[20])
+						if (RandomFloat() < this.CupSettingsInstance.Timings[20])
 						{
 							otherStats.NetApproaches[0]++;
 							otherStats.NetApproaches[1]++;
-							if (this.RandomFloat() < this.CupSettingsInstance.Timings[22])
+							if (RandomFloat() < this.CupSettingsInstance.Timings[22])
 							{
 								this.SendMatchEvent(opponent, TournamentScheduler.MatchEvent.Option11);
 							}
@@ -378,7 +378,7 @@ internal partial class TournamentScheduler
 								this.SendMatchEvent(opponent, TournamentScheduler.MatchEvent.Option12);
 							}
 						}
-						else if (this.RandomFloat() < this.CupSettingsInstance.Timings[22])
+						else if (RandomFloat() < this.CupSettingsInstance.Timings[22])
 						{
 							this.SendMatchEvent(opponent, TournamentScheduler.MatchEvent.Option7);
 						}

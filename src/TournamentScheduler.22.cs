@@ -222,7 +222,7 @@ internal partial class TournamentScheduler
       section.SetNumber("Rank", (double) ((int) pairing.Pos + 1), ConfigStore.Config);
       section.SetNumber("Points", (double) pairing.TotalPoint, ConfigStore.Config);
       section.SetNumber("TrnPlayed", (double) pairing.Group4, ConfigStore.Config);
-      posMoved = (int) pairing.Moved;
+      posMoved = (int) pairing.Wins;
     }
     else if (position == -1)
     {
@@ -441,21 +441,21 @@ internal partial class TournamentScheduler
       // Large targets are rounded up to a tidier number, minus one, so the shown target reads like
       // 199 rather than 187.
       if (target > 200)
-        target = this.RoundUpMagnitude(target, 2, 1) - 1;
+        target = RoundUpMagnitude(target, 2, 1) - 1;
       else if (target >= 100)
-        target = this.RoundUpMagnitude(target, 3, 5) - 1;
+        target = RoundUpMagnitude(target, 3, 5) - 1;
       else if (target > 55)
-        target = this.RoundUpMagnitude(target, 2, 5) - 1;
+        target = RoundUpMagnitude(target, 2, 5) - 1;
     }
     // The ceiling is the worst acceptable position. For example, base 20 under OldAgeEnd gives 20
     // * 1.3 + 3 = 29, capped at ActiveCount - 50.
     ceiling = Mathf.Min((int) ((float) baseRank * factor + offset), this.ActiveCount - 50);
     if (ceiling > 200)
-      ceiling = this.RoundUpMagnitude(ceiling, 2, 1) - 1;
+      ceiling = RoundUpMagnitude(ceiling, 2, 1) - 1;
     else if (ceiling >= 100)
-      ceiling = this.RoundUpMagnitude(ceiling, 3, 5) - 1;
+      ceiling = RoundUpMagnitude(ceiling, 3, 5) - 1;
     else if (ceiling > 55)
-      ceiling = this.RoundUpMagnitude(ceiling, 2, 5) - 1;
+      ceiling = RoundUpMagnitude(ceiling, 2, 5) - 1;
   }
 
   internal void UpdateCareerSliders(ScriptHost.ScriptCall call)
@@ -479,7 +479,7 @@ internal partial class TournamentScheduler
     int compet = Mathf.Clamp(call.Args.GetInt(2), 0, 1);
     int countedBit = Mathf.Clamp(call.Args.GetInt(3), 0, 1);
     // A year index equal to StartOffset is the current season. Earlier years are rebuilt into
-    // WeekStates by RefreshSeats.
+    // WeekMatchStates by RefreshSeats.
     int yearIndex = Mathf.Clamp(call.Args.GetInt(5) - (int) this.Calendar.StartYear, 0, (int) this.Calendar.StartOffset);
     string keyName = call.Args.GetString(6);
     IniFile.CSection section = ConfigStore.Config.GetSection(keyName, true, false);
@@ -502,7 +502,7 @@ internal partial class TournamentScheduler
     }
     else
     {
-      MatchState entry = currentYear ? this.GetPlayerBank(playerNum).Gear[compet][weekIndex] : this.WeekStates[weekIndex];
+      MatchState entry = currentYear ? this.GetPlayerBank(playerNum).Gear[compet][weekIndex] : this.WeekMatchStates[weekIndex];
       int lastWeek = currentYear ? (int) this.Calendar.Week - 1 : 51;
       // Slots at or after the current week still hold last season's results, so CareerYear steps
       // back one unless a qualifying entry sits in a week-1 tournament.
@@ -655,7 +655,7 @@ internal partial class TournamentScheduler
     section.SetNumber("Prize", (double) stats.Gain, ConfigStore.Config);
     section.SetText("PrizeF", ConfigStore.FormatPrice(stats.Gain, " $"), ConfigStore.Config);
     if (rebuild)
-      section.SetNumber("Rank", (double) (this.WeekStates[0].Pos[(int) tour][0] + 1), ConfigStore.Config);
+      section.SetNumber("Rank", (double) (this.WeekMatchStates[0].Pos[(int) tour][0] + 1), ConfigStore.Config);
     else
       section.SetNumber("Rank", (double) (competitor.Compet[compet].Rank[(int) tour][period == 0 ? 1 : 0].Pos + 1), ConfigStore.Config);
   }

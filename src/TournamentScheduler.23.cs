@@ -464,7 +464,7 @@ internal partial class TournamentScheduler
 		{
 			if (this.BracketState.Mode != default(TournamentScheduler.DrawMode))
 			{
-				this.BracketState.Draws = this.BracketState.Draw2.cje;
+				this.BracketState.Draws = this.BracketState.Draw2.SetScores;
 			}
 			else
 			{
@@ -1006,11 +1006,11 @@ internal partial class TournamentScheduler
 			TournamentScheduler.Bracket2 bracket = this.Brackets[this.BracketState.Qualif ? 1 : 0];
 			if (round == (int)bracket.NbRound)
 			{
-				return bracket.cie[round] - bracket.cie[round - 1];
+				return bracket.Rounds[round] - bracket.Rounds[round - 1];
 			}
 			if (round < (int)bracket.NbRound)
 			{
-				return (bracket.cie[round + 1] - bracket.cie[round]) * 2;
+				return (bracket.Rounds[round + 1] - bracket.Rounds[round]) * 2;
 			}
 			return 0;
 		}

@@ -15,7 +15,7 @@ internal partial class TournamentScheduler
 	{
 		int roundSize = this.GetRoundSize(fixture, round + depth, false);
 		bronze = false;
-		if (this.BracketState.Mode == TournamentScheduler.DrawMode.Knockout)
+		if (this.BracketState.Mode == TournamentScheduler.DrawMode.Net)
 		{
 			TournamentScheduler.Bracket2 bracket = this.Brackets[(!this.BracketState.Qualif) ? 0 : 1];
 			// The mask covers the rows between two entries of this column; a round deeper in the
@@ -238,7 +238,7 @@ internal partial class TournamentScheduler
 		if (player != -1 && player != -6)
 		{
 			this.BracketState.Settings.SetNumber("NameCode", 0.0, ConfigStore.Config);
-			if (this.BracketState.Mode == TournamentScheduler.DrawMode.Knockout)
+			if (this.BracketState.Mode == TournamentScheduler.DrawMode.Net)
 			{
 				TournamentScheduler.Bracket2 bracket = this.Brackets[(!this.BracketState.Qualif) ? 0 : 1];
 				TournamentScheduler.Bracket2.TeamEntry team = bracket.Team[player];
@@ -417,7 +417,7 @@ internal partial class TournamentScheduler
 		int minSeed = 0;
 		int matchIndex = 0;
 		TournamentScheduler.Bracket2 bracket = this.Brackets[(!this.BracketState.Qualif) ? 0 : 1];
-		bool qualifTeams = this.BracketState.Mode == TournamentScheduler.DrawMode.Knockout && this.BracketState.Qualif;
+		bool qualifTeams = this.BracketState.Mode == TournamentScheduler.DrawMode.Net && this.BracketState.Qualif;
 		if (qualifTeams)
 		{
 			minSeed = 1 << (int)(this.Brackets[0].NbRound - 1);
@@ -901,21 +901,21 @@ internal partial class TournamentScheduler
 	/// cached deadline slot for either of them, or builds one in the least recently used slot. Win
 	/// and loss are swapped when the cached player is the opponent.
 	/// </summary>
-	internal int SetH2hPlayers(string section, int player, int seat, TourLevel level, TournamentScheduler.AnnounceKind kind = TournamentScheduler.AnnounceKind.Default, ScriptHost.ScriptCall call = null)
+	internal int SetH2hPlayers(string section, int player, int seat, TourLevel level, TournamentScheduler.AnnounceKind kind = TournamentScheduler.AnnounceKind.Unseeded, ScriptHost.ScriptCall call = null)
 	{
-		if (player < 0 || (seat < 0 && kind != TournamentScheduler.AnnounceKind.Direct))
+		if (player < 0 || (seat < 0 && kind != TournamentScheduler.AnnounceKind.Seed2))
 		{
 			ConfigStore.Config.SetNumber(section, "H2H_NameS", -1.0);
 			return -1;
 		}
 		// When a human player's morale is not above the seat's, the next seat is compared instead.
-		if (kind == TournamentScheduler.AnnounceKind.Default && this.IsHumanSeat(player) && this.GetPlayer(player).Morale <= this.GetPlayerAt(seat, -1).Morale)
+		if (kind == TournamentScheduler.AnnounceKind.Unseeded && this.IsHumanSeat(player) && this.GetPlayer(player).Morale <= this.GetPlayerAt(seat, -1).Morale)
 		{
 			seat = (seat + 1) % this.PlayerCount2;
 		}
 		CPlayerBnk bank = this.GetPlayerBank(player);
-		int other = kind == TournamentScheduler.AnnounceKind.ByNumber ? seat : (kind == TournamentScheduler.AnnounceKind.Direct ? -1 : this.GetBankAt(seat, -1).TourNum);
-		if (kind == TournamentScheduler.AnnounceKind.Direct)
+		int other = kind == TournamentScheduler.AnnounceKind.Seed3 ? seat : (kind == TournamentScheduler.AnnounceKind.Seed2 ? -1 : this.GetBankAt(seat, -1).TourNum);
+		if (kind == TournamentScheduler.AnnounceKind.Seed2)
 		{
 			// In Direct mode, only the slot for the player is prepared. -2 ensures the first test
 			// matches no slot owner.
@@ -928,7 +928,7 @@ internal partial class TournamentScheduler
 			return -1;
 		}
 		int oldest = 0;
-		bool swapped = kind != TournamentScheduler.AnnounceKind.Reversed;
+		bool swapped = kind != TournamentScheduler.AnnounceKind.Seed1;
 		int slot;
 		for (slot = 0; slot < 4; slot++)
 		{
@@ -957,14 +957,14 @@ internal partial class TournamentScheduler
 			}
 		}
 		int recordIndex = -2;
-		if (kind != TournamentScheduler.AnnounceKind.Direct)
+		if (kind != TournamentScheduler.AnnounceKind.Seed2)
 		{
 			// Records are indexed by whoever is not the slot's owner.
 			recordIndex = (((int)this.Deadlines[slot].Player == other) ? player : other);
 			TournamentScheduler.PlayerRecord record = this.PlayerRecords[slot][recordIndex];
 			ConfigStore.Config.SetUInt(section, swapped ? "H2H_Loss" : "H2H_Win", (ulong)record.Win);
 			ConfigStore.Config.SetUInt(section, swapped ? "H2H_Win" : "H2H_Loss", (ulong)record.Loss);
-			if (kind == TournamentScheduler.AnnounceKind.Reversed)
+			if (kind == TournamentScheduler.AnnounceKind.Seed1)
 			{
 				ConfigStore.Config.SetString(section, "H2H_Name", bank.Name);
 				ConfigStore.Config.SetString(section, "H2H_NameS", bank.ShortName);
@@ -982,7 +982,7 @@ internal partial class TournamentScheduler
 			NumericOutput slotOutput = call.Args.GetOutput(4);
 			NumericOutput recordOutput = call.Args.GetOutput(5);
 			slotOutput.SetValue((float)slot);
-			if (kind != TournamentScheduler.AnnounceKind.Direct)
+			if (kind != TournamentScheduler.AnnounceKind.Seed2)
 			{
 				recordOutput.SetValue((float)recordIndex);
 			}
@@ -997,7 +997,7 @@ internal partial class TournamentScheduler
 		NumericOutput nameOutput = call.Args.GetOutput(2);
 		if (player != -1)
 		{
-			int slot = this.SetH2hPlayers(null, player, -1, level, TournamentScheduler.AnnounceKind.Direct, null);
+			int slot = this.SetH2hPlayers(null, player, -1, level, TournamentScheduler.AnnounceKind.Seed2, null);
 			call.Args.SetResult((double)slot, -1);
 			nameOutput.SetText(this.GetPlayerBank(this.Deadlines[slot].Player).Name);
 			return;

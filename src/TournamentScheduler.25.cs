@@ -1,5 +1,4 @@
 using System;
-using SelfContained;
 using UnityEngine;
 
 internal partial class TournamentScheduler

@@ -967,7 +967,7 @@ internal partial class TournamentScheduler
                 if ( member.Num == -1 )
                     continue;
 
-                if ( member.feh != tEntry.SlotIndex )
+                if ( member.SlotIndex != tEntry.SlotIndex )
                     continue;
 
 

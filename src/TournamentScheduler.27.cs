@@ -403,8 +403,8 @@ internal partial class TournamentScheduler
         {
             CoachState.Slot teamSlot = coach.Slots[slotIndex];
             section.SetNumber("CanHire", 0.0, ConfigStore.Config);
-            string locationName = this.GetLocationName(teamSlot.Location);
-            section.SetString("CurrentLocation", locationName ?? ((teamSlot.Location != -1) ? this.Tournaments[(int)teamSlot.Location].Name : this.CoachCenterInfo.GetName(false)), ConfigStore.Config);
+            string locationName = this.GetLocationName(teamSlot.SlotIndex);
+            section.SetString("CurrentLocation", locationName ?? ((teamSlot.SlotIndex != -1) ? this.Tournaments[(int)teamSlot.SlotIndex].Name : this.CoachCenterInfo.GetName(false)), ConfigStore.Config);
         }
         else if (coach.HiredCount < coach.PlayerCount * 3 + extraSlots)
         {
@@ -493,7 +493,7 @@ internal partial class TournamentScheduler
             {
                 section.SetNumber("CantPay", 0.0, ConfigStore.Config);
             }
-            if (hired.Location == -1 && coach.PlayerStates[playerIndex].SlotIndex == -1)
+            if (hired.SlotIndex == -1 && coach.PlayerStates[playerIndex].SlotIndex == -1)
             {
                 section.SetNumber("Travelling", 0.0, ConfigStore.Config);
             }
@@ -504,7 +504,7 @@ internal partial class TournamentScheduler
         }
         else
         {
-            section.SetBool("Travelling", slotIndex != -1 && coach.Slots[slotIndex].Location != -1, ConfigStore.Config);
+            section.SetBool("Travelling", slotIndex != -1 && coach.Slots[slotIndex].SlotIndex != -1, ConfigStore.Config);
         }
     }
     /// <summary>
@@ -552,7 +552,7 @@ internal partial class TournamentScheduler
             if (teamSlot.Num == -1)
             {
                 teamSlot.Num = (sbyte)index;
-                teamSlot.Location = -1;
+                teamSlot.SlotIndex = -1;
                 teamSlot.PayFor = (teamSlot.TravelWith = 0);
                 for (int j = 0; j < coach.PlayerCount; j++)
                 {
@@ -986,7 +986,7 @@ internal partial class TournamentScheduler
                     float progress = (float)agenda.Index / 52f;
                     for (int j = 0; j < 42; j++)
                     {
-                        state.TargetSkills[j] = Mathf.Lerp(bank.Potential[j], agenda.TargetSkills[j], progress);
+                        state.Ratings[j] = Mathf.Lerp(bank.Potential[j], agenda.SkillGain[j], progress);
                     }
                     state.Reach = agenda.Bias;
                     state.Weight = agenda.Scale;
@@ -1000,12 +1000,12 @@ internal partial class TournamentScheduler
             {
                 // Junior targets never drop below the current skill, and the blend toward the
                 // training cap falls as the junior factor rises. Disabled skills are set to 100.
-                state.TargetSkills[k] = (TournamentScheduler.EnabledSkills[k] ? Mathf.Max(bank.Skill[k], Mathf.Lerp(bank.Skill[k], this.GetTrainingCap(bank, (SkillKind)k), blend)) : 100f);
+                state.Ratings[k] = (TournamentScheduler.EnabledSkills[k] ? Mathf.Max(bank.Skill[k], Mathf.Lerp(bank.Skill[k], this.GetTrainingCap(bank, (SkillKind)k), blend)) : 100f);
             }
         }
         else
         {
-            ArrayUtil.Copy<float>(state.TargetSkills, bank.Potential, 0);
+            ArrayUtil.Copy<float>(state.Ratings, bank.Potential, 0);
         }
         competitor.Promoted = false;
         if (coach.ActiveSlot < coach.Goals.Length)

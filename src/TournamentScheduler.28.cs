@@ -143,7 +143,7 @@ internal partial class TournamentScheduler
 		// board is picked.
 		board.Index = 52;
 		ArrayUtil.Copy(board.Skill, GetPlayerBank(playerNum).Skill);
-		ArrayUtil.Copy(board.Abilities, state.Abilities);
+		ArrayUtil.Copy(board.SkillGain, state.Ratings);
 		board.Bias = state.Reach;
 		board.Scale = state.Weight;
 		// The global player count must match the WT_Intern NbPlayer entry written next before
@@ -609,13 +609,13 @@ internal partial class TournamentScheduler
 				// Entries are split at rank 100; outside flips which side is kept, and a player
 				// counts as outside only when both the current and the previous position are 100
 				// or more.
-				if ((k >= 100 && k + pairing.RankChange >= 100) ^ outside)
+				if ((k >= 100 && k + pairing.Wins >= 100) ^ outside)
 				{
 					continue;
 				}
 				if (pairing.StartRank != -1)
 				{
-					change = pairing.RankChange;
+					change = pairing.Wins;
 				}
 			}
 			else
@@ -777,21 +777,21 @@ internal partial class TournamentScheduler
 		if (!player.Human)
 		{
 			// For non-human players the history is rebuilt for each year; the weeks are reversed,
-			// so dec[j] ends at week 51 - j.
+			// so WeekMatchStates[j] ends at week 51 - j.
 			history = ArrayUtil.CreateJagged<MatchState>(Calendar.StartOffset + 1, 52);
 			for (int i = 0; i <= Calendar.StartOffset; i++)
 			{
 				RefreshSeats(playerNum, i, competIndex);
 				for (int j = 0; j < history[i].Length; j++)
 				{
-					history[i][52 - j - 1].CopyFrom(dec[j]);
+					history[i][52 - j - 1].CopyFrom(WeekMatchStates[j]);
 				}
 			}
 		}
 		for (int k = 0; k < 2; k++)
 		{
 			string label = null;
-			for (TypeRankKind rankKind = TypeRankKind.Local; rankKind < TypeRankKind.Count; rankKind = (TypeRankKind)(sbyte)(rankKind + 1))
+			for (TypeRankKind rankKind = TypeRankKind.Local; rankKind < TypeRankKind.Exhibition; rankKind = (TypeRankKind)(sbyte)(rankKind + 1))
 			{
 				int tournamentsWon = 0;
 				int titles = 0;
@@ -959,14 +959,14 @@ internal partial class TournamentScheduler
 		// DefaultCoachLevel when it is absent.
 		int years = (junior ? 14 : ((call.Args.Count > 3) ? call.Args.GetInt(3) : DefaultCoachLevel));
 		bank.BirthAndCareerDates[2] = (short)(bank.BirthAndCareerDates[4] - years);
-		RegisterPlayer(playerNum, junior, flag);
+		SetCurHumanPlayerOptionsByPlayerOptions(playerNum, junior, flag);
 		bank.UpdateAgeStatus(Calendar.StartYear + Calendar.StartOffset);
 	}
 
 	internal void SetPlayerCountry(ScriptHost.ScriptCall call)
 	{
 		int playerNum = call.Args.GetInt(0);
-		GetPlayerBank(playerNum).Country = (short)FindCountryIndex(call.Args.GetString(1), CountryCode.TwoLetterCode, "unknown");
+		GetPlayerBank(playerNum).Country = (short)FindCountryIndex(call.Args.GetString(1), CountryCode.Medium, "unknown");
 	}
 
 	internal void SetPlayerName(ScriptHost.ScriptCall call)

@@ -50,7 +50,7 @@ partial class TournamentScheduler {
                 if (pairing.StartRank != -1) {
                     CPlayerBnk first = GetPlayerBank(pairing.StartRank);
                     CPlayerBnk second = GetPlayerBank(pairing.EndRank);
-                    line = string.Format("{0:D}; {1} / {2}; {3:D}; {4:D}; {5:D}\r\n", pairing.Pos + 0x1, first.Name, second.Name, pairing.TotalPoint, pairing.ckd, pairing.Group4);
+                    line = string.Format("{0:D}; {1} / {2}; {3:D}; {4:D}; {5:D}\r\n", pairing.Pos + 0x1, first.Name, second.Name, pairing.TotalPoint, pairing.Wins, pairing.Group4);
                     ((FileUtil)file).ekr(line);
                 }
             }
@@ -426,7 +426,7 @@ partial class TournamentScheduler {
         // returned without rescanning.
         if (search.Equals(this.EmptyString, StringComparison.OrdinalIgnoreCase)) {
             if (this.FilteredIndexes != null || (search.Length == 0x0)) {
-                if (doubles == this.LastFilterType && race == this.GameCount && placing == this.dev && sort == this.LastFilterSort && level == this.Division) {
+                if (doubles == this.LastFilterType && race == this.GameCount && placing == this.CurrentPlacing && sort == this.LastFilterSort && level == this.Division) {
                     if (this.FilteredCount >= 0x0) {
                         call.hso.dmu(this.FilteredCount);
                     }
@@ -437,7 +437,7 @@ partial class TournamentScheduler {
         this.EmptyString = search;
         this.LastFilterType = doubles;
         this.GameCount = race;
-        this.dev = placing;
+        this.CurrentPlacing = placing;
         this.LastFilterSort = sort;
         this.Division = level;
         // An empty search clears the filter: count -1 means no filtering and nothing is returned

@@ -15,7 +15,7 @@ internal partial class TournamentScheduler
 		int activeBefore = this.ActiveCount;
 		int year = this.Calendar.StartYear + yearOffset;
 		bool newYear = false;
-		if (stage == MatchStage.col)
+		if (stage == MatchStage.Late)
 		{
 			this.LoadTournament(ConfigStore.Config.ena("WT_Static", "WTA", false), true, false, 2);
 			this.LoadPlayers(null, GameEvent.Completed, false);
@@ -52,7 +52,7 @@ internal partial class TournamentScheduler
 			else if (stage == MatchStage.Opening)
 			{
 				ConfigStore.Config.eng("WT_Sav", "GameOver", mainPlayer.BirthAndCareerDates[5] >= TournamentScheduler.MaxYear2);
-				this.OpenMenu((this.GameMode3 == GameMode2.Season) ? MessageKind.cgb : MessageKind.cga, -1, -1, (int)mainPlayer.TourNum, (mainPlayer.BirthAndCareerDates[5] < TournamentScheduler.MaxYear2) ? 1f : 0f, 0f, false);
+				this.OpenMenu((this.GameMode3 == GameMode2.Season) ? MessageKind.Skill34 : MessageKind.Skill35, -1, -1, (int)mainPlayer.TourNum, (mainPlayer.BirthAndCareerDates[5] < TournamentScheduler.MaxYear2) ? 1f : 0f, 0f, false);
 				// Game over returns before any player is re-evaluated, so ActiveCount and the
 				// indices keep last year's values.
 				if (ConfigStore.Config.ena("WT_Sav", "GameOver", true))
@@ -97,12 +97,12 @@ internal partial class TournamentScheduler
 		this.ResetShuffledIds();
 		int freeSlots = 0;
 		int yearOffCount = 0;
-		for (index = ((stage == MatchStage.col) ? this.ActivePlayerCount : this.PlayerCount3) - 1; index >= 0; index--)
+		for (index = ((stage == MatchStage.Late) ? this.ActivePlayerCount : this.PlayerCount3) - 1; index >= 0; index--)
 		{
 			CPlayerBnk bank = this.GetPlayerBank(index);
 			Competitor competitor = this.GetPlayer(index);
 			bool wasActive = competitor.Active;
-			if (stage == MatchStage.col)
+			if (stage == MatchStage.Late)
 			{
 				competitor.Active = (bank.BestRank <= rankLimit);
 			}
@@ -132,7 +132,7 @@ internal partial class TournamentScheduler
 			}
 			if (competitor.Active)
 			{
-				if (stage != MatchStage.col && !wasActive)
+				if (stage != MatchStage.Late && !wasActive)
 				{
 					this.UpdatePlayerRanking(bank, true, -1);
 				}
@@ -155,7 +155,7 @@ internal partial class TournamentScheduler
 				this.ActiveIndices[this.ActiveCount] = (short)index;
 				bank.SpareCounter = this.ActiveCount++;
 				competitor.LastYear = (year == bank.BirthAndCareerDates[4] + bank.BirthAndCareerDates[5] - 1);
-				if (stage != MatchStage.col)
+				if (stage != MatchStage.Late)
 				{
 					bool wasJuniorOnly = bank.IsJuniorOnly();
 					bool wasJunior = bank.IsJunior();
@@ -173,7 +173,7 @@ internal partial class TournamentScheduler
 				{
 					this.JuniorCount++;
 				}
-				if (stage == MatchStage.col)
+				if (stage == MatchStage.Late)
 				{
 					bank.Rank = bank.BestRank;
 				}
@@ -212,7 +212,7 @@ internal partial class TournamentScheduler
 				else
 				{
 					bank.SpareCounter = -1;
-					if (stage != MatchStage.col)
+					if (stage != MatchStage.Late)
 					{
 						// Only pairings with non-human partners are dissolved here, and each
 						// pairing is expected to be mutual.
@@ -234,7 +234,7 @@ internal partial class TournamentScheduler
 			}
 		}
 		Debug.Log("==========================================================\n");
-		if (stage != MatchStage.col)
+		if (stage != MatchStage.Late)
 		{
 			Debug.LogFormat("\tNbFreePlayerSlot = {0} ; m_FreePlayerSlotsAll[m_Wind] = {1}\n", new object[]
 			{
@@ -243,7 +243,7 @@ internal partial class TournamentScheduler
 			});
 			CAssert.Check(freeSlots == this.FreePlayerSlots[this.TourIndex], "");
 		}
-		if (stage != MatchStage.col)
+		if (stage != MatchStage.Late)
 		{
 			int juniorTotal = 0;
 			for (index = 0; index < this.ActiveCount; index++)
@@ -257,7 +257,7 @@ internal partial class TournamentScheduler
 			}
 			CAssert.Check(juniorTotal == this.JuniorCount, "");
 		}
-		if (stage == MatchStage.col)
+		if (stage == MatchStage.Late)
 		{
 			for (index = 0; index < this.ActiveCount; index++)
 			{
@@ -399,8 +399,8 @@ internal partial class TournamentScheduler
 		competitor.CurrentLocation = (short)this.Teams[(int)competitor.Reserved].Origin;
 		competitor.InCoachCenter = true;
 		competitor.TrainingSurface = 3;
-		competitor.TrainingLoad = (sbyte)this.RandomIntBelow(ChanceIndexHigh);
-		if (this.RandomFloat() < 0.2f)
+		competitor.TrainingLoad = (sbyte)RandomIntBelow(ChanceIndexHigh);
+		if (RandomFloat() < 0.2f)
 		{
 			competitor.TrainingLoad = (sbyte)(-competitor.TrainingLoad);
 		}
@@ -478,13 +478,13 @@ internal partial class TournamentScheduler
 			this.Countries[i].Winner = false;
 		}
 		// The count is the number of matches in the last round.
-		int count = bracket.cie[bracket.NbRound] - bracket.cie[bracket.NbRound - 1];
+		int count = bracket.Rounds[bracket.NbRound] - bracket.Rounds[bracket.NbRound - 1];
 		// Past years read the archived match tree and country indexes for that year, and later
 		// years read the live bracket.
 		Match2[] matches = (year >= this.Calendar.StartOffset) ? bracket.Match : bracket.MatchTree[year];
 		for (int j = 0; j < count; j++)
 		{
-			Match2 match = matches[j + bracket.cie[bracket.NbRound - 1]];
+			Match2 match = matches[j + bracket.Rounds[bracket.NbRound - 1]];
 			if (match.Winner != -1)
 			{
 				int player = (int)match.Player[(int)match.Winner];
@@ -515,7 +515,7 @@ internal partial class TournamentScheduler
 			int playerIndex = (int)this.ActiveIndices[active];
 			CAssert.Check(playerIndex != -1, "");
 			CPlayerBnk bank = this.GetPlayerBank(playerIndex);
-			ArrayUtil.ClearArray<BankSnapshot>(cud);
+			ArrayUtil.ClearArray<BankSnapshot>(PairBuffer);
 			int loadedYear = -1;
 			for (int side = 0; side < 2; side++)
 			{
@@ -540,11 +540,11 @@ internal partial class TournamentScheduler
 							{
 								if (year >= 0)
 								{
-									cud[level] = this.FindRankTable(playerIndex, (TourLevel)level, year);
+									PairBuffer[level] = this.FindRankTable(playerIndex, (TourLevel)level, year);
 								}
 								else
 								{
-									cud[level] = null;
+									PairBuffer[level] = null;
 								}
 							}
 							loadedYear = year;
@@ -552,7 +552,7 @@ internal partial class TournamentScheduler
 					}
 					for (int level = 0; level < 2; level++)
 					{
-						if (cud[level] != null)
+						if (PairBuffer[level] != null)
 						{
 							for (int side = 0; side < 2; side++)
 							{
@@ -560,7 +560,7 @@ internal partial class TournamentScheduler
 								// × ActiveCount × 2 × 4 shorts, which is why the array holds
 								// ActiveCount * 16. For example, with ActiveCount 100, level 1,
 								// active 3, side 1 and column 2 the index is 800 + 28 + 2 = 830.
-								positions[level * this.ActiveCount * 8 + (active * 2 + side) * 4 + pass] = cud[level].Groups[week][side][0].Pos;
+								positions[level * this.ActiveCount * 8 + (active * 2 + side) * 4 + pass] = PairBuffer[level].Groups[week][side][0].Pos;
 							}
 						}
 					}
@@ -572,9 +572,9 @@ internal partial class TournamentScheduler
 					{
 						for (int level = 0; level < 2; level++)
 						{
-							cud[level] = this.FindRankTable(playerIndex, (TourLevel)level, year);
+							PairBuffer[level] = this.FindRankTable(playerIndex, (TourLevel)level, year);
 						}
-						if (cud[0] != null || cud[1] != null)
+						if (PairBuffer[0] != null || PairBuffer[1] != null)
 						{
 							int firstWeek;
 							int lastWeek;
@@ -605,9 +605,9 @@ internal partial class TournamentScheduler
 									{
 										for (int level = 0; level < 2; level++)
 										{
-											if (cud[level] != null)
+											if (PairBuffer[level] != null)
 											{
-												positions[level * this.ActiveCount * 8 + (active * 2 + side) * 4] = cud[level].Groups[week][side][0].Pos;
+												positions[level * this.ActiveCount * 8 + (active * 2 + side) * 4] = PairBuffer[level].Groups[week][side][0].Pos;
 											}
 										}
 									}
@@ -617,9 +617,9 @@ internal partial class TournamentScheduler
 										{
 											for (int level = 0; level < 2; level++)
 											{
-												if (cud[level] != null)
+												if (PairBuffer[level] != null)
 												{
-													state.Pos[level][column] = cud[level].Groups[week][side][column].Pos;
+													state.Pos[level][column] = PairBuffer[level].Groups[week][side][column].Pos;
 												}
 											}
 										}
@@ -916,7 +916,7 @@ internal partial class TournamentScheduler
 				Competitor competitor = this.GetPlayer(player);
 				CPlayerBnk bank = this.GetPlayerBank(player);
 				bool alreadyHeld = false;
-				MatchState state = shared ? this.dec[Mathf.Min(51, week)] : bank.Gear[fixture.Seeded][Mathf.Min(51, week)];
+				MatchState state = shared ? this.WeekMatchStates[Mathf.Min(51, week)] : bank.Gear[fixture.Seeded][Mathf.Min(51, week)];
 				bool exempt = bank.IsJunior();
 				if (competitor.Human && !exempt)
 				{
@@ -994,7 +994,7 @@ internal partial class TournamentScheduler
 								{
 									// The value is scaled by 0.75 and rounded before
 									// RoundUpMagnitude; for example, 100 becomes 75.
-									points = (short)this.RoundUpMagnitude(Mathf.RoundToInt(points * 0.75f), 3, 5);
+									points = (short)RoundUpMagnitude(Mathf.RoundToInt(points * 0.75f), 3, 5);
 								}
 							}
 							if (week < 52)
@@ -1016,7 +1016,7 @@ internal partial class TournamentScheduler
 								int earlierWeek = week - info.DrawSeeds[0];
 								if (earlierWeek < 52)
 								{
-									MatchState earlier = shared ? this.dec[earlierWeek] : bank.Gear[fixture.Seeded][earlierWeek];
+									MatchState earlier = shared ? this.WeekMatchStates[earlierWeek] : bank.Gear[fixture.Seeded][earlierWeek];
 									if (earlier.Seed == fixture.BnkNum)
 									{
 										if (week >= 52 || state.Seed != fixture.BnkNum)

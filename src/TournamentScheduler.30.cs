@@ -445,7 +445,7 @@ internal partial class TournamentScheduler
 					}
 					if (this.RankCounts[drawType][1][i] >= info.SeedRanks[drawType])
 					{
-						if (category.TypeRank == TournamentScheduler.TypeRankKind.GrandSlam || category.TypeRank == TournamentScheduler.TypeRankKind.National)
+						if (category.TypeRank == TournamentScheduler.TypeRankKind.Major || category.TypeRank == TournamentScheduler.TypeRankKind.National)
 						{
 							return -1;
 						}
@@ -479,7 +479,7 @@ internal partial class TournamentScheduler
 								{
 									result = -1;
 								}
-								else if (result == -1 || (float)prize >= (float)bestPrize * 1.3f || gap < bestGap - 0.05f || (gap < bestGap + 0.1f && (float)prize >= (float)bestPrize * 0.9f && this.RandomIntBelow(3) == 0))
+								else if (result == -1 || (float)prize >= (float)bestPrize * 1.3f || gap < bestGap - 0.05f || (gap < bestGap + 0.1f && (float)prize >= (float)bestPrize * 0.9f && RandomIntBelow(3) == 0))
 								{
 									bestGap = gap;
 									result = i;

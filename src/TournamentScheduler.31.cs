@@ -618,7 +618,7 @@ internal partial class TournamentScheduler {
                     if (!(RandomFloat() > bank.ConditionLevel) || type == 1 && IsHumanSeat(competitor.Partner[1])) {
                       bool freeGear = true;
                       for (slot = 0; slot < 5; slot++) {
-                        if (bank.Gear[type][slot].Rating != -1) {
+                        if (bank.Gear[type][slot].Seed != -1) {
                           freeGear = false;
                           break;
                         }
@@ -631,7 +631,7 @@ internal partial class TournamentScheduler {
                       } else {
                         int gearCount = 0;
                         for (slot = 0; slot < 5; slot++) {
-                          if (bank.Gear[type][slot].Rating != -1) {
+                          if (bank.Gear[type][slot].Seed != -1) {
                             gearCount++;
                           }
                         }

@@ -18,7 +18,7 @@ partial class TournamentScheduler
 		{
 			OpenMenu(MessageKind.Skill37, -1, Alert.Compet, Alert.Index, (int)Alert.Mode, 0f, false);
 			Alert.Mode = ModeKind.None;
-			Navigate(Direction.Backward);
+			SimulateTournamentToWorldTourGames(Direction.Backward);
 		}
 		else
 		{
@@ -65,7 +65,7 @@ partial class TournamentScheduler
 		{
 			OpenMenu(MessageKind.Skill37, -1, Alert.Compet, Alert.Index, (int)Alert.Mode, 0f, true);
 			Alert.Mode = ModeKind.None;
-			Navigate(Direction.Backward);
+			SimulateTournamentToWorldTourGames(Direction.Backward);
 			if (Localizer.CurrentMenu != null && !Localizer.CurrentMenu.Name.Equals("WT_NextMatch", StringComparison.OrdinalIgnoreCase))
 			{
 				Localizer.MenuBack(false, true);
@@ -94,7 +94,7 @@ partial class TournamentScheduler
 		// zero, so a tournament already underway adds no rest.
 		restDays = UnityEngine.Mathf.Max(restDays - Calendar.DayOfWeek + 1, 0);
 		today += restDays;
-		int elapsed = today - state.Settings.LastTrainingDay;
+		int elapsed = today - state.Settings.SessionCount;
 		CAssert.Check(elapsed > 0, "");
 		// Gaps shorter than 127 days are raised to at least Form + restDays. This keeps the
 		// elapsed time in line with the days that Form has already counted.
@@ -123,8 +123,8 @@ partial class TournamentScheduler
 		// A negative Form means the upcoming rest days are counted in advance. DoRound then
 		// increments Form each day back toward zero.
 		competitor.Form = (sbyte)-restDays;
-		ModifierState.NbTrainingDay = today - state.Settings.LastTrainingDay;
-		state.Settings.LastTrainingDay = today;
+		ModifierState.NbTrainingDay = today - state.Settings.SessionCount;
+		state.Settings.SessionCount = today;
 		// The factor is clamped to the range 0.1 to 100. This prevents a zero or a huge config
 		// value from breaking the division on the next line.
 		ModifierState.Factor = UnityEngine.Mathf.Clamp(ConfigStore.Config.GetFloat("WT_Training", DifficultyCfgKeys[Calendar.Difficulty], 1.5f), 0.1f, 100f);
@@ -597,7 +597,7 @@ partial class TournamentScheduler
 		if (competitor.Confidence != 0f && IsHumanSeat(tourNum))
 		{
 			CoachState.PlayerState state = GetZoneCell(competitor);
-			state.Settings.LastTrainingDay = UnityEngine.Mathf.Max(state.Settings.LastTrainingDay, Calendar.Humidity + Calendar.StartOffset * 52 * 7);
+			state.Settings.SessionCount = UnityEngine.Mathf.Max(state.Settings.SessionCount, Calendar.Humidity + Calendar.StartOffset * 52 * 7);
 		}
 		// Rest is 6 minus Confidence. A negative result is raised by one and then floored at zero,
 		// so a large Confidence yields no rest.
@@ -768,7 +768,7 @@ partial class TournamentScheduler
 					PlaceholderPlayer.Partner = competitor.Partner[0];
 					if (compet.HasFlag(Competition.CompetitionFlag.Locked2))
 					{
-						PlaceholderPlayer.Set(MatchState.MatchFlags.Retired);
+						PlaceholderPlayer.Set(MatchState.MatchFlags.Pinned);
 					}
 					if (compet.StartRound != -1 && (fixture.Round == 0 || force))
 					{
@@ -785,7 +785,7 @@ partial class TournamentScheduler
 						}
 						if (fixture.Qualif)
 						{
-							PlaceholderPlayer.Set(MatchState.MatchFlags.Qualified);
+							PlaceholderPlayer.Set(MatchState.MatchFlags.Ready);
 							if (compet.LostRound == 0 && category.LevelInfo != CategoryKind.Tie)
 							{
 								BlockedFlags[j] = true;

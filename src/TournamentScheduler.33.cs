@@ -204,7 +204,7 @@ internal partial class TournamentScheduler
 				{
 					for (int l = 0; l < 2; l++)
 					{
-						state.Matches[l][(int)(this.Calendar.Wind - 1)].cgp(bank.Gear[l][0]);
+						state.Matches[l][(int)(this.Calendar.Wind - 1)].CopyFrom(bank.Gear[l][0]);
 					}
 				}
 				// Rounds the human's Skill[35] to the nearest whole value, never below zero.
@@ -232,7 +232,7 @@ internal partial class TournamentScheduler
 			if (player.TrainingLoad == 0)
 			{
 				player.TrainingLoad = 13;
-				if (this.RandomFloat() < 0.2f)
+				if (RandomFloat() < 0.2f)
 				{
 					player.TrainingLoad = (sbyte)(-player.TrainingLoad);
 				}
@@ -450,7 +450,7 @@ internal partial class TournamentScheduler
 					Contract contract = this.Teams2[(int)coachSlot.Num];
 					// Only staff assigned to this player count. A contract with neither link
 					// matching is skipped without counting.
-					if ((int)coachSlot.feh == (int)coachedState.SlotIndex)
+					if ((int)coachSlot.SlotIndex == (int)coachedState.SlotIndex)
 					{
 						if (contract.PrimaryLink == CoachGrade.exw)
 						{
@@ -547,7 +547,7 @@ internal partial class TournamentScheduler
 		coach.MinWeeklyRecruits++;
 		for (int i = 0; i < 2; i++)
 		{
-			this.del[i].Year = -1;
+			this.TourFixtures[i].Year = -1;
 		}
 		foreach (Deadline deadline in this.Deadlines)
 		{
@@ -599,8 +599,8 @@ internal partial class TournamentScheduler
 		{
 			return true;
 		}
-		int first = (int)bracket.cie[(int)bracket.NbRound - (int)bracket.Round];
-		int next = (int)bracket.cie[(int)bracket.NbRound - (int)bracket.Round + 1];
+		int first = (int)bracket.Rounds[(int)bracket.NbRound - (int)bracket.Round];
+		int next = (int)bracket.Rounds[(int)bracket.NbRound - (int)bracket.Round + 1];
 		// Match count halves each round. The phase is shifted by the rounds remaining plus one.
 		int matchCount = (int)bracket.Phase >> (int)bracket.NbRound - (int)bracket.Round + 1;
 		int j = 0;

@@ -458,7 +458,7 @@ internal partial class TournamentScheduler
                                 int skillIndex = competitor.Fatigue;
                                 // A CPU player's skill at its Fatigue index is raised to at least
                                 // a random value from 47.5 to 52.5.
-                                bank.Skill[skillIndex] = UnityEngine.Mathf.Max(47.5f + this.RandomFloat() * 5f, bank.Skill[skillIndex]);
+                                bank.Skill[skillIndex] = UnityEngine.Mathf.Max(47.5f + RandomFloat() * 5f, bank.Skill[skillIndex]);
                             }
                             // Confidence 0 marks a player's first match of the day; pending
                             // training is applied or an injury healed once, and Confidence is set
@@ -1123,7 +1123,7 @@ internal partial class TournamentScheduler
                                 if ((sbyte)candidateCategory.TypeRank == (sbyte)category.TypeRank - 1)
                                 {
                                     // One rank lower is offered half of the time.
-                                    enter = (this.RandomFloat() < 0.5f);
+                                    enter = (RandomFloat() < 0.5f);
                                 }
                                 else if ((sbyte)candidateCategory.TypeRank >= (sbyte)category.TypeRank)
                                 {
@@ -1144,7 +1144,7 @@ internal partial class TournamentScheduler
                                     return true;
                                 }
                                 // After refusing, the search stops at random half of the time.
-                                if (this.RandomFloat() < 0.5)
+                                if (RandomFloat() < 0.5)
                                 {
                                     break;
                                 }

@@ -21,7 +21,7 @@ internal partial class TournamentScheduler
     Competitor competitor = this.GetPlayer(player);
     CPlayerBnk cplayerBnk = this.GetPlayerBank(player);
     ArrayUtil.ckh<TournamentScheduler.BankSnapshot>(TournamentScheduler.PairBuffer);
-    foreach (MatchState state in this.dec)
+    foreach (MatchState state in this.WeekMatchStates)
       state.Reset();
     foreach (TournamentScheduler.CompetRound[] rounds in this.QualifGroups)
     {
@@ -61,11 +61,11 @@ internal partial class TournamentScheduler
           num2 = 0;
           num3 = 51;
           num4 = num2;
-          // Week w of this year goes to dec[w + 1]. Week 51 has no slot there, so it goes to
-          // cutoff column 0, and dec[0] is only cleared here and filled below.
+          // Week w of this year goes to WeekMatchStates[w + 1]. Week 51 has no slot there, so it goes to
+          // cutoff column 0, and WeekMatchStates[0] is only cleared here and filled below.
           for (int index4 = num3; num4 <= num3; --index4)
           {
-            MatchState state = this.dec[(index4 + 1) % 52];
+            MatchState state = this.WeekMatchStates[(index4 + 1) % 52];
             state.LostRound = -1;
             state.Seed = -1;
             state.Partner = (sbyte) -1;
@@ -87,7 +87,7 @@ internal partial class TournamentScheduler
         }
       }
     }
-    // dec[0] is the start-of-year position. It comes from the live competitor in the first week of
+    // WeekMatchStates[0] is the start-of-year position. It comes from the live competitor in the first week of
     // the year before StartOffset, from next year's week 0 table for earlier years, and otherwise
     // from this year's week 51 table.
     if (year == this.Calendar.StartOffset - 1 && this.Calendar.Week == (sbyte) 1)
@@ -95,7 +95,7 @@ internal partial class TournamentScheduler
       for (int index1 = 0; index1 < 2; ++index1)
       {
         for (int index2 = 0; index2 < 2; ++index2)
-          this.dec[0].Pos[index1][index2] = competitor.Active ? competitor.Compet[mode].Rank[index1][index2].Pos : (short) -1;
+          this.WeekMatchStates[0].Pos[index1][index2] = competitor.Active ? competitor.Compet[mode].Rank[index1][index2].Pos : (short) -1;
       }
     }
     else if (year < this.Calendar.StartOffset)
@@ -104,7 +104,7 @@ internal partial class TournamentScheduler
       {
         TournamentScheduler.PairBuffer[index1] = this.FindRankTable(player, (TourLevel) (sbyte) index1, year + 1);
         for (int index2 = 0; index2 < 2; ++index2)
-          this.dec[0].Pos[index1][index2] = TournamentScheduler.PairBuffer[index1] != null ? TournamentScheduler.PairBuffer[index1].Groups[0][mode][index2].Pos : (short) -1;
+          this.WeekMatchStates[0].Pos[index1][index2] = TournamentScheduler.PairBuffer[index1] != null ? TournamentScheduler.PairBuffer[index1].Groups[0][mode][index2].Pos : (short) -1;
       }
     }
     else
@@ -113,7 +113,7 @@ internal partial class TournamentScheduler
       {
         TournamentScheduler.PairBuffer[index1] = this.FindRankTable(player, (TourLevel) (sbyte) index1, year);
         for (int index2 = 0; index2 < 2; ++index2)
-          this.dec[0].Pos[index1][index2] = TournamentScheduler.PairBuffer[index1] != null ? TournamentScheduler.PairBuffer[index1].Groups[51][mode][index2].Pos : (short) -1;
+          this.WeekMatchStates[0].Pos[index1][index2] = TournamentScheduler.PairBuffer[index1] != null ? TournamentScheduler.PairBuffer[index1].Groups[51][mode][index2].Pos : (short) -1;
       }
     }
     // Pass 0 handles main draws and pass 1 qualifying. A country cup only counts for qualifying
@@ -296,11 +296,11 @@ internal partial class TournamentScheduler
               // the cutoffs; in double elimination the existing seed must match this draw.
               if (index1 == 0 && category.ForcedRank && num2 < 52)
               {
-                MatchState state = this.dec[num2];
+                MatchState state = this.WeekMatchStates[num2];
                 int num5 = (int) (1 + tournament.DrawSeeds[index1]);
                 int num6;
                 if (num2 < 52 - num5)
-                  num6 = (int) this.dec[num2 + num5].Pos[(int) (sbyte) category.Tour][0];
+                  num6 = (int) this.WeekMatchStates[num2 + num5].Pos[(int) (sbyte) category.Tour][0];
                 else
                   num6 = (int) TournamentScheduler.cutoffs[(int) (sbyte) category.Tour, num2 + num5 - 52];
                 if (num6 == -1 || num6 >= (int) tournament.SeedRanks[mode] && category.LevelInfo != TournamentScheduler.CategoryKind.DoubleElimination || category.LevelInfo == TournamentScheduler.CategoryKind.DoubleElimination && state.Seed != (int) fixture.BnkNum)
@@ -471,8 +471,8 @@ internal partial class TournamentScheduler
     this.CurrentSave.LastYear = (short) this.Calendar.EndWeek;
     this.CurrentSave.Week = (sbyte) this.Calendar.StartWeek;
     // Days 8 and above are stored as day 1.
-    this.CurrentSave.Day = this.Calendar.DayOfWeek >= (sbyte) 8 ? (sbyte) 1 : this.Calendar.DayOfWeek;
-    this.CurrentSave.Sets = (short) 1;
+    this.CurrentSave.Day = this.Calendar.DayOfWeek >= (sbyte) 8 ? (sbyte) 1 : (sbyte) this.Calendar.DayOfWeek;
+    this.CurrentSave.Sets = (sbyte) 1;
     this.CurrentSave.Level24 = (short) this.TournamentCount;
     this.CurrentSave.Seeds = (short) this.FirstNewPlayerIndex;
     this.CurrentSave.Entries = (short) this.PlayerCount3;
@@ -722,7 +722,7 @@ internal partial class TournamentScheduler
               if (index1 != 0)
               {
                 file.ekg((short) index2);
-                num3 = cplayerBnk2.CareerData.chi(file);
+                num3 = cplayerBnk2.CareerData.Save(file);
               }
               else
                 ++num4;

@@ -46,7 +46,7 @@ internal partial class TournamentScheduler
             {
                 ConfigStore.Config.eni("WT_Static", "WTA", ConfigStore.dyz(2));
             }
-            this.bho(TournamentScheduler.Direction.Backward);
+            this.SimulateTournamentToWorldTourGames(TournamentScheduler.Direction.Backward);
             // On failure the scheduler is stepped backward, and IsFinal still reflects whatever
             // header OpenSavefile left in CurrentSave.
             this.IsFinal = this.Locked(this.CurrentSave);
@@ -558,7 +558,7 @@ internal partial class TournamentScheduler
             });
             // A failed load steps the scheduler backward, shows the crash menu and returns before
             // any season state is rebuilt.
-            this.bho(TournamentScheduler.Direction.Backward);
+            this.SimulateTournamentToWorldTourGames(TournamentScheduler.Direction.Backward);
             Localizer.diy("WT_LoadCrashed", 0f, 0f, 0f, 0f, 0f, Localizer.MenuMode.cpc);
             return false;
         }
@@ -713,7 +713,7 @@ internal partial class TournamentScheduler
         }
         if ((int)this.Calendar.StartOffset == 0)
         {
-            this.bhn((int)this.Calendar.Week, false);
+            this.UpdateSchedules((int)this.Calendar.Week, false);
         }
         this.SimulateTournament();
         this.ActiveSchedule.HumanPlayed = false;
@@ -730,7 +730,7 @@ internal partial class TournamentScheduler
         {
             for (int i = 0; i < this.ActiveCount; i++)
             {
-                this.ResetPlayerSkills(this.GetPlayerBank((int)this.ActiveIndices[i]), false, 0.05f);
+                ResetPlayerSkills(this.GetPlayerBank((int)this.ActiveIndices[i]), false, 0.05f);
             }
         }
         if (this.CurrentSave.Flags < 202201100u)

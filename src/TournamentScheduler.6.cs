@@ -546,7 +546,7 @@ internal partial class TournamentScheduler {
         float surfaceSpeed = 2f;
         float gainScale = 1f;
         bool trainOpponentSeparately = false;
-        cur.Clear();
+        ScratchMatch.Clear();
         Competitor competitor;
         CPlayerBnk player, opponentBank;
         int surface, setsWon, setsLost;
@@ -592,25 +592,25 @@ internal partial class TournamentScheduler {
         }
         ApplyCoachBonus(competitor, opponentBank, sets);
         surfaceSpeed = LoadCourtFactor(surface, SkillValues, surfaceSpeed);
-        cur.Player[0] = (short)tourNum;
-        cur.Player[1] = (short)opponent;
+        ScratchMatch.Player[0] = (short)tourNum;
+        ScratchMatch.Player[1] = (short)opponent;
         for (index = 0; index < 2; index++) {
-            SetFatigueState(GetPlayer(cur.Player[index]), surfaceSpeed);
+            SetFatigueState(GetPlayer(ScratchMatch.Player[index]), surfaceSpeed);
         }
         setsWon = 0;
         setsLost = 0;
         for (set = 0; set < sets; set++) {
-            cur.Retired = false;
-            ArrayUtil.FillAll<sbyte>(cur.Score, (sbyte)(-1));
+            ScratchMatch.Retired = false;
+            ArrayUtil.FillAll<sbyte>(ScratchMatch.Score, (sbyte)(-1));
             ArrayUtil.Clear<int>(ModdedCounts);
             ArrayUtil.Clear<int>(ModdedLimits);
             // IsSaving stays true only while one set is simulated.
             IsSaving = true;
-            SimulateMatch(cur, 0, 1, surface, SkillValues, ModdedCounts, ModdedLimits, Difficulty2.Normal, true, BonusKind.Unspecified, null);
+            SimulateMatch(ScratchMatch, 0, 1, surface, SkillValues, ModdedCounts, ModdedLimits, Difficulty2.Normal, true, BonusKind.Unspecified, null);
             IsSaving = false;
             setsWon += ModdedCounts[0];
             setsLost += ModdedCounts[1];
-            int games = cur.Score[0][0] + cur.Score[0][1];
+            int games = ScratchMatch.Score[0][0] + ScratchMatch.Score[0][1];
             // Gain grows with games played: 6-4 gives 10 games, so 0.5 * 8 / 8 = 0.5. A 2-game set
             // gives 0 and a 1-game set gives a negative value.
             float gain = gainScale * 0.5f * (games - 2) / 8f;
@@ -618,7 +618,7 @@ internal partial class TournamentScheduler {
                 CPlayerBnk trainee = index != 0 ? opponentBank : player;
                 int totalWeight = 0;
                 for (skillIndex = 0; skillIndex < 42; skillIndex++) {
-                    if (SkillEnabled[skillIndex]) {
+                    if (EnabledSkills[skillIndex]) {
                         // Five skills are drawn per set with weights |StyleSkillDeltas|, using the
                         // first player's style for both trainees.
                         totalWeight += UnityEngine.Mathf.Abs(StyleSkillDeltas[(int)player.Style, skillIndex]);
@@ -627,7 +627,7 @@ internal partial class TournamentScheduler {
                 for (int draw = 0; draw < 5; draw++) {
                     int pick = RandomIntBelow(totalWeight);
                     for (skillIndex = 0; skillIndex < 42; skillIndex++) {
-                        if (SkillEnabled[skillIndex] && StyleSkillDeltas[(int)player.Style, skillIndex] != 0) {
+                        if (EnabledSkills[skillIndex] && StyleSkillDeltas[(int)player.Style, skillIndex] != 0) {
                             pick -= UnityEngine.Mathf.Abs(StyleSkillDeltas[(int)player.Style, skillIndex]);
                             if (pick <= 0) {
                                 break;
@@ -639,7 +639,7 @@ internal partial class TournamentScheduler {
                 }
                 ApplyTrainingLoad(trainee, 0f, 1f);
             }
-            if (cur.Retired) {
+            if (ScratchMatch.Retired) {
                 break;
             }
         }

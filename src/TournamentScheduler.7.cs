@@ -392,8 +392,8 @@ internal partial class TournamentScheduler
 		// The target may go past the age cap, but only halfway to 100. For example, cap 60 allows
 		// 80.
 		float targetLimit = Mathf.Lerp(potential, 100f, 0.5f);
-		delta = FixedMath.Ease(potential - state.SkillTargets[(int)skill], targetPower, 0.5f) * targetGain * JuniorPotentialScale;
-		state.SkillTargets[(int)skill] = Mathf.Min(state.SkillTargets[(int)skill] + delta, targetLimit);
+		delta = FixedMath.Ease(potential - state.Ratings[(int)skill], targetPower, 0.5f) * targetGain * JuniorPotentialScale;
+		state.Ratings[(int)skill] = Mathf.Min(state.Ratings[(int)skill] + delta, targetLimit);
 		// Training skills 0..5 draws skill 18 toward Drive: up toward its potential, or down
 		// toward 0.
 		if ((int)skill >= 0 && (int)skill <= 5)
@@ -427,7 +427,7 @@ internal partial class TournamentScheduler
 		// loop, which skips them.
 		for (skill = 0; skill < 42; skill++)
 		{
-			if (SkillEnabled[skill])
+			if (EnabledSkills[skill])
 			{
 				totalWeight += Mathf.Abs(StyleSkillDeltas[(byte)bank.Style, skill]);
 			}
@@ -436,10 +436,10 @@ internal partial class TournamentScheduler
 		{
 			// A weighted pick: the first skill to bring the remainder to 0 or below is chosen. If
 			// totalWeight is 0, the outcome rests on RandomIntBelow.
-			int pick = this.RandomIntBelow(totalWeight);
+			int pick = RandomIntBelow(totalWeight);
 			for (skill = 0; skill < 42; skill++)
 			{
-				if (SkillEnabled[skill] && StyleSkillDeltas[(byte)bank.Style, skill] != 0)
+				if (EnabledSkills[skill] && StyleSkillDeltas[(byte)bank.Style, skill] != 0)
 				{
 					pick -= Mathf.Abs(StyleSkillDeltas[(byte)bank.Style, skill]);
 					if (pick <= 0)
@@ -490,7 +490,7 @@ internal partial class TournamentScheduler
 				int partner = -1;
 				if (!automatic)
 				{
-					CMenu menu = this.OpenTopMenu("TrainPartner", false);
+					CMenu menu = OpenTopMenu("TrainPartner", false);
 					// The interactive partner choice waits on a menu, so the schedule pauses and
 					// resumes on a later call.
 					if (!object.ReferenceEquals(menu, null))

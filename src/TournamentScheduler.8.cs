@@ -250,7 +250,7 @@ internal partial class TournamentScheduler
                     TournamentScheduler.Bracket2 bracket = this.Brackets[bracketIndex];
                     // RoundStart is indexed by the number of rounds already played, NbRound minus
                     // Round, to find the first match of the current round.
-                    int firstMatch = (int)bracket.RoundStart[(int)(bracket.NbRound - bracket.Round)];
+                    int firstMatch = (int)bracket.Rounds[(int)(bracket.NbRound - bracket.Round)];
                     CAssert.Check(bracket.Round > 0, "");
                     // The main bracket has 2^(Round-1) matches in its current round. For example,
                     // Round 3 gives 4 matches.
@@ -320,7 +320,7 @@ internal partial class TournamentScheduler
         CoachState.PlayerState state = this.GetZoneCell(competitor);
         // This roll lets a sponsor be kept when no renewal takes place. It is overwritten to true
         // when a renewal succeeds.
-        bool keepSponsor = this.RandomFloat() < 0.6f;
+        bool keepSponsor = RandomFloat() < 0.6f;
         float reputation = this.GetCompetitionReputation(competitor);
         if (state.Sponsor != -1 && (int)state.SponsorNbWeek != 0)
         {
@@ -332,7 +332,7 @@ internal partial class TournamentScheduler
                 // Renewal needs a reputation inside the sponsor's range, and a reputation at least
                 // equal to the Pressure stored at signing. Otherwise it passes with probability
                 // reputation / Pressure. For example, 30 against 40 gives a 75% chance.
-                if (reputation >= sponsor.ReputationMin && reputation <= sponsor.ReputationMax && (reputation >= state.Pressure || this.RandomFloat() < reputation / state.Pressure))
+                if (reputation >= sponsor.ReputationMin && reputation <= sponsor.ReputationMax && (reputation >= state.Pressure || RandomFloat() < reputation / state.Pressure))
                 {
                     keepSponsor = true;
                     if (reputation != state.Pressure)
@@ -414,7 +414,7 @@ internal partial class TournamentScheduler
                         state.Sponsor = -1;
                         break;
                     }
-                    weight = this.RandomIntBelow(weight);
+                    weight = RandomIntBelow(weight);
                 }
                 else
                 {
@@ -424,7 +424,7 @@ internal partial class TournamentScheduler
                     // rounded up. The final length is clamped to NbWeekMax. For example, min 26,
                     // max 104 and delta 26 give 3 steps, so the length is 26, 52, 78 or 104.
                     int steps = ((int)chosen.NbWeekMax - (int)chosen.NbWeekMin + (int)chosen.WeekDelta - 1) / (int)chosen.WeekDelta;
-                    state.SponsorTotalWeek = (short)Mathf.Min((int)chosen.WeekDelta * this.RandomIntBelow(steps + 1) + (int)chosen.NbWeekMin, (int)chosen.NbWeekMax);
+                    state.SponsorTotalWeek = (short)Mathf.Min((int)chosen.WeekDelta * RandomIntBelow(steps + 1) + (int)chosen.NbWeekMin, (int)chosen.NbWeekMax);
                 }
                 pass++;
             }
@@ -441,7 +441,7 @@ internal partial class TournamentScheduler
         float wage = reputation * this.ReputationWeights[5] * this.Sponsors[(int)state.Sponsor].WageScale;
         // Taxes come from the rounded yearly wage divided by ReputationWeights[7], clamped to
         // 10..CoachDelay.
-        state.SponsorTaxes = (byte)Mathf.Clamp(this.RoundUpMagnitude((int)(wage / this.ReputationWeights[7]), 2, 5), 10, TournamentScheduler.CoachDelay);
+        state.SponsorTaxes = (byte)Mathf.Clamp(RoundUpMagnitude((int)(wage / this.ReputationWeights[7]), 2, 5), 10, TournamentScheduler.CoachDelay);
         // The wage is scaled to the contract length in years. Contracts over 52 weeks also get
         // LenghtBonus raised to the number of extra years.
         wage *= (float)state.SponsorTotalWeek / 52f;
@@ -456,7 +456,7 @@ internal partial class TournamentScheduler
         }
         // This is the total for the whole contract. PrepareSponsorRenewal later turns it into a
         // weekly wage.
-        state.SponsorWage = this.RoundUpMagnitude((int)wage, 3, 25);
+        state.SponsorWage = RoundUpMagnitude((int)wage, 3, 25);
         int objectiveWeight = 0;
         int objectivePass = 0;
         // This second weighted pick chooses an objective among those matching the player's junior
@@ -497,7 +497,7 @@ internal partial class TournamentScheduler
                     state.Objective = -1;
                     break;
                 }
-                objectiveWeight = this.RandomIntBelow(objectiveWeight);
+                objectiveWeight = RandomIntBelow(objectiveWeight);
             }
             else
             {
@@ -553,11 +553,11 @@ internal partial class TournamentScheduler
             // the wage and the count, rounding the count up.
             if (weeks >= 52)
             {
-                state.ObjectiveWage = this.RoundUpMagnitude((int)money, 3, 25);
+                state.ObjectiveWage = RoundUpMagnitude((int)money, 3, 25);
                 state.NbObjective = objective.Num;
                 return;
             }
-            state.ObjectiveWage = this.RoundUpMagnitude((int)(money * (float)weeks / 52f), 3, 25);
+            state.ObjectiveWage = RoundUpMagnitude((int)(money * (float)weeks / 52f), 3, 25);
             state.NbObjective = (byte)(((int)objective.Num * weeks + 52 - 1) / 52);
         }
     }

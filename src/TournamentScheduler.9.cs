@@ -252,7 +252,7 @@ internal partial class TournamentScheduler
 			Brackets[1].Phase = bracket.Phase >> 1 << Brackets[1].NbRound;
 			// A first season or a qualifying bracket with no round starts means there is no
 			// earlier result to roll over, so both draws are built from the country lists.
-			if (Calendar.StartOffset == 0 || Brackets[1].RoundStarts[0] == -1)
+			if (Calendar.StartOffset == 0 || Brackets[1].Rounds[0] == -1)
 			{
 				if (Calendar.StartOffset != 0)
 				{
@@ -299,7 +299,7 @@ internal partial class TournamentScheduler
 								{
 									code = "--No Davis Cup Country List '" + key + "'--";
 								}
-								int country = FindCountryIndex(code, CountryCode.TwoLetterCode, "unknown");
+								int country = FindCountryIndex(code, CountryCode.Medium, "unknown");
 								if (Countries[country].Indoor2)
 								{
 									Debug.LogWarningFormat("Warning: Country {0} ({1}) is more than once in Davis Cup !\n", Countries[country].Country2, Countries[country].Venue);
@@ -347,13 +347,13 @@ internal partial class TournamentScheduler
 			{
 				// Rollover: the main-draw order is champion, then losers from the final backwards
 				// round by round, then the qualifying winners.
-				int start = bracket.RoundStarts[bracket.NbRound];
+				int start = bracket.Rounds[bracket.NbRound];
 				int teamIndex = bracket.Match[start].Player[0];
 				CountryOrder[0] = bracket.Team[teamIndex].Country;
 				int count = 1;
 				for (int round = bracket.NbRound - 1; round >= 1; round--)
 				{
-					start = bracket.RoundStarts[round];
+					start = bracket.Rounds[round];
 					// Round r of the main draw has 1 << (NbRound - r - 1) matches, e.g. 1 match in
 					// the last round.
 					int matches = 1 << bracket.NbRound - round - 1;
@@ -365,7 +365,7 @@ internal partial class TournamentScheduler
 						count++;
 					}
 				}
-				start = Brackets[1].RoundStarts[Brackets[1].NbRound - 1];
+				start = Brackets[1].Rounds[Brackets[1].NbRound - 1];
 				int winners = 1 << bracket.NbRound - 1;
 				for (int n = 0; n < winners; n++)
 				{
@@ -388,7 +388,7 @@ internal partial class TournamentScheduler
 				// qualifying team list; slots marked -2 or empty are skipped.
 				for (int round = Brackets[1].NbRound - 1; round >= 0; round--)
 				{
-					start = Brackets[1].RoundStarts[round];
+					start = Brackets[1].Rounds[round];
 					int matches = bracket.Phase >> 1 << Brackets[1].NbRound - round - 1;
 					for (int m = 0; m < matches; m++)
 					{
@@ -443,7 +443,7 @@ internal partial class TournamentScheduler
 		}
 		else if (fixture.Qualif && bracket.Round == -1)
 		{
-			int start = Brackets[0].RoundStarts[0];
+			int start = Brackets[0].Rounds[0];
 			int losers = 1 << Brackets[0].NbRound - 1;
 			for (int i = 0; i < losers; i++)
 			{
@@ -463,7 +463,7 @@ internal partial class TournamentScheduler
 			// Round starts are cumulative match counts, e.g. Phase 16 gives 0, 8, 12, 14, 15.
 			for (int round = 0; round <= bracket.NbRound; round++)
 			{
-				bracket.RoundStarts[round] = (short)offset;
+				bracket.Rounds[round] = (short)offset;
 				offset += bracket.Phase >> round + 1;
 			}
 			Debug.Log("MakeDavis - 3");
@@ -480,7 +480,7 @@ internal partial class TournamentScheduler
 		fixture.Round = (fixture.NbRound = 1);
 		fixture.Draw = info.Draw[discipline];
 		fixture.NbMatch = (short)(fixture.Draw >> 1);
-		int firstMatch = bracket.RoundStarts[bracket.NbRound - bracket.Round];
+		int firstMatch = bracket.Rounds[bracket.NbRound - bracket.Round];
 		int teamCount = bracket.Phase >> bracket.NbRound - bracket.Round;
 		int courtCount = ConfigStore.Config.GetInt("Intern", "AutoNbCourt", CGame.BaseCourtCount, true);
 		if (!fixture.Qualif)
@@ -650,7 +650,7 @@ internal partial class TournamentScheduler
 			fixture.Rounds[round] = (short)offset;
 			offset += fixture.NbMatch >> round;
 		}
-		int roundStart = bracket.RoundStarts[bracket.NbRound - bracket.Round];
+		int roundStart = bracket.Rounds[bracket.NbRound - bracket.Round];
 		int matchIndex = roundStart;
 		ArrayUtil.Fill(bracket.Points4[discipline], (short)(-1), -1);
 		if (discipline == 0)
@@ -662,7 +662,7 @@ internal partial class TournamentScheduler
 			{
 				if (m == fixture.NbMatch >> 1)
 				{
-					matchIndex = bracket.RoundStarts[bracket.NbRound - bracket.Round];
+					matchIndex = bracket.Rounds[bracket.NbRound - bracket.Round];
 				}
 				if (fixture.Qualif && bracket.Round > 1)
 				{

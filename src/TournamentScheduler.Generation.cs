@@ -401,28 +401,28 @@ internal partial class TournamentScheduler
 			}
 			
 			int extra_on_prev_career = fPlayer.BirthAndCareerDates[4] - fPlayer.BirthAndCareerDates[2];
-			// fzv is the end of the growth phase, fzw the start of decline and fzx the length of
+			// Tier1 is the end of the growth phase, Tier2 the start of decline and Tier3 the length of
 			// decline; players who started later get shorter phases.
-			fPlayer.CareerData.fzv = (sbyte)Mathf.Max( 0, (int)ConfigStore.dzb( 25.25f, 5f, 0.05f ) - extra_on_prev_career );
-			fPlayer.CareerData.fzw = (sbyte)Mathf.Min( AchievementBaseId, RandomIntBelow( 4 ) + LoserCount - extra_on_prev_career );
+			fPlayer.CareerData.Tier1 = (sbyte)Mathf.Max( 0, (int)ConfigStore.dzb( 25.25f, 5f, 0.05f ) - extra_on_prev_career );
+			fPlayer.CareerData.Tier2 = (sbyte)Mathf.Min( AchievementBaseId, RandomIntBelow( 4 ) + LoserCount - extra_on_prev_career );
 			if( fPlayer.DefaultSingleDouble >= BaseScale2 )
-				fPlayer.CareerData.fzw += (sbyte)(RandomIntBelow( 2 ) + 1);
+				fPlayer.CareerData.Tier2 += (sbyte)(RandomIntBelow( 2 ) + 1);
 			if (fPlayer.DefaultSingleDouble > 0.5f)
-				fPlayer.CareerData.fzw += 1;
+				fPlayer.CareerData.Tier2 += 1;
 			else if( fPlayer.BestRank == 1 )
-				fPlayer.CareerData.fzw += 1;
-			fPlayer.CareerData.fzx = (sbyte)(Mathf.Max( ChanceIndexMid, fPlayer.CareerData.RankPerYear.Length ) - fPlayer.CareerData.fzw + 1);
+				fPlayer.CareerData.Tier2 += 1;
+			fPlayer.CareerData.Tier3 = (sbyte)(Mathf.Max( ChanceIndexMid, fPlayer.CareerData.RankPerYear.Length ) - fPlayer.CareerData.Tier2 + 1);
 			
 			if( !AtLeastTwo ) {
 				if( e_NbYear > 0 ) {
-					if( e_NbYear <= fPlayer.CareerData.fzv ) {
+					if( e_NbYear <= fPlayer.CareerData.Tier1 ) {
 						// In the growth phase the best rank is divided down, so a young player's
 						// rank reflects years still to grow.
-						fPlayer.BestRank = (short)(fPlayer.BestRank / (FixedMath.czy( fPlayer.CareerData.fzv - e_NbYear + 1 ) + 1));
+						fPlayer.BestRank = (short)(fPlayer.BestRank / (FixedMath.czy( fPlayer.CareerData.Tier1 - e_NbYear + 1 ) + 1));
 						fPlayer.BestRank = (short)Mathf.Max( fPlayer.BestRank - RandomIntBelow(10), 1 );
-					} else if( e_NbYear < fPlayer.CareerData.fzw - 1 ) {
-						fPlayer.BestRank = (short)(fPlayer.BestRank / ((fPlayer.CareerData.fzw - e_NbYear - 1)*BusinessWeight + 1f) + 0.99f);
-						int rand_threshold = RandomIntBelow( (int)( (fPlayer.CareerData.fzw - e_NbYear) * (1f + fPlayer.BestRank / BaseScale) ) );
+					} else if( e_NbYear < fPlayer.CareerData.Tier2 - 1 ) {
+						fPlayer.BestRank = (short)(fPlayer.BestRank / ((fPlayer.CareerData.Tier2 - e_NbYear - 1)*BusinessWeight + 1f) + 0.99f);
+						int rand_threshold = RandomIntBelow( (int)( (fPlayer.CareerData.Tier2 - e_NbYear) * (1f + fPlayer.BestRank / BaseScale) ) );
 						fPlayer.BestRank = (short)Mathf.Max( fPlayer.BestRank - rand_threshold, 1 );
 					}
 				}
@@ -438,20 +438,20 @@ internal partial class TournamentScheduler
 			}
 			
 			fPlayer.CareerData.BestRank = fPlayer.BestRank;
-			fPlayer.CareerData.gaa = (short)Mathf.Min( fPlayer.BestRank*2 + 50 + RandomIntBelow( fPlayer.BestRank * 10 ), MaxPoints );
-			fPlayer.CareerData.fzz = RandomFloat() * 2.5f + BaseScale2;
+			fPlayer.CareerData.ExtraRank = (short)Mathf.Min( fPlayer.BestRank*2 + 50 + RandomIntBelow( fPlayer.BestRank * 10 ), MaxPoints );
+			fPlayer.CareerData.Score = RandomFloat() * 2.5f + BaseScale2;
 		} // if( for_ranking )
 		
 		int arr_idx = date >= 0 ? date : Calendar.GetYear() - fPlayer.BirthAndCareerDates[4];
 		if( arr_idx < 0 || arr_idx >= fPlayer.CareerData.RankPerYear.Length ) return;
-		// A planned value is copied as is and fzy records that it came from the plan.
+		// A planned value is copied as is and IsSet records that it came from the plan.
 		if( fPlayer.CareerData.RankPerYear[arr_idx] != -4 ) {
 			CAssert.Check( fPlayer.CareerData.RankPerYear.Length > arr_idx, "Corrupted RankPerYear" );
 			fPlayer.RankPerYear[arr_idx] = fPlayer.CareerData.RankPerYear[arr_idx];
-			fPlayer.CareerData.fzy = true;
+			fPlayer.CareerData.IsSet = true;
 			return;
 		} else CAssert.Check( fPlayer.RankPerYear[arr_idx] == -4, "" );
-		fPlayer.CareerData.fzy = false;
+		fPlayer.CareerData.IsSet = false;
 		
 		if( arr_idx == 0 ) {
 			// The first year starts 100 places behind the best rank plus a random spread.
@@ -459,8 +459,8 @@ internal partial class TournamentScheduler
 			actual = fPlayer.BestRank + 100 + RandomIntBelow( actual );
 			fPlayer.RankPerYear[arr_idx] = Mathf.Min( actual, MaxPoints );
 		} else {
-			if( arr_idx < fPlayer.CareerData.fzv ) {
-				float progress_in_career = Mathf.Pow( (float)arr_idx / fPlayer.CareerData.fzv, 0.5f );
+			if( arr_idx < fPlayer.CareerData.Tier1 ) {
+				float progress_in_career = Mathf.Pow( (float)arr_idx / fPlayer.CareerData.Tier1, 0.5f );
 				// Growth years move from the first-year rank towards the best rank, never worse
 				// than the mean of up to three previous ranked years.
 				float growth_c = Mathf.Lerp( fPlayer.RankPerYear[0], fPlayer.BestRank, Mathf.Sqrt( progress_in_career ) );
@@ -479,14 +479,14 @@ internal partial class TournamentScheduler
 				// The random factor is in -0.3..0.5 of the gap to the best rank; the result never
 				// beats the best rank.
 				fPlayer.RankPerYear[arr_idx] = Mathf.Clamp( (int)( growth_c + diff * (RandomFloat()*0.8f-0.3f) ), (int)fPlayer.BestRank, MaxPoints );
-			} else if( arr_idx >= fPlayer.CareerData.fzw ) {
+			} else if( arr_idx >= fPlayer.CareerData.Tier2 ) {
 				// retiring years
-				fPlayer.CareerData.gaa = (short)Mathf.Min( (int)fPlayer.CareerData.gaa, (int)(fPlayer.RankPerYear[0] * 1.15f) );
-				float progress_in_career = (float)(arr_idx - fPlayer.CareerData.fzw + 1)/fPlayer.CareerData.fzx;
-				progress_in_career = Mathf.Pow( progress_in_career, fPlayer.CareerData.fzz );
-				// Decline moves from the best rank towards gaa along a power curve with exponent
-				// fzz.
-				float growth_c = fPlayer.BestRank * (1.0f - progress_in_career) + fPlayer.CareerData.gaa * progress_in_career;
+				fPlayer.CareerData.ExtraRank = (short)Mathf.Min( (int)fPlayer.CareerData.ExtraRank, (int)(fPlayer.RankPerYear[0] * 1.15f) );
+				float progress_in_career = (float)(arr_idx - fPlayer.CareerData.Tier2 + 1)/fPlayer.CareerData.Tier3;
+				progress_in_career = Mathf.Pow( progress_in_career, fPlayer.CareerData.Score );
+				// Decline moves from the best rank towards ExtraRank along a power curve with exponent
+				// Score.
+				float growth_c = fPlayer.BestRank * (1.0f - progress_in_career) + fPlayer.CareerData.ExtraRank * progress_in_career;
 				float diff = growth_c - fPlayer.BestRank;
 				// A decline year cannot improve by more than 40% of last year's rank minus 40.
 				fPlayer.RankPerYear[arr_idx] = Mathf.Clamp( (int)( growth_c + diff * (RandomFloat()*0.8f-0.3f) ), Mathf.Max( (int)fPlayer.BestRank, (int)(fPlayer.RankPerYear[arr_idx-1]*0.6f)-40 ), MaxPoints );
@@ -571,7 +571,7 @@ internal partial class TournamentScheduler
 		if( start >= ActivePlayerCount )
 			start = 0;
 		int idx = start;
-		fPlayer.CareerData.fzy = false;
+		fPlayer.CareerData.IsSet = false;
 		int loops = 0;
 		CPlayerBnk template;
 		bool found;
@@ -773,7 +773,7 @@ internal partial class TournamentScheduler
 				float yearsToSkipAge = Mathf.Abs( age_of_rankpoint_growth - (mLatestYear - fPlayer2.BirthAndCareerDates[2]) );
 				// Players whose rank came from the plan are sorted into list 1, the others into
 				// list 0.
-				int ofs = fPlayer2.CareerData.fzy ? 1 : 0;
+				int ofs = fPlayer2.CareerData.IsSet ? 1 : 0;
 
 				for( int pi2=0; pi2 < 100; pi2++ ) {
 					CPlayerBnk uPlayer = GetPlayerBank( Mathf.Max( 0, best100[ofs][pi2] ) );

@@ -622,9 +622,9 @@ internal partial class TournamentScheduler
 			file.eki(player.Profile.Ace[0]);
 			for (int shot = 0; shot < 7; shot++)
 			{
-				file.eki(player.Profile.fej[shot][0]);
-				file.eki(player.Profile.fej[shot][2]);
-				file.eki(player.Profile.fej[shot][4]);
+				file.eki(player.Profile.Stats[shot][0]);
+				file.eki(player.Profile.Stats[shot][2]);
+				file.eki(player.Profile.Stats[shot][4]);
 			}
 			file.ekn(player.efr);
 			file.ekn(player.Charge);
@@ -642,7 +642,7 @@ internal partial class TournamentScheduler
 				int strikeCount = Mathf.Min((int)player.StrikeCounts[kind], player.Strikes[kind].Length);
 				for (int strike = 0; strike < strikeCount; strike++)
 				{
-					player.Strikes[kind][strike].ceb(file);
+					player.Strikes[kind][strike].Save(file);
 				}
 				kind++;
 			}
@@ -787,9 +787,9 @@ internal partial class TournamentScheduler
 				player.Profile.Ace[0] = file.ejr();
 				for (int l = 0; l < 7; l++)
 				{
-					player.Profile.fej[l][0] = file.ejr();
-					player.Profile.fej[l][2] = file.ejr();
-					player.Profile.fej[l][4] = file.ejr();
+					player.Profile.Stats[l][0] = file.ejr();
+					player.Profile.Stats[l][2] = file.ejr();
+					player.Profile.Stats[l][4] = file.ejr();
 				}
 				player.efr = file.ejw();
 				player.Charge = file.ejw();

@@ -367,9 +367,9 @@ internal partial class TournamentScheduler
 					{
 						state.Settings.Soul = PlayerRole.fdq;
 						state.Settings.Level = (sbyte)ConfigStore.Config.enb("CpuMatch", "Diff", 2, true);
-						state.Settings.ces(ConfigStore.Config.enb("CpuMatch", "SubDiff", 10, true));
+						state.Settings.SetSubLevel(ConfigStore.Config.enb("CpuMatch", "SubDiff", 10, true));
 					}
-					state.Settings.ceu(section, global::SurfaceType.fag, false);
+					state.Settings.SaveSettings(section, global::SurfaceType.fag, false);
 					iniSection.emi("Tiredness", firstState.Settings.fem, ConfigStore.Config);
 					iniSection.emh("Partner", (double)competitor.Partner[1], ConfigStore.Config);
 					iniSection.emh("TrainingHour", (double)competitor.NbTrainingHour, ConfigStore.Config);
@@ -789,7 +789,7 @@ internal partial class TournamentScheduler
 			for (int i = 0; i < 31; i++)
 			{
 				CoachState.Slot slot = coach.Slots[i];
-				if (slot.Num != -1 && slot.feh == state.SlotIndex)
+				if (slot.Num != -1 && slot.SlotIndex == state.SlotIndex)
 				{
 					Contract contract = this.Teams2[(int)slot.Num];
 					if (contract.PrimaryLink == CoachGrade.exu || contract.SecondaryLink == CoachGrade.exu)

@@ -1279,7 +1279,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
                 _weeks = 60;
             }
 
-            CGame.WorldTour.AdvanceSeason(TournamentScheduler.MatchStage.col, _weeks);
+            CGame.WorldTour.AdvanceSeason(TournamentScheduler.MatchStage.Late, _weeks);
         }
         break;
 

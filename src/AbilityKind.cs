@@ -1,0 +1,31 @@
+// The 18 coaching ability slots of a player (PlayerController.CoachingBonuses[side][kind]). Kinds 7
+// to 12 belong to the serve and return and swap sides with the bounce frame; fpa is the XP boost.
+internal enum AbilityKind
+{
+	bi = -1,
+	boh = 0,
+	Footwork = boh,
+	fok = 1,
+	Confidence = fok,
+	Morale = fok,
+	Endurance = fok,
+	fol = 2,
+	fom = 3,
+	fon = 4,
+	Anticipation = 5,
+	fop = 6,
+	foq = 7,
+	ReturnPosition = foq,
+	@for = 8,
+	fos = 9,
+	Serve = fos,
+	ServePenalty = 10,
+	fou = 11,
+	fov = 12,
+	fow = 13,
+	Placement = 14,
+	CrossCourt = 15,
+	Volley = 16,
+	fpa = 17,
+	XpBoost = fpa,
+}

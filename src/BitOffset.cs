@@ -1,0 +1,6 @@
+// Shift applied to a MatchState.MatchFlags bit (MatchState.Set/ClearFlagAt/HasFlagAt).
+internal enum BitOffset
+{
+	First,
+	Second,
+}

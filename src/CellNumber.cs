@@ -1,0 +1,33 @@
+// Match statistic: the index into a side's statistics row (CCourt.PlayerSlots[set][side].Values),
+// e.g. 1stServe, Ace, DoubleFault (9), ForcedErrors (11), Unforced (12); 24-26 are the rally
+// lengths, which the statistics table stores negated.
+internal enum CellNumber
+{
+	bqj = 0,
+	bqk = 1,
+	bql = 2,
+	bqm = 3,
+	bqn = 4,
+	bqo = 5,
+	bqp = 6,
+	bqq = 7,
+	bqr = 8,
+	bqs = 9,
+	bqt = 10,
+	bqu = 11,
+	bqv = 12,
+	bqw = 13,
+	bqx = 14,
+	bqy = 15,
+	bqz = 16,
+	brc = 19,
+	brh = 24,
+	bri = 25,
+	brj = 26,
+	brk = 27,
+	brl = 28,
+	brm = 29,
+	brn = 30,
+	brq = 33,
+	brr = 34,
+}

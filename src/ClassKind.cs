@@ -1,0 +1,11 @@
+// Outcome class of a player's last stroke (PlayerController.playState).
+internal enum ClassKind
+{
+	Ready,
+	eta,
+	etb,
+	etc,
+	Mixed = etc,
+	etd,
+	Singles = etd,
+}

@@ -1,0 +1,34 @@
+// A node of the game's doubly linked lists (CommentList): ini sections and entries, menus, tournaments,
+// vertices of the mesh reducer.
+internal class ListNode
+{
+	internal ListNode m_Next;
+
+	internal ListNode m_Prev;
+
+	internal ListNode Next
+	{
+		get { return this.m_Next; }
+	}
+
+	internal ListNode Previous
+	{
+		get { return this.m_Prev; }
+	}
+
+	internal ListNode Link
+	{
+		get { return this.m_Next; }
+		set { this.m_Next = value; }
+	}
+
+	internal ListNode ggp
+	{
+		get { return this.m_Next; }
+	}
+
+	internal ListNode ggq
+	{
+		get { return this.m_Next; }
+	}
+}

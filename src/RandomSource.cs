@@ -1,0 +1,187 @@
+using System;
+
+// A seeded generator: L'Ecuyer's three-component Tausworthe generator (taus88), whose state is the
+// three words the game seeds (efe/Seed, with 0x249248ED and 0x333332F9 as the usual second and third
+// words), reads and restores (SeedA, SeedB, SeedC). The same state always gives the same numbers.
+internal class RandomSource
+{
+	internal uint SeedA;
+
+	internal uint SeedB;
+
+	internal uint SeedC;
+
+	private uint[] m_Start = new uint[3];
+
+	private uint[] m_Pushed;
+
+	private uint[] m_Paused;
+
+	// Seeded from the clock.
+	internal RandomSource() : this((uint)Environment.TickCount)
+	{
+	}
+
+	internal RandomSource(uint seed)
+	{
+		this.Seed(seed, 613566701u, 858993401u);
+	}
+
+	internal uint iwf
+	{
+		get { return this.SeedA; }
+		set { this.SeedA = value; }
+	}
+
+	internal uint iwg
+	{
+		get { return this.SeedB; }
+		set { this.SeedB = value; }
+	}
+
+	internal uint iwh
+	{
+		get { return this.SeedC; }
+		set { this.SeedC = value; }
+	}
+
+	internal void Seed(uint a, uint b, uint c)
+	{
+		this.SeedA = a;
+		this.SeedB = b;
+		this.SeedC = c;
+		this.m_Start = new uint[] { a, b, c };
+	}
+
+	internal void Init(uint a, uint b, uint c)
+	{
+		this.Seed(a, b, c);
+	}
+
+	internal void efe(uint a, uint b, uint c)
+	{
+		this.Seed(a, b, c);
+	}
+
+	// Back to the state of the last Seed.
+	internal void Restart()
+	{
+		this.Set(this.m_Start);
+	}
+
+	internal void Assign(RandomSource other)
+	{
+		this.Set(other.State());
+		this.m_Start = (uint[])other.m_Start.Clone();
+	}
+
+	// efg keeps the state and eff brings it back, so the draws in between leave no trace.
+	internal void efg()
+	{
+		this.m_Pushed = this.State();
+	}
+
+	internal void eff()
+	{
+		if (this.m_Pushed != null)
+		{
+			this.Set(this.m_Pushed);
+			this.m_Pushed = null;
+		}
+	}
+
+	// While the game is paused the draws do not move the sequence on.
+	internal void Pause()
+	{
+		if (this.m_Paused == null)
+		{
+			this.m_Paused = this.State();
+		}
+	}
+
+	internal void Resume()
+	{
+		if (this.m_Paused != null)
+		{
+			this.Set(this.m_Paused);
+			this.m_Paused = null;
+		}
+	}
+
+	private uint[] State()
+	{
+		return new uint[] { this.SeedA, this.SeedB, this.SeedC };
+	}
+
+	private void Set(uint[] state)
+	{
+		this.SeedA = state[0];
+		this.SeedB = state[1];
+		this.SeedC = state[2];
+	}
+
+	// A draw of 29 bits: as a raw Fixed it lies in 0 (included) to 1 (excluded).
+	internal uint NextRaw()
+	{
+		return this.Next() >> 3;
+	}
+
+	private uint Next()
+	{
+		uint b = ((this.SeedA << 13) ^ this.SeedA) >> 19;
+		this.SeedA = ((this.SeedA & 0xFFFFFFFEu) << 12) ^ b;
+		b = ((this.SeedB << 2) ^ this.SeedB) >> 25;
+		this.SeedB = ((this.SeedB & 0xFFFFFFF8u) << 4) ^ b;
+		b = ((this.SeedC << 3) ^ this.SeedC) >> 11;
+		this.SeedC = ((this.SeedC & 0xFFFFFFF0u) << 17) ^ b;
+		return this.SeedA ^ this.SeedB ^ this.SeedC;
+	}
+
+	// 0 (included) to 1 (excluded).
+	internal float NextFloat()
+	{
+		return (this.Next() >> 8) * (1f / 16777216f);
+	}
+
+	internal float eez()
+	{
+		return this.NextFloat();
+	}
+
+	// 0 to max - 1.
+	internal int NextInt(int max)
+	{
+		return (max > 0) ? (int)(this.NextFloat() * max) : 0;
+	}
+
+	internal int efb(int max)
+	{
+		return this.NextInt(max);
+	}
+
+	internal int Range(int max)
+	{
+		return this.NextInt(max);
+	}
+
+	// A normal draw around mean with the given deviation, kept within mean +- limit (0: no limit).
+	internal float NextGaussian(float mean, float deviation, float limit)
+	{
+		double u = 1.0 - this.NextFloat();
+		double v = this.NextFloat();
+		float value = mean + deviation * (float)(Math.Sqrt(-2.0 * Math.Log(u)) * Math.Cos(2.0 * Math.PI * v));
+		return (limit > 0f) ? Math.Clamp(value, mean - limit, mean + limit) : value;
+	}
+
+	internal float NextSpread(float limit, float deviation, float center)
+	{
+		return this.NextGaussian(center, deviation, limit);
+	}
+
+	// center +- spread, the offset's size raised to power (1 spreads evenly).
+	internal float Range(float center, float spread, float power)
+	{
+		float u = this.NextFloat() * 2f - 1f;
+		return center + spread * Math.Sign(u) * (float)Math.Pow(Math.Abs(u), power);
+	}
+}

@@ -1,0 +1,7 @@
+// One named statistic handed to MatchState2.dsy: its key, its value and its kind.
+internal class StatsEntry
+{
+	internal string hft;
+	internal int gjv;
+	internal StatMode Mode;
+}

@@ -1,0 +1,6 @@
+// When the match camera starts zooming (setting ZoomStartEntry).
+internal enum br
+{
+	btn,
+	bto,
+}

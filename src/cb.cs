@@ -1,0 +1,2 @@
+// cb is the other name the code uses for Effect.
+global using cb = Effect;

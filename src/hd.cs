@@ -1,0 +1,5 @@
+// Message box kind passed to Localizer.diu when the replay is left.
+internal enum hd
+{
+	brp,
+}

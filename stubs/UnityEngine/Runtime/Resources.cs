@@ -1,0 +1,65 @@
+// Stand-in for Unity's Resources, AssetBundle and TextAsset: the art is not shipped, so loads give blank placeholders.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public static class Resources
+	{
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			return Resources.Blank(path, systemTypeInstance);
+		}
+
+		// A new blank object of the asked type named after the path's last part; a GameObject or component is a prefab
+		// (an asset outside the scene).
+		internal static Object Blank(string path, Type type)
+		{
+			string name = Path.GetFileNameWithoutExtension(path);
+			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+			{
+				GameObject prefab = new GameObject(name, true);
+				if (type == typeof(GameObject))
+				{
+					return prefab;
+				}
+				return type == typeof(Transform) ? prefab.transform : prefab.AddComponent(type);
+			}
+			Object blank = (Object)Activator.CreateInstance(type, true);
+			blank.name = name;
+			return blank;
+		}
+	}
+
+	public class AssetBundle : Object
+	{
+		// A bundle file that exists loads (its assets are blank placeholders); a missing one gives null, as in Unity.
+		public static AssetBundle LoadFromFile(string path)
+		{
+			return File.Exists(path) ? new AssetBundle { name = Path.GetFileName(path) } : null;
+		}
+
+		public T LoadAsset<T>(string name) where T : Object
+		{
+			return (T)this.LoadAsset(name, typeof(T));
+		}
+
+		public Object LoadAsset(string name, Type type)
+		{
+			return this.destroyed ? null : Resources.Blank(name, type);
+		}
+
+		public void Unload(bool unloadAllLoadedObjects)
+		{
+			this.destroyed = true;
+		}
+	}
+
+	public class TextAsset : Object
+	{
+		public string text
+		{
+			get { return ""; }
+		}
+	}
+}
