@@ -72,7 +72,7 @@ internal class AnimState
 		if (Fixed.ddv(FixedMath.dbi(Clock), Fixed.ddi(anim.ClipFrames, AnchorTime)))
 		{
 			LastKind = CurrentKind;
-			ChangeTime = CGameTe.MainCourt.nb();
+			ChangeTime = CGameTe.MainCourt.GetSwingOffset();
 			if (QueuedKind != AnimId.bhx)
 			{
 				if (Fixed.deg(anim.Speed, 0))
@@ -102,10 +102,10 @@ internal class AnimState
 		// A positive offset gives a negative delay, so the animator play waits that long.
 		Pending.Delay = 0f - offset.dde();
 		Pending.UseCrossFade = crossFade;
-		Pending.StartTime = CGameTe.MainCourt.nb();
+		Pending.StartTime = CGameTe.MainCourt.GetSwingOffset();
 		if (CurrentKind != LastKind)
 		{
-			ChangeTime = CGameTe.MainCourt.nb();
+			ChangeTime = CGameTe.MainCourt.GetSwingOffset();
 		}
 	}
 }

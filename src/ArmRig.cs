@@ -17,7 +17,6 @@ using MethodImplOptions = System.Runtime.CompilerServices.MethodImplOptions;
 using ThreadStatic = System.ThreadStaticAttribute;
 
 using BSerializable = System.SerializableAttribute;
-using cs = CSerializable;
 
 #pragma warning disable
 

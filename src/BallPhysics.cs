@@ -1277,7 +1277,7 @@ internal class BallPhysics : CObject3D
 		{
 			if (Fixed.def(FixedMath.dbi(landing.y), 1189) || Fixed.ddw(FixedMath.dbi(landing.x), Fixed.ddj(sideLimit, CCourt.CourtCenterOffset)))
 			{
-				striker.eeb = true;
+				striker.IsStopping = true;
 			}
 		}
 		this.ShotMode = GameMode2.Normal;
@@ -1343,7 +1343,7 @@ internal class BallPhysics : CObject3D
 			this.StepClock = Fixed.dda(0);
 			this.StepOffsetCounter = 0;
 			this.CourtMode = Fixed.dda(Fixed.ded(this.ShotSpeed.y, 0) ? 4 : -4);
-			this.Court.Players[this.Court.CounterBuffer[0]].eei = this.SpinPhase;
+			this.Court.Players[this.Court.CounterBuffer[0]].IdleTime = this.SpinPhase;
 			FixedVector spinAxis = FixedVector.crg(new FixedVector(Fixed.dda(0), Fixed.dda(0), Fixed.dda(1)), this.CurrentSpin);
 			Fixed topSpin = spinAxis.crh();
 			Fixed backSpin = Fixed.dda(0);
@@ -1555,6 +1555,12 @@ internal class BallPhysics : CObject3D
 		return this.SpinPhase == 1;
 	}
 
+	// No shot of the rally has been played yet: the next one is the serve.
+	internal bool IsServing()
+	{
+		return this.SpinPhase == 0;
+	}
+
 	internal bool TryGetPosition(Fixed time, out FixedVector position, bool afterBounce, bool simulate = true)
 	{
 		int index = this.FindStepIndex(time, afterBounce, simulate);
@@ -1685,7 +1691,7 @@ internal class BallPhysics : CObject3D
 		{
 			return;
 		}
-		if (this.Court.Phase == MatchPhase.bjk && (int)this.Court.ActionMode < 3 && !CGameTe.ReplaySystem.bvm)
+		if (this.Court.Phase == MatchPhase.bjk && (int)this.Court.ActionMode < 3 && !CGameTe.ReplaySystem.IsRecording)
 		{
 			this.DrawScale = 1f;
 		}
@@ -1719,7 +1725,7 @@ internal class BallPhysics : CObject3D
 					CGameTe.MainCourt.Ball2.MotionBlurRoot = this.MotionBlurRoot;
 				}
 			}
-			if (CGameTe.ReplaySystem.bvm && Mathf.Abs(CGameTe.ReplaySystem.bvt) < 0.4f && CGameTe.CameraModeEntry.cme() == 7)
+			if (CGameTe.ReplaySystem.IsRecording && Mathf.Abs(CGameTe.ReplaySystem.PlaybackSpeed) < 0.4f && CGameTe.CameraModeEntry.cme() == 7)
 			{
 				copies *= 2;
 			}
@@ -1755,7 +1761,7 @@ internal class BallPhysics : CObject3D
 			BallPhysics.BlurColor.a = Mathf.Clamp01(3f / ((float)copies));
 			BallPhysics.BlurMaterial.color = BallPhysics.BlurColor;
 			float alpha = CGameTe.InterpolationAlpha;
-			if (CGameTe.ReplaySystem.bvm && CGameTe.ReplaySystem.bvu < 0f)
+			if (CGameTe.ReplaySystem.IsRecording && CGameTe.ReplaySystem.PendingSpeedStep < 0f)
 			{
 				alpha = 1f - alpha;
 			}
@@ -1852,7 +1858,7 @@ internal class BallPhysics : CObject3D
 			{
 				shownMarker = this.Court.Banner;
 				hiddenMarker = this.Court.LeftMarker;
-				shownMarker.Transform.localEulerAngles = new Vector3(0f, this.LaunchAngle + 90f * +CGameTe.MainCamera.kk, 0f);
+				shownMarker.Transform.localEulerAngles = new Vector3(0f, this.LaunchAngle + 90f * +CGameTe.MainCamera.Smoother, 0f);
 			}
 			else
 			{
@@ -1921,11 +1927,11 @@ internal class BallPhysics : CObject3D
 		this.SmoothOrientation = this.Orientation;
 		Vector3 frameMove = this.SmoothPosition - FixedFactory.dff(ref this.TrailSamples[0].Pos);
 		float alpha = CGameTe.InterpolationAlpha;
-		if (CGameTe.ReplaySystem.bvm && CGameTe.ReplaySystem.bvu < 0f)
+		if (CGameTe.ReplaySystem.IsRecording && CGameTe.ReplaySystem.PendingSpeedStep < 0f)
 		{
 			alpha = 1f - alpha;
 		}
-		if ((!CGameTe.ReplaySystem.bvm && this.Shadow == null) || (CGameTe.ReplaySystem.bvm && CGameTe.ReplaySystem.bvu != 0f))
+		if ((!CGameTe.ReplaySystem.IsRecording && this.Shadow == null) || (CGameTe.ReplaySystem.IsRecording && CGameTe.ReplaySystem.PendingSpeedStep != 0f))
 		{
 			// Interpolation applies only for moves under 200 units a frame, since 200² = 40000.
 			// Larger jumps are teleports and snap directly.
@@ -1938,7 +1944,7 @@ internal class BallPhysics : CObject3D
 					this.SmoothOrientation = rotation * this.SmoothOrientation;
 				}
 				int nextIndex = 0;
-				if (!CGameTe.ReplaySystem.bvm && this.StepCount > 0 && ((int)this.Court.Phase != 0 || (int)this.Court.ActionMode >= 3))
+				if (!CGameTe.ReplaySystem.IsRecording && this.StepCount > 0 && ((int)this.Court.Phase != 0 || (int)this.Court.ActionMode >= 3))
 				{
 					nextIndex = this.FindStepIndex(Fixed.ddi(this.StepClock, CGameTe.FrameTimeMs), false, false);
 					if (nextIndex != -1)

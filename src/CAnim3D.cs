@@ -91,7 +91,7 @@ internal class CAnim3D
 		// The same clip goes to both the main and skin override controllers, so both layers play
 		// the same clip. A null clip is written too.
 		player.OverrideController[key] = animationClip;
-		player.SkinLayer.OverrideController[key] = animationClip;
+		player.SkinLayer.overrideController[key] = animationClip;
 		// Cleared before loading so a reload without variants does not leave stale flags.
 		HasLowStrike = (HasHighStrike = false);
 		if (animInfo != null)
@@ -188,7 +188,7 @@ internal class CAnim3D
 		BlendTime = 0f;
 		ArrayUtil.cki<float>(IkSmoothValues);
 		AnimId baseKind = PlayerController.NormalizeMode(kind);
-		IkMethod = ((kind == AnimId.bkd || kind == AnimId.ble || kind == AnimId.bka) ? PlayerController.Flag.dsw : PlayerController.Flag.dmk);
+		IkMethod = ((kind == AnimId.bkd || kind == AnimId.ble || kind == AnimId.bka) ? PlayerController.Flag.On : PlayerController.Flag.Off);
 		string acceleration = null;
 		UnityEngine.AssetBundle assetBundle = null;
 		ArrayUtil.ckh<Fixed>(Infos);

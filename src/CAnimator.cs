@@ -75,7 +75,7 @@ internal class CAnimator
 		if (kind != CurrentKind)
 		{
 			PreviousKind = CurrentKind;
-			TransitionStart = CGameTe.MainCourt.nb();
+			TransitionStart = CGameTe.MainCourt.GetSwingOffset();
 			CurrentKind = kind;
 			longFade = true;
 		}
@@ -105,7 +105,7 @@ internal class CAnimator
 		if (kind != CurrentKind)
 		{
 			PreviousKind = CurrentKind;
-			TransitionStart = CGameTe.MainCourt.nb();
+			TransitionStart = CGameTe.MainCourt.GetSwingOffset();
 			CurrentKind = kind;
 			longFade = true;
 		}

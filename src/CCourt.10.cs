@@ -285,7 +285,7 @@ internal partial class CCourt {
 			}
 
 			if (CounterBuffer[1] == 5 || CounterBuffer[1] == 6) {
-				if (player.playState == PlayerRole.etd) {
+				if (player.playState == ClassKind.etd) {
 					player.ReportAchievementStat (EAchievementStat.ace);
 					stats.Ace[0]++;
 
@@ -373,8 +373,8 @@ internal partial class CCourt {
 					Fixed boost = player.Boost;
 					Fixed defense = player.DefenseStat;
 
-					player.Boost = player.efx;
-					player.DefenseStat = player.efy;
+					player.Boost = player.SavedBoost;
+					player.DefenseStat = player.SavedDefense;
 					player.SaveTournamentState (Localizer.dlr (section), SurfaceType.fag, remote);
 
 					player.Boost = boost;
@@ -455,13 +455,13 @@ internal partial class CCourt {
 
 					AppendLog (file, "{0} ({1}) & {2} ({3}) ", player.Bank.Name, rank, Players [index + 2].Bank.Name, partnerRank);
 				} else if (player.Profile.Soul == PlayerRole.fdq) {
-					if (Fixed.deg (player.crw, 0) && ConfigStore.Config.ena ("WT_FormOfDay", "Active", false)) {
+					if (Fixed.deg (player.Form, 0) && ConfigStore.Config.ena ("WT_FormOfDay", "Active", false)) {
 						Fixed level = Fixed.deu (player.Profile.Level, player.LevelFactor);
 						Fixed fraction = Fixed.ddl (level, Fixed.ddb (level));
 
 						string levelKey = "Level0" + ((char) ('6' - Fixed.ddb (level))).ToString ();
 						AppendLog (file, "{0} (#{1} - {2}-{3} {4:0.0}%) ", player.Bank.Name, rank,
-						    Localizer.dlq (levelKey, true), CloseRange - Fixed.ddb (Fixed.ddi (Fixed.dei (fraction, CloseRange), FixedFactory.dey (50))), player.crw.dde () * 100.0f);
+						    Localizer.dlq (levelKey, true), CloseRange - Fixed.ddb (Fixed.ddi (Fixed.dei (fraction, CloseRange), FixedFactory.dey (50))), player.Form.dde () * 100.0f);
 					} else {
 						string levelKey = "Level0" + ((char) ('6' - player.Profile.Level)).ToString ();
 
@@ -469,8 +469,8 @@ internal partial class CCourt {
 						    Localizer.dlq (levelKey, true), CloseRange-(int)(player.Profile.SubLevel * CloseRange + 0.5f));
 					}
 				} else {
-					if (Fixed.deg (player.crw, 0) && ConfigStore.Config.ena ("WT_FormOfDay", "Active", false)) {
-						AppendLog (file, "{0} ({1} - {2:0.0}%) ", player.Bank.Name, rank, player.crw.dde () * 100.0f);
+					if (Fixed.deg (player.Form, 0) && ConfigStore.Config.ena ("WT_FormOfDay", "Active", false)) {
+						AppendLog (file, "{0} ({1} - {2:0.0}%) ", player.Bank.Name, rank, player.Form.dde () * 100.0f);
 					} else {
 						AppendLog (file, "{0} ({1}) ", player.Bank.Name, rank);
 					}
@@ -567,7 +567,7 @@ internal partial class CCourt {
 		AppendLog (file, " - {0:D4}-{1:D2}-{2:D2} {3:D2}:{4:D2}", now.Year, now.Month, now.Day, now.Hour, now.Minute);
 
 		if (isTour) {
-			AppendLog (file, " ({0} ; {1} {2})", CGame.WorldTour.Calendar.clo, Localizer.dlq ("Week", true), CGame.WorldTour.Calendar.cln);
+			AppendLog (file, " ({0} ; {1} {2})", CGame.WorldTour.Calendar.GetYear(), Localizer.dlq ("Week", true), CGame.WorldTour.Calendar.Week);
 		}
 
 		if (IsOnline) {
@@ -586,7 +586,7 @@ internal partial class CCourt {
 			text = string.Format ("MatchLog - TrainingClub.{0:D3}.html", fileIndex+1);
 			AppendLog (file, "<p></p>"+"<p><a href=\"{0}\">{1}</a></p>", text, Localizer.dlq ("Next", true));
 
-			fileName = GameSettings.cnq (text);
+			fileName = GameSettings.GetMatchLogPath (text, null);
 
 			CsvHandle next = FileUtil.eie (fileName, true);
 
@@ -844,7 +844,7 @@ internal partial class CCourt {
 			return;
 		}
 
-		if (!CGameTe.ReplaySystem.bvm && HideIndicator
+		if (!CGameTe.ReplaySystem.IsRecording && HideIndicator
 			|| (SliceCount != -1 && Players[SliceCount].Physics * Ball2.HeightLimitA < 0)) {
 			return;
 		}
@@ -906,7 +906,7 @@ internal partial class CCourt {
 	//
 	internal void UpdateFrame (float deltaTime)
 	{
-		if (CGameTe.ReplaySystem.bvm
+		if (CGameTe.ReplaySystem.IsRecording
 			|| CGameTe.CurrentReplayMode > cb.bhb
 			|| deltaTime < 0) {
 			return;
@@ -942,7 +942,7 @@ internal partial class CCourt {
 			}
 		}
 
-		if (!IsPaused && CGameTe.ReplayCourt.IsPaused && !CGameTe.ReplaySystem.bvm) {
+		if (!IsPaused && CGameTe.ReplayCourt.IsPaused && !CGameTe.ReplaySystem.IsRecording) {
 			CGameTe.ReplayCourt.UpdateFrame (deltaTime);
 		}
 	}

@@ -37,12 +37,12 @@ internal partial class CCourt
 			// animated rigs can drive the whole stand.
 			for (int i = 0; i < this.Stadium.Seats.Length; i++)
 			{
-				CStadium.a seat = this.Stadium.Seats[i];
-				if (seat.Active && seat.ld.isVisible)
+				CStadium.Seat seat = this.Stadium.Seats[i];
+				if (seat.Active && seat.SkinRenderer.isVisible)
 				{
-					// The pose index is seat.lg, plus 4 for female seats, so lg is expected in 0-3
+					// The pose index is seat.Variant, plus 4 for female seats, so Variant is expected in 0-3
 					// to stay inside the eight crowd animators.
-					int index = seat.lg;
+					int index = seat.Variant;
 					if (seat.Female)
 					{
 						index += 4;
@@ -50,7 +50,7 @@ internal partial class CCourt
 					for (int j = 0; j < 2; j++)
 					{
 						Transform transform2 = this.CrowdAnimators[index].Hands[j];
-						Transform transform3 = seat.le[j];
+						Transform transform3 = seat.Attachments[j];
 						// Walks both bone chains through first children only, copying local
 						// rotations until the source chain ends. The seat chain must be at least
 						// as deep as the source chain, or GetChild(0) throws.
@@ -90,7 +90,7 @@ internal partial class CCourt
 				// lockstep.
 				actor.StartAnim(animId, true, FixedFactory.dey(@as * 10), AnimId.bjy);
 			}
-			float num2 = this.GetCrowdScale(@as);
+			float num2 = CCourt.GetCrowdScale(@as);
 			if (num - (float)CGameTe.MatchTimer.dde() < 1000f)
 			{
 				num2 *= Mathf.Lerp(0.5f, 1f, (num - Fixed.ddb(CGameTe.MatchTimer)) / 1000f);
@@ -115,7 +115,7 @@ internal partial class CCourt
 			PlayerController player = this.Players[i];
 			if (player.Profile.Soul != 0)
 			{
-				player.bwn();
+				player.UpdateAnimation();
 			}
 		}
 		if (this.CameraTarget != null)
@@ -542,15 +542,15 @@ internal partial class CCourt
 		if (this.CameraMode <= 0)
 		{
 			this.UpdateCamera(CGameTe.MainCamera, this.CameraMode == CameraMode2.Finished);
-			this.CameraRig.Projection.Set(+CGameTe.MainCamera.kk);
+			this.CameraRig.Projection.Set(+CGameTe.MainCamera.Smoother);
 			return;
 		}
 		// With court cameras, the projection is first set negative, then positive from camera 0
 		// again. The second camera is therefore updated while the sign is negative, and the sign
 		// ends positive.
 		this.UpdateCamera(CGameTe.CourtCameras[0], true);
-		this.CameraRig.Projection.Set(-CGameTe.CourtCameras[0].kk);
+		this.CameraRig.Projection.Set(-CGameTe.CourtCameras[0].Smoother);
 		this.UpdateCamera(CGameTe.CourtCameras[1], false);
-		this.CameraRig.Projection.Set(+CGameTe.CourtCameras[0].kk);
+		this.CameraRig.Projection.Set(+CGameTe.CourtCameras[0].Smoother);
 	}
 }

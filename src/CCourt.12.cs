@@ -120,11 +120,11 @@ internal partial class CCourt
       }
       else if (this.CameraMode == default (CCourt.CameraMode2) || !secondView)
       {
-        if (camera.CameraPreset == CameraPreset.je)
+        if (camera.CameraPreset == global::CameraPreset.je)
         {
           index1 = 0;
         }
-        else if (camera.CameraPreset == CameraPreset.jf)
+        else if (camera.CameraPreset == global::CameraPreset.jf)
         {
           index1 = 1;
         }
@@ -134,22 +134,22 @@ internal partial class CCourt
           // Index + 2 & 3 picks the partner on the same side, for example 1 becomes 3 and 2
           // becomes 0; the switch happens only when this player has the flag and the partner does
           // not.
-          if ((int) MatchState2.ieg == 6 && this.IsFlagSet() && this.Players[index1].eee && !this.Players[index1 + 2 & 3].eee)
+          if ((int) MatchState2.ieg == 6 && this.IsFlagSet() && this.Players[index1].IsDiving && !this.Players[index1 + 2 & 3].IsDiving)
             index1 = index1 + 2 & 3;
         }
       }
-      else if (camera.CameraPreset == CameraPreset.je)
+      else if (camera.CameraPreset == global::CameraPreset.je)
       {
         index1 = 1;
       }
-      else if (camera.CameraPreset == CameraPreset.jf)
+      else if (camera.CameraPreset == global::CameraPreset.jf)
       {
         index1 = 0;
       }
       else
       {
         index1 = secondView ? 1 : 0;
-        if ((int) MatchState2.ieg == 6 && this.IsFlagSet() && this.Players[index1].eee && !this.Players[index1 + 2 & 3].eee)
+        if ((int) MatchState2.ieg == 6 && this.IsFlagSet() && this.Players[index1].IsDiving && !this.Players[index1 + 2 & 3].IsDiving)
           index1 = index1 + 2 & 3;
       }
       PlayerController playerInfo = this.Players[index1];
@@ -217,18 +217,18 @@ internal partial class CCourt
       }
       // The smoothed yaw and pitch are kept on the player, so each player keeps their own easing
       // state between frames and views.
-      playerInfo.edf = Mathf.Lerp(playerInfo.edf, yaw, t);
-      camera.CameraEulerRadians.y = playerInfo.edf;
+      playerInfo.BlendEnd = Mathf.Lerp(playerInfo.BlendEnd, yaw, t);
+      camera.CameraEulerRadians.y = playerInfo.BlendEnd;
       float pitch = Mathf.Asin(focus.y);
       if (mode == CourtPhase.btk)
       {
         pitch = Mathf.Max(-0.5235988f, pitch);
         // When the pitch target rises by less than a quarter of the second sample value, it
         // follows at 0.05, otherwise at 0.15; during a replay or a dead ball it follows at 0.01.
-        t = this.Ball2.BounceCount < 2 && !this.Ball2.Hidden && !CGameTe.ReplaySystem.bvm ? (pitch - playerInfo.ede < camera.Samples[1] * 0.25f ? 0.05f : 0.15f) : 0.01f;
+        t = this.Ball2.BounceCount < 2 && !this.Ball2.Hidden && !CGameTe.ReplaySystem.IsRecording ? (pitch - playerInfo.BlendStart < camera.Samples[1] * 0.25f ? 0.05f : 0.15f) : 0.01f;
       }
-      playerInfo.ede = Mathf.Lerp(playerInfo.ede, pitch, t);
-      camera.CameraEulerRadians.x = playerInfo.ede;
+      playerInfo.BlendStart = Mathf.Lerp(playerInfo.BlendStart, pitch, t);
+      camera.CameraEulerRadians.x = playerInfo.BlendStart;
       float yawStep = mode == CourtPhase.btk ? camera.Samples[0] * CCourt.ShadeFactor : 0.5235988f;
       camera.CameraEulerRadians.y = Mathf.MoveTowards(camera.CameraEulerRadians.y, 0.0f, yawStep);
       if (+playerInfo.Physics > 0.0f)
@@ -238,7 +238,7 @@ internal partial class CCourt
       {
         if (camera.CameraEulerRadians.x < 0.0f)
           pitchStep -= Mathf.Max(pitchLimit, camera.CameraEulerRadians.x);
-        t = this.Ball2.BounceCount < 2 && !this.Ball2.Hidden && !CGameTe.ReplaySystem.bvm ? 0.1f : 0.03f;
+        t = this.Ball2.BounceCount < 2 && !this.Ball2.Hidden && !CGameTe.ReplaySystem.IsRecording ? 0.1f : 0.03f;
         for (int index2 = 0; index2 < 3; ++index2)
           camera.CameraOffset[index2] = Mathf.Lerp(camera.CameraOffset[index2], cameraTarget[index2], index2 == 0 ? 0.1f : t);
         // The near plane moves outward as the offset passes 1950 units in height: at 2050 it
@@ -259,7 +259,7 @@ internal partial class CCourt
         zoom = 1f;
       // flag marks the views where everything is framed widely: a replay, early phases, or no call
       // made yet.
-      bool flag = CGameTe.ReplaySystem.bvm || this.Phase != default (MatchPhase) && ((int) this.Phase < 4 || this.CallIndex == 0);
+      bool flag = CGameTe.ReplaySystem.IsRecording || this.Phase != default (MatchPhase) && ((int) this.Phase < 4 || this.CallIndex == 0);
       if (mode >= CourtPhase.btg)
       {
         br zoomStart = (br) CGameTe.ZoomStartEntry.cmc();
@@ -274,24 +274,24 @@ internal partial class CCourt
       }
       else if (this.CameraMode == default (CCourt.CameraMode2) || !secondView)
       {
-        if (camera.CameraPreset == CameraPreset.je)
+        if (camera.CameraPreset == global::CameraPreset.je)
           index4 = 0;
-        else if (camera.CameraPreset == CameraPreset.jf)
+        else if (camera.CameraPreset == global::CameraPreset.jf)
           index4 = 1;
         else if (camera.CameraPreset == default (CameraPreset))
           index4 = this.ActiveIndex2;
-        else if (camera.CameraPreset == CameraPreset.jg)
+        else if (camera.CameraPreset == global::CameraPreset.jg)
           side = 1f;
         else
           side = -1f;
       }
-      else if (camera.CameraPreset == CameraPreset.je)
+      else if (camera.CameraPreset == global::CameraPreset.je)
         index4 = 1;
-      else if (camera.CameraPreset == CameraPreset.jf)
+      else if (camera.CameraPreset == global::CameraPreset.jf)
         index4 = 0;
       else if (camera.CameraPreset == default (CameraPreset))
         index4 = secondView ? 1 : 0;
-      else if (camera.CameraPreset == CameraPreset.jg)
+      else if (camera.CameraPreset == global::CameraPreset.jg)
         side = -1f;
       else
         side = 1f;
@@ -370,7 +370,7 @@ internal partial class CCourt
           PlayerController playerInfo = this.Players[index6];
           if (playerInfo.Profile.Soul != default (PlayerRole))
           {
-            if (CGameTe.ReplaySystem.bvm)
+            if (CGameTe.ReplaySystem.IsRecording)
             {
               point = FixedFactory.dff(ref playerInfo.Anchor2);
             }
@@ -413,7 +413,7 @@ internal partial class CCourt
           spread.Normalize();
           // Looks ahead to the ball's position a fixed step in the future, taking any bounce
           // within that window into account.
-          Fixed time = Fixed.ddi(this.Ball2.StepClock, CCourt.bar);
+          Fixed time = Fixed.ddi(this.Ball2.StepClock, CCourt.DefaultMargin);
           bool flag2 = Fixed.ddv(time, this.Ball2.BounceTime);
           if (flag2)
             time = Fixed.ddj(time, this.Ball2.BounceTime);
@@ -422,7 +422,7 @@ internal partial class CCourt
           for (int index7 = 0; index7 < 2; ++index7)
           {
             int source = 1;
-            if (this.Ball2.BounceCount >= 2 || CGameTe.ReplaySystem.bvm || index7 != 0)
+            if (this.Ball2.BounceCount >= 2 || CGameTe.ReplaySystem.IsRecording || index7 != 0)
             {
               source = 2;
               point = FixedFactory.dff(ref this.Ball2.State);
@@ -633,7 +633,7 @@ internal partial class CCourt
               if (+current.Physics * facing > 0.0f || Mathf.Abs(camera.CameraOffset.z) < FixedMath.dbi(current.PosY).dde())
                 height = current.Modifiers[33].dde();
               FixedVector position;
-              if (CGameTe.ReplaySystem.bvm)
+              if (CGameTe.ReplaySystem.IsRecording)
                 position = current.Anchor2;
               else
                 current.GetPosition(out position, FixedFactory.dey(50), true);
@@ -664,7 +664,7 @@ internal partial class CCourt
             for (int index13 = 0; index13 < 2; ++index13)
             {
               int source = 1;
-              if (this.Ball2.BounceCount >= 2 || CGameTe.ReplaySystem.bvm || index13 != 0)
+              if (this.Ball2.BounceCount >= 2 || CGameTe.ReplaySystem.IsRecording || index13 != 0)
               {
                 source = 2;
                 ballPoint = FixedFactory.dff(ref this.Ball2.State);

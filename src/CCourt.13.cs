@@ -300,6 +300,12 @@ internal partial class CCourt
 		Hard = 3,
 		Indoor = 4,
 		Custom = 5,
+		// Indexes of CourtParts, used by SetOverlay.
+		oq = 0, // ball boys
+		@or = 1, // camera men
+		os = 2, // chair umpire
+		ot = 3, // line judges
+		ou = 4, // net
 	}
 
 	[System.Flags]
@@ -320,6 +326,21 @@ internal partial class CCourt
 		Bit12 = 4096,
 		Bit13 = 8192,
 		Bit14 = 16384,
+		ob = Bit0,
+		oc = Bit1,
+		od = Bit2,
+		oe = Bit3,
+		of = Bit4,
+		og = Bit5,
+		oh = Bit6,
+		oi = Bit7,
+		oj = Bit8,
+		ok = Bit9,
+		ol = Bit10,
+		om = Bit11,
+		on = Bit12,
+		oo = Bit13,
+		op = Bit14,
 	}
 
 	private static readonly string[] CourtLineNames = new string[]
@@ -1002,11 +1023,11 @@ internal partial class CCourt
 		{
 			num += ExtraSeconds * 1000;
 		}
-		if (CGameTe.ReplaySystem.bvm)
+		if (CGameTe.ReplaySystem.IsRecording)
 		{
 			// While a replay runs, the clock is shifted by the replay frame offset converted to
 			// milliseconds.
-			int num2 = (int)(CGameTe.ReplayPosEntry.cmc() * (CGameTe.ReplaySystem.bve - 2) - CGameTe.ReplaySystem.bvi);
+			int num2 = (int)(CGameTe.ReplayPosEntry.cmc() * (CGameTe.ReplaySystem.SnapshotCount - 2) - CGameTe.ReplaySystem.Capacity);
 			num += (int)((float)num2 * GameSettings.m_SecondByFrame * 1000f);
 		}
 		// The colon blinks for the first half of each second.

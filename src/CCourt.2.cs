@@ -90,9 +90,9 @@ ConfigStore.dzv(cameraMan, Stadium.IsIndoorStadium() ? LayerMask.NameToLayer("In
 }
 else
 {
-for (int i = 0x0; i < Stadium.Desc.ix.Length; i++)
+for (int i = 0x0; i < Stadium.Desc.PropActors.Length; i++)
 {
-DoublesNet[] nets = Stadium.Desc.ix[i];
+DoublesNet[] nets = Stadium.Desc.PropActors[i];
 if (nets != null)
 {
 for (int j = 0x0; j < nets.Length; j++)
@@ -395,8 +395,8 @@ PlayerController player = Players[i];
 // Players with a zero Soul value keep their extra markers unscaled.
 if ((byte)player.Profile.Soul != 0x0)
 {
-SetColorScale(player.eex, colorScale);
-SetColorScale(player.eey, colorScale);
+SetColorScale(player.LeftFootShadow, colorScale);
+SetColorScale(player.RightFootShadow, colorScale);
 }
 }
 }

@@ -304,8 +304,8 @@ internal partial class CCourt
 
 	/// <summary>
 	/// Emits one quad or triangle (count 3 or 4), reusing any vertex that already matches in both
-	/// position and UV, and then emits mirrored copies: nu gives all three mirrors, pa mirrors in
-	/// x, pb mirrors in z.
+	/// position and UV, and then emits mirrored copies: Default gives all three mirrors, Full mirrors in
+	/// x, Half mirrors in z.
 	/// </summary>
 	internal static void EmitQuad(Vector3[] sourceVertices, Vector2[] sourceUvs, Vector3[] vertices, Vector2[] uvs, ref int vertexCount, int[] indices, ref int indexCount, CCourt.MirrorMode mirror, int count = 4)
 	{
@@ -315,13 +315,13 @@ internal partial class CCourt
 			Vector2 item = sourceUvs[j];
 			switch (mirror)
 			{
-			case CCourt.MirrorMode.pc:
+			case CCourt.MirrorMode.Variant4:
 				vector.x = -vector.x;
 				break;
-			case CCourt.MirrorMode.pd:
+			case CCourt.MirrorMode.Variant5:
 				vector.z = -vector.z;
 				break;
-			case CCourt.MirrorMode.pe:
+			case CCourt.MirrorMode.Variant6:
 				vector.x = -vector.x;
 				vector.z = -vector.z;
 				break;
@@ -339,7 +339,7 @@ internal partial class CCourt
 		}
 		// A single-axis mirror flips the winding, so the triangle order is reversed to keep the
 		// faces pointing upward; a mirror in both axes keeps the winding.
-		if (mirror == CCourt.MirrorMode.pc || mirror == CCourt.MirrorMode.pd)
+		if (mirror == CCourt.MirrorMode.Variant4 || mirror == CCourt.MirrorMode.Variant5)
 		{
 			indices[indexCount++] = CCourt.ShotCounters[0];
 			indices[indexCount++] = CCourt.ShotCounters[2];
@@ -365,17 +365,17 @@ internal partial class CCourt
 		}
 		switch (mirror)
 		{
-		case CCourt.MirrorMode.nu:
-			for (CCourt.MirrorMode next = CCourt.MirrorMode.pc; next <= CCourt.MirrorMode.pe; next++)
+		case CCourt.MirrorMode.Default:
+			for (CCourt.MirrorMode next = CCourt.MirrorMode.Variant4; next <= CCourt.MirrorMode.Variant6; next++)
 			{
 				CCourt.EmitQuad(sourceVertices, sourceUvs, vertices, uvs, ref vertexCount, indices, ref indexCount, next, count);
 			}
 			break;
-		case CCourt.MirrorMode.pa:
-			CCourt.EmitQuad(sourceVertices, sourceUvs, vertices, uvs, ref vertexCount, indices, ref indexCount, CCourt.MirrorMode.pc, count);
+		case CCourt.MirrorMode.Full:
+			CCourt.EmitQuad(sourceVertices, sourceUvs, vertices, uvs, ref vertexCount, indices, ref indexCount, CCourt.MirrorMode.Variant4, count);
 			break;
-		case CCourt.MirrorMode.pb:
-			CCourt.EmitQuad(sourceVertices, sourceUvs, vertices, uvs, ref vertexCount, indices, ref indexCount, CCourt.MirrorMode.pd, count);
+		case CCourt.MirrorMode.Half:
+			CCourt.EmitQuad(sourceVertices, sourceUvs, vertices, uvs, ref vertexCount, indices, ref indexCount, CCourt.MirrorMode.Variant5, count);
 			break;
 		}
 	}
@@ -837,17 +837,17 @@ internal partial class CCourt
 			ConfigStore.Config.eni("Intern", "Hud_p" + (i + 1), (double)(slot + 1));
 			if (player.Profile.Soul == PlayerRole.None || !player.Profile.fem)
 			{
-				target.egh.cmh(2.0);
+				target.SpeedEntry.cmh(2.0);
 			}
 			else
 			{
-				target.egh.cmh((double)FixedMath.dbj(player.efr, FixedFactory.him, FixedFactory.hin).dde());
-				target.egi.cmh((double)(Mathf.Sqrt(player.Charge.dde()) * Mathf.Lerp(TournamentScheduler.MatchWeightTable[0, 1], 1f, 2f * (float)(player.GetCoachingBonus(AbilityKind.fok) - 50) * 0.01f)));
-				target.egj.cmh((double)player.Attributes[24].dde());
+				target.SpeedEntry.cmh((double)FixedMath.dbj(player.Stamina, FixedFactory.him, FixedFactory.hin).dde());
+				target.PowerEntry.cmh((double)(Mathf.Sqrt(player.Charge.dde()) * Mathf.Lerp(TournamentScheduler.MatchWeightTable[0, 1], 1f, 2f * (float)(player.GetCoachingBonus(AbilityKind.fok) - 50) * 0.01f)));
+				target.ReachEntry.cmh((double)player.Attributes[24].dde());
 				// Low slope angles are boosted by up to 1.5x, fading linearly to 1x between 10 and
 				// 40 degrees; at 10 degrees the result is 10·2·1.5 = 30.
 				float spin = player.slopeAngle * 2f * Mathf.Lerp(1.5f, 1f, Mathf.Clamp01((player.slopeAngle - 10f) / 30f));
-				target.egk.cmh((double)spin);
+				target.StyleEntry.cmh((double)spin);
 			}
 		}
 	}
@@ -937,9 +937,9 @@ internal partial class CCourt
 			int lastSpace = player.Bank.Name.LastIndexOf(' ');
 			// For entries without a tour number, this stores the position of the last space in the
 			// name, or 0 when the name has no space.
-			player.Bank.gbp = (byte)Mathf.Max(0, lastSpace);
+			player.Bank.NameSplitIndex = (byte)Mathf.Max(0, lastSpace);
 		}
-		player.Bank.chp(true);
+		player.Bank.RefreshNames(true);
 	}
 
 	internal void SyncPlayerPositions(int sourceIndex)

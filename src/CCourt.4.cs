@@ -45,11 +45,11 @@ internal partial class CCourt
 		}
 		if (Author == null)
 		{
-			Author = Stadium.GetUmpireName();
+			Author = Stadium.GetChairUmpireName();
 		}
 		if (Description == null)
 		{
-			Description = Stadium.GetLineJudgeName();
+			Description = Stadium.GetLineJudgeChairName();
 		}
 		ConfigStore.Config.SetBool("Intern", "DavisMatch", IsTrialMode);
 		// Network clients do not read rules; only the host or offline games load them.
@@ -59,7 +59,7 @@ internal partial class CCourt
 		}
 		for (int i = 0; i < CloseRange; i++)
 		{
-			PlayerController.FatigueFactors[i] = Fixed.FromFloat(TournamentScheduler.FatigueScale[i]);
+			PlayerController.PlayerSlots[i] = Fixed.FromFloat(TournamentScheduler.FatigueScale[i]);
 		}
 		HideIndicator = ConfigStore.Config.GetBool("Game", "HideDangerZone", false);
 
@@ -71,7 +71,7 @@ internal partial class CCourt
 			IsRanked = ConfigStore.Config.GetBool(section, "WhiteOutfit", false);
 			RandomState = ConfigStore.Config.GetInt("WT_ScoreSimu", "StressMinDiff", 1, true);
 			CourtZone06 = IsSoundOn ? Fixed.FromFloat(CGame.WorldTour.StressLevel) : FixedFactory.Zero;
-			PlayerController.CoachingMalus = new Fixed(ConfigStore.Config.GetString("Game", "CoachingMalusX", "0.66"));
+			PlayerController.StepScale = new Fixed(ConfigStore.Config.GetString("Game", "CoachingMalusX", "0.66"));
 			BaseSpeed = FixedFactory.One;
 			if (IsSoundOn)
 			{
@@ -167,7 +167,7 @@ internal partial class CCourt
 				}
 			}
 			ArrayUtil.Clear<int>(PlayerScores);
-			if (NetworkMatchSession.IsTrialPeer && GameSettings.m_Trial)
+			if (NetworkMatchSession.IsPeerTrial && GameSettings.m_Trial)
 			{
 				CourtIndex = 7;
 				FadeFrames = 1;
@@ -205,22 +205,22 @@ internal partial class CCourt
 		TextureFolder = CourtFolderPath(CourtIndex);
 		Debug.LogFormat("\tInitializing Court '{0}'\n", new object[] { TextureFolder });
 		CourtSettings = new IniFile(TextureFolder + "Court.Ini", true, false);
-		Ball2.Side.Set(1);
+		Ball2.HeightLimitB.Set(1);
 		CameraRig.Projection.Set(1);
 		for (int i = 0; i < 18; i++)
 		{
 			Actors[i].Reset();
 		}
-		CGameTe.MainCamera.ZoomFactor = CGameTe.CourtCameras[0].ZoomFactor = CGameTe.CourtCameras[1].ZoomFactor = 1f;
-		CGameTe.MainCamera.Shake = CGameTe.CourtCameras[0].Shake = CGameTe.CourtCameras[1].Shake = 0f;
-		CGameTe.MainCamera.Sway = CGameTe.CourtCameras[0].Sway = CGameTe.CourtCameras[1].Sway = 0f;
-		CGameTe.MainCamera.Offset.z = -Mathf.Abs(CGameTe.MainCamera.Offset.z);
-		CGameTe.MainCamera.Angles.y = 0f;
+		CGameTe.MainCamera.Zoom = CGameTe.CourtCameras[0].Zoom = CGameTe.CourtCameras[1].Zoom = 1f;
+		CGameTe.MainCamera.ShiftX = CGameTe.CourtCameras[0].ShiftX = CGameTe.CourtCameras[1].ShiftX = 0f;
+		CGameTe.MainCamera.ShiftY = CGameTe.CourtCameras[0].ShiftY = CGameTe.CourtCameras[1].ShiftY = 0f;
+		CGameTe.MainCamera.CameraOffset.z = -Mathf.Abs(CGameTe.MainCamera.CameraOffset.z);
+		CGameTe.MainCamera.CameraEulerRadians.y = 0f;
 		// Court type in the file is 1-based; values of 0 or below map to the first surface.
 		Court surface = (Court)Mathf.Max(0, CourtSettings.GetInt("Physics", "Type", 3, true) - 1);
 		if (!IsDemoPlayback)
 		{
-			Ball2.LoadPhysics(CourtSettings, false);
+			Ball2.LoadSettings(CourtSettings, false);
 			CourtZone03 = new Fixed(CourtSettings.GetString("Physics", "SurfaceSpeed", "0"));
 			CourtZone04 = new Fixed(CourtSettings.GetString("Physics", "HiDeceleration", "0.65"));
 			if (!keepSettings)
@@ -237,7 +237,7 @@ internal partial class CCourt
 			CGame.WorldTour.ApplyCourtFactor(factors, CourtZone03.ToFloat());
 			for (int i = 0; i < 43; i++)
 			{
-				PlayerController.CourtFactors[i] = Fixed.FromFloat(factors[i]);
+				PlayerController.SkillCurves[i] = Fixed.FromFloat(factors[i]);
 			}
 			if (LoadedPaths == null)
 			{
@@ -260,7 +260,7 @@ internal partial class CCourt
 		}
 		else
 		{
-			Ball2.LoadPhysics(CourtSettings, true);
+			Ball2.LoadSettings(CourtSettings, true);
 		}
 
 		string globalSound = CourtSettings.GetString("Sound", "Global", (string)null);
@@ -329,11 +329,11 @@ internal partial class CCourt
 			CourtZone18 = new Fixed(ConfigStore.Config.GetString("MtRun", "AiMaxSpeed", "1"));
 			if (IsSoundOn)
 			{
-				Stadium.Margin = Mathf.Min(0.99f, CGame.WorldTour.Margin);
+				Stadium.ExtraScale = Mathf.Min(0.99f, CGame.WorldTour.Margin);
 			}
 			else
 			{
-				Stadium.Margin = 0.3f + TournamentScheduler.RandomFloat() * 0.3f;
+				Stadium.ExtraScale = 0.3f + TournamentScheduler.RandomFloat() * 0.3f;
 			}
 		}
 		CallIndex = Handicap != 0 ? 1 : 0;
@@ -384,16 +384,16 @@ internal partial class CCourt
 			player.Profile.Ace[0] = 0;
 			for (int k = 0; k < 7; k++)
 			{
-				player.Profile.StrokeStats[k][0] = 0;
-				player.Profile.StrokeStats[k][2] = 0;
-				player.Profile.StrokeStats[k][4] = 0;
+				player.Profile.Stats[k][0] = 0;
+				player.Profile.Stats[k][2] = 0;
+				player.Profile.Stats[k][4] = 0;
 			}
 			player.SavedBoost = player.Boost;
 			player.SavedDefense = player.DefenseStat;
-			player.StateEntry.SetValue(2.0);
+			player.SpeedEntry.SetValue(2.0);
 		}
 		Effects.Set(1);
-		Ball2.Velocity.x = Ball2.Velocity.y = Ball2.Velocity.z = Fixed.FromInt(0);
+		Ball2.ShotSpeed.x = Ball2.ShotSpeed.y = Ball2.ShotSpeed.z = Fixed.FromInt(0);
 		UpdateScoreboard(null);
 		LeftTeam = HitResult.None;
 		GamesPlayed = 1;
@@ -412,7 +412,7 @@ internal partial class CCourt
 		}
 		if (!resumeTourMatch)
 		{
-			Stadium.ReplayTick = 0u;
+			Stadium.RandomSeed = 0u;
 		}
 		if (IsArmed || resumeTourMatch || resumeTraining)
 		{
@@ -571,7 +571,7 @@ internal partial class CCourt
 		for (int i = 0; i < 4; i++)
 		{
 			PlayerController player = Players[i];
-			player.Options.Store("Soul", (double)(byte)player.Profile.Soul, ConfigStore.Config);
+			player.SettingsSection.emh("Soul", (double)(byte)player.Profile.Soul, ConfigStore.Config);
 			if (player.Profile.Soul == PlayerRole.None)
 			{
 				if (player.Instance != null)
@@ -582,7 +582,7 @@ internal partial class CCourt
 			}
 			if (player.Profile.Soul == PlayerRole.Human)
 			{
-				player.Options.Store("InputIndex", CGameTe.PlayerInputMap != null ? CGameTe.PlayerInputMap[i] : i, ConfigStore.Config);
+				player.SettingsSection.emh("InputIndex", CGameTe.PlayerInputMap != null ? CGameTe.PlayerInputMap[i] : i, ConfigStore.Config);
 			}
 			player.RecomputeSimulation();
 			player.UpdateCoachingDisplay();
@@ -602,7 +602,7 @@ internal partial class CCourt
 			{
 				player.Boost = ForehandFactors[(int)Map];
 				player.DefenseStat = BackhandFactors[(int)Map];
-				player.Profile.TirednessEnabled = IsBallInPlay;
+				player.Profile.Tiredness = IsBallInPlay;
 				if (player.Profile.Soul == PlayerRole.Human)
 				{
 					if (!IsDemoPlayback)
@@ -652,7 +652,7 @@ internal partial class CCourt
 			BallObject.SetActive(false);
 		}
 		RefreshDangerTexture();
-		Stadium.Setup(CGameTe.GetTrialStadium(), true);
+		Stadium.ChangeMode(CGameTe.GetTrialStadium(), true);
 		ResetPlayers();
 		LobCount = IsOnline ? MatchState2.FrameDelay : 0;
 		for (int i = 0; i < 4; i++)
@@ -688,7 +688,7 @@ internal partial class CCourt
 
 		CGameTe.ResetAimingView();
 		AimController.Aiming = AimMode.Off;
-		AimController.AimStep = 0;
+		AimController.Index = 0;
 		LeftPlayerId = -1;
 		Result = global::CourtFlags.None;
 		Seed = 0;
@@ -701,7 +701,7 @@ internal partial class CCourt
 		ZoomLevel = TournamentScheduler.RandomFloat();
 		ActivePlayerIndex = -1;
 		IsHintShown = false;
-		PlayerController.ActiveBody.Speed = PlayerController.SecondaryBody.Speed = Fixed.FromInt(0);
+		PlayerController.ActiveBody.Speed = PlayerController.PlayerRight.Speed = Fixed.FromInt(0);
 		CGameTe.StrikeCountEntry.SetValue(0.0);
 		ConfigStore.Config.SetNumber("StatTeam1Set5", "Score", 0.0);
 		ConfigStore.Config.SetNumber("StatTeam2Set5", "Score", 0.0);
@@ -715,7 +715,7 @@ internal partial class CCourt
 		}
 		DirectionSign = 1f;
 		CGameTe.MainCamera.Update(1f, true);
-		if (CGameTe.LodEntry.GetInt() < 5 || Stadium.CurrentMatchType != MatchType.Exhibition)
+		if (CGameTe.LodEntry.GetInt() < 5 || Stadium.Mode4 != MatchType.Exhibition)
 		{
 			ApplyVisibility(NoneCode, false);
 		}
@@ -1132,12 +1132,12 @@ internal partial class CCourt
 				// Slots 2 and 3 are averaged with the partner slot already stored, which relies on
 				// slots 0 and 1 being read first.
 				teamRank[i & 1] = (player.Bank.Rank + teamRank[i & 1]) / 2;
-				teamRating[i & 1] = Fixed.DivideInt(Fixed.Add(player.Rating, teamRating[i & 1]), 2);
+				teamRating[i & 1] = Fixed.DivideInt(Fixed.Add(player.StyleScore, teamRating[i & 1]), 2);
 			}
 			else
 			{
 				teamRank[i] = player.Bank.Rank;
-				teamRating[i] = player.Rating;
+				teamRating[i] = player.StyleScore;
 			}
 		}
 		for (int i = 0; i < GameSettings.m_MaxPlayers; i++)
@@ -1150,18 +1150,18 @@ internal partial class CCourt
 			int opponent = (i & 1) ^ 1;
 			// Bonus needs the opponent rank to be far worse (over 3x + 100) and this player's
 			// rating over 130% of the opponents'; a fitter player gets the smaller value.
-			if (teamRank[opponent] > player.Bank.Rank * 3 + 100 && Fixed.GreaterThan(player.Rating, Fixed.Multiply(teamRating[opponent], FixedFactory.FromPercent(130))))
+			if (teamRank[opponent] > player.Bank.Rank * 3 + 100 && Fixed.GreaterThan(player.StyleScore, Fixed.Multiply(teamRating[opponent], FixedFactory.FromPercent(130))))
 			{
-				if (Fixed.GreaterThan(player.Fitness, FixedFactory.FromPercent(95)))
+				if (Fixed.GreaterThan(player.Form, FixedFactory.FromPercent(95)))
 				{
 					player.SetCoachingBonus(AbilityKind.Confidence, 50);
 				}
-				else if (Fixed.GreaterThan(player.Fitness, FixedFactory.FromPercent(85)))
+				else if (Fixed.GreaterThan(player.Form, FixedFactory.FromPercent(85)))
 				{
 					player.SetCoachingBonus(AbilityKind.Confidence, 75);
 				}
 			}
-			else if (teamRank[opponent] > player.Bank.Rank * 2 + 50 && Fixed.GreaterThan(player.Fitness, FixedFactory.FromPercent(95)) && Fixed.GreaterThan(player.Rating, Fixed.Multiply(teamRating[opponent], FixedFactory.FromPercent(120))))
+			else if (teamRank[opponent] > player.Bank.Rank * 2 + 50 && Fixed.GreaterThan(player.Form, FixedFactory.FromPercent(95)) && Fixed.GreaterThan(player.StyleScore, Fixed.Multiply(teamRating[opponent], FixedFactory.FromPercent(120))))
 			{
 				player.SetCoachingBonus(AbilityKind.Confidence, 75);
 			}

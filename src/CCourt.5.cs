@@ -272,15 +272,15 @@ internal partial class CCourt
 				CGameTe.ReplaySystem.Reset();
 				player.PosY = player.Anchor.y = Fixed.FromInt(1300 * player.Physics);
 				player.PosX = player.Anchor.x = Fixed.FromInt(FlagsPerPlayer[num] ? 256 * player.Physics : 0);
-				Ball2.Launch(Fixed.Add(player.PosX, player.GetBonePosition(AnimId.Default).x * player.Physics), Fixed.SubInt(player.PosY, 50 * player.Physics), Fixed.FromInt(120), false);
+				Ball2.Launch(Fixed.Add(player.PosX, player.GetFrontPose(AnimId.Default).x * player.Physics), Fixed.SubInt(player.PosY, 50 * player.Physics), Fixed.FromInt(120), false);
 				Phase = MatchPhase.Warmup;
 				player.Mode = AnimState2.Practice;
 				// The negative start time enters the warm-up animation partway through, by the
 				// length of the first clip.
-				player.Actor.StartAnim(Fixed.IsNonZero(player.Modifiers[BitsPerRow]) ? AnimId.WarmupAlt : AnimId.Warmup, false, Fixed.Negate(player.Animations[0].Durations[0]), AnimId.Default);
-				player.UpdateBones(false);
+				player.Actor.StartAnim(Fixed.IsNonZero(player.Modifiers[BitsPerRow]) ? AnimId.WarmupAlt : AnimId.Warmup, false, Fixed.Negate(player.Animations[0].Infos[0]), AnimId.Default);
+				player.SyncAnimators(false);
 				player.Animator.Update(0f);
-				player.FootState.Weight = 0f;
+				player.FootState.Weight4 = 0f;
 				player.FootState.Position = CObject3D.ToUnityVector(Ball2.ShotStart);
 				Ball2.HeightLimitA.Set(-player.Physics);
 				QueueEvent(player, 0, PhaseKind.Start, -1, 1, 0, 0, false);
@@ -348,11 +348,11 @@ internal partial class CCourt
 				// Slot 4 becomes slot 9 when the active player's Physics is positive, selecting
 				// the actor on that end.
 				ActorSlot slot = (ActorSlot)(num3 + (Players[ActiveIndex].Physics > 0 ? 5 : 0));
-				StartAnimation(slot, AnimId.Idle, false);
+				StartAnimation(slot, AnimId.bkw, false);
 			}
 			else
 			{
-				StartAnimation((ActorSlot)num3, AnimId.Idle, true);
+				StartAnimation((ActorSlot)num3, AnimId.bkw, true);
 			}
 		}
 		LeftTeam = HitResult.Idle;
@@ -384,12 +384,12 @@ internal partial class CCourt
 					// averaged into the same side's entry, so seats 0 and 1 must be written first
 					// in this loop.
 					Ranks[i & 1] = (Ranks[i & 1] + player.Bank.Rank) / 2;
-					Scores[i & 1] = Fixed.DivInt(Fixed.Add(Scores[i & 1], player.SkillLevel), 2);
+					Scores[i & 1] = Fixed.DivInt(Fixed.Add(Scores[i & 1], player.StyleScore), 2);
 				}
 				else
 				{
 					Ranks[i] = player.Bank.Rank;
-					Scores[i] = player.SkillLevel;
+					Scores[i] = player.StyleScore;
 				}
 			}
 		}
@@ -406,7 +406,7 @@ internal partial class CCourt
 				{
 					continue;
 				}
-				Fixed a = Fixed.Sub(player2.SkillLevel, Scores[num]);
+				Fixed a = Fixed.Sub(player2.StyleScore, Scores[num]);
 				// A speed boost is applied only when the skill gap exceeds RandomState; otherwise
 				// any earlier boost is cleared.
 				if (Fixed.ExceedsInt(a, RandomState))
@@ -415,25 +415,25 @@ internal partial class CCourt
 					Fixed b2 = Fixed.Mul(a, PlayerController.SpeedFactor);
 					Fixed a2 = CGameTe.RandomHb();
 					a2 = Fixed.Add(Fixed.Mul(FixedMath.Pow(a2, b), FixedFactory.Percent(75)), FixedFactory.Percent(25));
-					if (Fixed.IsNonZero(player2.SpeedBoost))
+					if (Fixed.IsNonZero(player2.StyleMalus))
 					{
-						Fixed b3 = Fixed.Div(Fixed.Mul(a2, b2), player2.SkillLevel);
-						if (force || Fixed.LessThan(b3, player2.SpeedBoost))
+						Fixed b3 = Fixed.Div(Fixed.Mul(a2, b2), player2.StyleScore);
+						if (force || Fixed.LessThan(b3, player2.StyleMalus))
 						{
 							// An existing boost moves a quarter of the way toward the new value,
 							// and outside a forced update only when the new value is lower.
-							player2.SpeedBoost = FixedMath.Lerp(player2.SpeedBoost, b3, FixedFactory.Percent(25));
+							player2.StyleMalus = FixedMath.Lerp(player2.StyleMalus, b3, FixedFactory.Percent(25));
 						}
 					}
 					else
 					{
-						player2.SpeedBoost = Fixed.Div(Fixed.Mul(a2, b2), player2.SkillLevel);
+						player2.StyleMalus = Fixed.Div(Fixed.Mul(a2, b2), player2.StyleScore);
 					}
-					player2.slopeAngle += player2.SpeedBoost.ToFloat() * CrowdCapacity;
+					player2.slopeAngle += player2.StyleMalus.ToFloat() * CrowdCapacity;
 				}
 				else
 				{
-					player2.SpeedBoost = Fixed.FromInt(0);
+					player2.StyleMalus = Fixed.FromInt(0);
 				}
 			}
 		}
@@ -541,7 +541,7 @@ internal partial class CCourt
 		}
 		else
 		{
-			player.ReturnOffsets[BounceFrame] = p.ToInt();
+			player.SavedOffsets[BounceFrame] = p.ToInt();
 		}
 	}
 
@@ -645,14 +645,14 @@ internal partial class CCourt
 		{
 			PlayerController receiverPartner = Players[ActivePlayer ^ 2];
 			receiverPartner.Anchor.x = receiverPartner.PosX = Fixed.FromInt(200 * receiverPartner.Physics * Ball2.HeightLimitB);
-			receiverPartner.Anchor.y = receiverPartner.PosY = Fixed.FromInt(receiverPartner.ReturnOffsets[BounceFrame] * receiverPartner.Physics);
+			receiverPartner.Anchor.y = receiverPartner.PosY = Fixed.FromInt(receiverPartner.SavedOffsets[BounceFrame] * receiverPartner.Physics);
 		}
 		CourtZone12 = Fixed.FromInt(0);
 		server.Mode = AnimState2.Serve;
 		receiver.Actor.StartAnim(AnimId.ReceiveReady, false, default(Fixed), AnimId.Default);
 		if (IsOnline)
 		{
-			server.Actor.StartAnim(AnimId.ServeOnline, false, Fixed.Negate(server.Animations[51].Durations[1]), AnimId.Default);
+			server.Actor.StartAnim(AnimId.ServeOnline, false, Fixed.Negate(server.Animations[51].Infos[1]), AnimId.Default);
 		}
 		else
 		{
@@ -699,7 +699,7 @@ internal partial class CCourt
 			{
 				// Offsets start at 1439 for frame 0 and 1314 for frame 1.
 				player.Offsets[j] = 1439 - j * 125;
-				player.ReturnOffsets[j] = 590;
+				player.SavedOffsets[j] = 590;
 			}
 		}
 	}

@@ -17,7 +17,7 @@ internal partial class CCourt
           PlayerController player = this.Players[index];
           if (player.Profile.Soul != 0)
           {
-            foreach (LinkedPair pair in player.zm[this.CallKind & FrameMask])
+            foreach (LinkedPair pair in player.LinkedPairs[this.CallKind & FrameMask])
               pair.Clear();
           }
         }
@@ -31,13 +31,13 @@ internal partial class CCourt
         this.FaultCount = this.ActivePlayerIndex & 1;
         if (retiring.Bank.TourNum != -1)
         {
-          Competitor competitor = CGame.WorldTour.bai(retiring.Bank.TourNum);
+          Competitor competitor = CGame.WorldTour.GetPlayer(retiring.Bank.TourNum);
           if (competitor.Human && ConfigStore.Config.ena("WT_Intern", "TrainWhenInjured", false))
           {
-            CPlayerBnk bank = CGame.WorldTour.bah(retiring.Bank.TourNum);
+            CPlayerBnk bank = CGame.WorldTour.GetPlayerBank(retiring.Bank.TourNum);
             // The skill is raised by 5 and capped at 100. For example, 97 becomes 100, not 102.
             bank.Skill[26] = Mathf.Min(100f, bank.Skill[26] + 5f);
-            retiring.eaa = Fixed.dcu(CGame.WorldTour.bam(competitor).cey());
+            retiring.eaa = Fixed.dcu(CGame.WorldTour.GetZoneCell(competitor).GetEfficiency());
             this.FaultCount = -1;
           }
         }
@@ -124,7 +124,7 @@ internal partial class CCourt
           else
             ConfigStore.Config.eni("NW_Intern", "OtherQuit", 0.0);
           if (CGameTe.ShowHudMessage("MatchEnd", 0.0f))
-            ConfigStore.Config.eni("Intern", "Replay", CGameTe.ReplaySystem.bve != 0 ? 1.0 : 0.0);
+            ConfigStore.Config.eni("Intern", "Replay", CGameTe.ReplaySystem.SnapshotCount != 0 ? 1.0 : 0.0);
           GameSettings.m_pCurrent.Stop((string) null);
           this.Phase = MatchPhase.bjv;
           break;
@@ -269,9 +269,9 @@ internal partial class CCourt
           zone.Reset3();
           source.eiq = 0;
           target.IsAirborne = target.Fast = true;
-          target.ede = source.ede;
-          target.edf = source.edf;
-          if (source.Profile.Soul == PlayerRole.fdp && source.eee)
+          target.BlendStart = source.BlendStart;
+          target.BlendEnd = source.BlendEnd;
+          if (source.Profile.Soul == PlayerRole.fdp && source.IsDiving)
           {
             zone.MaxValue = 1;
             zone.MinValue = zone.MaxValue;
@@ -312,14 +312,14 @@ internal partial class CCourt
           PlayerController player = replay.Players[this.FirstPairIndices[pair]];
           if (player.Profile.Soul == PlayerRole.fdp)
           {
-            if (outputs.Inputs[inputIndex].h)
+            if (outputs.Inputs[inputIndex].HasResync)
             {
               player.ActionCost = 0;
               player.CarryPower = player.Cooldown = Fixed.dda(0);
             }
             else
             {
-              outputs.Inputs[inputIndex].uy(out player.CarryPower, out player.Cooldown);
+              outputs.Inputs[inputIndex].GetVector(out player.CarryPower, out player.Cooldown);
               player.ActionCost = outputs.Inputs[inputIndex].Button;
             }
             ++inputIndex;
@@ -366,14 +366,14 @@ internal partial class CCourt
             }
             else
             {
-              if (inputs.Inputs[inputIndex].h)
+              if (inputs.Inputs[inputIndex].HasResync)
               {
                 player.ActionCost = 0;
                 player.CarryPower = player.Cooldown = Fixed.dda(0);
               }
               else
               {
-                inputs.Inputs[inputIndex].uy(out player.CarryPower, out player.Cooldown);
+                inputs.Inputs[inputIndex].GetVector(out player.CarryPower, out player.Cooldown);
                 player.ActionCost = inputs.Inputs[inputIndex].Button;
               }
               // On the first confirmed input after a stretch of guesses, the run lengths are

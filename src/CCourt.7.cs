@@ -31,7 +31,7 @@ internal partial class CCourt
 				Fixed secondInterceptX = Fixed.ddi(Fixed.ddo(Fixed.ddj(highBounce ? FixedFactory.dew(640 * first.Physics) : second.PosY, this.Ball2.ShotStart.y), slope), this.Ball2.ShotStart.x);
 				bool firstInReach = FixedMath.dbl(firstInterceptX, first.PosX);
 				bool secondInReach = FixedMath.dbl(secondInterceptX, second.PosX);
-				CCourt.CourtMode mode = CCourt.CourtMode.po;
+				CCourt.CourtMode mode = CCourt.CourtMode.First;
 				bool bothBehindLine = Fixed.deg(FixedMath.dbi(first.PosY), 640) && Fixed.deg(FixedMath.dbi(second.PosY), 640);
 				bool bothInsideLine = Fixed.ded(FixedMath.dbi(first.PosY), 640) && Fixed.ded(FixedMath.dbi(second.PosY), 640);
 				if (bothBehindLine || bothInsideLine)
@@ -43,19 +43,19 @@ internal partial class CCourt
 						{
 							if (bothBehindLine && FixedMath.dbm(aimPoint.x, second.PosX))
 							{
-								mode = CCourt.CourtMode.pq;
+								mode = CCourt.CourtMode.Third;
 							}
 							else
 							{
-								mode = CCourt.CourtMode.pr;
+								mode = CCourt.CourtMode.Fourth;
 							}
 						}
 					}
 					else if (firstInReach)
 					{
-						mode = CCourt.CourtMode.pp;
+						mode = CCourt.CourtMode.Second;
 					}
-					if (mode == CCourt.CourtMode.po)
+					if (mode == CCourt.CourtMode.First)
 					{
 						if (bothBehindLine)
 						{
@@ -63,12 +63,12 @@ internal partial class CCourt
 							{
 								if (FixedMath.dbm(aimPoint.x, first.PosX))
 								{
-									mode = CCourt.CourtMode.pr;
+									mode = CCourt.CourtMode.Fourth;
 								}
 							}
 							else if (FixedMath.dbl(aimPoint.x, first.PosX))
 							{
-								mode = CCourt.CourtMode.pp;
+								mode = CCourt.CourtMode.Second;
 							}
 						}
 						if (bothInsideLine)
@@ -77,33 +77,33 @@ internal partial class CCourt
 							Fixed secondGap = FixedMath.dbi(Fixed.ddj(secondInterceptX, second.PosX));
 							if (Fixed.ddx(firstGap, secondGap))
 							{
-								mode = CCourt.CourtMode.pp;
+								mode = CCourt.CourtMode.Second;
 							}
 							else
 							{
-								mode = CCourt.CourtMode.pr;
+								mode = CCourt.CourtMode.Fourth;
 							}
 						}
-						else if (mode == CCourt.CourtMode.po)
+						else if (mode == CCourt.CourtMode.First)
 						{
 							Fixed firstDistance = FixedVector.cqz(aimPoint, first.Anchor2).crh();
 							Fixed secondDistance = FixedVector.cqz(aimPoint, second.Anchor2).crh();
 							if (Fixed.ddx(firstDistance, secondDistance))
 							{
-								mode = CCourt.CourtMode.pp;
+								mode = CCourt.CourtMode.Second;
 							}
 							else
 							{
-								mode = CCourt.CourtMode.pr;
+								mode = CCourt.CourtMode.Fourth;
 							}
 						}
 					}
 				}
-				// pq and pr hand the ball to the second player, so the first one steps back. The
-				// pp branch below is the mirror case.
-				if (mode == CCourt.CourtMode.pq || mode == CCourt.CourtMode.pr)
+				// Third and Fourth hand the ball to the second player, so the first one steps back. The
+				// Second branch below is the mirror case.
+				if (mode == CCourt.CourtMode.Third || mode == CCourt.CourtMode.Fourth)
 				{
-					if (first.Profile.Soul == PlayerRole.fdq || mode == CCourt.CourtMode.pr)
+					if (first.Profile.Soul == PlayerRole.fdq || mode == CCourt.CourtMode.Fourth)
 					{
 						first.EnterIdle(false);
 						if (first.Profile.Soul == PlayerRole.fdq)
@@ -129,7 +129,7 @@ internal partial class CCourt
 						}
 					}
 				}
-				else if (mode != CCourt.CourtMode.po)
+				else if (mode != CCourt.CourtMode.First)
 				{
 					second.EnterIdle(false);
 					second.Anchor.x = Fixed.dda((Fixed.ded(first.PosX, 0) ^ firstInReach) ? -256 : 256);
@@ -281,7 +281,7 @@ internal partial class CCourt
 						}
 						player.UpdateMovement(MoveFlags.be, false, 0);
 					}
-					player.bxf();
+					player.UpdateSwingVariant();
 				}
 				else
 				{
@@ -426,22 +426,22 @@ internal partial class CCourt
 			PlayerController player = this.Players[j];
 			if (player.Profile.Soul != PlayerRole.po)
 			{
-				if (player.egv > 0)
+				if (player.StateCount > 0)
 				{
 					// The counter counts down once per point. On reaching zero, csf is cleared and
 					// the stored XpBoostChoice is reset to 0, exactly once.
-					int remaining = player.egv - 1;
-					player.egv = remaining;
+					int remaining = player.StateCount - 1;
+					player.StateCount = remaining;
 					if (remaining == 0)
 					{
-						player.csf = Fixed.dda(0);
-						player.eix.emh("XpBoostChoice", 0.0, ConfigStore.Config);
+						player.XpBoostBase = Fixed.dda(0);
+						player.SettingsSection.emh("XpBoostChoice", 0.0, ConfigStore.Config);
 					}
 				}
-				if (Fixed.def(player.ehc, 0))
+				if (Fixed.def(player.BackSpeed, 0))
 				{
 					// ehc decays by ekv each point, but never below him.
-					player.ehc = FixedMath.Max(FixedFactory.him, Fixed.ddj(player.ehc, PlayerController.ekv));
+					player.BackSpeed = FixedMath.Max(FixedFactory.him, Fixed.ddj(player.BackSpeed, PlayerController.HitMargin));
 				}
 			}
 		}

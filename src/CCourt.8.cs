@@ -140,7 +140,7 @@ internal partial class CCourt
                 PlayerController player = Players[index];
                 if ( player.Profile.Soul != 0 )
                     {
-                    if ( player.CurrentFacing == AnimId.Lunge || player.CurrentFacing == AnimId.Stretch || player.CurrentFacing == AnimId.Dive || player.CurrentFacing == AnimId.Slide || player.IsStretching || !FlagsPerPlayer[side] && Fixed.Below( FixedMath.Abs( player.ShotLift ), 790 ) )
+                    if ( player.CurrentFacing == AnimId.Lunge || player.CurrentFacing == AnimId.Stretch || player.CurrentFacing == AnimId.Dive || player.CurrentFacing == AnimId.Slide || player.IsTurning || !FlagsPerPlayer[side] && Fixed.Below( FixedMath.Abs( player.ShotLift ), 790 ) )
                         {
                         PlayerSlots[CurrentPlayer][side].Values[16] = Fixed.Increment( PlayerSlots[CurrentPlayer][side].Values[16] );
                         if ( side == team )
@@ -477,7 +477,7 @@ internal partial class CCourt
                         reacting.QueueZoneChange( Fixed.LessThan( roll, FixedFactory.Percent( 50 ) ) ? AnimId.Celebrate : AnimId.Clap );
                         }
                     }
-                else if ( server.HitWinner || server.LastWinnerShot >= 0 && Ball2.SpinPhase - server.LastWinnerShot <= 3 )
+                else if ( server.IsStopping || server.IdleTime >= 0 && Ball2.SpinPhase - server.IdleTime <= 3 )
                     {
                     reacting.QueueZoneChange( AnimId.Cheer );
                     }
@@ -533,12 +533,12 @@ internal partial class CCourt
                 {
                 if ( ( index & 1 ) == team )
                     {
-                    if ( Ball2.ShotMode != 0 && server.playState != ClassKind.Singles && player.HitWinner )
+                    if ( Ball2.ShotMode != 0 && server.playState != ClassKind.Singles && player.IsStopping )
                         {
                         player.QueueZoneChange( AnimId.Cheer );
                         }
                     }
-                else if ( player.IsFrustrated )
+                else if ( player.IsSliding )
                     {
                     Fixed roll = CGameTe.RandomHb();
                     player.QueueZoneChange( Fixed.LessThan( roll, FixedFactory.Percent( 40 ) ) ? AnimId.Angry : ( Fixed.LessThan( roll, FixedFactory.Percent( 65 ) ) ? AnimId.Shrug : AnimId.HeadDown ) );
@@ -696,7 +696,7 @@ internal partial class CCourt
                 {
                 bool isWinner = ( index & 1 ) == team;
                 player.ApplySkillShift( FlagsPerPlayer[index & 1] ? 1 : 0, gamesInSet, isWinner );
-                if ( !isWinner && player.Profile.Soul == PlayerRole.Cpu && player.Bank.TourNum != -1 && !player.HasCoachBonus )
+                if ( !isWinner && player.Profile.Soul == PlayerRole.Cpu && player.Bank.TourNum != -1 && !player.AbilityUsed )
                     player.SetCoachingBonus( AbilityKind.Morale, 100 );
                 }
             }
@@ -973,7 +973,7 @@ internal partial class CCourt
                         string section = "Intern";
                         string key = "Replay";
                         int value;
-                        if ( CGameTe.ReplaySystem.RecordedFrames == 0 )
+                        if ( CGameTe.ReplaySystem.SnapshotCount == 0 )
                             value = 0;
                         else
                             value = 1;

@@ -8,8 +8,8 @@ internal partial class CCourt
 		if (CGameTe.ShowErrorsEntry.cmf() && CounterBuffer[2] != -1 && Phase != MatchPhase.bju)
 		{
 			player.ShowSideModels();
-			player.eex.Advance();
-			player.eey.Advance();
+			player.LeftFootShadow.Advance();
+			player.RightFootShadow.Advance();
 			ConfigStore.Config.eni("Intern", "TimeSweetSpot", ConfigStore.y);
 			ConfigStore.Config.eni("Intern", "HudSweetSpot", CounterBuffer[2]);
 			ConfigStore.Config.eni("Intern", "SweetSpotSide", (double)(player.Physics * CameraRig.Projection));
@@ -144,8 +144,8 @@ internal partial class CCourt
 			PlayerController player = Players[i];
 			if (player.Profile.Soul != 0)
 			{
-				player.FootState.bsx();
-				CGameTe.ReplayCourt.Players[i].FootState.bsx();
+				player.FootState.Reset5();
+				CGameTe.ReplayCourt.Players[i].FootState.Reset5();
 			}
 		}
 		ResetPlayerBounds(true);
@@ -188,13 +188,13 @@ internal partial class CCourt
 		a.ekp(0);
 		a.ekn(Ball2.FrictionCoefficient);
 		a.ekn(Ball2.ShotMaxSpeed);
-		a.ekn(Ball2.Planner.bbs);
-		a.ekn(Ball2.Planner.bbt);
-		a.ekn(Ball2.Planner.bbu);
-		a.ekn(Ball2.Planner.bbv);
+		a.ekn(Ball2.Planner.CoefA);
+		a.ekn(Ball2.Planner.CoefB);
+		a.ekn(Ball2.Planner.CoefC);
+		a.ekn(Ball2.Planner.CoefD);
 		for (int i = 0; i < 43; i++)
 		{
-			a.ekn(PlayerController.dya[i]);
+			a.ekn(PlayerController.SkillCurves[i]);
 		}
 		a.eko((byte)Ball);
 		a.ekn(CourtZone15);
@@ -209,15 +209,15 @@ internal partial class CCourt
 		a.ekn(PlayerController.SweetSpotBonus);
 		a.ekn(PlayerController.SpeedBonus);
 		a.ekk(IsRanked);
-		a.ekn(PlayerController.dxy);
+		a.ekn(PlayerController.ReturnDelay);
 		a.ekn(PlayerController.ExtraBonus);
 		a.ekk(IsEnabled);
-		a.ekn(PlayerController.dxs);
-		a.ekn(PlayerController.dgp);
-		a.ekn(PlayerController.dgq);
+		a.ekn(PlayerController.VolleyBallDiff);
+		a.ekn(PlayerController.StressLowering);
+		a.ekn(PlayerController.SurfaceLowering);
 		a.eki(RandomState);
 		a.ekn(CourtZone06);
-		a.ekn(PlayerController.egt);
+		a.ekn(PlayerController.StepScale);
 		a.ekf(Stadium.ExtraScale);
 		a.ekj(Stadium.RandomSeed);
 		a.ekk(IsSoundOn);
@@ -249,7 +249,7 @@ internal partial class CCourt
 				for (int l = 0; l < 42; l++)
 				{
 					a.ekn(player.Attributes[l]);
-					a.ekn(player.dzp[l]);
+					a.ekn(player.BaseAttributes[l]);
 				}
 				for (int m = 0; m < 38; m++)
 				{
@@ -259,20 +259,20 @@ internal partial class CCourt
 				{
 					for (int slot = 0; slot < 18; slot++)
 					{
-						a.ekg((short)player.bah[n][slot]);
-						a.ekg((short)player.egu[n][slot]);
+						a.ekg((short)player.OutfitSlots[n][slot]);
+						a.ekg((short)player.OutfitColors[n][slot]);
 					}
 				}
-				a.eko((byte)player.egw);
+				a.eko((byte)player.StateIndex);
 				a.ekn(player.Boost);
 				a.ekn(player.DefenseStat);
 				a.ekn(player.LevelFactor);
-				a.ekn(player.crw);
-				a.ekn(player.efu);
+				a.ekn(player.Form);
+				a.ekn(player.LockTime);
 				a.ekn(player.eaa);
-				a.ekn(player.egz);
-				a.ekn(player.ehb);
-				a.ekk(player.ehg);
+				a.ekn(player.RunSpeed);
+				a.ekn(player.SideSpeed);
+				a.ekk(player.AbilityUsed);
 				a.ekn(player.dzy);
 			}
 		}
@@ -332,13 +332,13 @@ internal partial class CCourt
 		a.ejy();
 		Ball2.FrictionCoefficient = a.ejw();
 		Ball2.ShotMaxSpeed = a.ejw();
-		Ball2.Planner.bbs = a.ejw();
-		Ball2.Planner.bbt = a.ejw();
-		Ball2.Planner.bbu = a.ejw();
-		Ball2.Planner.bbv = a.ejw();
+		Ball2.Planner.CoefA = a.ejw();
+		Ball2.Planner.CoefB = a.ejw();
+		Ball2.Planner.CoefC = a.ejw();
+		Ball2.Planner.CoefD = a.ejw();
 		for (int i = 0; i < 43; i++)
 		{
-			PlayerController.dya[i] = a.ejw();
+			PlayerController.SkillCurves[i] = a.ejw();
 		}
 		Ball = (CourtFlags)a.ejx();
 		CourtZone15 = a.ejw();
@@ -353,20 +353,20 @@ internal partial class CCourt
 		PlayerController.SweetSpotBonus = a.ejw();
 		PlayerController.SpeedBonus = a.ejw();
 		IsRanked = a.ejt();
-		PlayerController.dxy = a.ejw();
+		PlayerController.ReturnDelay = a.ejw();
 		PlayerController.ExtraBonus = a.ejw();
 		IsArmed = a.ejt();
-		PlayerController.dxs = a.ejw();
+		PlayerController.VolleyBallDiff = a.ejw();
 		// A zero stored value is replaced by 100 so later code never works with a zero here.
-		if (!Fixed.ddc(PlayerController.dxs))
+		if (!Fixed.ddc(PlayerController.VolleyBallDiff))
 		{
-			PlayerController.dxs = FixedFactory.dey(100);
+			PlayerController.VolleyBallDiff = FixedFactory.dey(100);
 		}
-		PlayerController.dgp = a.ejw();
-		PlayerController.dgq = a.ejw();
+		PlayerController.StressLowering = a.ejw();
+		PlayerController.SurfaceLowering = a.ejw();
 		RandomState = a.ejr();
 		CourtZone06 = a.ejw();
-		PlayerController.egt = a.ejw();
+		PlayerController.StepScale = a.ejw();
 		Stadium.ExtraScale = a.ejo();
 		Stadium.RandomSeed = a.ejs();
 		// Defaults for files older than version 2, which do not store the stats and bank format
@@ -427,10 +427,10 @@ internal partial class CCourt
 				for (int l = 0; l < 42; l++)
 				{
 					player.Attributes[l] = a.ejw();
-					player.dzp[l] = a.ejw();
+					player.BaseAttributes[l] = a.ejw();
 					// The value just read into Attributes is replaced by dzp, so both arrays end
 					// up equal.
-					player.Attributes[l] = player.dzp[l];
+					player.Attributes[l] = player.BaseAttributes[l];
 				}
 				for (int m = 0; m < 38; m++)
 				{
@@ -440,22 +440,22 @@ internal partial class CCourt
 				{
 					for (int slot = 0; slot < 18; slot++)
 					{
-						player.bah[n][slot] = a.ejp();
+						player.OutfitSlots[n][slot] = a.ejp();
 						// Files before version 4 lack egu; slot 0 defaults to 100 and the other
 						// slots to 0.
-						player.egu[n][slot] = ((version < 4) ? ((slot == 0) ? 100 : 0) : a.ejp());
+						player.OutfitColors[n][slot] = ((version < 4) ? ((slot == 0) ? 100 : 0) : a.ejp());
 					}
 				}
-				player.egw = a.ejx();
+				player.StateIndex = a.ejx();
 				player.Boost = a.ejw();
 				player.DefenseStat = a.ejw();
 				player.LevelFactor = a.ejw();
-				player.crw = a.ejw();
-				player.efu = a.ejw();
+				player.Form = a.ejw();
+				player.LockTime = a.ejw();
 				player.eaa = a.ejw();
-				player.egz = a.ejw();
-				player.ehb = a.ejw();
-				player.ehg = a.ejt();
+				player.RunSpeed = a.ejw();
+				player.SideSpeed = a.ejw();
+				player.AbilityUsed = a.ejt();
 				if (version >= 2)
 				{
 					player.dzy = a.ejw();
@@ -557,8 +557,8 @@ internal partial class CCourt
 			// holds at least one input to carry Score.
 			if (player.Profile.Soul == PlayerRole.fdp || (i == 3 && isFirst))
 			{
-				buttonInfo.Angle = player.ees;
-				buttonInfo.Stroke = player.eet;
+				buttonInfo.Angle = player.PhaseCount;
+				buttonInfo.Stroke = player.PhaseTarget;
 				buttonInfo.Button = player.ActionCost;
 				if (isFirst)
 				{
@@ -599,7 +599,7 @@ internal partial class CCourt
 				if ((AliveMask & (1 << j)) != 0)
 				{
 					PlayerController player = Players[j];
-					pDemoFile.ekl(player.xz);
+					pDemoFile.ekl(player.StateMask);
 					for (int l = 0; l < 2; l++)
 					{
 						for (int m = 0; m < 18; m++)
@@ -607,13 +607,13 @@ internal partial class CCourt
 							// xz holds one bit per (row, slot) pair, BitsPerRow apart; only slots
 							// whose bit is set are written. Slot 17 also carries the two XP boost
 							// settings.
-							if ((player.xz & (1 << m + l * BitsPerRow)) != 0L)
+							if ((player.StateMask & (1 << m + l * BitsPerRow)) != 0L)
 							{
-								pDemoFile.ekp((sbyte)player.bah[l][m]);
+								pDemoFile.ekp((sbyte)player.OutfitSlots[l][m]);
 								if (m == 17)
 								{
-									pDemoFile.ekp((sbyte)player.eix.emc("XpBoostCost", 0, true));
-									pDemoFile.ekp((sbyte)player.eix.emc("XpBoostNbPoint", 0, true));
+									pDemoFile.ekp((sbyte)player.SettingsSection.emc("XpBoostCost", 0, true));
+									pDemoFile.ekp((sbyte)player.SettingsSection.emc("XpBoostNbPoint", 0, true));
 								}
 							}
 						}
@@ -665,7 +665,7 @@ internal partial class CCourt
 				PlayerController player = Players[p];
 				if (player.Profile.Soul != 0 && player.Profile.Tiredness)
 				{
-					pDemoFile.ekn(player.efr);
+					pDemoFile.ekn(player.Stamina);
 					pDemoFile.ekn(player.Charge);
 				}
 			}
@@ -684,7 +684,7 @@ internal partial class CCourt
 					for (int o = 0; o < 2; o++)
 					{
 						pDemoFile.eki(player.Offsets[o]);
-						pDemoFile.eki(player.edb[o]);
+						pDemoFile.eki(player.SavedOffsets[o]);
 					}
 					if ((options & CourtOptions.ok) != 0)
 					{
@@ -850,15 +850,15 @@ internal partial class CCourt
 									RatingTable[k][l] = pDemoFile.ejy();
 									if (l == 17)
 									{
-										player.eix.emh("XpBoostCost", pDemoFile.ejy(), ConfigStore.Config);
-										player.eix.emh("XpBoostNbPoint", pDemoFile.ejy(), ConfigStore.Config);
+										player.SettingsSection.emh("XpBoostCost", pDemoFile.ejy(), ConfigStore.Config);
+										player.SettingsSection.emh("XpBoostNbPoint", pDemoFile.ejy(), ConfigStore.Config);
 									}
 								}
 								else
 								{
 									// Slots not present in the frame keep the player's current
 									// value.
-									RatingTable[k][l] = player.bah[k][l];
+									RatingTable[k][l] = player.OutfitSlots[k][l];
 								}
 							}
 						}
@@ -942,8 +942,8 @@ internal partial class CCourt
 						PlayerController player = Players[p];
 						if (player.Profile.Soul != 0)
 						{
-							player.efr = player.efs;
-							player.Charge = player.eft;
+							player.Stamina = player.ChargeMin;
+							player.Charge = player.ChargeMax;
 						}
 					}
 				}
@@ -1004,14 +1004,14 @@ internal partial class CCourt
 				{
 					if (IsNetHit)
 					{
-						player.efr = pDemoFile.ejw();
+						player.Stamina = pDemoFile.ejw();
 						player.Charge = pDemoFile.ejw();
-						player.efs = ToByteRange(player.efr);
-						player.eft = ToByteRange(player.Charge);
+						player.ChargeMin = ToByteRange(player.Stamina);
+						player.ChargeMax = ToByteRange(player.Charge);
 					}
 					else
 					{
-						SyncValue(pDemoFile.eju(), ref player.efr, true);
+						SyncValue(pDemoFile.eju(), ref player.Stamina, true);
 						SyncValue(pDemoFile.eju(), ref player.Charge, true);
 					}
 				}
@@ -1032,7 +1032,7 @@ internal partial class CCourt
 					for (int m = 0; m < 2; m++)
 					{
 						player.Offsets[m] = pDemoFile.ejr();
-						player.edb[m] = pDemoFile.ejr();
+						player.SavedOffsets[m] = pDemoFile.ejr();
 					}
 					if ((Flags2 & CourtOptions.ok) != 0 && pDemoFile.ejy() != player.Profile.Level && ExpectedSlot == -1)
 					{
@@ -1201,7 +1201,7 @@ internal partial class CCourt
 			if (a != -1)
 			{
 				PlayerController player = Players[a];
-				if (player.eee)
+				if (player.IsDiving)
 				{
 					if (b)
 					{
@@ -1224,7 +1224,7 @@ internal partial class CCourt
 		if (CGameTe.ReplayCourt.IsPaused)
 		{
 			int call = (IsChallengeOpen ? CGameTe.ReplayCourt.CallKind : CallKind);
-			LinkedPair[] buffer = ((a == -1) ? ShotBuffers[call & FrameMask] : Players[a].zm[call & FrameMask]);
+			LinkedPair[] buffer = ((a == -1) ? ShotBuffers[call & FrameMask] : Players[a].LinkedPairs[call & FrameMask]);
 			int slot = 0;
 			for (; slot < 2; slot++)
 			{
@@ -1239,7 +1239,7 @@ internal partial class CCourt
 				{
 					if (!IsChallengeOpen)
 					{
-						CGameTe.ReplaySystem.uc(entry.Last, d, entry.Count, h);
+						CGameTe.ReplaySystem.RecordInput(entry.Last, d, entry.Count, h);
 					}
 					return HitResult.bhx;
 				}

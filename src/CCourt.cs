@@ -565,7 +565,7 @@ internal partial class CCourt
                 this.NetObject = null;
                 this.ShadowObject.Dispose();
                 this.ShadowObject = null;
-                this.Ball2.bqp();
+                this.Ball2.Dispose();
                 this.Ball2 = null;
                 this.BallObject.Dispose();
                 this.BallObject = null;
@@ -623,7 +623,7 @@ internal partial class CCourt
         int humanMask = i = 0;
         for (int j = 0; j < 4; j++)
         {
-            if (Players[j].Profile.Soul == PlayerRole.fdp && (MatchState2.ieg != MatchState2.EStatus.Online || !Players[j].eee))
+            if (Players[j].Profile.Soul == PlayerRole.fdp && (MatchState2.ieg != MatchState2.EStatus.Online || !Players[j].IsDiving))
             {
                 humanMask |= 1 << (j & 1);
             }

@@ -10,8 +10,8 @@ internal class CCrowdAnimator : CAnimator
 		Hands[0] = root.transform.Find("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 L Clavicle/");
 		if (Hands[0] == null)
 		{
-			Hands[0] = CStadiumDesc.FindChildContaining(root.transform, "L Clavicle", makeSureNotNull: true);
-			Hands[1] = CStadiumDesc.FindChildContaining(root.transform, "R Clavicle", makeSureNotNull: true);
+			Hands[0] = CStadiumDesc.FindChildContaining(root.transform, "L Clavicle", warn: true);
+			Hands[1] = CStadiumDesc.FindChildContaining(root.transform, "R Clavicle", warn: true);
 		}
 		else
 		{

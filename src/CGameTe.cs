@@ -551,9 +551,9 @@ internal class CGameTe : CGame
 						player.ApplyPlayerModel(false);
 						player.SetLayer(layer);
 						player.Instance.SetActive(activeSelf);
-						if (player.Animator.CurrentAnim != AnimId.None)
+						if (player.Animator.CurrentKind != AnimId.None)
 						{
-							player.Animator.Play(player.Animator.CurrentAnim, y, 0);
+							player.Animator.PlayNow(player.Animator.CurrentKind, y, 0);
 						}
 						// A zero-time update, an aim refresh and two pose records give the new
 						// model a valid current pose and a valid previous pose, so interpolation
@@ -593,7 +593,7 @@ internal class CGameTe : CGame
 		}
 		if (CGame.GameOptions != null)
 		{
-			CGame.GameOptions.Refresh();
+			CGame.GameOptions.FitCamera();
 		}
 	}
 
@@ -640,7 +640,7 @@ internal class CGameTe : CGame
 	{
 		if (SceneManager.GetActiveScene().name == a && CGame.GameOptions != null)
 		{
-			CGame.GameOptions.Show();
+			CGame.GameOptions.Set();
 		}
 		else
 		{
@@ -929,7 +929,7 @@ internal class CGameTe : CGame
 				num2 = num;
 				// The training budget is hours × points per hour, rounded down after adding 0.25.
 				// For example, 2.9 h at 10 pts/h gives 29.
-				num = Mathf.Floor(CGame.WorldTour.ModifierState.NbTrainingHour * CGame.WorldTour.ModifierState.PointsPerHour + 0.25f);
+				num = Mathf.Floor(CGame.WorldTour.ModifierState.NbTrainingHour * CGame.WorldTour.ModifierState.Factor + 0.25f);
 				// Category ≤0 skills can move both ways around the bank's base value. The bounds
 				// keep the total distance from the base within the budget on either side.
 				if (CPlayerBnk.SkillCategories[b] <= 0)
@@ -1032,15 +1032,15 @@ internal class CGameTe : CGame
 				}
 				// Spent points are converted back to hours and days. A day is 6 hours, and
 				// ceil(h/6 - 0.01) gives 12 h → 2 days and 12.5 h → 3 days.
-				CGame.WorldTour.ModifierState.NbTrainingHour -= num12 / CGame.WorldTour.ModifierState.PointsPerHour;
+				CGame.WorldTour.ModifierState.NbTrainingHour -= num12 / CGame.WorldTour.ModifierState.Factor;
 				CGame.WorldTour.ModifierState.NbTrainingDay = Mathf.Ceil(CGame.WorldTour.ModifierState.NbTrainingHour / 6f - 0.01f);
 				// The minutes are rounded to nearest. For example, 2.5 h gives 150 % 60 = 30,
 				// shown as "2:30" when the text form is in use.
 				int num15 = Mathf.FloorToInt(CGame.WorldTour.ModifierState.NbTrainingHour * 60f + 0.5f) % 60;
-				if (CGame.WorldTour.ModifierState.TrainingTimeText.Length > 0)
+				if (CGame.WorldTour.ModifierState.Notes.Length > 0)
 				{
-					CGame.WorldTour.ModifierState.TrainingTimeText = string.Format("{0:D}:{1:D2}", (int)(CGame.WorldTour.ModifierState.NbTrainingHour + 0.05f), num15);
-					ConfigStore.Config.SetString("WT_Intern", "NbTrainingHour", CGame.WorldTour.ModifierState.TrainingTimeText);
+					CGame.WorldTour.ModifierState.Notes = string.Format("{0:D}:{1:D2}", (int)(CGame.WorldTour.ModifierState.NbTrainingHour + 0.05f), num15);
+					ConfigStore.Config.SetString("WT_Intern", "NbTrainingHour", CGame.WorldTour.ModifierState.Notes);
 				}
 				else
 				{
@@ -1352,8 +1352,8 @@ internal class CGameTe : CGame
 					}
 				}
 				// The camera side flips the sign of z and the lateral translation.
-				a.CameraOffset.z = -Mathf.Abs(a.CameraOffset.z) * (+CGameTe.MainCourt.CameraRig.Side);
-				a.CameraOffset.x = a.ZoomStep * (+CGameTe.MainCourt.CameraRig.Side);
+				a.CameraOffset.z = -Mathf.Abs(a.CameraOffset.z) * (+CGameTe.MainCourt.CameraRig.Projection);
+				a.CameraOffset.x = a.ZoomStep * (+CGameTe.MainCourt.CameraRig.Projection);
 				// Beyond 2020 from centre, the near clip grows with the distance so depth
 				// precision holds. Closer in, it is clamped to 0.5..3.
 				float num22 = Mathf.Abs(a.CameraOffset.z) - 2020f;
@@ -1371,15 +1371,15 @@ internal class CGameTe : CGame
 			}
 			// Field angles and their sines are seeded from the final zoom so camera smoothing
 			// starts without a jump.
-			a.FieldAngles[0] = 2f * Mathf.Atan(a.Aspect * 0.5f / (a.SensorScale * a.DefaultZoom));
-			a.FieldAngles[1] = 2f * Mathf.Atan(0.5f / (a.SensorScale * a.DefaultZoom));
+			a.Velocities[0] = 2f * Mathf.Atan(a.Aspect * 0.5f / (a.SensorScale * a.DefaultZoom));
+			a.Velocities[1] = 2f * Mathf.Atan(0.5f / (a.SensorScale * a.DefaultZoom));
 			a.Samples[0] = Mathf.Atan(a.Aspect * 0.5f / a.SensorScale);
 			a.Samples[1] = Mathf.Atan(0.5f / a.SensorScale);
 			a.BaseDistance = Mathf.Atan(a.Aspect * 0.5f / (a.DefaultZoom * a.SensorScale)) - a.Samples[0];
 			for (int i = 0; i < 2; i++)
 			{
 				a.PreviousSamples[i] = Mathf.Sin(a.Samples[i]);
-				a.PreviousVelocities[i] = Mathf.Sin(a.FieldAngles[i]);
+				a.PreviousVelocities[i] = Mathf.Sin(a.Velocities[i]);
 			}
 			a.CameraOffset.x = a.SavedLocalPosition.x * 100f;
 			a.CameraEulerRadians.y = a.StoredEulerRadians.y;
@@ -1489,8 +1489,8 @@ internal class CGameTe : CGame
 		});
 		Debug.LogFormat("\tNbImpactPredictionLoop : {0} ; Time Per Loop = {1:0.000}ms", new object[]
 		{
-			PlayerController.ImpactLoopCount,
-			PlayerController.ImpactLoopTime / PlayerController.ImpactLoopCount
+			PlayerController.LoadCount,
+			PlayerController.LastLoadTime / PlayerController.LoadCount
 		});
 		// IsQuitting is raised so the tour thread can exit its wait loop. The event pair is pumped
 		// until it reports that it has finished, so no save races the thread.
@@ -1750,18 +1750,18 @@ internal class CGameTe : CGame
 			// Player sections are named InGame_p1..p4, with j + 49 giving the characters '1' to
 			// '4'.
 			string text2 = Localizer.FormatKey("InGame_p" + ((char)(j + 49)).ToString());
-			player.BreathEntry = GameSettings.CreateIniEntry(text2, "Breath", 2f);
-			player.EnergyEntry = GameSettings.CreateIniEntry(text2, "Energy", 2f);
-			player.ShortFormEntry = GameSettings.CreateIniEntry(text2, "ShortForm", 2f);
+			player.SpeedEntry = GameSettings.CreateIniEntry(text2, "Breath", 2f);
+			player.PowerEntry = GameSettings.CreateIniEntry(text2, "Energy", 2f);
+			player.ReachEntry = GameSettings.CreateIniEntry(text2, "ShortForm", 2f);
 			player.Config = GameSettings.CreateIniEntry(text2, "StrikeSpeed", 0f);
-			player.StressEntry = GameSettings.CreateIniEntry(text2, "Stress", 0f);
+			player.StyleEntry = GameSettings.CreateIniEntry(text2, "Stress", 0f);
 		}
 		BallPhysics.BlurScaleEntry = GameSettings.CreateIniEntry("Ball", "Scale", 2f);
 		CGameTe.MainCourt.Ball2.LoadState("Data/BallCurves.Dat");
 		ConfigStore.Config.SetNumber("Intern", "IG_Message", -1.0);
 		CGameTe.GruntTypeCount = ConfigStore.Config.GetInt("Male_Grunt", "NbType", 0, true) + ConfigStore.Config.GetInt("Female_Grunt", "NbType", 0, true);
 		CGameTe.MainCourt.PlayerIndex = ConfigStore.Config.GetInt("Game", "ShowServeImpact", 0, true);
-		PlayerController.AllStrikeToServe = ConfigStore.Config.GetBool("Controller", "AllStrikeToServe", false);
+		PlayerController.IsMirrored = ConfigStore.Config.GetBool("Controller", "AllStrikeToServe", false);
 		CGameTe.UpdateVolumes();
 		ConfigStore.Config.SetBool("Intern", "CommentsAvailable", Commentary.Initialize());
 		if (GameSettings.m_Trial || !this.m_LoadTour)
@@ -1769,10 +1769,10 @@ internal class CGameTe : CGame
 			CGame.WorldTour.LoadConfiguration();
 		}
 		CGameTe.TimeOffMenu = Localizer.LoadMenu("MenuTimeOff");
-		CGameTe.MainCourt.AimController.Cursor = new CObject3D("MouseAim", CObject3D.MaterialMode.Shared, true);
+		CGameTe.MainCourt.AimController.Body = new CObject3D("MouseAim", CObject3D.MaterialMode.Shared, true);
 		CGameTe.MainCourt.AimController.Center = new CObject3D("MouseAimCenter", CObject3D.MaterialMode.Shared, true);
 		CGameTe.MainCourt.AimController.Arrow = new CObject3D("MouseAimArrow", CObject3D.MaterialMode.Shared, true);
-		MeshRenderer componentInChildren = CGameTe.MainCourt.AimController.Cursor.Instance.GetComponentInChildren<MeshRenderer>();
+		MeshRenderer componentInChildren = CGameTe.MainCourt.AimController.Body.Instance.GetComponentInChildren<MeshRenderer>();
 		CGameTe.MainCourt.AimController.Material = componentInChildren.sharedMaterial;
 		CGameTe.MainCourt.Phase = MatchPhase.Off;
 		CGameTe.ApplyCameraSettings();
@@ -1797,7 +1797,7 @@ internal class CGameTe : CGame
 			Pivot = new Vector2(29f, 64f)
 		};
 		CGameTe.IconSprites[1].SetTexture(texture2D);
-		PlayerController.BoneRotation = Quaternion.AngleAxis(90f, Vector3.right) * Quaternion.AngleAxis(-90f, Vector3.up);
+		PlayerController.BaseRotation = Quaternion.AngleAxis(90f, Vector3.right) * Quaternion.AngleAxis(-90f, Vector3.up);
 		// A forced start mode, or a state before in-game, starts a game immediately. Otherwise a
 		// non-trial build plays the menu music.
 		if (this.m_StartGame != CGame.StartMode.Unset || GameSettings.m_Menu < MenuState.InGame)
@@ -1872,7 +1872,7 @@ internal class CGameTe : CGame
 		// aiming visuals are hidden.
 		Localizer.SetCursorMode(GameSettings.m_pCurrent.IsReady(CGameTe.MainCourt.Flags) ? Localizer.CursorMode.Default : Localizer.CursorMode.Aim, false);
 		CGameTe.MainCourt.AimController.Aiming = AimMode.None;
-		CGameTe.MainCourt.AimController.Cursor.SetActive(false);
+		CGameTe.MainCourt.AimController.Body.SetActive(false);
 		CGameTe.MainCourt.AimController.Center.SetActive(false);
 	}
 
@@ -2436,7 +2436,7 @@ internal class CGameTe : CGame
 				// pending.
 				if (NetClient.PendingClients == 1 && MatchState2.Status == MatchState2.EStatus.Hosting)
 				{
-					GameSettings.PlaySoundFx(StartupScene.Connection, true, 0, 0, 0, 1f, -1, null);
+					GameSettings.PlaySoundFx(HitResult.Connection, true, 0, 0, 0, 1f, -1, null);
 					Debug.LogFormat("\tConnection in progress with client '{0}'\n", new object[]
 					{
 						NetLink.GetClientName()
@@ -3199,7 +3199,7 @@ internal class CGameTe : CGame
 			{
 				if (!CGameTe.ReplaySystem.IsRecording || CGameTe.ReplaySystem.HasPlayerChanges)
 				{
-					player.SkinLayer.Update(a);
+					player.SkinLayer.UpdateLayer(a);
 				}
 				if (!a)
 				{
@@ -3359,9 +3359,9 @@ internal class CGameTe : CGame
 							if (player.Profile.Soul != PlayerRole.None)
 							{
 								player.Animator.Update(Time.fixedDeltaTime);
-								if (player.SkinLayer.Role != 0)
+								if (player.SkinLayer.currentState != 0)
 								{
-									player.SkinLayer.Animator.Update(Time.fixedDeltaTime);
+									player.SkinLayer.animator.Update(Time.fixedDeltaTime);
 								}
 							}
 						}
@@ -3787,8 +3787,8 @@ internal class CGameTe : CGame
 		CGameTe.MainCourt.ApplyVisibility(100, false);
 		CGameTe.MainCourt.ApplyShadowQuality(100);
 		CGameTe.MainCourt.SetActiveAll(false);
-		CGameTe.MainCamera.ApplyAmbientOcclusion(OverviewCamera.AoMode.Strong);
-		CGameTe.MainCamera.ApplyAntialiasing(OverviewCamera.AaMode.None);
+		CGameTe.MainCamera.ApplyAmbientOcclusion(OverviewCamera.AmbientOcclusionSetting.On);
+		CGameTe.MainCamera.ApplyAntialiasing(OverviewCamera.AntialiasingSetting.None);
 		AmbientOcclusion ppProfile = null;
 		float ppAmbOccInitIntensity = 1f;
 		if (CGameTe.MainCamera.PostProcessProfile != null)
@@ -4033,18 +4033,18 @@ internal class CGameTe : CGame
 					GameSettings.m_Fps.Get(),
 					Time.timeScale,
 					PlayerController.LastGap,
-					PlayerController.Precision,
-					PlayerController.BallDiff,
-					PlayerController.Sweet,
-					PlayerController.SpeedIn,
-					PlayerController.OutOfCourt,
+					PlayerController.LastDelta,
+					PlayerController.LastHeight,
+					PlayerController.LastAngle,
+					PlayerController.LastSpin,
+					PlayerController.LastDistance,
 					PlayerController.ResultStage,
 					PlayerController.SavedDepth,
-					PlayerController.SsNames[(int)PlayerController.SavedKind],
+					PlayerController.StateNames[(int)PlayerController.SavedKind],
 					num,
 					num2,
 					player.BaseAngleC.ToFloat(),
-					PlayerController.Wanted,
+					PlayerController.SavedWidth,
 					CGameTe.MainCourt.CourtZone01.ToFloat(),
 					PlayerController.LastStepX,
 					PlayerController.LastStepY,
@@ -4221,7 +4221,7 @@ internal class CGameTe : CGame
 		CGameTe.PendingNetAction = 0;
 		CGameTe.PendingOnlineAction = -1;
 		CGameTe.MatchTimer = Fixed.FromInt(0);
-		CGameTe.MainCourt.Setup(a, CGameTe.IsRematch);
+		CGameTe.MainCourt.InitializeMatch(a, CGameTe.IsRematch);
 		CGameTe.ReplaySystem.InitializeCapacity(CGameTe.MainCourt.Players);
 		CGameTe.ReplaySystem.Reset();
 		if (GameSettings.m_DemoMode == DemoMode.Recording)
@@ -4262,7 +4262,7 @@ internal class CGameTe : CGame
 				ConfigStore.Config.SetNumber(a, "Stadium", (double)ConfigStore.Config.GetInt("NW_Intern", "StadiumBak", -1, true));
 				ConfigStore.Config.SetNumber(a, "NbSet", (double)ConfigStore.Config.GetInt("NW_Intern", "NbSetBak", 1, true));
 			}
-			if (NetworkMatchSession.TrialLimited && GameSettings.m_Trial)
+			if (NetworkMatchSession.IsOfflineMode && GameSettings.m_Trial)
 			{
 				// The online trial cap is 636 s. -4 marks an untimed online match and -1 an
 				// offline one.
@@ -4331,9 +4331,9 @@ internal class CGameTe : CGame
 			{
 				PlayerController player = CGameTe.MainCourt.Players[num4];
 				// Picks the computer player with the lowest level-and-difficulty key.
-				if (player.Profile.Soul == PlayerRole.Computer && player.Profile.Level * 100 + (10 - player.Profile.GetDifficulty()) < num3)
+				if (player.Profile.Soul == PlayerRole.Computer && player.Profile.Level * 100 + (10 - player.Profile.GetSubLevel()) < num3)
 				{
-					GameSettings.m_Difficulty3dLevel = player.Profile.Level * 100 + player.Profile.GetDifficulty();
+					GameSettings.m_Difficulty3dLevel = player.Profile.Level * 100 + player.Profile.GetSubLevel();
 				}
 			}
 		}
@@ -4910,7 +4910,7 @@ internal class CGameTe : CGame
 						text2 += text[i].ToString();
 					}
 				}
-				text2 += string.Format(" [{0:X8}].html", CGame.WorldTour.Calendar.Id);
+				text2 += string.Format(" [{0:X8}].html", CGame.WorldTour.Calendar.RandomSeed);
 				text = GameSettings.GetMatchLogPath(text2, CGame.WorldTour.IsActive ? "WTA" : null);
 			}
 		}

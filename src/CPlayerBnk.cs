@@ -178,7 +178,7 @@ internal class CPlayerBnk {
 			BirthAndCareerDates[i] = a.ejp();
 		}
 		// Saves with this build stamp carry one extra short here, which is read and dropped.
-		if (CGame.WorldTour.CurrentSave.cmb == 202106020u) {
+		if (CGame.WorldTour.CurrentSave.Flags == 202106020u) {
 			a.ejp();
 		}
 
@@ -639,8 +639,8 @@ internal class CPlayerBnk {
 				sec.emh("RankD", stats.Compet[1].Rank[(int)tour][0].Pos + 1, ConfigStore.Config);
 				
 				sec.emh("InjuryNum", stats.HasFlag(Competitor.PlayerFlags.Retired) ? 0 : -1, ConfigStore.Config);
-				sec.emg("Country", CGame.WorldTour.Countries[Country].cmp, ConfigStore.Config);
-				sec.emg("Country3L", CGame.WorldTour.Countries[Country].cmq, ConfigStore.Config);
+				sec.emg("Country", CGame.WorldTour.Countries[Country].Country2, ConfigStore.Config);
+				sec.emg("Country3L", CGame.WorldTour.Countries[Country].Venue, ConfigStore.Config);
 			}
 			sec.emh("BdDay", BirthAndCareerDates[0], ConfigStore.Config);
 			sec.emh("BdMonth", BirthAndCareerDates[1], ConfigStore.Config);
@@ -658,7 +658,7 @@ internal class CPlayerBnk {
 					}
 				}
 			} else {
-				year = CGame.WorldTour.Calendar.zb();
+				year = CGame.WorldTour.Calendar.GetYear();
 			}
 			int age = mode != SaveMode.None ? (int)UpdateAgeStatus(year) : GetAge();
 			
@@ -802,8 +802,8 @@ internal class CPlayerBnk {
 	}
 	
 	internal int GetAge(bool a = true) {
-		int res = CGame.WorldTour.Calendar.StartYear + CGame.WorldTour.Calendar.clf - BirthAndCareerDates[2];
-		if (a && BirthAndCareerDates[3] > CGame.WorldTour.Calendar.clh) {
+		int res = CGame.WorldTour.Calendar.StartYear + CGame.WorldTour.Calendar.StartOffset - BirthAndCareerDates[2];
+		if (a && BirthAndCareerDates[3] > CGame.WorldTour.Calendar.Humidity) {
 			res--;
 		}
 		return res;
@@ -894,7 +894,7 @@ internal class CPlayerBnk {
 		// The target maturity age is 18 minus up to 2 years for talent 15. Potential ramps from
 		// BaseSkillCap at age 14 to 100 at that age, and the result is halved toward 100.
 		int age = 18 - Mathf.RoundToInt(2.0f * Talent[15] * 0.01f);
-		float ageFix = CGame.WorldTour.Calendar.clh / 365f;
+		float ageFix = CGame.WorldTour.Calendar.Humidity / 365f;
 		float prog = Mathf.Min(1f, (GetAge(false) - 14 + ageFix) / (age - 14 - 0.5f));
 		
 		r = Mathf.Min(r, Mathf.Lerp(CGame.WorldTour.BaseSkillCap, 100, prog));
@@ -946,7 +946,7 @@ internal class CPlayerBnk {
 		float age = GetAge(!isLocalTourGen);
 		float gainPercent = FatigueLevel;
 		FatigueLevel = 0;
-		int jd = CGame.WorldTour.Calendar.clh;
+		int jd = CGame.WorldTour.Calendar.Humidity;
 		int sd = isLocalTourGen ? 0 : BirthAndCareerDates[3];
 		// The fraction of the year since the birthday is wrapped into the range 0 to 1 when the
 		// birthday has not been reached yet this year.
@@ -1139,7 +1139,7 @@ internal class CPlayerBnk {
 		// -2 and -3 both mean the current calendar year. -2 also falls back to best rank (-1) once
 		// the year is past the last recorded ranking year.
 		if (a == -2 || a == -3) {
-			a = CGame.WorldTour.Calendar.zb();
+			a = CGame.WorldTour.Calendar.GetYear();
 			if (initY == -2) {
 				// BirthAndCareerDates[4] is the first career year and [5] is the number of ranked
 				// years.
@@ -1654,7 +1654,7 @@ internal class CPlayerBnk {
 	//-------------------------------------------------------------------
 	internal float UpdateAgeStatus(int a = -1) {
 		if (a == -1) {
-			a = CGame.WorldTour.Calendar.zb();
+			a = CGame.WorldTour.Calendar.GetYear();
 		}
 		Rank = (short)GetYearRank(a, false, false);
 		// The age in whole years is refined below with the day offset, so IsUnder18 turns false on
@@ -1694,7 +1694,7 @@ internal class CPlayerBnk {
 	
 	//-------------------------------------------------------------------
 	internal static int GetDaysOffset(int a) {
-		int sd = CGame.WorldTour.Calendar.clh;
+		int sd = CGame.WorldTour.Calendar.Humidity;
 		// Week 0 is treated as one week before the year starts.
 		if (CGame.WorldTour.Calendar.Week == 0) { //Start of year
 			return -7;
@@ -1702,7 +1702,7 @@ internal class CPlayerBnk {
 		if (CGame.WorldTour.Calendar.Week >= 52) {
 			// After week 52, years beyond the current season move the day count back by 365 for
 			// each extra year.
-			int lastYear = CGame.WorldTour.Calendar.clo + CGame.WorldTour.Calendar.clf;
+			int lastYear = CGame.WorldTour.Calendar.StartYear + CGame.WorldTour.Calendar.StartOffset;
 			if (a > lastYear) {
 				sd -= (a - lastYear) * 365;
 			}
@@ -1712,7 +1712,7 @@ internal class CPlayerBnk {
 	
 	//-------------------------------------------------------------------
 	internal float GetJuniorFactor() {
-		int curY = CGame.WorldTour.Calendar.zb();
+		int curY = CGame.WorldTour.Calendar.GetYear();
 		float pos = curY - BirthAndCareerDates[2];
 		pos += GetDaysOffset(curY) / 365f;
 		// The junior factor is 1 at age 14 or younger and 0 at age 18, linear in between.
@@ -1766,7 +1766,7 @@ internal class CPlayerBnk {
 			return DefaultSingleDouble;
 		}
 		if (a == -2 || a == -3) {
-			a = CGame.WorldTour.Calendar.zb();
+			a = CGame.WorldTour.Calendar.GetYear();
 		}
 		// Index 7 is the year from which the player plays doubles only. 0 means that never
 		// happens.

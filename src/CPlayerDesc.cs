@@ -423,7 +423,7 @@ public class CPlayerDesc : MonoBehaviour
 
 		internal string FormatName(string name)
 		{
-			return name.ToLowerInvariant().RemoveChars(k_CharRemovedByFormating);
+			return ConfigStore.RemoveChars(name.ToLowerInvariant(), k_CharRemovedByFormating);
 		}
 
 		internal int FindBlendshapeIndex(string name, string fromName, bool warnIfMissing)

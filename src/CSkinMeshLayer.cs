@@ -98,7 +98,7 @@ internal class CSkinMeshLayer : SkinMeshRig
 			{
 				racketBone = entry;
 			}
-			else if (baseBones[i] == player.eba)
+			else if (baseBones[i] == player.PalmBone)
 			{
 				handBone = entry;
 			}
@@ -154,11 +154,11 @@ internal class CSkinMeshLayer : SkinMeshRig
 		}
 		// The ebf and ebg world poses are saved before blending and written back afterwards, so
 		// the overlay cannot move them.
-		Vector3 position = sourceLayer.ebf.bone.position;
-		Vector3 position2 = sourceLayer.ebg.bone.position;
-		Quaternion rotation = sourceLayer.ebf.bone.rotation;
-		Quaternion rotation2 = sourceLayer.ebg.bone.rotation;
-		Quaternion localRotation = sourceLayer.eba.bone.localRotation;
+		Vector3 position = sourceLayer.UpperArmBone.bone.position;
+		Vector3 position2 = sourceLayer.ClavicleBone.bone.position;
+		Quaternion rotation = sourceLayer.UpperArmBone.bone.rotation;
+		Quaternion rotation2 = sourceLayer.ClavicleBone.bone.rotation;
+		Quaternion localRotation = sourceLayer.PalmBone.bone.localRotation;
 		for (int i = 1; i < bones.Length; i++)
 		{
 			BoneEntry baseBone = baseBones[i];
@@ -183,13 +183,13 @@ internal class CSkinMeshLayer : SkinMeshRig
 			swingScale = Mathf.Lerp(1f, 0.25f, num3) * sourceLayer.aea;
 		}
 		// handBone must have been found by Bind, or this throws.
-		sourceLayer.eba.bone.localRotation = Quaternion.Lerp(localRotation, handBone.bone.localRotation, blendWeight * swingScale * 0.25f);
+		sourceLayer.PalmBone.bone.localRotation = Quaternion.Lerp(localRotation, handBone.bone.localRotation, blendWeight * swingScale * 0.25f);
 		// The damped scale recovers toward 1 by four times the frame seconds on each update.
 		swingScale = Mathf.Min(1f, swingScale + GameSettings.m_SecondByFrame * 4f);
-		sourceLayer.ebf.bone.position = position;
-		sourceLayer.ebg.bone.position = position2;
-		sourceLayer.ebf.bone.rotation = rotation;
-		sourceLayer.ebg.bone.rotation = rotation2;
+		sourceLayer.UpperArmBone.bone.position = position;
+		sourceLayer.ClavicleBone.bone.position = position2;
+		sourceLayer.UpperArmBone.bone.rotation = rotation;
+		sourceLayer.ClavicleBone.bone.rotation = rotation2;
 		if (racketBone != null)
 		{
 			sourceLayer.AnimContext.bone.localPosition = racketBone.bone.localPosition;
@@ -199,9 +199,9 @@ internal class CSkinMeshLayer : SkinMeshRig
 		Vector3 localPosition = baseRoot.bone.localPosition;
 		Vector3 localPosition2 = layerRoot.bone.localPosition;
 		float value = localPosition2.y;
-		// Height follows the overlay only when dob is at least 59 or the overlay root is higher,
+		// Height follows the overlay only when CurrentKind is at least 59 or the overlay root is higher,
 		// so a blend never lowers the player.
-		if ((int)sourceLayer.Actor.dob >= 59 || value > localPosition.y)
+		if ((int)sourceLayer.Actor.CurrentKind >= 59 || value > localPosition.y)
 		{
 			localPosition.y = Mathf.Lerp(localPosition.y, localPosition2.y, blendWeight);
 		}

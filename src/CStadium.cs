@@ -95,7 +95,7 @@ internal class CStadium {
 			yield return EndOfFrame;
 		}
 		for (int i = 0; i < CGameTe.MainCourt.CrowdAnimators.Length; i++) {
-			CGameTe.MainCourt.CrowdAnimators[i].@in.enabled = on;
+			CGameTe.MainCourt.CrowdAnimators[i].AnimatorComponent.enabled = on;
 		}
 		if (on) {
 			IsReady = true;
@@ -486,7 +486,7 @@ internal class CStadium {
 		if (Mode4 == MatchType.brw) {
 			Prepare(force);
 			for (int i = 0; i < 8; i++) {
-				court.Actors[10 + i].bqm(AnimId.boa, false, default(Fixed), AnimId.bjy);
+				court.Actors[10 + i].StartAnim(AnimId.boa, false, default(Fixed), AnimId.bjy);
 			}
 		}
 		court.ApplyCameraLayout(false);

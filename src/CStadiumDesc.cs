@@ -338,13 +338,13 @@ public class CStadiumDesc : MonoBehaviour
         // characters are reused and only reskinned.
         if (stadium.Seats == null || nb_seat_tot != stadium.Seats.Length)
         {
-            stadium.Seats = new CStadium.CChar[nb_seat_tot];
+            stadium.Seats = new CStadium.Seat[nb_seat_tot];
         }
         else if (updateTextures)
         {
             for (int i = 0; i < stadium.Seats.Length; i++)
             {
-                stadium.Seats[i].UpdateSkin();
+                stadium.Seats[i].Clear();
             }
         }
 
@@ -371,7 +371,7 @@ public class CStadiumDesc : MonoBehaviour
             stadium.Props.transform.localRotation = transform.localRotation;
             stadium.Props.transform.localScale = transform.localScale;
 
-            stadium.SeatZones = new CStadium.CGO[this.m_SeatZone.Length];
+            stadium.SeatZones = new CStadium.SeatZone[this.m_SeatZone.Length];
         }
 
         var crowd_transform = stadium.ExtraObjects.transform;
@@ -417,7 +417,7 @@ public class CStadiumDesc : MonoBehaviour
                 level_index = 1;
             }
 
-            CStadium.CGO goCrowd_seatZone;
+            CStadium.SeatZone goCrowd_seatZone;
             Transform go_seatZone;
             MeshRenderer mr;
             Mesh mesh;
@@ -425,30 +425,30 @@ public class CStadiumDesc : MonoBehaviour
 
             if (stadium.SeatZones[seatZone_i] == null)
             {
-                goCrowd_seatZone = stadium.SeatZones[seatZone_i] = new CStadium.CGO(seatZone);
-                go_seatZone = stadium.SeatZones[seatZone_i].m_Go.transform;
+                goCrowd_seatZone = stadium.SeatZones[seatZone_i] = new CStadium.SeatZone(seatZone);
+                go_seatZone = stadium.SeatZones[seatZone_i].Root.transform;
                 go_seatZone.SetParent(crowd_transform_static, false);
 
                 // The combine step bakes world matrices into a mesh drawn under this transform, so
                 // any zone rotation here would be applied twice.
                 go_seatZone.localRotation = Quaternion.identity; // Force instance rotations to identity or else the combined mesh will be wrong
 
-                mr = goCrowd_seatZone.m_Go.AddComponent<MeshRenderer>();
-                var mf = goCrowd_seatZone.m_Go.AddComponent<MeshFilter>();
+                mr = goCrowd_seatZone.Root.AddComponent<MeshRenderer>();
+                var mf = goCrowd_seatZone.Root.AddComponent<MeshFilter>();
                 mesh = mf.mesh = new Mesh();
 
                 if (m_Type == AreaKind.Indoor)
                 {
-                    stadium.SeatZones[seatZone_i].m_Go.layer = layer_inDark;
+                    stadium.SeatZones[seatZone_i].Root.layer = layer_inDark;
                 }
             }
             else
             {
                 goCrowd_seatZone = stadium.SeatZones[seatZone_i];
-                go_seatZone = goCrowd_seatZone.m_Go.transform;
+                go_seatZone = goCrowd_seatZone.Root.transform;
 
-                mr = goCrowd_seatZone.m_Go.GetComponent<MeshRenderer>();
-                mesh = goCrowd_seatZone.m_Go.GetComponent<MeshFilter>().mesh;
+                mr = goCrowd_seatZone.Root.GetComponent<MeshRenderer>();
+                mesh = goCrowd_seatZone.Root.GetComponent<MeshFilter>().mesh;
 
                 // Recycle old crowd : destroy
                 for (int i = go_seatZone.childCount - 1; i >= 0; i--)
@@ -461,12 +461,12 @@ public class CStadiumDesc : MonoBehaviour
             {
                 if (stadium.Seats[seat_i] == null) // Recycle old structures
                 {
-                    stadium.Seats[seat_i] = new CStadium.CChar();
+                    stadium.Seats[seat_i] = new CStadium.Seat();
                 }
 
                 // seat_i runs across all zones in order, so stadium.Seats is laid out zone by
                 // zone; the total must match nb_seat_tot, as checked at the end.
-                CStadium.CChar crowdChar = goCrowd_seatZone.m_CrowdChar[seat_index] = stadium.Seats[seat_i++];
+                CStadium.Seat crowdChar = goCrowd_seatZone.Seats[seat_index] = stadium.Seats[seat_i++];
                 CStadiumDesc.CSeat seat = seatZone.m_Seat[seat_index];
                 // Random values are drawn for every seat, used or not, in a fixed order, so the
                 // same RandomSeed always gives the same crowd layout; drawing conditionally would
@@ -477,46 +477,46 @@ public class CStadiumDesc : MonoBehaviour
                 // about 60% of seats get a character.
                 crowdChar.Active = random.NextFloat() < density;
                 crowdChar.Female = random.NextFloat() < 0.45f; // Gender
-                crowdChar.Skin = (byte)random.Range(CStadium.SeatZoneCount);
+                crowdChar.Model = (byte)random.Range(CStadium.SeatZoneCount);
                 crowdChar.Variant = (byte)random.Range(4);
 
                 if (crowdChar.Active) // Is seat used by a character
                 {
                     // The skeleton is kept across rebuilds when the seat already has one, so a
                     // recycled seat keeps its old position, rotation and scale.
-                    if (crowdChar.m_Tx_Skel == null) // create the Skeleton skinned mesh once at startup - Gets recreated when changing skin
+                    if (crowdChar.Root == null) // create the Skeleton skinned mesh once at startup - Gets recreated when changing skin
                     {
                         var rotation = Quaternion.Euler(0, seat.m_AngY, 0);
 
-                        var go_Skel = Object.Instantiate(court.CourtObjectGrid[level_index][0][ConfigStore.BoolIndex(crowdChar.Female)][crowdChar.Skin].Instance, crowd_transform);
-                        crowdChar.m_Tx_Skel = go_Skel.transform;
-                        crowdChar.m_Tx_Skel.localPosition = seat.m_Pos;
-                        crowdChar.m_Tx_Skel.localRotation = rotation;
-                        crowdChar.m_Tx_Skel.localScale = new Vector3(scale, scale, scale);
-                        crowdChar.m_Skeleton = crowdChar.m_Tx_Skel.GetComponentInChildren<SkinnedMeshRenderer>();
+                        var go_Skel = Object.Instantiate(court.CourtObjectGrid[level_index][0][ConfigStore.BoolIndex(crowdChar.Female)][crowdChar.Model].Instance, crowd_transform);
+                        crowdChar.Root = go_Skel.transform;
+                        crowdChar.Root.localPosition = seat.m_Pos;
+                        crowdChar.Root.localRotation = rotation;
+                        crowdChar.Root.localScale = new Vector3(scale, scale, scale);
+                        crowdChar.SkinRenderer = crowdChar.Root.GetComponentInChildren<SkinnedMeshRenderer>();
                         // The fixed Biped path is tried first; the recursive name search is slower
                         // and only used for rigs with a different hierarchy.
-                        crowdChar.m_LimbParent[0] = go_Skel.transform.Find("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 L Clavicle/");
+                        crowdChar.Attachments[0] = go_Skel.transform.Find("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 L Clavicle/");
 
-                        if (crowdChar.m_LimbParent[0] == null)
+                        if (crowdChar.Attachments[0] == null)
                         {
-                            crowdChar.m_LimbParent[0] = FindChildContaining(go_Skel.transform, "L Clavicle", true);
-                            crowdChar.m_LimbParent[1] = FindChildContaining(go_Skel.transform, "R Clavicle", true);
+                            crowdChar.Attachments[0] = FindChildContaining(go_Skel.transform, "L Clavicle", true);
+                            crowdChar.Attachments[1] = FindChildContaining(go_Skel.transform, "R Clavicle", true);
                         }
                         else
                         {
-                            crowdChar.m_LimbParent[1] = go_Skel.transform.Find("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 R Clavicle/");
+                            crowdChar.Attachments[1] = go_Skel.transform.Find("Bip01/Bip01 Pelvis/Bip01 Spine/Bip01 Neck/Bip01 R Clavicle/");
                         }
                     }
 
-                    if (crowdChar.m_Tx_Clothes == null)
+                    if (crowdChar.Anchor == null)
                     {
-                        var go_Clothes = Object.Instantiate(court.CourtObjectGrid[level_index][1][ConfigStore.BoolIndex(crowdChar.Female)][crowdChar.Skin].Instance, go_seatZone);
+                        var go_Clothes = Object.Instantiate(court.CourtObjectGrid[level_index][1][ConfigStore.BoolIndex(crowdChar.Female)][crowdChar.Model].Instance, go_seatZone);
                         var tx_Clothes = go_Clothes.transform;
-                        crowdChar.m_Tx_Clothes = tx_Clothes;
+                        crowdChar.Anchor = tx_Clothes;
                         tx_Clothes.localPosition = seat.m_Pos;
-                        tx_Clothes.localRotation = crowdChar.m_Tx_Skel.localRotation;
-                        tx_Clothes.localScale = crowdChar.m_Tx_Skel.localScale;
+                        tx_Clothes.localRotation = crowdChar.Root.localRotation;
+                        tx_Clothes.localScale = crowdChar.Root.localScale;
 
                         if (combinedMat == null)
                         {
@@ -528,25 +528,25 @@ public class CStadiumDesc : MonoBehaviour
                     }
                 }
 
-                if (crowdChar.m_Tx_Skel != null)
+                if (crowdChar.Root != null)
                 {
                     // Visibility is set only after the skeleton and limb parents exist; it stays
                     // hidden until the stadium is ready.
-                    crowdChar.SetVisibility(crowdChar.Active && stadium.IsReady); // Do this AFTER init of everything
+                    crowdChar.SetVisible(crowdChar.Active && stadium.IsReady); // Do this AFTER init of everything
                 }
 
-                if (crowdChar.m_Tx_Clothes != null)
+                if (crowdChar.Anchor != null)
                 {
-                    crowdChar.m_Tx_Clothes.gameObject.SetActive(crowdChar.Active);
+                    crowdChar.Anchor.gameObject.SetActive(crowdChar.Active);
                     // Clothes are merged into the zone mesh and destroyed below, so the reference
                     // is dropped here rather than left pointing at a destroyed object.
-                    crowdChar.m_Tx_Clothes = null; // Force ondemand update upon 1st use
+                    crowdChar.Anchor = null; // Force ondemand update upon 1st use
                 }
             }
 
             macro_prof.Start(false);
 
-            MeshFilter[] meshFilters = goCrowd_seatZone.m_Go.GetComponentsInChildren<MeshFilter>();
+            MeshFilter[] meshFilters = goCrowd_seatZone.Root.GetComponentsInChildren<MeshFilter>();
             // The first MeshFilter returned is the zone's own combined mesh (the component is on
             // the root), so it is skipped and the array is one shorter; a zone with no MeshFilter
             // at all would make this length negative.
@@ -567,14 +567,14 @@ public class CStadiumDesc : MonoBehaviour
             // render correctly, so it is reported rather than split.
             if (nb_vertex >= 65536)
             {
-                Debug.LogWarningFormat("Warning: Too many vertices when combining the crowd {0} = {1}\n", goCrowd_seatZone.m_Go.name, nb_vertex);
+                Debug.LogWarningFormat("Warning: Too many vertices when combining the crowd {0} = {1}\n", goCrowd_seatZone.Root.name, nb_vertex);
             }
 
             mesh.CombineMeshes(combine);
             mr.lightProbeUsage = UnityEngine.Rendering.LightProbeUsage.Off;
 
             macro_prof.Stop();
-            goCrowd_seatZone.m_Cached = null;
+            goCrowd_seatZone.Renderers = null;
         }
 
         Debug.LogFormat("\tTotal Crowd Combine Time = {0}ms\n", macro_prof.GetMillis());

@@ -380,7 +380,7 @@ internal class CoachState
 		state.RoundIndex = noRound;
 		state.Seed = noRound;
 		// All four counters start at the calendar's cli value rather than at zero.
-		state.Points = (state.Sets = (state.Games = (state.Breaks = (short)CGame.WorldTour.Calendar.cli)));
+		state.Points = (state.Sets = (state.Games = (state.Breaks = (short)CGame.WorldTour.Calendar.Wind)));
 		state.Priority = -1;
 		Competitor player = CGame.WorldTour.GetPlayer(a);
 		// A Rating other than -1 is used as a tournament index. The player is placed in that
@@ -498,7 +498,7 @@ internal class CoachState
 		// position and column 4 the tour-1 position. Column 1 is the gain carried over from the
 		// previous year plus both tours' gains. Columns 3 and 5 hold the flag totals for tour 0
 		// and tour 1, carried over in the same way. Column 2 is set to -1.
-		for (int m = 0; m < CGame.WorldTour.Calendar.clf; m++)
+		for (int m = 0; m < CGame.WorldTour.Calendar.StartOffset; m++)
 		{
 			for (int n = 0; n < 2; n++)
 			{
@@ -508,7 +508,7 @@ internal class CoachState
 				for (int tour = 0; tour < 2; tour++)
 				{
 					TournamentScheduler.CompetRound round = CGame.WorldTour.QualifGroups[tour][n];
-					MatchState lastMatch = CGame.WorldTour.dec[51];
+					MatchState lastMatch = CGame.WorldTour.WeekMatchStates[51];
 					state.RankHistory[m][n][(tour != 0) ? 4 : 0] = (int)lastMatch.Pos[tour][0];
 					state.RankHistory[m][n][1] += (int)round.Gain;
 					int flagCount = (int)CGame.WorldTour.ClassifyCategory((TourLevel)(sbyte)tour);

@@ -636,6 +636,50 @@ internal static class ConfigStore
 		}
 	}
 
+	// Pixel access for the outfit paint job: a pixel of a texture's raw bytes, read in the image's
+	// format, or a pixel of a Color32 buffer laid out like the image. mip is the level the handle
+	// was set to.
+	internal static Color32 eak(ImageHandle image, NativeArray<byte> data, int x, int y, int mip)
+	{
+		return ConfigStore.ReadPixel(image, data, x, y);
+	}
+
+	internal static Color eaj(ImageHandle image, NativeSlice<byte> data, int x, int y, int mip)
+	{
+		return ConfigStore.ReadPixel(image, data, x, y);
+	}
+
+	internal static Color eah(ImageHandle image, NativeArray<Color32> pixels, int x, int y, int mip)
+	{
+		return pixels[image.IndexOf(x, y)];
+	}
+
+	internal static Color32 eal(ImageHandle image, NativeArray<Color32> pixels, int x, int y)
+	{
+		return pixels[image.IndexOf(x, y)];
+	}
+
+	internal static void eam(ImageHandle image, NativeArray<Color32> pixels, int x, int y, Color32 color)
+	{
+		pixels[image.IndexOf(x, y)] = color;
+	}
+
+	private static Color32 ReadPixel(ImageHandle image, NativeSlice<byte> data, int x, int y)
+	{
+		int p = image.IndexOf(x, y) * image.PixelSize;
+		switch (image.Format)
+		{
+		case TextureFormat.Alpha8:
+			return new Color32(255, 255, 255, data[p]);
+		case TextureFormat.RGB24:
+			return new Color32(data[p], data[p + 1], data[p + 2], 255);
+		case TextureFormat.ARGB32:
+			return new Color32(data[p + 1], data[p + 2], data[p + 3], data[p]);
+		default:
+			return new Color32(data[p], data[p + 1], data[p + 2], data[p + 3]);
+		}
+	}
+
 	internal static Color32[] eao(Texture2D texture)
 	{
 		return texture.GetPixels32();

@@ -8,6 +8,7 @@ internal enum HitResult
 	bhx = -1,
 	None = bhx,
 	Idle = 0,
+	Connection = 1,		// a client connects (played through GameSettings.PlaySoundFx)
 	Music = 3,
 	CourtSound = 4,
 	FileSound = 5,

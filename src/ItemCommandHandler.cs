@@ -291,10 +291,10 @@ internal class ItemCommandHandler : WorldTourMenuHandler
             {
                 // The camera and model are only laid out again when the camera was inactive or the
                 // slot, stats or model mode changed since the last layout.
-                if (!camera.gameObject.activeSelf || SelectedSlot != LastSelectedSlot || Fixed.ddr(LastCharSheetStats, player.edr) || isModelMode != LastCamera3DFlag)
+                if (!camera.gameObject.activeSelf || SelectedSlot != LastSelectedSlot || Fixed.ddr(LastCharSheetStats, player.LastImpact) || isModelMode != LastCamera3DFlag)
                 {
                     LastSelectedSlot = SelectedSlot;
-                    LastCharSheetStats = player.edr;
+                    LastCharSheetStats = player.LastImpact;
                     LastCamera3DFlag = isModelMode;
                     float height = 1.7112501f;
                     float scale = 2f;
@@ -310,12 +310,12 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                     {
                         // In model mode, height and depth scale with the player's stat, read as a
                         // percentage, and the rect is not enlarged.
-                        height = player.edr.dde() * 0.01f * 1.85f;
-                        depth = player.edr.dde() * 0.01f * standardDist * 0.25f;
+                        height = player.LastImpact.dde() * 0.01f * 1.85f;
+                        depth = player.LastImpact.dde() * 0.01f * standardDist * 0.25f;
                         scale = 1f;
                     }
                     else
-                        height += 2f * Mathf.Max(0f, player.edr.dde() - 200f) * 0.01f;
+                        height += 2f * Mathf.Max(0f, player.LastImpact.dde() - 200f) * 0.01f;
 
                     // The rect's y is flipped so it measures from the bottom, because
                     // Camera.pixelRect uses screen coordinates that start at the bottom left. The
@@ -341,7 +341,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                             // hidden and reset to the bhx animation.
                             other.Instance.SetActive(i == SelectedSlot);
                             if (i != SelectedSlot)
-                                other.Animator.dnt = AnimId.bhx;
+                                other.Animator.CurrentKind = AnimId.bhx;
                         }
                     }
                 }
@@ -435,7 +435,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                     }
                     else
                         CGameTe.MainCourt.FinishMatch(1, true);
-                    NetworkMatchSession.SendPeerState((MatchState2.c)9, true);
+                    NetworkMatchSession.SendPeerState((MatchState2.PeerState)9, true);
                 }
                 return false;
             case CommandId.UpdateStats:
@@ -548,13 +548,13 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 // Negative slots become 0, then the value wraps into 0..3 with modulo 4.
                 int n2 = Mathf.Max(0, call.hso.dmp(0)) % 4;
                 PlayerController charInfo2 = CGameTe.MainCourt.Players[n2];
-                CGame.WorldTour.bgq(charInfo2.Bank, call.hso.dmw(1), ConfigStore.Config.emr("Outfit_Shortcut", false, false), true, false);
-                charInfo2.Bank.cit(charInfo2.configName, false);
+                CGame.WorldTour.ParseOutfitCode(charInfo2.Bank, call.hso.dmw(1), ConfigStore.Config.emr("Outfit_Shortcut", false, false), true, false);
+                charInfo2.Bank.SaveOutfits(charInfo2.configName, false);
                 return false;
             case CommandId.GetOutfitCfg:
                 int n3 = Mathf.Max(0, call.hso.dmp(0)) % 4;
                 PlayerController charInfo3 = CGameTe.MainCourt.Players[n3];
-                CGame.WorldTour.bgr(charInfo3.Bank);
+                CGame.WorldTour.BuildOutfitString(charInfo3.Bank);
                 return false;
             case CommandId.CopyCoachStrategyToClipboard:
                 int playerID1 = Mathf.Max(0, call.hso.dmp(0)) % 4;
@@ -577,11 +577,11 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 CGameTe.MenuAnimation = curAnim == AnimId.bhx ? AnimId.bnc : curAnim;
                 if (curAnim == AnimId.bkz)
                 {
-                    curCharInfo5.Animator.@in.Play("T-Pose");
-                    curCharInfo5.Animator.dnt = curAnim;
+                    curCharInfo5.Animator.AnimatorComponent.Play("T-Pose");
+                    curCharInfo5.Animator.CurrentKind = curAnim;
                 }
                 else
-                    curCharInfo5.Animator.bpw(CGameTe.MenuAnimation, 0f, 0);
+                    curCharInfo5.Animator.PlayNow(CGameTe.MenuAnimation, 0f, 0);
 
                 AnimatorWatcher animAuthorUpdate = GameSettings.m_pCurrent.GetComponent<AnimatorWatcher>();
                 // The AnimatorWatcher is only enabled for real animation indices, meaning 0 or
@@ -597,7 +597,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 }
 
                 // Stores the source of the current animation, or "-1" when there is none.
-                ConfigStore.Config.enf("Intern", "AnimAuthor", (int)CGameTe.MenuAnimation >= 0 && curCharInfo5.Animations[(int)CGameTe.MenuAnimation].dne != null ? curCharInfo5.Animations[(int)CGameTe.MenuAnimation].dne : "-1");
+                ConfigStore.Config.enf("Intern", "AnimAuthor", (int)CGameTe.MenuAnimation >= 0 && curCharInfo5.Animations[(int)CGameTe.MenuAnimation].Author != null ? curCharInfo5.Animations[(int)CGameTe.MenuAnimation].Author : "-1");
                 return false;
             case CommandId.UpdateCamera3D:
                 float range = call.hso.dmq(0);
@@ -605,7 +605,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 // If the camera range, distance or shot type changes, the custom camera flag is
                 // cleared, but only when AutoClearCustom is on. The camera is set up again either
                 // way.
-                if (CGameTe.MainCamera.ada != dist || CGameTe.MainCamera.adb != range || (int)CGameTe.CameraShotType != CGameTe.CameraModeEntry.cme())
+                if (CGameTe.MainCamera.MinDistance != dist || CGameTe.MainCamera.MaxDistance != range || (int)CGameTe.CameraShotType != CGameTe.CameraModeEntry.cme())
                 {
                     if (ConfigStore.Config.ena("Camera", "AutoClearCustom", true))
                         ConfigStore.Config.eni("Camera", "Custom", 0d);
@@ -613,7 +613,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 CGameTe.SetupCamera(CGameTe.MainCamera, range, dist, true);
                 return false;
             case CommandId.UpdateCrowdDensity:
-                CGameTe.MainCourt.Stadium.km(false);
+                CGameTe.MainCourt.Stadium.Prepare(false);
                 return false;
             case CommandId.GetMatchLogName:
                 int nextDmo;
@@ -628,7 +628,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 CGameTe.MainCourt.UpdateScoreText(call);
                 return false;
             case CommandId.SetIntcMatch:
-                if (CGame.WorldTour.zz("TrainingClub", false))
+                if (CGame.WorldTour.LoadMatchFile("TrainingClub", false))
                 {
                     CCourt court = CGameTe.MainCourt;
                     IniFile.CEntry entry = CGameTe.InfoBoardEntry.gjz;

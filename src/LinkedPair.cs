@@ -8,7 +8,7 @@ internal class LinkedPair
 
 	internal void Clear()
 	{
-		Last = (First = null);
+		Last = (First = HitResult.bhx);
 		Count = 0;
 	}
 }

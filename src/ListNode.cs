@@ -31,4 +31,18 @@ internal class ListNode
 	{
 		get { return this.m_Next; }
 	}
+
+	// Appends this node to the end of the list that starts at head (a category and, after it, its
+	// tournaments, which LoadCategories empties before LoadTour links them again).
+	internal void ckw(ListNode head)
+	{
+		ListNode last = head;
+		while (last.m_Next != null)
+		{
+			last = last.m_Next;
+		}
+		last.m_Next = this;
+		this.m_Prev = last;
+		this.m_Next = null;
+	}
 }

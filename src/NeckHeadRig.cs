@@ -15,7 +15,6 @@ using MethodImpl = System.Runtime.CompilerServices.MethodImplAttribute;
 using MethodImplOptions = System.Runtime.CompilerServices.MethodImplOptions;
 
 using BSerializable = System.SerializableAttribute;
-using cs = CSerializable;
 
 #pragma warning disable
 

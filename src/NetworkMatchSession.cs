@@ -63,10 +63,10 @@ internal class NetworkMatchSession : MatchState2
 			break;
 		case MatchState2.b.State:
 		{
-			MatchState2.c state = (MatchState2.c)reader.dpm();
+			MatchState2.PeerState state = (MatchState2.PeerState)reader.dpm();
 			switch (state)
 			{
-			case MatchState2.c.Quit:
+			case MatchState2.PeerState.Quit:
 				NetworkMatchSession.SetPeerState(state);
 				if (GameSettings.m_Trial)
 				{
@@ -80,29 +80,29 @@ internal class NetworkMatchSession : MatchState2
 				CGameTe.PendingNetAction = ConfigStore.dzm(MatchState2.ima) + 1;
 				CGameTe.TrialSecondsLeft = -2f;
 				break;
-			case MatchState2.c.Restart:
+			case MatchState2.PeerState.Restart:
 				if (CGameTe.MainCourt.Phase == MatchPhase.bju || CGameTe.MainCourt.Phase == MatchPhase.bjv)
 				{
 					break;
 				}
 				CGameTe.PendingNetAction = ConfigStore.dzm(MatchState2.ima) + 1;
 				CGameTe.UpdateMenuFlags();
-				NetworkMatchSession.SetPeerState(MatchState2.c.Playing);
+				NetworkMatchSession.SetPeerState(MatchState2.PeerState.Playing);
 				break;
-			case MatchState2.c.Cancel:
+			case MatchState2.PeerState.Cancel:
 				CGameTe.PendingOnlineAction = 2;
 				break;
-			case MatchState2.c.Rematch:
+			case MatchState2.PeerState.Rematch:
 				ConfigStore.Config.eni("NW_Intern", "OtherRematch", 1.0);
 				break;
-			case MatchState2.c.GiveUp:
+			case MatchState2.PeerState.GiveUp:
 				CGameTe.QuitPenaltyPending = true;
 				break;
 			default:
 				NetworkMatchSession.SetPeerState(state);
-				if (state == MatchState2.c.Paused || state == MatchState2.c.Playing)
+				if (state == MatchState2.PeerState.Paused || state == MatchState2.PeerState.Playing)
 				{
-					CGameTe.PendingOnlineAction = ConfigStore.dzl(state == MatchState2.c.Paused);
+					CGameTe.PendingOnlineAction = ConfigStore.dzl(state == MatchState2.PeerState.Paused);
 				}
 				break;
 			}
@@ -538,17 +538,17 @@ internal class NetworkMatchSession : MatchState2
 		case ScriptHost.CommandCode.NetCancel:
 			if (MatchState2.ieg == MatchState2.EStatus.Connected)
 			{
-				NetworkMatchSession.SendPeerState(MatchState2.c.Cancel, false);
+				NetworkMatchSession.SendPeerState(MatchState2.PeerState.Cancel, false);
 			}
 			return;
 		case ScriptHost.CommandCode.NetRematch:
 			if (MatchState2.ieg == MatchState2.EStatus.Playing)
 			{
-				NetworkMatchSession.SendPeerState(MatchState2.c.Rematch, false);
+				NetworkMatchSession.SendPeerState(MatchState2.PeerState.Rematch, false);
 			}
 			return;
 		case ScriptHost.CommandCode.NetGiveUp:
-			NetworkMatchSession.SendPeerState(MatchState2.c.GiveUp, false);
+			NetworkMatchSession.SendPeerState(MatchState2.PeerState.GiveUp, false);
 			return;
 		}
 		CGameTe.MenuManager2.uk(host, ref index, count, ref stop, ref result, parent);
@@ -615,7 +615,7 @@ internal class NetworkMatchSession : MatchState2
 		CAssert.Check(CGameTe.MainCourt.Phase == MatchPhase.bjv, "");
 		CGameTe.MainCourt.Phase = MatchPhase.bjv;
 		MatchState2.ieg = MatchState2.EStatus.Connecting;
-		NetworkMatchSession.SetPeerState(MatchState2.c.Ready);
+		NetworkMatchSession.SetPeerState(MatchState2.PeerState.Ready);
 		ByteWriter writer = new ByteWriter(MatchState2.d.dqz() + (NetworkMatchSession.PlayerDataSizing.GetPacketSize() + CoachState.PlayerState.PlayerProfile.GetProfileVersion()) * 3 + 12);
 		id.Start(writer, MatchState2.b.Connect, -1);
 		int elo = ConfigStore.Config.enb("OnlineRanking", "Elo", 1000, true);
@@ -690,7 +690,7 @@ internal class NetworkMatchSession : MatchState2
 		NetworkMatchSession.ActivePlayerCount = 0;
 		for (int i = 0; i < 4; i++)
 		{
-			players[i].eee = true;
+			players[i].IsDiving = true;
 		}
 		int slot;
 		for (slot = first; slot < end; slot += step)
@@ -700,7 +700,7 @@ internal class NetworkMatchSession : MatchState2
 				PlayerController player = players[slot];
 				if (playerCfg != 4 || slot < 3 || !MatchState2.ima)
 				{
-					player.eee = false;
+					player.IsDiving = false;
 					if (player.Profile.Soul == PlayerRole.fdp)
 					{
 						NetworkMatchSession.ActivePlayerCount++;
@@ -750,13 +750,13 @@ internal class NetworkMatchSession : MatchState2
 		// as local.
 		if (playerCfg != 4 && slot < 4)
 		{
-			players[slot].eee = false;
+			players[slot].IsDiving = false;
 		}
 		int aceCount = 0;
 		int firstPairCount = 0;
 		for (int p = 0; p < 4; p++)
 		{
-			if (players[p].eee)
+			if (players[p].IsDiving)
 			{
 				court.PlayerAces[aceCount++] = p;
 			}
@@ -946,7 +946,7 @@ internal class NetworkMatchSession : MatchState2
 		}
 	}
 
-	internal static void SendPeerState(MatchState2.c state, bool onlyWhilePlaying = true)
+	internal static void SendPeerState(MatchState2.PeerState state, bool onlyWhilePlaying = true)
 	{
 		if (onlyWhilePlaying)
 		{
@@ -969,7 +969,7 @@ internal class NetworkMatchSession : MatchState2
 		}
 	}
 
-	internal static void SetPeerState(MatchState2.c state)
+	internal static void SetPeerState(MatchState2.PeerState state)
 	{
 		MatchState2.ilz = state;
 		ConfigStore.Config.eni("NW_Intern", "OtherPeerState", (double)((int)state));
@@ -979,7 +979,7 @@ internal class NetworkMatchSession : MatchState2
 	{
 		if (MatchState2.ieg == MatchState2.EStatus.Playing)
 		{
-			NetworkMatchSession.SetPeerState(MatchState2.c.Left);
+			NetworkMatchSession.SetPeerState(MatchState2.PeerState.Left);
 			if (CGameTe.MainCourt.Phase != MatchPhase.bju && CGameTe.MainCourt.Phase != MatchPhase.bjv && CGameTe.PendingNetAction == 0 && GameSettings.m_pMenuManager != null)
 			{
 				CGameTe.TrialSecondsLeft = -3f;
@@ -1040,7 +1040,7 @@ internal class NetworkMatchSession : MatchState2
 		}
 		catch (Exception ex)
 		{
-			ThreadLocks.Log("Crashed in InterfaceUpdated()", ex, ScriptHost.dgw() + CGame.WorldTour.bas());
+			ThreadLocks.Log("Crashed in InterfaceUpdated()", ex, ScriptHost.dgw() + CGame.WorldTour.DescribeState());
 			ThreadLocks.dys(LockKind.Interface, ex);
 		}
 		hz.dqj();
@@ -1096,8 +1096,8 @@ internal class NetworkMatchSession : MatchState2
 					{
 						current.Inputs[count].Data = 0;
 						current.Inputs[count].Button = player.ActionCost;
-						current.Inputs[count].Angle = player.ees;
-						current.Inputs[count].Stroke = player.eet;
+						current.Inputs[count].Angle = player.PhaseCount;
+						current.Inputs[count].Stroke = player.PhaseTarget;
 						current.Inputs[count].Button = player.ActionCost;
 						// Copies the last two frames into the packet, so a single received packet
 						// can fill three input slots.
@@ -1220,7 +1220,7 @@ internal class NetworkMatchSession : MatchState2
 			}
 			if (!NetworkMatchSession.IsSlotReady(remote))
 			{
-				if (MatchState2.ilz == MatchState2.c.Playing)
+				if (MatchState2.ilz == MatchState2.PeerState.Playing)
 				{
 					// Throttles the TimeSlow timestamp so that it only moves forward in
 					// half-second steps before being refreshed.
@@ -1240,7 +1240,7 @@ internal class NetworkMatchSession : MatchState2
 				NetworkMatchSession.RequestResend(false);
 				return false;
 			}
-			if (MatchState2.ilz == MatchState2.c.Playing && NetworkMatchSession.SlowTimeAccumulator < ConfigStore.ive - 0.75)
+			if (MatchState2.ilz == MatchState2.PeerState.Playing && NetworkMatchSession.SlowTimeAccumulator < ConfigStore.ive - 0.75)
 			{
 				NetworkMatchSession.SlowTimeAccumulator = ConfigStore.ive - 0.75;
 				ConfigStore.Config.eni("NW_Intern", "TimeSlow", NetworkMatchSession.SlowTimeAccumulator);
@@ -1277,8 +1277,8 @@ internal class NetworkMatchSession : MatchState2
 				NetworkMatchSession.PackedPlayerInput input = local.Inputs[inputCount];
 				input.GetVector(out localPlayer.CarryPower, out localPlayer.Cooldown);
 				localPlayer.ActionCost = input.Button;
-				localPlayer.eet = input.Stroke;
-				localPlayer.ees = input.Angle;
+				localPlayer.PhaseTarget = input.Stroke;
+				localPlayer.PhaseCount = input.Angle;
 				// The host stores its own input at index 2 and the guest at index 1, so both peers
 				// fill the same positions in Values.
 				snapshot.Values[1 + ConfigStore.dzl(MatchState2.ima)] = input.Data;
@@ -1305,8 +1305,8 @@ internal class NetworkMatchSession : MatchState2
 				NetworkMatchSession.PackedPlayerInput input2 = remote.Inputs[inputCount];
 				input2.GetVector(out remotePlayer.CarryPower, out remotePlayer.Cooldown);
 				remotePlayer.ActionCost = input2.Button;
-				remotePlayer.eet = input2.Stroke;
-				remotePlayer.ees = input2.Angle;
+				remotePlayer.PhaseTarget = input2.Stroke;
+				remotePlayer.PhaseCount = input2.Angle;
 				snapshot.Values[2 - ConfigStore.dzl(MatchState2.ima)] = input2.Data;
 				inputCount++;
 			}
@@ -1379,9 +1379,9 @@ internal class NetworkMatchSession : MatchState2
 					snapshot.Positions[i * 4 + 3] = player4.Anchor.y;
 				}
 			}
-			snapshot.Positions[16] = court.Ball2.x;
-			snapshot.Positions[17] = court.Ball2.y;
-			snapshot.Positions[18] = court.Ball2.d;
+			snapshot.Positions[16] = court.Ball2.State.x;
+			snapshot.Positions[17] = court.Ball2.State.y;
+			snapshot.Positions[18] = court.Ball2.State.d;
 			snapshot.Values[0] = NetworkMatchSession.OutputCounter;
 			if (MatchState2.ima)
 			{
@@ -1432,7 +1432,7 @@ internal class NetworkMatchSession : MatchState2
 		long now = ConfigStore.dzg();
 		// The resend request is repeated only after a timeout: 1 second while playing, 10 seconds
 		// otherwise.
-		if (NetworkMatchSession.ResendPhaseState != NetworkMatchSession.ResendPhase.ResendPending || (NetworkMatchSession.ResendStartTime != 0L && now >= NetworkMatchSession.ResendStartTime + (long)((MatchState2.ilz == MatchState2.c.Playing) ? 1000 : 10000)))
+		if (NetworkMatchSession.ResendPhaseState != NetworkMatchSession.ResendPhase.ResendPending || (NetworkMatchSession.ResendStartTime != 0L && now >= NetworkMatchSession.ResendStartTime + (long)((MatchState2.ilz == MatchState2.PeerState.Playing) ? 1000 : 10000)))
 		{
 			NetworkMatchSession.LastResendFrame = NetworkMatchSession.PendingFrameCount;
 			// A negative frame asks for exactly that one frame (see SendResendRequest).
@@ -1442,12 +1442,12 @@ internal class NetworkMatchSession : MatchState2
 		}
 	}
 
-	internal static bool IsTransitionState(MatchState2.c state)
+	internal static bool IsTransitionState(MatchState2.PeerState state)
 	{
-		return state == MatchState2.c.Loading || state == MatchState2.c.Starting || state == MatchState2.c.Resuming || state == MatchState2.c.Ending;
+		return state == MatchState2.PeerState.Loading || state == MatchState2.PeerState.Starting || state == MatchState2.PeerState.Resuming || state == MatchState2.PeerState.Ending;
 	}
 
-	internal static MatchState2.c PendingPeerState;
+	internal static MatchState2.PeerState PendingPeerState;
 
 	internal static int ResendAskedCount;
 
@@ -1890,7 +1890,7 @@ internal class NetworkMatchSession : MatchState2
 		/// </summary>
 		internal int SaveState(PlayerController player, int index)
 		{
-			this.Extra[index++] = player.efr.bbv;
+			this.Extra[index++] = player.Stamina.bbv;
 			this.Extra[index++] = player.Charge.bbv;
 			this.Extra[index++] = player.Attributes[24].bbv;
 			this.Extra[index++] = player.Attributes[25].bbv;
@@ -1899,7 +1899,7 @@ internal class NetworkMatchSession : MatchState2
 
 		internal int RestoreState(PlayerController player, int index)
 		{
-			player.efr.bbv = this.Extra[index++];
+			player.Stamina.bbv = this.Extra[index++];
 			player.Charge.bbv = this.Extra[index++];
 			player.Attributes[24].bbv = this.Extra[index++];
 			player.Attributes[25].bbv = this.Extra[index++];

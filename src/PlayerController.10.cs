@@ -42,10 +42,10 @@ internal partial class PlayerController : SkinMeshRig
                     AnimId curr = ((int)Actor.CurrentKind < HalfRange) ? Actor.CurrentKind : AnimState;
                     if (curr != AnimId.bhx)
                     {
-                        Fixed winMidX = Fixed.ddl(FixedMath.dbi(Fixed.ddj(bxc(curr).x, bxd(curr).x)), 1);
+                        Fixed winMidX = Fixed.ddl(FixedMath.dbi(Fixed.ddj(GetFrontPose(curr).x, GetBackPose(curr).x)), 1);
                         // The side of the body the current animation's window sits on picks which
                         // boundary uses the fixed 80 and which the window midpoint.
-                        if (Fixed.def(bxc(curr).x * Physics, 0))
+                        if (Fixed.def(GetFrontPose(curr).x * Physics, 0))
                         {
                             r1 = Fixed.dda(80);
                             r2 = winMidX;

@@ -102,7 +102,7 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			score = Fixed.ddi(score, Fixed.del(100, Fixed.ddo(FixedMath.Min(Fixed.dda(350), FixedMath.dbi(lateral)), FixedFactory.dey(BaseSpeed))));
 		}
-		Fixed[] zones = Court.LeftZones[this.CourtSlot & 1].nf;
+		Fixed[] zones = Court.LeftZones[this.CourtSlot & 1].Values;
 		if (!doubles && Fixed.ddc(zones[16]))
 		{
 			Fixed trend = Fixed.ddp(zones[BlendMedium], zones[16]);
@@ -489,7 +489,7 @@ internal partial class PlayerController : SkinMeshRig
 
 	internal bool RollVolleyChance(ref Fixed chance)
 	{
-		Fixed[] zones = Court.LeftZones[this.CourtSlot & 1].nf;
+		Fixed[] zones = Court.LeftZones[this.CourtSlot & 1].Values;
 		if (!Court.FlagsPerPlayer[this.CourtSlot & 1])
 		{
 			if (Fixed.ddc(zones[21]))

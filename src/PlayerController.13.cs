@@ -60,10 +60,10 @@ internal partial class PlayerController : SkinMeshRig {
                     // range from him to hin, then mapped onto 75..100%. A reach of 140 gives the
                     // lower end of that range.
                     power = Fixed.ddo(power, Fixed.ddi(Fixed.ddo(FixedMath.dbj(Fixed.dek(Fixed.ddl(reach, 140), 25), FixedFactory.him, FixedFactory.hin), FixedFactory.dey(75)), FixedFactory.dey(25)));
-                    isAttack = this.bzq(ref power);
+                    isAttack = this.RollVolleyChance(ref power);
                 } else {
                     power = FixedMath.dbw(PlayerController.ShotCurveB[(int)this.Bank.Style][curveIndex], PlayerController.ShotCurveB[(int)this.Bank.Style][curveIndex + 1], zoneBlend);
-                    isAttack = this.bzq(ref power);
+                    isAttack = this.RollVolleyChance(ref power);
                 }
                 // The curve values computed above are overwritten here by the level curve chosen
                 // from BounceFrame. Only the side effects from bzq and ComputeReach remain,
@@ -133,13 +133,13 @@ internal partial class PlayerController : SkinMeshRig {
                             wantSlice = (wantLob = Fixed.ddx(CGameTe.RandomHb(), bonus));
                         }
                         if (wantSlice) {
-                            wantSlice = this.bzv(bonus, 25, wantLob ? 35 : 100);
+                            wantSlice = this.RollChance(bonus, 25, wantLob ? 35 : 100);
                             if (wantSlice) {
                                 wantLob = false;
                             }
                         }
                         if (wantLob) {
-                            wantLob = this.bzv(bonus, 90, 100);
+                            wantLob = this.RollChance(bonus, 90, 100);
                         }
                     } else {
                         bool rightZone = Fixed.ddw(PlayerController.Court.CourtZone03, FixedFactory.dey(30));
@@ -150,13 +150,13 @@ internal partial class PlayerController : SkinMeshRig {
                                 wantSlice = (wantDrive = Fixed.ddx(CGameTe.RandomHb(), bonus));
                             }
                             if (wantSlice) {
-                                wantSlice = this.bzv(bonus, 20, wantDrive ? 30 : 100);
+                                wantSlice = this.RollChance(bonus, 20, wantDrive ? 30 : 100);
                                 if (wantSlice) {
                                     wantDrive = false;
                                 }
                             }
                             if (wantDrive) {
-                                wantDrive = this.bzv(bonus, 80, 100);
+                                wantDrive = this.RollChance(bonus, 80, 100);
                             }
                         } else {
                             bool useBonus = Fixed.def(bonus, 0) && !wantSlice && !wantDrive && !wantLob;
@@ -170,7 +170,7 @@ internal partial class PlayerController : SkinMeshRig {
                             // both are dropped.
                             bool lobAndDrive = wantLob && wantDrive;
                             if (lobAndDrive) {
-                                bool keepOne = this.bzv(bonus, 25, wantSlice ? 40 : 100);
+                                bool keepOne = this.RollChance(bonus, 25, wantSlice ? 40 : 100);
                                 if (keepOne) {
                                     wantSlice = false;
                                     bool coin = Fixed.ddx(CGameTe.RandomHb(), FixedFactory.dey(50));
@@ -184,13 +184,13 @@ internal partial class PlayerController : SkinMeshRig {
                                 }
                             } else {
                                 if (wantLob) {
-                                    wantLob = this.bzv(bonus, 15, wantSlice ? 25 : 100);
+                                    wantLob = this.RollChance(bonus, 15, wantSlice ? 25 : 100);
                                     if (wantLob) {
                                         wantSlice = false;
                                     }
                                 } else {
                                     if (wantDrive) {
-                                        wantDrive = this.bzv(bonus, 15, wantSlice ? 25 : 100);
+                                        wantDrive = this.RollChance(bonus, 15, wantSlice ? 25 : 100);
                                         if (wantDrive) {
                                             wantSlice = false;
                                         }
@@ -198,7 +198,7 @@ internal partial class PlayerController : SkinMeshRig {
                                 }
                             }
                             if (wantSlice) {
-                                wantSlice = this.bzv(bonus, 66, 100);
+                                wantSlice = this.RollChance(bonus, 66, 100);
                             }
                         }
                     }
@@ -268,26 +268,26 @@ internal partial class PlayerController : SkinMeshRig {
                             bool driveWanted = Fixed.ddc(this.Modifiers[4]) || (Fixed.def(bonus, 0) && Fixed.ddx(CGameTe.RandomHb(), bonus));
                             if (driveWanted) {
                                 if (isAttack) {
-                                    bool driveOk = this.bzs(70, 10, 35, bonus);
+                                    bool driveOk = this.RollForwardChance(70, 10, 35, bonus);
                                     if (driveOk) {
                                         useDrive = (chosen = true);
-                                        bool fullDrive = this.bzs(30, 50, 25, FixedFactory.him);
+                                        bool fullDrive = this.RollForwardChance(30, 50, 25, FixedFactory.him);
                                         if (fullDrive) {
                                             this.ActionCost = 1;
                                         }
                                     }
                                 } else {
-                                    bool driveOk = this.bzs(45, 10, 5, bonus);
+                                    bool driveOk = this.RollForwardChance(45, 10, 5, bonus);
                                     if (driveOk) {
                                         useDrive = (chosen = true);
                                     }
                                 }
                             }
                             break;
-                        case PlayerController.Lane.Slice:
+                        case PlayerController.Lane.Second:
                             bool sliceWanted = Fixed.ddc(this.Modifiers[6]) || (Fixed.def(bonus, 0) && Fixed.ddx(CGameTe.RandomHb(), bonus));
                             if (sliceWanted) {
-                                bool sliceOk = this.bzu(30, 10, 5, bonus);
+                                bool sliceOk = this.RollCenterChance(30, 10, 5, bonus);
                                 if (sliceOk) {
                                     Fixed sliceSpin = Fixed.ddo(this.Attributes[18], FixedFactory.hio);
                                     this.BaseAngleC = Fixed.ddi(this.ComputeStep(sliceSpin, FixedFactory.dey(90)), this.ComputeRecoil(sliceSpin));
@@ -296,10 +296,10 @@ internal partial class PlayerController : SkinMeshRig {
                                 }
                             }
                             break;
-                        case PlayerController.Lane.Lob:
+                        case PlayerController.Lane.Third:
                             bool lobWanted = Fixed.ddc(this.Modifiers[5]) || (Fixed.def(bonus, 0) && Fixed.ddx(CGameTe.RandomHb(), bonus));
                             if (lobWanted) {
-                                bool lobOk = this.bzt(30, 2, 1, bonus);
+                                bool lobOk = this.RollBackChance(30, 2, 1, bonus);
                                 if (lobOk) {
                                     Fixed lobSpin = Fixed.ddo(this.Attributes[18], FixedFactory.hio);
                                     this.BaseAngleC = Fixed.ddi(this.ComputeStep(lobSpin, FixedFactory.dey(150)), this.ComputeRecoil(lobSpin));
@@ -345,8 +345,8 @@ internal partial class PlayerController : SkinMeshRig {
                     if (flagged) {
                         this.Anchor.x = Fixed.dda(-256 * this.Physics * ball.HeightLimitB);
                     } else {
-                        this.bzk(state);
-                        this.bzl(state, false);
+                        this.ComputeTarget(state);
+                        this.PlaceOnLine(state, false);
                         this.Anchor.x = Fixed.ddi(this.Anchor.x, Fixed.dei(Fixed.ddj(CGameTe.RandomHb(), FixedFactory.dey(50)), 40) * this.Physics);
                     }
                 } else {
@@ -461,21 +461,21 @@ internal partial class PlayerController : SkinMeshRig {
                 AnimId anim = (AnimId)animIndex;
                 // Only clips that IsAnimMissing reports on go on to the dirty and force checks;
                 // every other clip is left as it is.
-                if (!this.IsAnimMissing(anim)) {
+                if (!IsAnimMissing(anim)) {
                     continue;
                 }
                 bool needed = ((anim == AnimId.bkz || this.AnimDirty[animIndex]) | force) || ((anim == AnimId.bnc) & scaleChanged);
                 if (!needed) {
                     continue;
                 }
-                PlayerController.AnimEventKind eventKind = this.GetShotType(anim);
+                PlayerController.AnimEventKind eventKind = GetShotType(anim);
                 // Paired event kinds are chosen by Modifiers[32] and Modifiers[31]: Start is used
                 // only when 32 is off and Mid only when it is on, Release only when 31 is off and
                 // End only when it is on.
-                bool skipped = (eventKind == PlayerController.AnimEventKind.Start && Fixed.ddc(this.Modifiers[32]))
-                    || (eventKind == PlayerController.AnimEventKind.Mid && !Fixed.ddc(this.Modifiers[32]))
-                    || (eventKind == PlayerController.AnimEventKind.Release && Fixed.ddc(this.Modifiers[31]))
-                    || (eventKind == PlayerController.AnimEventKind.End && !Fixed.ddc(this.Modifiers[31]));
+                bool skipped = (eventKind == PlayerController.AnimEventKind.Level1 && Fixed.ddc(this.Modifiers[32]))
+                    || (eventKind == PlayerController.AnimEventKind.Level2 && !Fixed.ddc(this.Modifiers[32]))
+                    || (eventKind == PlayerController.AnimEventKind.Level4 && Fixed.ddc(this.Modifiers[31]))
+                    || (eventKind == PlayerController.AnimEventKind.Level5 && !Fixed.ddc(this.Modifiers[31]));
                 if (skipped) {
                     continue;
                 }
@@ -561,7 +561,7 @@ internal partial class PlayerController : SkinMeshRig {
                                 this.ApplyLimbPose((PlayerController.Bone2)boneIndex, clip);
                             }
                             float impactHeight = this.ImpactBone.bone.position.y * localScale.y;
-                            float tipHeight = this.GetBone(PlayerController.Bone2.Tip).position.y * localScale.y;
+                            float tipHeight = this.GetBone(PlayerController.Bone2.Kind7).position.y * localScale.y;
                             // Curvature is half the ratio of the impact bone's lift over its rest
                             // height to the tip's lift over that same height. For example, with a
                             // target of 1.0, an impact of 1.2 and a tip of 1.4, the result is 0.5
@@ -583,11 +583,11 @@ internal partial class PlayerController : SkinMeshRig {
             bool noShoulder = this.ShoulderBone == null;
             if (noShoulder) {
                 SkinMeshRig.BoneEntry defaultBone = this.SelectDefaultAction();
-                this.GetBone(PlayerController.Bone2.Root).localScale = this.HandBone.bone.localScale;
-                this.GetBone(PlayerController.Bone2.Shaft).localScale = defaultBone.bone.parent.localScale;
-                this.GetBone(PlayerController.Bone2.Head).localScale = defaultBone.bone.localScale;
+                this.GetBone(PlayerController.Bone2.Kind0).localScale = this.HandBone.bone.localScale;
+                this.GetBone(PlayerController.Bone2.Kind4).localScale = defaultBone.bone.parent.localScale;
+                this.GetBone(PlayerController.Bone2.Kind5).localScale = defaultBone.bone.localScale;
             }
-            this.GetBone(PlayerController.Bone2.Grip).localScale = this.AnimContext.bone.localScale;
+            this.GetBone(PlayerController.Bone2.Kind6).localScale = this.AnimContext.bone.localScale;
             bool anyComputed = computed > 0;
             if (anyComputed) {
                 double elapsed = ConfigStore.Clock.edu() - startTime;
@@ -709,9 +709,9 @@ internal partial class PlayerController : SkinMeshRig {
     internal void UpdateSweetSpot() {
         bool skip = CGameTe.CurrentReplayMode != TF.TRAINING || !CGameTe.InMatchPlay || this.AimIk != null;
         if (!skip) {
-            bool replaying = CGameTe.ReplaySystem.bvm;
+            bool replaying = CGameTe.ReplaySystem.IsRecording;
             if (replaying) {
-                bool hidden = (CGameTe.ReplaySystem.bvl & 1 << this.CourtSlot) != 0;
+                bool hidden = (CGameTe.ReplaySystem.Flags & 1 << this.CourtSlot) != 0;
                 if (hidden) {
                     return;
                 }
@@ -874,9 +874,9 @@ internal partial class PlayerController : SkinMeshRig {
     internal void RotateBones(UnityEngine.Transform bone, float angle, float ratio, UnityEngine.Vector3 normal) {
         // The racket head turns about an axis perpendicular to the grip→tip shaft and the normal.
         // The passed bone then turns by angle * ratio about the throw→impact axis.
-        UnityEngine.Vector3 axis = UnityEngine.Vector3.Cross(this.GetBone(PlayerController.Bone2.Tip).position - this.GetBone(PlayerController.Bone2.Grip).position, normal);
+        UnityEngine.Vector3 axis = UnityEngine.Vector3.Cross(this.GetBone(PlayerController.Bone2.Kind7).position - this.GetBone(PlayerController.Bone2.Kind6).position, normal);
         UnityEngine.Quaternion rotation = UnityEngine.Quaternion.AngleAxis(angle, axis);
-        this.GetBone(PlayerController.Bone2.Head).rotation = rotation * this.GetBone(PlayerController.Bone2.Head).rotation;
+        this.GetBone(PlayerController.Bone2.Kind5).rotation = rotation * this.GetBone(PlayerController.Bone2.Kind5).rotation;
         UnityEngine.Vector3 position = this.SelectThrowAction().bone.position;
         axis = UnityEngine.Vector3.Cross(this.ImpactBone.bone.position - position, normal);
         rotation = UnityEngine.Quaternion.AngleAxis(angle * ratio, axis);

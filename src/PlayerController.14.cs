@@ -12,31 +12,31 @@ internal partial class PlayerController : SkinMeshRig {
 		UnityEngine.Transform boneTransform = GetBone(bone);
 		// Clips that are not flagged carry only the base pose, so Stiffness is ignored for them.
 		if (!anim.IsFlagged) {
-			boneTransform.localPosition = baseSettings.Segments[(int)bone].jo;
-			boneTransform.localRotation = baseSettings.Segments[(int)bone].dmn;
+			boneTransform.localPosition = baseSettings.Segments[(int)bone].Position;
+			boneTransform.localRotation = baseSettings.Segments[(int)bone].Rotation;
 		} else if (FootState.Stiffness < 0f) {
 			CAnim3D.IkSmoothing lowSettings = anim.SmoothSettings[1];
 			// The exact-match branch copies the extreme pose directly rather than lerping with a
 			// factor of 1.
 			if (FootState.Stiffness == -1f) {
-				boneTransform.localPosition = lowSettings.Segments[(int)bone].jo;
-				boneTransform.localRotation = lowSettings.Segments[(int)bone].dmn;
+				boneTransform.localPosition = lowSettings.Segments[(int)bone].Position;
+				boneTransform.localRotation = lowSettings.Segments[(int)bone].Rotation;
 			} else {
 				// The lerp factor is the negated Stiffness, so -0.5 gives a halfway blend toward
 				// the low pose. LerpUnclamped lets values beyond -1 extrapolate past the low pose.
-				boneTransform.localPosition = UnityEngine.Vector3.LerpUnclamped(baseSettings.Segments[(int)bone].jo, lowSettings.Segments[(int)bone].jo, 0f - FootState.Stiffness);
+				boneTransform.localPosition = UnityEngine.Vector3.LerpUnclamped(baseSettings.Segments[(int)bone].Position, lowSettings.Segments[(int)bone].Position, 0f - FootState.Stiffness);
 				// Quaternion.LerpUnclamped normalizes its result, so a blended rotation stays a
 				// valid rotation.
-				boneTransform.localRotation = UnityEngine.Quaternion.LerpUnclamped(baseSettings.Segments[(int)bone].dmn, lowSettings.Segments[(int)bone].dmn, 0f - FootState.Stiffness);
+				boneTransform.localRotation = UnityEngine.Quaternion.LerpUnclamped(baseSettings.Segments[(int)bone].Rotation, lowSettings.Segments[(int)bone].Rotation, 0f - FootState.Stiffness);
 			}
 		} else {
 			CAnim3D.IkSmoothing highSettings = anim.SmoothSettings[2];
 			if (FootState.Stiffness == 1f) {
-				boneTransform.localPosition = highSettings.Segments[(int)bone].jo;
-				boneTransform.localRotation = highSettings.Segments[(int)bone].dmn;
+				boneTransform.localPosition = highSettings.Segments[(int)bone].Position;
+				boneTransform.localRotation = highSettings.Segments[(int)bone].Rotation;
 			} else {
-				boneTransform.localPosition = UnityEngine.Vector3.LerpUnclamped(baseSettings.Segments[(int)bone].jo, highSettings.Segments[(int)bone].jo, FootState.Stiffness);
-				boneTransform.localRotation = UnityEngine.Quaternion.LerpUnclamped(baseSettings.Segments[(int)bone].dmn, highSettings.Segments[(int)bone].dmn, FootState.Stiffness);
+				boneTransform.localPosition = UnityEngine.Vector3.LerpUnclamped(baseSettings.Segments[(int)bone].Position, highSettings.Segments[(int)bone].Position, FootState.Stiffness);
+				boneTransform.localRotation = UnityEngine.Quaternion.LerpUnclamped(baseSettings.Segments[(int)bone].Rotation, highSettings.Segments[(int)bone].Rotation, FootState.Stiffness);
 			}
 		}
 	}
@@ -47,15 +47,15 @@ internal partial class PlayerController : SkinMeshRig {
 	/// </summary>
 	internal void ApplyLimbPosition(Bone2 bone, CAnim3D anim) {
 		if (!anim.IsFlagged) {
-			GetBone(bone).localPosition = anim.SmoothSettings[0].Segments[(int)bone].jo;
+			GetBone(bone).localPosition = anim.SmoothSettings[0].Segments[(int)bone].Position;
 			return;
 		}
 		if (FootState.Stiffness < 0f) {
 			CAnim3D.IkSmoothing settings = anim.SmoothSettings[1];
-			GetBone(bone).localPosition = ((FootState.Stiffness == -1f) ? settings.Segments[(int)bone].jo : UnityEngine.Vector3.LerpUnclamped(anim.SmoothSettings[0].Segments[(int)bone].jo, settings.Segments[(int)bone].jo, 0f - FootState.Stiffness));
+			GetBone(bone).localPosition = ((FootState.Stiffness == -1f) ? settings.Segments[(int)bone].Position : UnityEngine.Vector3.LerpUnclamped(anim.SmoothSettings[0].Segments[(int)bone].Position, settings.Segments[(int)bone].Position, 0f - FootState.Stiffness));
 		} else {
 			CAnim3D.IkSmoothing settings = anim.SmoothSettings[2];
-			GetBone(bone).localPosition = ((FootState.Stiffness == 1f) ? settings.Segments[(int)bone].jo : UnityEngine.Vector3.LerpUnclamped(anim.SmoothSettings[0].Segments[(int)bone].jo, settings.Segments[(int)bone].jo, FootState.Stiffness));
+			GetBone(bone).localPosition = ((FootState.Stiffness == 1f) ? settings.Segments[(int)bone].Position : UnityEngine.Vector3.LerpUnclamped(anim.SmoothSettings[0].Segments[(int)bone].Position, settings.Segments[(int)bone].Position, FootState.Stiffness));
 		}
 	}
 
@@ -64,15 +64,15 @@ internal partial class PlayerController : SkinMeshRig {
 	/// </summary>
 	internal void ApplyLimbRotation(Bone2 bone, CAnim3D anim) {
 		if (!anim.IsFlagged) {
-			GetBone(bone).localRotation = anim.SmoothSettings[0].Segments[(int)bone].dmn;
+			GetBone(bone).localRotation = anim.SmoothSettings[0].Segments[(int)bone].Rotation;
 			return;
 		}
 		if (FootState.Stiffness < 0f) {
 			CAnim3D.IkSmoothing settings = anim.SmoothSettings[1];
-			GetBone(bone).localRotation = ((FootState.Stiffness == -1f) ? settings.Segments[(int)bone].dmn : UnityEngine.Quaternion.LerpUnclamped(anim.SmoothSettings[0].Segments[(int)bone].dmn, settings.Segments[(int)bone].dmn, 0f - FootState.Stiffness));
+			GetBone(bone).localRotation = ((FootState.Stiffness == -1f) ? settings.Segments[(int)bone].Rotation : UnityEngine.Quaternion.LerpUnclamped(anim.SmoothSettings[0].Segments[(int)bone].Rotation, settings.Segments[(int)bone].Rotation, 0f - FootState.Stiffness));
 		} else {
 			CAnim3D.IkSmoothing settings = anim.SmoothSettings[2];
-			GetBone(bone).localRotation = ((FootState.Stiffness == 1f) ? settings.Segments[(int)bone].dmn : UnityEngine.Quaternion.LerpUnclamped(anim.SmoothSettings[0].Segments[(int)bone].dmn, settings.Segments[(int)bone].dmn, FootState.Stiffness));
+			GetBone(bone).localRotation = ((FootState.Stiffness == 1f) ? settings.Segments[(int)bone].Rotation : UnityEngine.Quaternion.LerpUnclamped(anim.SmoothSettings[0].Segments[(int)bone].Rotation, settings.Segments[(int)bone].Rotation, FootState.Stiffness));
 		}
 	}
 
@@ -241,14 +241,14 @@ internal partial class PlayerController : SkinMeshRig {
 			if (CGameTe.ReplaySystem.IsRecording) {
 				if (!isIdle) {
 					ForwardBound = snapshot.PosC;
-					BackwardBound = snapshot.buf;
-					ComputeOffsets(Heading, out FootState.Turn, out FootState.buf, true, AnimId.bkz, Side.None);
+					BackwardBound = snapshot.PosD;
+					ComputeOffsets(Heading, out FootState.Turn, out FootState.Lean, true, AnimId.bkz, Side.None);
 				}
 				// During replay, the stored squared value is square-rooted to recover Roll.
 				FootState.Roll = UnityEngine.Mathf.Sqrt((float)snapshot.Extra);
 			} else {
 				if (!isIdle) {
-					ComputeOffsets(Heading, out FootState.Turn, out FootState.buf, false, AnimId.bkz, Side.None);
+					ComputeOffsets(Heading, out FootState.Turn, out FootState.Lean, false, AnimId.bkz, Side.None);
 				}
 				FootState.Roll = FixedFactory.dff(ref CursorPose).magnitude;
 			}
@@ -314,7 +314,7 @@ internal partial class PlayerController : SkinMeshRig {
 			if (FootState.Velocity.x > Transform.position.x) {
 				// Limits the target to the reach bound stored in buf/Turn, minus a 17-unit margin.
 				// These fixed units are centimeters scaled by 0.01.
-				FootState.Velocity.x = UnityEngine.Mathf.Min((Fixed.ddi(PosX, FootState.buf).dde() - 17f) * 0.01f, FootState.Velocity.x);
+				FootState.Velocity.x = UnityEngine.Mathf.Min((Fixed.ddi(PosX, FootState.Lean).dde() - 17f) * 0.01f, FootState.Velocity.x);
 			} else {
 				FootState.Velocity.x = UnityEngine.Mathf.Max((Fixed.ddj(PosX, FootState.Turn).dde() + 17f) * 0.01f, FootState.Velocity.x);
 			}
@@ -468,12 +468,12 @@ internal partial class PlayerController : SkinMeshRig {
 		bodyWeights.y *= blend;
 		bodyWeights *= FootState.Weight4;
 		UnityEngine.Vector3 bodyScale = bodyWeights;
-		if (bxa(Animator.CurrentKind) || (bxa(Animator.PreviousKind) && Fixed.ddx(Fixed.ddj(Court.GetSwingOffset(), Animator.TransitionStart), FixedFactory.hiq))) {
+		if (IsVariableSpeedAnim(Animator.CurrentKind) || (IsVariableSpeedAnim(Animator.PreviousKind) && Fixed.ddx(Fixed.ddj(Court.GetSwingOffset(), Animator.TransitionStart), FixedFactory.hiq))) {
 			float defaultScale = DefaultScale.dde();
 			// A fast Roll shrinks the body offset, down to 10% when it is fully fast.
 			float speedFactor = UnityEngine.Mathf.Clamp01((FootState.Roll - defaultScale) / (1f + defaultScale));
 			bodyScale *= UnityEngine.Mathf.Lerp(1f, 0.1f, speedFactor);
-			speedFactor = (bxa(Animator.CurrentKind) ? 0.35f : UnityEngine.Mathf.Lerp(0.35f, 1f, (Fixed.ddj(Court.GetSwingOffset(), Animator.TransitionStart).dde() - 0.25f) / 0.25f));
+			speedFactor = (IsVariableSpeedAnim(Animator.CurrentKind) ? 0.35f : UnityEngine.Mathf.Lerp(0.35f, 1f, (Fixed.ddj(Court.GetSwingOffset(), Animator.TransitionStart).dde() - 0.25f) / 0.25f));
 			bodyScale.x *= speedFactor;
 			bodyScale.z *= speedFactor;
 		}
@@ -568,7 +568,7 @@ internal partial class PlayerController : SkinMeshRig {
 		float chestBlend = ComputeBlendWeight(0.5f, 1.25f, false, -1f) * FootState.Weight4;
 		float rootX = holding ? FootState.Acceleration.x : (PosX.dde() * 0.01f);
 		if (target.x > rootX) {
-			float overshoot = target.x - (rootX + FootState.buf.dde() * 0.01f) - drop * dropRate;
+			float overshoot = target.x - (rootX + FootState.Lean.dde() * 0.01f) - drop * dropRate;
 			if (overshoot < threshold) {
 				return;
 			}

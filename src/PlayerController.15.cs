@@ -52,11 +52,11 @@ internal partial class PlayerController : SkinMeshRig
         if (AimIk == null)
             return;
         var replaying = false;
-        if (CGameTe.ReplaySystem.bvm)
+        if (CGameTe.ReplaySystem.IsRecording)
         {
             // During replay, a player whose bit (CourtSlot mod 32) is set in the mask is left
             // untouched.
-            if ((CGameTe.ReplaySystem.bvl & 1 << (this.CourtSlot & 31)) != 0)
+            if ((CGameTe.ReplaySystem.Flags & 1 << (this.CourtSlot & 31)) != 0)
                 return;
             replaying = true;
         }
@@ -130,10 +130,10 @@ internal partial class PlayerController : SkinMeshRig
             aimDirection = ballTarget - anchor;
             if (this.Mode != default(AnimState2) && Fixed.ddu(this.Heading, 0))
             {
-                var normalized = this.NormalizeMode(this.GetCurrentAnim());
-                var limb = this.GetBoneRig(normalized);
+                var normalized = NormalizeMode(this.GetCurrentAnim());
+                var limb = GetBoneRig(normalized);
                 var mirrored = limb == Limb.bjy || limb == Limb.bka || normalized == AnimId.bkd;
-                if (Fixed.def((CGameTe.ReplaySystem.bvm ? Fixed.ddj(this.PosX, this.PreviousTarget) : this.CursorPose.x) * this.Physics, 0)
+                if (Fixed.def((CGameTe.ReplaySystem.IsRecording ? Fixed.ddj(this.PosX, this.PreviousTarget) : this.CursorPose.x) * this.Physics, 0)
                     ^ this.HasNoHand() ^ mirrored)
                 {
                     boneAxis.y = 0f;
@@ -301,7 +301,7 @@ internal partial class PlayerController : SkinMeshRig
         var targetY = localY.dde();
         var target = new Vector3(targetX, targetY, this.AnchorPose.d.dde());
         target = CObject3D.ToUnityPosition(target);
-        var headBone = this.GetBone(Bone2.Head);
+        var headBone = this.GetBone(Bone2.Kind5);
         // Offset is scaled by 0.01 and by ArmLength/Scale, so it is a percentage of arm length in
         // head space.
         var headPoint = headBone.TransformPoint(FixedFactory.dff(ref offset) * 0.01f * ArmLength / this.Scale);
@@ -471,7 +471,7 @@ internal partial class PlayerController : SkinMeshRig
                         case Layer.Mask:
                             if (this.playerDesc != null)
                             {
-                                this.playerDesc.bz(token, false, true);
+                                this.playerDesc.SetBlendshapeFlag(token, false, true);
                             }
 
                             break;
@@ -503,7 +503,7 @@ internal partial class PlayerController : SkinMeshRig
                     {
                         if (this.playerDesc != null)
                         {
-                            this.playerDesc.bz(token, false, true);
+                            this.playerDesc.SetBlendshapeFlag(token, false, true);
                         }
                     }
                     else if (layer != Layer.None)
@@ -544,7 +544,7 @@ internal partial class PlayerController : SkinMeshRig
                     {
                         if (this.playerDesc != null)
                         {
-                            playerDesc.bz(token, layer == Layer.Normal, true);
+                            playerDesc.SetBlendshapeFlag(token, layer == Layer.Normal, true);
                         }
                     }
                     else
@@ -580,7 +580,7 @@ internal partial class PlayerController : SkinMeshRig
             {
                 if (this.playerDesc != null)
                 {
-                    playerDesc.bz(token, layer == Layer.Normal, true);
+                    playerDesc.SetBlendshapeFlag(token, layer == Layer.Normal, true);
                 }
             }
             else
@@ -663,7 +663,7 @@ internal partial class PlayerController : SkinMeshRig
                 var slot = ConfigStore.dzl(this.Profile.Female);
                 if (formation.IsDisabled(slot))
                 {
-                    config.Tint = (byte)Mathf.Min(config.Tint, formation.Slots[slot].fyl);
+                    config.Tint = (byte)Mathf.Min(config.Tint, formation.Slots[slot].Start);
                     // A disabled slot caps Tint; if that leaves 0 on an unlocked outfit, 1 is
                     // forced and the return skips the Key rules below.
                     if (config.Tint <= 0 && formation.IsLocked == false)
@@ -674,7 +674,7 @@ internal partial class PlayerController : SkinMeshRig
                 }
                 else
                 {
-                    var maxTint = formation.Slots[slot].fym;
+                    var maxTint = formation.Slots[slot].Length;
                     if (maxTint >= 0)
                     {
                         config.Tint = (byte)Mathf.Min(config.Tint, maxTint);

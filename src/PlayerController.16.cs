@@ -26,12 +26,12 @@ internal partial class PlayerController : SkinMeshRig
             // WhiteOutfit lookup. For example, "abcde" becomes "ab". A name of three characters or
             // fewer is used as it stands.
             string baseName = (this.configName.Length > 3) ? this.configName.Substring(0, this.configName.Length - 3) : this.configName;
-            Court.sw = global::ConfigStore.Config.ena(baseName, "WhiteOutfit", false);
+            Court.IsRanked = global::ConfigStore.Config.ena(baseName, "WhiteOutfit", false);
         }
         // Early out: this only happens when the white-outfit state matches the last build and no
         // rebuild is forced. It also needs all 18 outfit entries in the bank to match what was
         // last built.
-        if (this.eag == Court.sw && !force)
+        if (this.eag == Court.IsRanked && !force)
         {
             int index;
             for (index = 0; index < 18; index++)
@@ -47,9 +47,9 @@ internal partial class PlayerController : SkinMeshRig
         }
         // Stored before rebuilding, so the next call's early-out compares against the state this
         // build used.
-        this.eag = Court.sw;
-        global::FileUtil.ehf(this.TextureBundle, !CGameTe.fn().m_UseBundle);
-        bool shareShoes = Court.so && Court.ri != global::MatchPhase.bjv && (this.CourtSlot & 2) != 0;
+        this.eag = Court.IsRanked;
+        global::FileUtil.ehf(TextureBundle, !CGameTe.fn().m_UseBundle);
+        bool shareShoes = Court.IsTrialMode && Court.Phase != global::MatchPhase.bjv && (this.CourtSlot & 2) != 0;
         bool newTexture = false;
         for (int boneIndex = 0; boneIndex < this.bones.Length; boneIndex++)
         {
@@ -62,7 +62,7 @@ internal partial class PlayerController : SkinMeshRig
                 for (int matIndex = 0; matIndex < entry.materials.Length; matIndex++)
                 {
                     Material material = entry.materials[matIndex];
-                    if (!global::ConfigStore.ecd(material.name, emy, 0))
+                    if (!global::ConfigStore.ecd(material.name, CustomPrefix, 0))
                     {
                         Texture2D texture = material.GetTexture(global::MenuArtSet.gzo) as Texture2D;
                         if (!(texture == null))
@@ -79,7 +79,7 @@ internal partial class PlayerController : SkinMeshRig
                                 // slot is then finished and uploaded at the end, even if no
                                 // section scheduled a job for it.
                                 newTexture = true;
-                                IniFile ini = new IniFile(this.TexturePrefix + global::FileUtil.eis(name, ".ini"), false, false);
+                                IniFile ini = new IniFile(TexturePrefix + global::FileUtil.eis(name, ".ini"), false, false);
                                 if (ini.bzr.ggs != 0)
                                 {
                                     // Output textures are RGBA32, so their raw data can be read
@@ -221,7 +221,7 @@ internal partial class PlayerController : SkinMeshRig
                                     this.MaterialLookup.Add(material.name, customMaterial);
                                     // The clone's name carries the emy prefix in front of the
                                     // original name.
-                                    customMaterial.name = this.emy + material.name;
+                                    customMaterial.name = CustomPrefix + material.name;
                                     customMaterial.SetTexture(global::MenuArtSet.gzo, slot.Diffuse);
                                     if (slot.Shadow != null)
                                     {
@@ -390,14 +390,14 @@ internal partial class PlayerController : SkinMeshRig
                                 if (shareShoes && section.lu == "Shoes")
                                 {
                                     SOutfitCfg partnerOutfit = new SOutfitCfg();
-                                    Court.yf[this.CourtSlot & 1].LoadOutfitConfig(section, ref partnerOutfit);
+                                    Court.Players[this.CourtSlot & 1].LoadOutfitConfig(section, ref partnerOutfit);
                                     // When both pairs are worn below 48, this player's durability
                                     // is raised to 192, which is 1.92 after scaling.
                                     if (outfitCfg.Durability < 48 && partnerOutfit.Durability < 48)
                                     {
                                         outfitCfg.Durability = 192;
                                     }
-                                    else if (outfitCfg.Key == partnerOutfit.Key && outfitCfg.Grade == partnerOutfit.Grade && outfitCfg.IsSpecial == partnerOutfit.IsSpecial && outfitCfg.Tint == partnerOutfit.Tint && Mathf.Abs(outfitCfg.Quality - partnerOutfit.Quality) < 32 && Mathf.Abs(outfitCfg.Durability - partnerOutfit.Durability) < this.BlendRate && Mathf.Abs(outfitCfg.Wear - partnerOutfit.Wear) < 32 && Mathf.Abs(outfitCfg.Level - partnerOutfit.Level) < 32 && Mathf.Abs(outfitCfg.Wear - partnerOutfit.Wear) < 32)
+                                    else if (outfitCfg.Key == partnerOutfit.Key && outfitCfg.Grade == partnerOutfit.Grade && outfitCfg.IsSpecial == partnerOutfit.IsSpecial && outfitCfg.Tint == partnerOutfit.Tint && Mathf.Abs(outfitCfg.Quality - partnerOutfit.Quality) < 32 && Mathf.Abs(outfitCfg.Durability - partnerOutfit.Durability) < BlendRate && Mathf.Abs(outfitCfg.Wear - partnerOutfit.Wear) < 32 && Mathf.Abs(outfitCfg.Level - partnerOutfit.Level) < 32 && Mathf.Abs(outfitCfg.Wear - partnerOutfit.Wear) < 32)
                                     {
                                         // When the partner's shoes match closely enough, this pair
                                         // is marked special.
@@ -501,7 +501,7 @@ internal partial class PlayerController : SkinMeshRig
                                         break;
                                 }
                                 string modelList = section.elz("Model", null, true);
-                                IniFile descIni = new IniFile(this.TexturePrefix + section.lu + outfitCfg.Key + ".ini", false, false);
+                                IniFile descIni = new IniFile(TexturePrefix + section.lu + outfitCfg.Key + ".ini", false, false);
                                 IniFile.CSection desc = descIni.emw() ? descIni.emr("Desc", false, false) : null;
                                 if (desc != null)
                                 {
@@ -600,7 +600,7 @@ internal partial class PlayerController : SkinMeshRig
                                         model = textureName;
                                     }
                                 }
-                                string texturePath = this.TexturePrefix + section.lu + model;
+                                string texturePath = TexturePrefix + section.lu + model;
                                 Texture2D baseTexture = global::FileUtil.ehd(texturePath, false, false, false, false);
                                 // ixv is read straight after each load, because it reports
                                 // ownership of the texture just loaded. The job later uses that
@@ -613,7 +613,7 @@ internal partial class PlayerController : SkinMeshRig
                                     // and a missing file skips the section.
                                     if (defaultTexture.Length > 0)
                                     {
-                                        texturePath = this.TexturePrefix + section.lu + defaultTexture;
+                                        texturePath = TexturePrefix + section.lu + defaultTexture;
                                         baseTexture = global::FileUtil.ehd(texturePath, false, false, false, false);
                                         ownsBase = global::FileUtil.ixv;
                                         if (baseTexture == null)
@@ -779,12 +779,12 @@ internal partial class PlayerController : SkinMeshRig
                                 // The pool limits are only reported here. The index is still used
                                 // right after, so the sizes of emz and OutfitJobList bound how
                                 // many sections can be drawn.
-                                if (jobIndex >= this.emz.Length)
+                                if (jobIndex >= this.OutfitJobs.Length)
                                 {
                                     Debug.LogErrorFormat("Too many total outfits (right now doing '{0}') ! Max = {1}\n", new object[]
                                     {
                                         section.lu,
-                                        this.emz.Length
+                                        this.OutfitJobs.Length
                                     });
                                 }
                                 if (slot.OutfitCount >= slot.OutfitJobList.Length)
@@ -796,7 +796,7 @@ internal partial class PlayerController : SkinMeshRig
                                     });
                                 }
                                 CCustomizeOutfitJobManager job;
-                                slot.OutfitJobList[slot.OutfitCount++] = (job = this.emz[jobIndex++]);
+                                slot.OutfitJobList[slot.OutfitCount++] = (job = this.OutfitJobs[jobIndex++]);
                                 // Registered by lowercased section name so later DependOn lookups
                                 // can find this job. A second section with the same name would
                                 // fail on Add.
@@ -872,7 +872,7 @@ internal partial class PlayerController : SkinMeshRig
                                     {
                                         // With blend shapes, the normal jobs write into the blend
                                         // job's buffer instead of the normal texture's own data.
-                                        slot.NormalPixels = slot.BlendJobs.Job.ept;
+                                        slot.NormalPixels = slot.BlendJobs.Job.Output;
                                     }
                                     else
                                     {
@@ -881,55 +881,55 @@ internal partial class PlayerController : SkinMeshRig
                                     slot.IsNormalReady = true;
                                     normalCopied = true;
                                 }
-                                job.Job.dvd = slot.BasePixels;
-                                job.Job.dve = slot.ShadowPixels;
-                                job.Job.dvf = slot.NormalPixels;
-                                job.Job.eos = copyWidth;
-                                job.Job.eot = copyHeight;
-                                job.Job.eou = maskOffset;
-                                job.Job.eox = alphaLeave;
-                                job.Job.epm = copyMode;
-                                job.Job.epe = level;
-                                job.Job.epf = quality;
-                                job.Job.epg = durability;
-                                job.Job.eph = wear;
-                                job.Job.eoy = outfitCfg.IsSpecial;
-                                job.Job.eoz = altOutfit.IsSpecial;
-                                job.Job.epa = colored;
-                                job.Job.eov = posX;
-                                job.Job.eow = posY;
-                                job.Job.epc = hasDefaultMetal;
-                                job.Job.dur = metalColor;
-                                job.Job.epn = otherColor;
-                                job.Job.epd = (alphaOther != null);
-                                job.Job.epi = otherLevel;
-                                job.Job.epj = otherQuality;
-                                job.Job.epk = otherDurability;
-                                job.Job.epl = otherWear;
-                                job.Job.epb = otherColored;
+                                job.Job.BaseOutput = slot.BasePixels;
+                                job.Job.ShadowOutput = slot.ShadowPixels;
+                                job.Job.NormalOutput = slot.NormalPixels;
+                                job.Job.Width = copyWidth;
+                                job.Job.Height = copyHeight;
+                                job.Job.Channel = maskOffset;
+                                job.Job.BlendAlpha = alphaLeave;
+                                job.Job.Filter = copyMode;
+                                job.Job.Hue = level;
+                                job.Job.Saturation = quality;
+                                job.Job.Lightness = durability;
+                                job.Job.Gamma = wear;
+                                job.Job.Invert = outfitCfg.IsSpecial;
+                                job.Job.IsMirrored = altOutfit.IsSpecial;
+                                job.Job.SkipEdge = colored;
+                                job.Job.OffsetX = posX;
+                                job.Job.OffsetY = posY;
+                                job.Job.ReplaceOutput = hasDefaultMetal;
+                                job.Job.Tint = metalColor;
+                                job.Job.FallbackColor = otherColor;
+                                job.Job.Fallback = (alphaOther != null);
+                                job.Job.AltHue = otherLevel;
+                                job.Job.AltSaturation = otherQuality;
+                                job.Job.AltLightness = otherDurability;
+                                job.Job.AltGamma = otherWear;
+                                job.Job.SkipAlphaEdge = otherColored;
                                 // Each source texture's raw bytes are handed to the job, so the
                                 // source textures must stay alive until the job has completed and
                                 // been disposed.
-                                job.Job.eom = baseTexture.GetRawTextureData<byte>();
+                                job.Job.BaseAlpha = baseTexture.GetRawTextureData<byte>();
                                 if (maskTexture != null)
                                 {
-                                    job.Job.eon = maskTexture.GetRawTextureData<byte>();
+                                    job.Job.ShadowAlpha = maskTexture.GetRawTextureData<byte>();
                                 }
                                 if (metalTexture != null)
                                 {
-                                    job.Job.eoo = metalTexture.GetRawTextureData<byte>();
+                                    job.Job.NormalAlpha = metalTexture.GetRawTextureData<byte>();
                                 }
                                 if (normalTexture != null)
                                 {
-                                    job.Job.eop = normalTexture.GetRawTextureData<byte>();
+                                    job.Job.MaskAlpha = normalTexture.GetRawTextureData<byte>();
                                 }
-                                job.Job.dc.Set(diffuse, 0);
-                                job.Job.eoq.Set(shadow, 0);
-                                job.Job.eor.Set(normal, 0);
-                                job.Job.dvr.Set(baseTexture, job.Job.eom, 0);
-                                job.Job.dvs.Set(maskTexture, job.Job.eon, 0);
-                                job.Job.dvt.Set(metalTexture, job.Job.eoo, 0);
-                                job.Job.dvu.Set(normalTexture, job.Job.eop, 0);
+                                job.Job.BaseSource.Set(diffuse, 0);
+                                job.Job.ShadowSource.Set(shadow, 0);
+                                job.Job.NormalSource.Set(normal, 0);
+                                job.Job.BaseTexture.Set(baseTexture, job.Job.BaseAlpha, 0);
+                                job.Job.ShadowTexture.Set(maskTexture, job.Job.ShadowAlpha, 0);
+                                job.Job.NormalTexture.Set(metalTexture, job.Job.NormalAlpha, 0);
+                                job.Job.MaskTexture.Set(normalTexture, job.Job.MaskAlpha, 0);
                                 job.OwnsBase = ownsBase;
                                 job.OwnsShadow = ownsMask;
                                 job.OwnsNormal = ownsMetal;
@@ -983,7 +983,7 @@ internal partial class PlayerController : SkinMeshRig
         // The current bank outfits are recorded only after scheduling, so FindOutfitIndex and
         // IsOutfitDifferent above compared against the previous build.
         for (int index = 0; index < this.Outfits.Length; index++) this.Outfits[index].CopyOutfit(this.Bank.Outfit[index]);
-        this.ejw = global::ConfigStore.Clock.edu();
+        this.LoadTime = global::ConfigStore.Clock.edu();
         foreach (KeyValuePair<string, MaterialEntry> pair in this.SlotCache)
         {
             MaterialEntry entry = pair.Value;
@@ -1063,7 +1063,7 @@ internal partial class PlayerController : SkinMeshRig
             }
         }
         // ejw ends up holding the elapsed clock time of this build.
-        this.ejw = global::ConfigStore.Clock.edu() - this.ejw;
+        this.LoadTime = global::ConfigStore.Clock.edu() - this.LoadTime;
         global::FileUtil.ehh();
         return true;
     }

@@ -37,7 +37,7 @@ internal partial class PlayerController : SkinMeshRig
 			ownsTexture = FileUtil.ixv;
 			if (result == null)
 			{
-				string outfitKey = outfit.dc;
+				string outfitKey = outfit.Key;
 				if (ResolveConfigValue(out var suffix, ref outfitKey, section.elz(maskName, (string)null, true), Layer.None, null, null))
 				{
 					// The suffix is appended to the underscore path, not to basePath.
@@ -92,11 +92,11 @@ internal partial class PlayerController : SkinMeshRig
 		int count = NormalSuffixes.Length;
 		string folder = section.elz("Path", string.Empty, true);
 		// The weight array is persistent and is created once, then reused by every later blend.
-		if (!BlendJobs.Job.epw.IsCreated)
+		if (!BlendJobs.Job.Weights.IsCreated)
 		{
-			BlendJobs.Job.epw = new Unity.Collections.NativeArray<float>(3, Unity.Collections.Allocator.Persistent);
+			BlendJobs.Job.Weights = new Unity.Collections.NativeArray<float>(3, Unity.Collections.Allocator.Persistent);
 		}
-		Unity.Collections.NativeArray<float> weights = BlendJobs.Job.epw;
+		Unity.Collections.NativeArray<float> weights = BlendJobs.Job.Weights;
 		for (int i = 0; i < weights.Length; i++)
 		{
 			// Shape weights are percentages scaled to 0..1. For example, 50 becomes 0.5.
@@ -130,24 +130,24 @@ internal partial class PlayerController : SkinMeshRig
 			switch ((CPlayerDesc.ShapeSlot)i)
 			{
 			case CPlayerDesc.ShapeSlot.Muscular:
-				BlendJobs.Job.epp = rawTextureData;
+				BlendJobs.Job.BaseColors = rawTextureData;
 				break;
 			case CPlayerDesc.ShapeSlot.Skinny:
-				BlendJobs.Job.epq = rawTextureData;
+				BlendJobs.Job.ShadowColors = rawTextureData;
 				break;
 			case CPlayerDesc.ShapeSlot.Fat:
-				BlendJobs.Job.epr = rawTextureData;
+				BlendJobs.Job.NormalColors = rawTextureData;
 				break;
 			case CPlayerDesc.ShapeSlot.Count:
-				BlendJobs.Job.eps = rawTextureData;
+				BlendJobs.Job.SourceColors = rawTextureData;
 				break;
 			}
 		}
-		BlendJobs.Job.epu = material.Normal.width;
-		BlendJobs.Job.epv = material.Normal.height;
+		BlendJobs.Job.Width = material.Normal.width;
+		BlendJobs.Job.Height = material.Normal.height;
 		// The output buffer is allocated per call with TempJob, sized from the material's normal
 		// map.
-		BlendJobs.Job.ept = new Unity.Collections.NativeArray<Color32>(ConfigStore.eao(material.Normal), Unity.Collections.Allocator.TempJob);
+		BlendJobs.Job.Output = new Unity.Collections.NativeArray<Color32>(ConfigStore.eao(material.Normal), Unity.Collections.Allocator.TempJob);
 		BlendJobs.ScheduleParallel();
 		return BlendJobs;
 	}
@@ -242,12 +242,12 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		else if ((ball.BounceCount == 0 && firstBounce != null && Fixed.ddw(PosY * Physics, firstBounce.Pos.y * Physics)) || (ball.BounceCount != 0 && Fixed.ddw(PosY * Physics, ball.CourtMode)))
 		{
-			BallPhysics.PathStep landing = ball.GetStep(CurrentStep, canUseTarget: true, getModifiedPosition: true);
+			BallPhysics.PathStep landing = ball.GetStep(CurrentStep, true, true);
 			Fixed landingDepth = landing.Pos.d;
 			Fixed limit = GetFloorLimit();
 			Fixed window = Fixed.deh(150, CGameTe.FrameTimeMs);
 			bool beyondWall = false;
-			Fixed previousDepth = ((ball.StepOffsetCounter > 0 || CurrentStep > 0) ? ball.GetStep(CurrentStep - 1, canUseTarget: true, getModifiedPosition: true).Pos.d : landingDepth);
+			Fixed previousDepth = ((ball.StepOffsetCounter > 0 || CurrentStep > 0) ? ball.GetStep(CurrentStep - 1, true, true).Pos.d : landingDepth);
 			AnimId anim = ((Mode == AnimState2.ery) ? Actor.CurrentKind : AnimState);
 			if (anim == AnimId.bkd)
 			{
@@ -291,7 +291,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		else if (ball.BounceCount == 0 && firstBounce != null && Fixed.ddx(PosY * Physics, firstBounce.Pos.y * Physics))
 		{
-			Fixed depth = ball.GetStep(CurrentStep, canUseTarget: true).Pos.d;
+			Fixed depth = ball.GetStep(CurrentStep, true).Pos.d;
 			Fixed wallX = (((Mode == AnimState2.ery) ? Actor.CurrentKind : AnimState) == AnimId.ble) ? ForehandOffset : BackWallX;
 			if (Fixed.ddw(depth, Fixed.ddo(wallX, FixedFactory.dey(98))))
 			{
@@ -354,7 +354,7 @@ internal partial class PlayerController : SkinMeshRig
 			if (Profile.Soul != PlayerRole.fdq)
 			{
 				AnimId currentAnim = ((Mode == AnimState2.ery) ? Actor.CurrentKind : AnimState);
-				centerX = Fixed.ddj(centerX, bxc(currentAnim).x * Physics);
+				centerX = Fixed.ddj(centerX, GetFrontPose(currentAnim).x * Physics);
 			}
 			else if (Court.ActionMode == global::ActionKind.bkp)
 			{

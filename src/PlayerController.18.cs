@@ -182,7 +182,7 @@ internal partial class PlayerController : SkinMeshRig
 					{
 						anchor.x = savedX;
 					}
-					this.AnimState = this.bww(ref stepPos, ref anchor);
+					this.AnimState = this.SelectRallyAnim(ref stepPos, ref anchor);
 				}
 				// Reach offsets depend on AnimState, so they are worked out after it may have
 				// changed above.
@@ -442,7 +442,7 @@ internal partial class PlayerController : SkinMeshRig
 		if (needsAnim)
 		{
 			FixedVector segmentPos = ball.GetStep(this.SegIndex, false, false).Pos;
-			this.AnimState = this.bww(ref segmentPos, ref this.Anchor2);
+			this.AnimState = this.SelectRallyAnim(ref segmentPos, ref this.Anchor2);
 		}
 		// Done once per rally through the esd flag: gaps from the lines set the odds that the shot
 		// is judged out.
@@ -496,7 +496,7 @@ internal partial class PlayerController : SkinMeshRig
 	{
 		if ((int)this.ActionState != 0)
 		{
-			if (this.IsHandRight && (this.Mode == AnimState2.erz || Court.Ball2.HeightLimitA * this.Physics < 0 || !this.bwy(this.Actor.CurrentKind)))
+			if (this.IsHandRight && (this.Mode == AnimState2.erz || Court.Ball2.HeightLimitA * this.Physics < 0 || !IsUpAnim(this.Actor.CurrentKind)))
 			{
 				this.ActionState = ActionKind.None;
 				this.ForceHold = true;
@@ -539,7 +539,7 @@ internal partial class PlayerController : SkinMeshRig
 			return false;
 		}
 		Fixed spawnGap = Fixed.ddj(pos.x, spawn.x);
-		bool right = this.bwu();
+		bool right = this.IsAltShotInput();
 		AnimId anim;
 		Fixed heading;
 		if (Fixed.ded(Fixed.dei(Fixed.ddj(pos.x, this.PosX) * this.Physics, this.Modifiers[FrictionDamp].dcm()), 0))
@@ -551,10 +551,10 @@ internal partial class PlayerController : SkinMeshRig
 		else
 		{
 			AnimId backhand = (AnimId)(14 + this.Modifiers[31].dcm());
-			anim = (right || (this.Profile.Soul == PlayerRole.fdp && backhand == AnimId.blj && Fixed.ddw(FixedMath.dbi(this.bxd(backhand).x), FixedMath.dbi(spawnGap)) && Fixed.ddw(spawnTime, Fixed.deh(this.AnimTimer, CGameTe.FrameTimeMs)))) ? AnimId.blk : backhand;
+			anim = (right || (this.Profile.Soul == PlayerRole.fdp && backhand == AnimId.blj && Fixed.ddw(FixedMath.dbi(this.GetBackPose(backhand).x), FixedMath.dbi(spawnGap)) && Fixed.ddw(spawnTime, Fixed.deh(this.AnimTimer, CGameTe.FrameTimeMs)))) ? AnimId.blk : backhand;
 			heading = Fixed.ddl(this.Heading, 1024 * this.Modifiers[FrictionDamp].dcm());
 		}
-		Fixed contactX = Fixed.ddj(pos.x, this.bxc(anim).x * this.Physics);
+		Fixed contactX = Fixed.ddj(pos.x, this.GetFrontPose(anim).x * this.Physics);
 		FixedVector finalSpawn;
 		this.ComputeSpawnPosition(out finalSpawn, true);
 		// The two spawn positions fall on opposite sides of the contact point, and the animation's
@@ -599,7 +599,7 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			return false;
 		}
-		bool forehand = (int)this.GetShotType(this.AnimState) <= 3;
+		bool forehand = (int)GetShotType(this.AnimState) <= 3;
 		AnimId anim = (AnimId)(forehand ? AnchorIndex : 20);
 		Fixed frameTime = Fixed.deh(this.AnimTimer, CGameTe.FrameTimeMs);
 		// Too little time left for the animation's lead means no stretch.
@@ -621,8 +621,8 @@ internal partial class PlayerController : SkinMeshRig
 		bool toRight = Fixed.ddx(pos.x, this.PosX);
 		arrival = this.ComputeTrajectory(out trajectory, true, frameTime);
 		Fixed gap = FixedMath.dbi(Fixed.ddj(pos.x, trajectory.x));
-		Fixed needed = Fixed.ddj(gap, Fixed.dei(Fixed.ddo(FixedMath.Max(FixedFactory.him, Fixed.ddj(frameTime, arrival)), this.BodyHeightsLimit[(int)this.Profile.AutoPos]), 100));
-		Fixed reach = FixedMath.dbi(this.bxd(this.AnimState).x);
+		Fixed needed = Fixed.ddj(gap, Fixed.dei(Fixed.ddo(FixedMath.Max(FixedFactory.him, Fixed.ddj(frameTime, arrival)), BodyHeightsLimit[(int)this.Profile.AutoPos]), 100));
+		Fixed reach = FixedMath.dbi(this.GetBackPose(this.AnimState).x);
 		if (Fixed.ddx(needed, reach))
 		{
 			return false;
@@ -632,11 +632,11 @@ internal partial class PlayerController : SkinMeshRig
 		// than travel plus the reach margin calls for a stretch.
 		Fixed travel = Fixed.ddo(Fixed.deh(1100, skill), CGameTe.FrameTimeMs);
 		Fixed excess = Fixed.ddj(FixedMath.dbi(Fixed.ddj(pos.x, this.PosX)), travel);
-		if (Fixed.ddx(excess, Fixed.ddi(FixedMath.dbi(this.bxd(anim).x), Fixed.deh(margin, this.Scale2))))
+		if (Fixed.ddx(excess, Fixed.ddi(FixedMath.dbi(this.GetBackPose(anim).x), Fixed.deh(margin, this.Scale2))))
 		{
 			this.ActionState = (this.NextStage = (ActionKind)2);
 			this.MoveToZone(anim, true);
-			excess = Fixed.ddj(gap, FixedMath.dbi(this.bxc(anim).x));
+			excess = Fixed.ddj(gap, FixedMath.dbi(this.GetFrontPose(anim).x));
 			excess = Fixed.ddl(excess, ShortRange);
 			if (Fixed.def(excess, 0))
 			{

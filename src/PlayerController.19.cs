@@ -243,7 +243,7 @@ internal partial class PlayerController : SkinMeshRig
             {
                 FixedVector target = new FixedVector(Anchor.x, Anchor.y, Fixed.dda(0));
                 ref Fixed targetX = ref target.x;
-                targetX = Fixed.ddj(targetX, bxc(Actor.CurrentKind).x * Physics);
+                targetX = Fixed.ddj(targetX, GetFrontPose(Actor.CurrentKind).x * Physics);
                 FixedVector toTarget = FixedVector.cqz(projectedAlt, target);
                 if (Fixed.def(toTarget.crh(), 10) && Fixed.def(FixedVector.crf(toTarget, CursorPose), 0))
                 {
@@ -546,7 +546,7 @@ internal partial class PlayerController : SkinMeshRig
                     {
                         if ((ControlFlags & ShotFlags.esc) == 0)
                         {
-                            bxb();
+                            TriggerPlannedSwing();
                         }
                     }
                     AdvanceAlongTrack(flags != 0);
@@ -695,7 +695,7 @@ internal partial class PlayerController : SkinMeshRig
             state.Pressure = BaseAngleB;
             state.Form = BaseAngleC;
         }
-        state.Age = bzp();
+        state.Age = GetReceiverIndex();
         state.Equipment = PhaseKind.oz;
         state.Timing = FixedFactory.hin;
         state.Control = GetLimbBase(SkillKind.doo, false);
@@ -726,20 +726,20 @@ internal partial class PlayerController : SkinMeshRig
                 AnimId anim;
                 if (Fixed.ddw(state.Ranking.d, HeadingLimit))
                 {
-                    anim = (AnimId)(bwq(state.Ranking.x, state.Ranking.y, state.Pos.x, AnimId.bhx) ? 7 : 6);
+                    anim = (AnimId)(IsOutsideSwingZone(state.Ranking.x, state.Ranking.y, state.Pos.x, AnimId.bhx) ? 7 : 6);
                 }
                 else
                 {
                     if (Fixed.ddx(Fixed.dei(PosX, side), Fixed.dei(state.Ranking.x, side)))
                     {
-                        anim = (AnimId)((ball.BounceCount != 0) ? (bwu() ? 5 : 3 + Modifiers[31].dcm()) : 10);
+                        anim = (AnimId)((ball.BounceCount != 0) ? (IsAltShotInput() ? 5 : 3 + Modifiers[31].dcm()) : 10);
                     }
                     else
                     {
-                        anim = (AnimId)((ball.BounceCount != 0) ? (bwu() ? 2 : 0 + Modifiers[32].dcm()) : 9);
+                        anim = (AnimId)((ball.BounceCount != 0) ? (IsAltShotInput() ? 2 : 0 + Modifiers[32].dcm()) : 9);
                     }
                 }
-                if (bwv() && Animations[(int)anim + AnimOffset].HasSpeed())
+                if (IsSpecialShotInput() && Animations[(int)anim + AnimOffset].HasSpeed())
                 {
                     anim = (AnimId)((int)anim + AnimOffset);
                 }
@@ -789,7 +789,7 @@ internal partial class PlayerController : SkinMeshRig
         }
         ApplyShotProfile(state.Inventory, state);
         PlayerController partner = PlayerController.Court.Players[state.Age];
-        state.err = partner.Anchor2;
+        state.Approach = partner.Anchor2;
         if (ActionCost != 0 || Profile.Soul == PlayerRole.fdq)
         {
             Fixed power;
@@ -804,7 +804,7 @@ internal partial class PlayerController : SkinMeshRig
                 ComputedSpeed = Fixed.ddi(SolveApproachTime(ref Anchor, lead, ref spawn, out ComputedOffset, Direction2.Medium), Fixed.ddp(BaseSpeed2, Floor));
                 state.Recovery = Fixed.ddo(FixedMath.Max(FixedFactory.him, ComputedSpeed), Floor);
                 state.Reserve = FixedVector.crd(state.Reserve, ComputedOffset);
-                partner.ComputeTrajectory(out state.err, false, lead);
+                partner.ComputeTrajectory(out state.Approach, false, lead);
             }
             else
             {
@@ -870,7 +870,7 @@ internal partial class PlayerController : SkinMeshRig
         }
         else
         {
-            offset = Fixed.ddj(state.Ranking.x, Fixed.ddi(PosX, bxc(state.Coach).x * Physics));
+            offset = Fixed.ddj(state.Ranking.x, Fixed.ddi(PosX, GetFrontPose(state.Coach).x * Physics));
             state.Pos = Anchor2;
             state.Reserve = CursorPose;
         }

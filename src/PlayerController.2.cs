@@ -73,7 +73,7 @@ internal partial class PlayerController : SkinMeshRig
                 AnimId anim = (AnimId)i;
                 // Animations for which bwz holds take the root offset with a -20 shift, so their
                 // back pose reaches differently from the front one.
-                int shift = (this.bwz(anim) ? -20 : 0);
+                int shift = (IsDownAnim(anim) ? -20 : 0);
                 this.BackPoses[i] = FixedVector.cqy(FixedVector.crd(returnBase, height),
                         FixedVector.crd(FixedVector.crd(returnDir, this.GetRootOffset(anim, shift).y), this.PlayerOffset));
                 this.BackPoses[i].x = Fixed.ddo(this.BackPoses[i].x, Modifiers[FrictionDamp]);
@@ -109,7 +109,7 @@ internal partial class PlayerController : SkinMeshRig
             Vector3[] maxDirs = null;
             FixedVector origin = new FixedVector(Fixed.dda(0), Fixed.dda(0), Fixed.dda(0));
             FixedVector up = new FixedVector(Fixed.dda(0), Fixed.dda(1), Fixed.dda(0));
-            this.ComputeBaseVectors(out Fixed baseX, out Fixed baseScale);
+            ComputeBaseVectors(out Fixed baseX, out Fixed baseScale);
             // The extra per-stroke arrays are only allocated in Ultra mode. Every later use of
             // them is under the same Ultra check.
             if (Mode2 == Mode3.Ultra)
@@ -436,7 +436,7 @@ internal partial class PlayerController : SkinMeshRig
     /// </summary>
     internal FixedVector GetPlayerPose(AnimId a)
     {
-        FixedVector pose = this.bxc(a);
+        FixedVector pose = this.GetFrontPose(a);
         pose.x = pose.x * this.Physics;
         pose.y = pose.y * this.Physics;
         pose = FixedVector.cqy(pose, this.Anchor2);
@@ -781,7 +781,7 @@ internal partial class PlayerController : SkinMeshRig
                         string folder = string.Format("Animation/{0}/", PlayerController.AnimNames[k]);
                         animation.ResetSpeed();
                         string loadedName = animation.Load(folder, bankName, anim, this, "01", useDefault);
-                        PlayerController.AnimDirty[k] = true;
+                        this.AnimDirty[k] = true;
                         // Only ids from HalfRange up to 58 loop; every other clip plays once.
                         this.SetClipWrapMode(anim, (int)anim >= PlayerController.HalfRange && (int)anim < 59);
                         if (anim == AnimId.bmt)

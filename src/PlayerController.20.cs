@@ -27,49 +27,49 @@ internal partial class PlayerController : SkinMeshRig
 		// in shot mode 2 or above; such strikes skip statistics, events and the player reset
 		// below.
 		bool isDeadBall = Court.CallIndex != 0 && (ball.BounceCount >= 2 || (int)ball.ShotMode >= 2);
-		eeb = false;
+		IsStopping = false;
 		PlayerState state = ActiveBody;
 		BuildShotParams(state, (ActionIds)(bHit ? 1 : 0));
 		if (!bHit)
 		{
-			dym = state.Confidence.dde();
-			dyl = state.Accuracy.dde();
-			dyn = state.Spin.dde();
-			dyo = 0f;
-			dyk = state.Agility.dde();
+			LastAngle = state.Confidence.dde();
+			LastHeight = state.Accuracy.dde();
+			LastSpin = state.Spin.dde();
+			LastDistance = 0f;
+			LastDelta = state.Agility.dde();
 			if (Profile.Soul == PlayerRole.fdq)
 			{
-				hitDelay = bzh(state, false);
+				hitDelay = ChooseShot(state, false);
 			}
 		}
 		if (Profile.Soul == PlayerRole.fdp)
 		{
 			hitDelay = Calculate(state);
 		}
-		bool markersVisible = eex.Instance.activeSelf;
+		bool markersVisible = LeftFootShadow.Instance.activeSelf;
 		// Remembered before the markers are rebuilt so that markers already on screen can blend
 		// from their old target instead of snapping.
 		if (markersVisible)
 		{
-			eex.CopyTargetToStart();
-			eey.CopyTargetToStart();
+			LeftFootShadow.CopyTargetToStart();
+			RightFootShadow.CopyTargetToStart();
 		}
 		// Marker width is doubled because the snapshot holds a half-width; both axes get a 2%
 		// margin so the marker slightly overhangs the area it shows.
 		Vector3 markerScale = new Vector3(FixedMath.dbi(state.Snapshot.ivp).dde() * 2f * 1.02f, 1f, FixedMath.dbi(state.Snapshot.ivq).dde() * 1.02f);
-		eex.Transform.localScale = markerScale;
+		LeftFootShadow.Transform.localScale = markerScale;
 		markerScale.z = FixedMath.dbi(state.Snapshot.ivs).dde() * 1.02f;
-		eey.Transform.localScale = markerScale;
+		RightFootShadow.Transform.localScale = markerScale;
 		// Court units are scaled by 0.01 into scene units; 0.4 lifts the markers just off the
 		// ground.
 		Vector3 markerPosition = new Vector3(state.equ.dde(), 0.4f, state.eqv.dde()) * 0.01f;
-		eex.Transform.localPosition = markerPosition;
-		eey.Transform.localPosition = markerPosition;
+		LeftFootShadow.Transform.localPosition = markerPosition;
+		RightFootShadow.Transform.localPosition = markerPosition;
 		// Luck is an angle where 2048 units make a half turn, so 1024 becomes -90 degrees; the two
 		// markers face opposite ways, hence the extra 180.
 		float markerAngle = -state.Luck.dde() * 180f / 2048f;
-		eex.Transform.localEulerAngles = new Vector3(0f, 180f + markerAngle, 0f);
-		eey.Transform.localEulerAngles = new Vector3(0f, markerAngle, 0f);
+		LeftFootShadow.Transform.localEulerAngles = new Vector3(0f, 180f + markerAngle, 0f);
+		RightFootShadow.Transform.localEulerAngles = new Vector3(0f, markerAngle, 0f);
 		Color markerColor = default(Color);
 		if (Fixed.deg(state.Power, 0))
 		{
@@ -111,7 +111,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		// Only the RGB channels are blended; alpha is forced opaque.
 		markerColor.a = 1f;
-		eex.Material.color = eey.Material.color = markerColor;
+		LeftFootShadow.Material.color = RightFootShadow.Material.color = markerColor;
 		if (bHit || Profile.Soul == PlayerRole.fdp && Profile.Level >= 5)
 		{
 			ShowSideModels();
@@ -120,11 +120,11 @@ internal partial class PlayerController : SkinMeshRig
 		// is shown.
 		if (!markersVisible || !bHit)
 		{
-			eex.CopyTargetToStart();
-			eey.CopyTargetToStart();
+			LeftFootShadow.CopyTargetToStart();
+			RightFootShadow.CopyTargetToStart();
 		}
-		eex.CaptureTarget();
-		eey.CaptureTarget();
+		LeftFootShadow.CaptureTarget();
+		RightFootShadow.CaptureTarget();
 		// A preview call stops here after restoring the saved cost and cooldown.
 		if (bHit)
 		{
@@ -142,17 +142,17 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			if (ActionCost != 0)
 			{
-				eej = 0;
+				IdleCount = 0;
 			}
 			else if (Fixed.ddx(state.Instinct, FixedFactory.dey(FrictionDamp)))
 			{
 				// The button prompt appears on the second consecutive strike that was too late,
 				// and the counter then starts again.
-				eej++;
-				if (eej >= 2)
+				IdleCount++;
+				if (IdleCount >= 2)
 				{
 					CGameTe.ShowHudMessage("InGamePressButton", 0f);
-					eej = 0;
+					IdleCount = 0;
 				}
 			}
 			NeedsReset = false;
@@ -255,7 +255,7 @@ internal partial class PlayerController : SkinMeshRig
 					state.Precision = Fixed.dda(2);
 					profile = Simulate(state, state.Speed, state.Form, state.Pressure, DataMode.dmj);
 				}
-				dyo = state.Power.dde();
+				LastDistance = state.Power.dde();
 			}
 			else if (Fixed.ded(FixedMath.dbi(PosY), 500) || (Fixed.ded(FixedMath.dbi(PosY), 715) && ball.BounceCount == 0 || Fixed.ded(FixedMath.dbi(state.eqv), 500)))
 			{
@@ -338,7 +338,7 @@ internal partial class PlayerController : SkinMeshRig
 				}
 				// Stored in km/h for the log: 3.6 turns m/s into km/h and 100 removes the court
 				// scale.
-				dyo = velocity.crh().dde() * 3.6f / 100f;
+				LastDistance = velocity.crh().dde() * 3.6f / 100f;
 			}
 			if (Court.CallIndex != 0 && !ball.IsSecondBounce())
 			{
@@ -347,7 +347,7 @@ internal partial class PlayerController : SkinMeshRig
 				bool forcedShot = state.IsRetired || state.Hand == DataMode.dmd || state.Kit == HitKind.dom || Action == PhaseKind.doq || Action == PhaseKind.dor;
 				FixedVector spawn;
 				Fixed lineMark = Court.FlagsPerPlayer[(CourtSlot & 1) ^ 1] ? CCourt.ActiveLineMark : CCourt.BaseStep;
-				bzk(state);
+				ComputeTarget(state);
 				receiver.ComputeSpawnPosition(out spawn, true);
 				Fixed reach = Fixed.ddp(FixedMath.dbi(state.Mood.x), lineMark);
 				Fixed gap = FixedMath.dbi(Fixed.ddj(state.Mood.x, spawn.x));
@@ -441,7 +441,7 @@ internal partial class PlayerController : SkinMeshRig
 			}
 			playState = hitClass;
 			Court.QueueEvent(this, GetBoneRigIndex(state.Coach), Action, quality, 1, Fixed.dei(BaseSpeed2, 1000).dcm(), PosY.dcm(), state.IsBenched);
-			edz = ball.BounceCount == 0;
+			IsTurning = ball.BounceCount == 0;
 			ball.ResetTrajectory(true);
 		}
 		else
@@ -450,7 +450,7 @@ internal partial class PlayerController : SkinMeshRig
 			// A dead ball still counts as a bounce so the later checks see it as finished.
 			ball.BounceCount++;
 		}
-		dyr = state.Speed.dde();
+		SavedWidth = state.Speed.dde();
 		if (CGameTe.ShowStrikeSpeedEntry.cmf())
 		{
 			if (CGameTe.MphEntry.cmf())
@@ -475,8 +475,8 @@ internal partial class PlayerController : SkinMeshRig
 				section.emh("StrikeHeight", (double)Fixed.ddb(Court.Ball2.ShotStart.d), ConfigStore.Config);
 				// Stored relative to the 1189 line, so a start on that line reads 0.
 				section.emh("StrikeY", (double)(Fixed.ddb(FixedMath.dbi(Court.Ball2.ShotStart.y)) - 1189), ConfigStore.Config);
-				section.emh("StrikeDiff", (double)(int)(dyl * 100f), ConfigStore.Config);
-				section.emh("StrikeSpot", (double)(int)(dym * 100f), ConfigStore.Config);
+				section.emh("StrikeDiff", (double)(int)(LastHeight * 100f), ConfigStore.Config);
+				section.emh("StrikeSpot", (double)(int)(LastAngle * 100f), ConfigStore.Config);
 				section.emh("StrikeID", (double)ActionIndex, ConfigStore.Config);
 				section.emg("StrikeName", StateNames[(int)Action], ConfigStore.Config);
 				section.emh("Precision", (double)Fixed.ddb(Fixed.dei(state.Agility, 100)), ConfigStore.Config);
@@ -518,9 +518,9 @@ internal partial class PlayerController : SkinMeshRig
 				if (!Court.IsPaused)
 				{
 					Marker.SetGlPosition(ball.ShotStart);
-					Marker.SetActive(value: true);
-					eew.Clear();
-					eew.Play();
+					Marker.SetActive(active: true);
+					DustEffect.Clear();
+					DustEffect.Play();
 					Timer = CGameTe.MatchTimer;
 				}
 			}
@@ -545,11 +545,11 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		// The X position is divided by 16 to get the sound pan value.
 		bool spawned = Court.RequestSpawn(CourtSlot, true, (HitResult)20000, (int)(ball.PositionX.dde() / 16f), true, 0, -1, 1f) != HitResult.bhx;
-		if (CommandName != null && spawned && Bank.gbo > 0 && state.Kit != HitKind.dol && (int)Action < 6)
+		if (CommandName != null && spawned && Bank.GruntFrequency > 0 && state.Kit != HitKind.dol && (int)Action < 6)
 		{
-			// Higher Bank.gbo levels speak on more shots: 3 always, 2 on late or specific actions,
+			// Higher Bank.GruntFrequency levels speak on more shots: 3 always, 2 on late or specific actions,
 			// 1 only on forced ones.
-			if (Bank.gbo == 3 || (Bank.gbo == 2 && (Fixed.ddw(state.Instinct, FixedFactory.dey(FrictionDamp)) || Action == 0 || Action == PhaseKind.dor)) || (Bank.gbo >= 1 && (state.IsRetired || Action == PhaseKind.doq || Action == PhaseKind.dor)))
+			if (Bank.GruntFrequency == 3 || (Bank.GruntFrequency == 2 && (Fixed.ddw(state.Instinct, FixedFactory.dey(FrictionDamp)) || Action == 0 || Action == PhaseKind.dor)) || (Bank.GruntFrequency >= 1 && (state.IsRetired || Action == PhaseKind.doq || Action == PhaseKind.dor)))
 			{
 				Court.QueueMessage(CommandName, (int)(PosX.dde() / 16f), CourtSlot);
 			}
@@ -606,18 +606,18 @@ internal partial class PlayerController : SkinMeshRig
 			string format = "==> Hit by {46}\nSpin: {0:f}; Preci: {1:f3}; BallDif: {2:f3}; Sweet: {3:f3} ; Court Frame : {47}\nSpeedIn: {4:f}; OoC: {5:f1}; Serve: {6:g}\nSsId: {7:D}-{8} ; Speed: {9,2:f0} / {10,2:f0} ; Wz: {11:f}\nWanted: {12:f}; Got: {13:f}; Extra: {14:f1} / {15:f1}\nMaxAcc/Spd: {16:f2} / {17,2:f1} ; {18:f2} / {19,2:f1}\nAx: {20:f}; Ay: {21:f}; Tx: {22:f}; Ty: {23:f}\nPx: {24:f2}; Py: {25:f2}; PrepTime: {26:f2}\nGx: {27:f2}; Gy: {28:f2}; Gs: {29:D}\noPx: {30:f}; oPy: {31:f}; oGx: {32:f}; oGy: {33:f}\nBall: {34:f2} {35:f2} {36:f2} - {37:f2} {38:f2} {39:f2}\nRacket: {40:f1} {41:f1}; Anim: {42:D} - {43:f1}; Scale: {44:f2}\nCurveTopDist: {45}";
 			object[] args = new object[48];
 			args[0] = LastGap;
-			args[1] = dyk;
-			args[2] = dyl;
-			args[3] = dym;
-			args[4] = dyn;
-			args[5] = dyo;
+			args[1] = LastDelta;
+			args[2] = LastHeight;
+			args[3] = LastAngle;
+			args[4] = LastSpin;
+			args[5] = LastDistance;
 			args[6] = ResultStage;
 			args[7] = ActionIndex;
 			args[8] = StateNames[(int)CurrentAttack];
 			args[9] = firstSpeed;
 			args[ShortRange] = secondSpeed;
 			args[11] = first.BaseAngleC.dde();
-			args[12] = dyr;
+			args[12] = SavedWidth;
 			args[BodyRadius] = Court.CourtZone01.dde();
 			args[14] = LastStepX;
 			args[BlendMedium] = LastStepY;
@@ -648,7 +648,7 @@ internal partial class PlayerController : SkinMeshRig
 			args[40] = ForwardBound.dde();
 			args[41] = BackwardBound.dde();
 			args[42] = state.Coach;
-			args[43] = bxc(state.Coach).x.dde() * +Physics;
+			args[43] = GetFrontPose(state.Coach).x.dde() * +Physics;
 			args[44] = Scale2.dde();
 			args[ArmAngle] = profile.Damping;
 			args[46] = CourtSlot;

@@ -87,10 +87,10 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		elapsed = Fixed.ddp(elapsed, window);
 		BallPhysics ball = Court.Ball2;
-		FixedVector start = bxe(Actor.CurrentKind);
+		FixedVector start = GetReturnPose(Actor.CurrentKind);
 		start.x = start.x * Physics;
 		start.y = start.y * Physics;
-		FixedVector end = bxd(Actor.CurrentKind);
+		FixedVector end = GetBackPose(Actor.CurrentKind);
 		end.x = end.x * Physics;
 		end.y = end.y * Physics;
 		end.d = (start.d = Fixed.dda(0));
@@ -168,13 +168,13 @@ internal partial class PlayerController : SkinMeshRig
 				{
 					FixedVector fromFirst = FixedVector.cqz(sweptPoints[0], corners[j + i & 3]);
 					FixedVector fromSecond = FixedVector.cqz(sweptPoints[1], corners[j + i & 3]);
-					env[i] = Fixed.ddo(FixedVector.crf(fromFirst, edgeNormals[j + 1 & 3]), FixedVector.crf(fromSecond, edgeNormals[j + 1 & 3]));
-					if (Fixed.ded(env[i], 0))
+					Timers[i] = Fixed.ddo(FixedVector.crf(fromFirst, edgeNormals[j + 1 & 3]), FixedVector.crf(fromSecond, edgeNormals[j + 1 & 3]));
+					if (Fixed.ded(Timers[i], 0))
 					{
 						break;
 					}
 				}
-				if (i == 2 && Fixed.dee(Fixed.ddo(env[0], env[1]), 0))
+				if (i == 2 && Fixed.dee(Fixed.ddo(Timers[0], Timers[1]), 0))
 				{
 					break;
 				}
@@ -207,7 +207,7 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			return MoveResult.esv;
 		}
-		Fixed reach = Mode != 0 ? Elevation : (bwq(ball.PositionX, ball.CourtMode, PosX, AnimId.bhx) ? ForehandOffset : Elevation);
+		Fixed reach = Mode != 0 ? Elevation : (IsOutsideSwingZone(ball.PositionX, ball.CourtMode, PosX, AnimId.bhx) ? ForehandOffset : Elevation);
 		if ((Court.CallIndex != 0 && ((ball.BounceCount >= 2 || ball.ShotMode != 0) && (Mode == 0 || (Court.IsOnline && Court.Flags == 3)))) || (Fixed.ddw(ball.Depth, reach) || ball.IsFirstFrame))
 		{
 			return MoveResult.esv;
@@ -284,11 +284,11 @@ internal partial class PlayerController : SkinMeshRig
 				if (Animator.CurrentKind != AnimId.bna)
 				{
 					Fixed limit = FixedFactory.hip;
-					if (Animator.PreviousKind != AnimId.bna || Fixed.ddw(Fixed.ddj(Court.GetSwingOffset(), Actor.Pending.dod), limit))
+					if (Animator.PreviousKind != AnimId.bna || Fixed.ddw(Fixed.ddj(Court.GetSwingOffset(), Actor.Pending.StartTime), limit))
 					{
 						return;
 					}
-					spread = Fixed.ddo(spread, Fixed.ddj(FixedFactory.hin, Fixed.ddp(Fixed.ddj(Court.GetSwingOffset(), Actor.Pending.dod), limit)));
+					spread = Fixed.ddo(spread, Fixed.ddj(FixedFactory.hin, Fixed.ddp(Fixed.ddj(Court.GetSwingOffset(), Actor.Pending.StartTime), limit)));
 				}
 			}
 			else if (AuxSettings.CurrentKind != AnimId.bna)
@@ -305,13 +305,13 @@ internal partial class PlayerController : SkinMeshRig
 		Fixed extra = Fixed.dda(0);
 		if (!fixedStance && AnimTimer >= 0)
 		{
-			Fixed targetDepth = GetTargetPosition(CGameTe.ReplaySystem.bvm ? Side.Left : side).d;
+			Fixed targetDepth = GetTargetPosition(CGameTe.ReplaySystem.IsRecording ? Side.Left : side).d;
 			Fixed wall = GetWallLimit(20);
 			if (Fixed.ddw(targetDepth, wall))
 			{
 				extra = Fixed.ddi(extra, Fixed.deh(40, FixedMath.Max(FixedFactory.him, Fixed.ddp(Fixed.ddj(targetDepth, wall), Fixed.ddj(HeadingLimit, wall)))));
 			}
-			else if (!bwy(kind))
+			else if (!IsUpAnim(kind))
 			{
 				Fixed far = Fixed.deh(100, Scale2);
 				if (Fixed.ddx(targetDepth, far))

@@ -318,7 +318,7 @@ internal partial class PlayerController : SkinMeshRig
 		int curveIndex = 0;
 		// Scan the curve table for the last column at or below curveAmount, stopping at 11 so that
 		// the column after it still exists.
-		while (curveIndex < 11 && Fixed.ddv(BallPhysics.HeightTable.bcg[curveIndex + 1], curveAmount))
+		while (curveIndex < 11 && Fixed.ddv(BallPhysics.HeightTable.Speeds[curveIndex + 1], curveAmount))
 		{
 			curveIndex++;
 		}
@@ -369,7 +369,7 @@ internal partial class PlayerController : SkinMeshRig
 					// the last row.
 					for (; speedIndex < 39; speedIndex++)
 					{
-						if (Fixed.ddw(BallPhysics.HeightTable.bcf[heightRow][alternate ? 1 : 0][curveRow][speedIndex + 1][0].Restitution, speed))
+						if (Fixed.ddw(BallPhysics.HeightTable.Cells[heightRow][alternate ? 1 : 0][curveRow][speedIndex + 1][0].Restitution, speed))
 						{
 							break;
 						}
@@ -385,7 +385,7 @@ internal partial class PlayerController : SkinMeshRig
 							}
 							speedIndex++;
 						}
-						BallPhysics.SurfaceProfile[] row = BallPhysics.HeightTable.bcf[heightRow][alternate ? 1 : 0][curveRow][speedIndex];
+						BallPhysics.SurfaceProfile[] row = BallPhysics.HeightTable.Cells[heightRow][alternate ? 1 : 0][curveRow][speedIndex];
 						int bestSlot = -1;
 						Fixed bestError = FixedFactory.him;
 						int slot = 0;
@@ -603,7 +603,7 @@ internal partial class PlayerController : SkinMeshRig
 				}
 				if (curveStep == 2)
 				{
-					Fixed curveBlend = Fixed.ddp(Fixed.ddj(curveAmount, BallPhysics.HeightTable.bcg[curveRow - 1]), Fixed.ddj(BallPhysics.HeightTable.bcg[curveRow], BallPhysics.HeightTable.bcg[curveRow - 1]));
+					Fixed curveBlend = Fixed.ddp(Fixed.ddj(curveAmount, BallPhysics.HeightTable.Speeds[curveRow - 1]), Fixed.ddj(BallPhysics.HeightTable.Speeds[curveRow], BallPhysics.HeightTable.Speeds[curveRow - 1]));
 					PlayerController.BlendTrajectories(PlayerController.RowResults[heightStep], PlayerController.ColumnResults[0], PlayerController.ColumnResults[1], curveBlend, mode);
 				}
 				else

@@ -856,7 +856,7 @@ internal partial class PlayerController : SkinMeshRig
     internal void RecordSample()
     {
         SideKind side;
-        switch (this.GetBoneRig(this.CurrentFacing))
+        switch (GetBoneRig(this.CurrentFacing))
         {
             case Limb.Left:
                 side = SideKind.Disabled;
@@ -870,13 +870,13 @@ internal partial class PlayerController : SkinMeshRig
         Fixed offset = FixedMath.Abs(PlayerController.Court.Ball2.CourtMode);
         // Lane thresholds on |CourtMode|: above 889 is Wide, above 839 is Middle, anything else is
         // Center.
-        Direction lane = (Fixed.GreaterThanInt(offset, 889) ? Direction.Wide : (Fixed.GreaterThanInt(offset, 839) ? Direction.Middle : Direction.Center));
+        Direction lane = (Fixed.GreaterThanInt(offset, 889) ? Direction.Backward : (Fixed.GreaterThanInt(offset, 839) ? Direction.Forward : Direction.None));
         float time = PlayerController.Court.CourtZone01.ToFloat();
         // A sample goes to its own lane and to every narrower lane down to Center, so the Center
         // totals include all strikes.
         for (int i = 0; i < 3; i++)
         {
-            BlendSlot[] slots = this.StrikeStats[(int)side][(int)lane];
+            BlendSlot[] slots = this.BlendSlots[(int)side][(int)lane];
             slots[2].Add(time);
             if (this.CurrentAttack == PhaseKind.Slice || this.CurrentAttack == PhaseKind.Topspin)
             {
@@ -886,7 +886,7 @@ internal partial class PlayerController : SkinMeshRig
             {
                 slots[0].Add(time);
             }
-            if (lane == Direction.Center)
+            if (lane == Direction.None)
             {
                 break;
             }
@@ -901,16 +901,16 @@ internal partial class PlayerController : SkinMeshRig
             return;
         }
         UnityEngine.Debug.LogFormat("=== Strike Stats for {0} ===", this.Bank.Name);
-        for (int i = 0; i < this.StrikeStats.Length; i++)
+        for (int i = 0; i < this.BlendSlots.Length; i++)
         {
             UnityEngine.Debug.LogFormat("\t==> {0}", (SideKind)i);
-            for (int j = 0; j < this.StrikeStats[i].Length; j++)
+            for (int j = 0; j < this.BlendSlots[i].Length; j++)
             {
                 UnityEngine.Debug.LogFormat("\t\t==> {0}", (Direction)j);
-                for (int k = 0; k < this.StrikeStats[i][j].Length; k++)
+                for (int k = 0; k < this.BlendSlots[i][j].Length; k++)
                 {
                     UnityEngine.Debug.LogFormat("\t\t\t==> {0}", (Quality)k);
-                    this.StrikeStats[i][j][k].Print("\t\t\t\t");
+                    this.BlendSlots[i][j][k].Print("\t\t\t\t");
                 }
             }
         }

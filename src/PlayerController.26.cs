@@ -175,8 +175,8 @@ internal partial class PlayerController : SkinMeshRig {
         internal void Set(int from, int to, FixedVector total) {
             // Both indices are stored offset by Court.bn. A negative From marks the buffer as
             // invalid.
-            this.From = from + PlayerController.Court.bn;
-            this.To = to + PlayerController.Court.bn;
+            this.From = from + PlayerController.Court.CallKind;
+            this.To = to + PlayerController.Court.CallKind;
             // Source is the total divided across the inclusive range. For example, from 2 to 5
             // splits it over 4 steps.
             this.Source = FixedVector.cre(total, Fixed.dda(to - from + 1));
@@ -539,8 +539,8 @@ internal partial class PlayerController : SkinMeshRig {
             }
             // The same flag has to be set on the skin layer animator too, or the two layers would
             // play mismatched clips.
-            owner.Animator.@in.SetBool("Mirroring", owner.HasNoHand());
-            owner.SkinLayer.Animator.@in.SetBool("Mirroring", owner.HasNoHand());
+            owner.Animator.AnimatorComponent.SetBool("Mirroring", owner.HasNoHand());
+            owner.SkinLayer.animator.AnimatorComponent.SetBool("Mirroring", owner.HasNoHand());
             if (!Mirrored)
                 return false;
             this.current = null;

@@ -44,14 +44,14 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		if (MatchState2.ieg == MatchState2.EStatus.G)
 		{
-			Modifiers[33] = FixedMath.dbj(Modifiers[33], Fixed.dda(155), Fixed.dda(dxe));
+			Modifiers[33] = FixedMath.dbj(Modifiers[33], Fixed.dda(155), Fixed.dda(TurnLimit));
 		}
 		int modelIndex = 1;
 		string modelName = ((!Profile.Female) ? ("PlayerMale" + modelIndex.ToString("D2")) : ("PlayerFemale" + modelIndex.ToString("D2")));
-		eav = CGameTe.ModelsIni.emr(modelName, false, false);
-		if (eav != null)
+		ModelSection = CGameTe.ModelsIni.emr(modelName, false, false);
+		if (ModelSection != null)
 		{
-			modelName = eav.elz("Model", modelName, must_exist: true);
+			modelName = ModelSection.elz("Model", modelName, must_exist: true);
 		}
 		// The LOD setting picks the mesh variant: 0 appends "L" and -1 appends "L3", and any other
 		// value keeps the base model name.
@@ -63,7 +63,7 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			modelName += "L3";
 		}
-		eiw = CGameTe.ModelsIni.emz("PlayerBones", modelName, "PlayerBones");
+		ModelName = CGameTe.ModelsIni.emz("PlayerBones", modelName, "PlayerBones");
 		string modelDesc = CGameTe.ModelsIni.emz("PlayerModelDesc", modelName, modelName);
 		string animTag = ConfigStore.Config.emz("3dEngine", "UpperAnimTag", string.Empty);
 		// A non-empty tag gets a leading dash, so the default layer name becomes for example
@@ -164,18 +164,18 @@ internal partial class PlayerController : SkinMeshRig
 			muscle = Attributes[23].dde() * 0.01f;
 			muscle = ((!Profile.Female) ? 40f : 35f) + 15f * muscle;
 		}
-		float proportionHeight = ((eav != null) ? eav.eme("ProportionHeight", 185f) : 185f);
-		float proportionWeight = ((eav != null) ? eav.eme("ProportionWeight", 85f) : 85f);
+		float proportionHeight = ((ModelSection != null) ? ModelSection.eme("ProportionHeight", 185f) : 185f);
+		float proportionWeight = ((ModelSection != null) ? ModelSection.eme("ProportionWeight", 85f) : 85f);
 		float referenceLimit = CalcBallSpeedLimit(proportionHeight, Profile.Female);
 		float heightLimit = CalcBallSpeedLimit(Modifiers[33].dde(), Profile.Female);
 		float weight = Modifiers[34].dde();
 		// Comparing against the cached height, weight and muscle avoids reapplying blendshapes and
 		// bone scales when nothing changed.
-		bool heightChanged = Fixed.ddr(Modifiers[33], edr);
-		bool bodyChanged = modelChanged | heightChanged || Fixed.ddr(Modifiers[34], eds) || !Mathf.Approximately(muscle, edw);
+		bool heightChanged = Fixed.ddr(Modifiers[33], LastImpact);
+		bool bodyChanged = modelChanged | heightChanged || Fixed.ddr(Modifiers[34], LastImpactTime) || !Mathf.Approximately(muscle, StrideLength);
 		// The raw muscle value is cached before it is rescaled below, so the next comparison uses
 		// the same units.
-		edw = muscle;
+		StrideLength = muscle;
 		isLocked = playerDesc != null && playerDesc.m_BlendShape.Length != 0;
 		if (modelChanged && playerDesc != null)
 		{
@@ -214,15 +214,15 @@ internal partial class PlayerController : SkinMeshRig
 			playerDesc.ApplyShapeWeight(CPlayerDesc.ShapeSlot.Fat, Mathf.Clamp01(fatBlend) * 100f);
 		}
 		ConfigStore.Clock.edu();
-		ejw = 0.0;
+		LoadTime = 0.0;
 		bool outfitChanged = cbs(bodyChanged);
 		if (modelChanged | heightChanged | outfitChanged | bodyChanged)
 		{
-			edr = Modifiers[33];
-			if (eav != null)
+			LastImpact = Modifiers[33];
+			if (ModelSection != null)
 			{
-				Fixed proportion = new Fixed(eav.elz("ProportionHeight", "185"));
-				Fixed modelHeight = new Fixed(eav.elz("Height", "0"));
+				Fixed proportion = new Fixed(ModelSection.elz("ProportionHeight", "185"));
+				Fixed modelHeight = new Fixed(ModelSection.elz("Height", "0"));
 				// A height of 0 in the model entry means unset, and it falls back to the
 				// proportion height so heightRatio becomes 1.
 				if (Fixed.dee(modelHeight, 0))
@@ -232,12 +232,12 @@ internal partial class PlayerController : SkinMeshRig
 				Fixed heightRatio = Fixed.ddp(proportion, modelHeight);
 				Fixed relativeHeight = Fixed.ddp(Fixed.ddk(Modifiers[33], 2), proportion);
 				Fixed headPercent = FixedFactory.dey(20);
-				Fixed headHeight = new Fixed(eav.elz("HeadHeight", "0"));
+				Fixed headHeight = new Fixed(ModelSection.elz("HeadHeight", "0"));
 				// For players taller than the proportion height, the head percentage is blended
 				// from 20 toward 40.
 				if (Fixed.ddw(Modifiers[33], proportion))
 				{
-					headPercent = FixedMath.dbw(headPercent, FixedFactory.dey(40), Fixed.ddp(Fixed.ddj(Modifiers[33], proportion), Fixed.del(dxe, proportion)));
+					headPercent = FixedMath.dbw(headPercent, FixedFactory.dey(40), Fixed.ddp(Fixed.ddj(Modifiers[33], proportion), Fixed.del(TurnLimit, proportion)));
 				}
 				// While junior days remain, the head percent is recalculated from a height-based
 				// factor and scaled by days/1460, capped at 1. It then stays near 20, shrinking
@@ -263,7 +263,7 @@ internal partial class PlayerController : SkinMeshRig
 				float racketScale = 10f / dzv.dde();
 				SetBoneValue("RacketVisible", racketScale);
 				SetBoneValue("Racket", racketScale);
-				PlayerOffset = new Fixed(eav.elz("RacketBaseScale", "1"));
+				PlayerOffset = new Fixed(ModelSection.elz("RacketBaseScale", "1"));
 			}
 			else
 			{
@@ -271,7 +271,7 @@ internal partial class PlayerController : SkinMeshRig
 			}
 			Scale = dzv.dde();
 			Scale2 = Fixed.dek(Fixed.ddk(Modifiers[33], 2), 185);
-			if ((CGameTe.MainCourt.sc & CourtFlags.bph) != 0)
+			if ((CGameTe.MainCourt.Ball & CourtFlags.bph) != 0)
 			{
 				Bozo();
 			}
@@ -293,7 +293,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		if (bodyChanged | outfitChanged)
 		{
-			eds = Modifiers[34];
+			LastImpactTime = Modifiers[34];
 			// When blendshapes drive the body, uniform bone scaling is skipped. Otherwise every
 			// bone except the root gets a width scale from sqrt(weight/heightLimit).
 			if (!isLocked)
@@ -311,9 +311,9 @@ internal partial class PlayerController : SkinMeshRig
 					entry.inheritsParentScale = true;
 					entry.scalesPosition = false;
 				}
-				for (int j = 0; j < ejv.Length; j++)
+				for (int j = 0; j < BoneTable.Length; j++)
 				{
-					AnimSet boneSet = ejv[j];
+					AnimSet boneSet = BoneTable[j];
 					BoneEntry target = FindBone2(boneSet.Title);
 					CAssert.Check(target != null);
 					if (target != null)
@@ -382,16 +382,16 @@ internal partial class PlayerController : SkinMeshRig
 		// The hand mirroring is skipped only in the menu when the hand, model and height are
 		// unchanged and the instance was already active. A pending model-change flag is kept for a
 		// later mirror.
-		if (Modifiers[FrictionDamp].dcm() == (int)ejx & !modelChanged & !heightChanged & wasActive && forMenu)
+		if (Modifiers[FrictionDamp].dcm() == (int)LoadJob & !modelChanged & !heightChanged & wasActive && forMenu)
 		{
-			ejy |= modelChanged;
+			IsLoaded |= modelChanged;
 		}
 		else
 		{
-			MirrorHands(modelChanged | ejy);
-			ejy = false;
+			MirrorHands(modelChanged | IsLoaded);
+			IsLoaded = false;
 		}
-		if (FullBodyIk != null && (modelChanged | (Modifiers[FrictionDamp].dcm() != (int)ejx)))
+		if (FullBodyIk != null && (modelChanged | (Modifiers[FrictionDamp].dcm() != (int)LoadJob)))
 		{
 			FBIKChain rightChain = GetRightChain();
 			FBIKChain leftChain = GetLeftChain();
@@ -408,7 +408,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		// The hand value is stored last, so the checks above compare against the previous call's
 		// hand.
-		ejx = (fa)Modifiers[FrictionDamp].dcm();
+		LoadJob = (fa)Modifiers[FrictionDamp].dcm();
 		return modelChanged;
 	}
 
@@ -445,18 +445,18 @@ internal partial class PlayerController : SkinMeshRig
 		PrimaryAction = FindBone2("HandL");
 		SecondaryAction = FindBone2("HandR");
 		AnimContext = FindBone2("Racket");
-		eaz = FindBone2("RacketDelta", must_exist: false);
+		WristBone = FindBone2("RacketDelta", must_exist: false);
 		HandBone = FindBone2("Pelvis");
-		eba = FindBone2("RootRotation");
-		ebb = FindBone2("Base");
+		PalmBone = FindBone2("RootRotation");
+		FingerBone = FindBone2("Base");
 		AnchorTarget = FindBone2("Head");
 		ForearmBone = FindBone2("Neck");
 		ElbowBone = FindBone2("Spine");
 		PartnerChest = FindBone2("UpperSpine");
-		ebf = FindBone2("ThighL");
-		ebg = FindBone2("ThighR");
-		ebh = FindBone2("ClavicleL");
-		ebi = FindBone2("ClavicleR");
+		UpperArmBone = FindBone2("ThighL");
+		ClavicleBone = FindBone2("ThighR");
+		SpineBone = FindBone2("ClavicleL");
+		ChestBone = FindBone2("ClavicleR");
 		ShoulderBone = FindBone2("RacketVisible", must_exist: false);
 		ThrowAltAction = FindBone2("RacketMirrored");
 		if (ThrowAltAction != null)
@@ -464,9 +464,9 @@ internal partial class PlayerController : SkinMeshRig
 			TagDescendants(ThrowAltAction.bone);
 		}
 		TipBone = FindBone2("ArmTwist0L", must_exist: false);
-		ebm = FindBone2("ArmTwist1L", must_exist: false);
+		GripBone = FindBone2("ArmTwist1L", must_exist: false);
 		TipRootBone = FindBone2("ArmTwist0R", must_exist: false);
-		ebo = FindBone2("ArmTwist1R", must_exist: false);
+		NeckBone = FindBone2("ArmTwist1R", must_exist: false);
 		HeadBone = FindBone2("UpperArmL", must_exist: false);
 		HeadRootBone = FindBone2("UpperArmR", must_exist: false);
 		// The IK-related bones are required only when the model has a full-body IK component.
@@ -478,17 +478,17 @@ internal partial class PlayerController : SkinMeshRig
 		CrouchAltAction = FindBone2("HandCenterR", must_exist);
 		if (AnimContext != null)
 		{
-			eca = AnimContext.bone.localPosition;
+			HandPosition = AnimContext.bone.localPosition;
 			Rotation = AnimContext.bone.localRotation;
 			TagDescendants(AnimContext.bone);
 		}
-		if (ebh != null)
+		if (SpineBone != null)
 		{
-			ecb = ebh.bone.localPosition;
+			HandDirection = SpineBone.bone.localPosition;
 		}
-		if (ebi != null)
+		if (ChestBone != null)
 		{
-			ecc = ebi.bone.localPosition;
+			HandUp = ChestBone.bone.localPosition;
 		}
 		// This runs unconditionally, so the Pelvis bone must exist.
 		FootState.Offset = HandBone.bone.localPosition;
@@ -496,44 +496,44 @@ internal partial class PlayerController : SkinMeshRig
 		DisableUnanimatedBones();
 		// The head axes are clamped to -3..3, and only their absolute value is used as an index.
 		// HandUpAxis is clamped to 0..2.
-		PitchAxis = Mathf.Clamp(CGameTe.ModelsIni.enb(eiw, "HeadAxisWorldX", -3), -3, 3);
-		RollAxis = Mathf.Clamp(CGameTe.ModelsIni.enb(eiw, "HeadAxisWorldY", 1), -3, 3);
-		YawAxis = Mathf.Clamp(CGameTe.ModelsIni.enb(eiw, "HeadAxisWorldZ", 2), -3, 3);
-		HandAxisIndex = Mathf.Clamp(CGameTe.ModelsIni.enb(eiw, "HandUpAxis", 1), 0, 2);
-		HandOffset = ConfigStore.eca(CGameTe.ModelsIni.emz(eiw, "HandCenter", "-10 4 0"));
-		Lag = new Fixed(CGameTe.ModelsIni.emz(eiw, "HandBounceScale", "1"));
-		FixedMath.MotionCurve mirrorAxis = (FixedMath.MotionCurve)CGameTe.ModelsIni.enb(eiw, "RacketMirrorAxis", 3);
+		PitchAxis = Mathf.Clamp(CGameTe.ModelsIni.enb(ModelName, "HeadAxisWorldX", -3), -3, 3);
+		RollAxis = Mathf.Clamp(CGameTe.ModelsIni.enb(ModelName, "HeadAxisWorldY", 1), -3, 3);
+		YawAxis = Mathf.Clamp(CGameTe.ModelsIni.enb(ModelName, "HeadAxisWorldZ", 2), -3, 3);
+		HandAxisIndex = Mathf.Clamp(CGameTe.ModelsIni.enb(ModelName, "HandUpAxis", 1), 0, 2);
+		HandOffset = ConfigStore.eca(CGameTe.ModelsIni.emz(ModelName, "HandCenter", "-10 4 0"));
+		Lag = new Fixed(CGameTe.ModelsIni.emz(ModelName, "HandBounceScale", "1"));
+		FixedMath.MotionCurve mirrorAxis = (FixedMath.MotionCurve)CGameTe.ModelsIni.enb(ModelName, "RacketMirrorAxis", 3);
 		// Entry 0 is the only one with IsMirrored set, so MirrorHands reparents only the racket's
 		// children. The arm-twist pairs are copied by ApplyMirrorPose.
-		eka = new CMirrorAnimation[3]
+		MirrorAnimations = new CMirrorAnimation[3]
 		{
 			new CMirrorAnimation
 			{
 				Source = AnimContext,
 				Target = ThrowAltAction,
 				IsMirrored = true,
-				dst = mirrorAxis
+				Curve = mirrorAxis
 			},
 			new CMirrorAnimation
 			{
 				Source = TipBone,
 				Target = TipRootBone,
-				dst = mirrorAxis
+				Curve = mirrorAxis
 			},
 			new CMirrorAnimation
 			{
-				Source = ebm,
-				Target = ebo,
-				dst = mirrorAxis
+				Source = GripBone,
+				Target = NeckBone,
+				Curve = mirrorAxis
 			}
 		};
 	}
 
 	internal void MirrorHands(bool resetOnEnd)
 	{
-		for (int i = 0; i < eka.Length; i++)
+		for (int i = 0; i < MirrorAnimations.Length; i++)
 		{
-			CMirrorAnimation mirror = eka[i];
+			CMirrorAnimation mirror = MirrorAnimations[i];
 			if (!(mirror.Source == null) && mirror.IsMirrored)
 			{
 				Transform from;
@@ -554,7 +554,7 @@ internal partial class PlayerController : SkinMeshRig
 				{
 					Transform child = from.GetChild(childIndex);
 					child.SetParent(to, worldPositionStays: false);
-					child.localPosition = FixedMath.dcf(child.localPosition, mirror.dst);
+					child.localPosition = FixedMath.dcf(child.localPosition, mirror.Curve);
 				}
 			}
 		}
@@ -576,29 +576,29 @@ internal partial class PlayerController : SkinMeshRig
 			// The racket's local axes are permuted for the locked female rig before the racket
 			// delta is added.
 			racket.localPosition = new Vector3(0f - racketPosition.z, 0f - racketPosition.x, racketPosition.y);
-			racket.localRotation = dyg * racket.localRotation;
+			racket.localRotation = BaseRotation * racket.localRotation;
 		}
-		if (eaz != null)
+		if (WristBone != null)
 		{
-			AnimContext.bone.localPosition += eaz.bone.localPosition;
+			AnimContext.bone.localPosition += WristBone.bone.localPosition;
 		}
 		if (!HasNoHand())
 		{
 			return;
 		}
-		for (int i = 0; i < eka.Length; i++)
+		for (int i = 0; i < MirrorAnimations.Length; i++)
 		{
-			CMirrorAnimation mirror = eka[i];
+			CMirrorAnimation mirror = MirrorAnimations[i];
 			if (!(mirror.Source == null))
 			{
-				Quaternion mirroredRotation = FixedMath.dce(mirror.Source.bone.localRotation, mirror.dst);
-				Vector3 mirroredPosition = FixedMath.dcf(mirror.Source.bone.localPosition, mirror.dst);
+				Quaternion mirroredRotation = FixedMath.dce(mirror.Source.bone.localRotation, mirror.Curve);
+				Vector3 mirroredPosition = FixedMath.dcf(mirror.Source.bone.localPosition, mirror.Curve);
 				// Source values are mirrored before Source is overwritten, so the pair gets
 				// swapped instead of both taking Target's value.
 				if (!mirror.IsMirrored)
 				{
-					mirror.Source.bone.localRotation = FixedMath.dce(mirror.Target.bone.localRotation, mirror.dst);
-					mirror.Source.bone.localPosition = FixedMath.dcf(mirror.Target.bone.localPosition, mirror.dst);
+					mirror.Source.bone.localRotation = FixedMath.dce(mirror.Target.bone.localRotation, mirror.Curve);
+					mirror.Source.bone.localPosition = FixedMath.dcf(mirror.Target.bone.localPosition, mirror.Curve);
 				}
 				mirror.Target.bone.localRotation = mirroredRotation;
 				mirror.Target.bone.localPosition = mirroredPosition;
@@ -652,13 +652,13 @@ internal partial class PlayerController : SkinMeshRig
 	internal Fixed ComputeMaxEnergy()
 	{
 		Fixed limbBase = FixedMath.Max(FixedFactory.him, GetLimbBase(SkillKind.fsp));
-		if (Fixed.ddv(limbBase, dzz))
+		if (Fixed.ddv(limbBase, StaminaMax))
 		{
 			// When the limb base is below the cap, the result blends from 1 toward the stored
 			// value in proportion.
-			return FixedMath.dbw(FixedFactory.hin, ekb, Fixed.ddp(Fixed.del(1, limbBase), Fixed.del(1, dzz)));
+			return FixedMath.dbw(FixedFactory.hin, BoneLimit, Fixed.ddp(Fixed.del(1, limbBase), Fixed.del(1, StaminaMax)));
 		}
-		return Fixed.ddn(Fixed.ddo(ekb, Fixed.ddi(Fixed.del(1, Fixed.ddj(dzz, limbBase)), Fixed.del(1, Fixed.ddp(Fixed.ddj(dzz, limbBase), dzz)))), 1);
+		return Fixed.ddn(Fixed.ddo(BoneLimit, Fixed.ddi(Fixed.del(1, Fixed.ddj(StaminaMax, limbBase)), Fixed.del(1, Fixed.ddp(Fixed.ddj(StaminaMax, limbBase), StaminaMax)))), 1);
 	}
 
 	internal void RecalculateSkills(bool recompute = true, bool initial = false)
@@ -666,29 +666,29 @@ internal partial class PlayerController : SkinMeshRig
 		// crw is the form multiplier, and -1 leaves it unset. Values up to 1 scale skills down,
 		// with a half-strength penalty for the extra-variance skills. Values above 1 add gain
 		// times the room left below 100.
-		if (Fixed.deg(crw, 0))
+		if (Fixed.deg(Form, 0))
 		{
-			if (Fixed.dee(crw, 1))
+			if (Fixed.dee(Form, 1))
 			{
-				Fixed halfForm = Fixed.dek(Fixed.ddk(crw, 1), 2);
+				Fixed halfForm = Fixed.dek(Fixed.ddk(Form, 1), 2);
 				for (int i = 0; i < 42; i++)
 				{
 					if (TournamentScheduler.SlotUnlocked[i])
 					{
-						Attributes[i] = Fixed.ddo(dzp[i], CPlayerBnk.ExtraVarianceSkills[i] ? halfForm : crw);
+						Attributes[i] = Fixed.ddo(BaseAttributes[i], CPlayerBnk.ExtraVarianceSkills[i] ? halfForm : Form);
 					}
 				}
 			}
 			else
 			{
-				Fixed gain = Fixed.ddl(crw, 1);
+				Fixed gain = Fixed.ddl(Form, 1);
 				Fixed halfGain = Fixed.dek(gain, 2);
 				for (int j = 0; j < 42; j++)
 				{
 					if (TournamentScheduler.SlotUnlocked[j])
 					{
 						Fixed factor = (CPlayerBnk.ExtraVarianceSkills[j] ? halfGain : gain);
-						Attributes[j] = Fixed.ddi(dzp[j], Fixed.ddo(FixedMath.Max(FixedFactory.hiq, Fixed.del(100, dzp[j])), factor));
+						Attributes[j] = Fixed.ddi(BaseAttributes[j], Fixed.ddo(FixedMath.Max(FixedFactory.hiq, Fixed.del(100, BaseAttributes[j])), factor));
 					}
 				}
 			}
@@ -699,7 +699,7 @@ internal partial class PlayerController : SkinMeshRig
 			{
 				if (TournamentScheduler.SlotUnlocked[k])
 				{
-					Attributes[k] = dzp[k];
+					Attributes[k] = BaseAttributes[k];
 				}
 			}
 		}
@@ -710,7 +710,7 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			if (TournamentScheduler.SlotUnlocked[l])
 			{
-				Fixed penalty = Fixed.ddo(Fixed.ddo(Attributes[l], weight), dyd[l]);
+				Fixed penalty = Fixed.ddo(Fixed.ddo(Attributes[l], weight), ServeWeights[l]);
 				Attributes[l] = Fixed.ddj(Attributes[l], penalty);
 			}
 		}
@@ -726,12 +726,12 @@ internal partial class PlayerController : SkinMeshRig
 				weight = FixedMath.dbw(weight, Attributes[Court.vy + step], FixedMath.dbi(offset));
 			}
 			weight = FixedMath.dbr(Fixed.del(1, Fixed.dek(FixedMath.Min(Fixed.dda(100), weight), 100)), FixedFactory.dey(BaseSpeed));
-			weight = Fixed.ddo(weight, dgq);
+			weight = Fixed.ddo(weight, SurfaceLowering);
 			for (int m = 0; m < 42; m++)
 			{
 				if (TournamentScheduler.SlotUnlocked[m])
 				{
-					Fixed penalty = Fixed.ddo(Fixed.ddo(Attributes[m], weight), dyc[m]);
+					Fixed penalty = Fixed.ddo(Fixed.ddo(Attributes[m], weight), BackhandWeights[m]);
 					Attributes[m] = Fixed.ddj(Attributes[m], penalty);
 				}
 			}
@@ -739,7 +739,7 @@ internal partial class PlayerController : SkinMeshRig
 		if (!initial)
 		{
 			// The coaching malus is clamped to a range. Extra-variance skills take half of it.
-			Fixed malus = FixedMath.dbj(Fixed.ddo(eha, FixedFactory.hio), FixedFactory.him, FixedFactory.dey(BlendMedium));
+			Fixed malus = FixedMath.dbj(Fixed.ddo(WalkSpeed, FixedFactory.hio), FixedFactory.him, FixedFactory.dey(BlendMedium));
 			Fixed halfMalus = Fixed.dek(malus, 2);
 			for (int n = 0; n < 42; n++)
 			{
@@ -753,12 +753,12 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		// The energy cap is recomputed after the skills, and current values are then clamped down
 		// to the new limits.
-		dzz = FixedMath.dbw(FixedFactory.dey(80), FixedFactory.dey(FrictionDamp), GetLimbBase(SkillKind.fsl));
+		StaminaMax = FixedMath.dbw(FixedFactory.dey(80), FixedFactory.dey(FrictionDamp), GetLimbBase(SkillKind.fsl));
 		Charge = FixedMath.Min(Charge, ComputeMaxEnergy());
-		efr = FixedMath.Min(efr, GetMinCourtLimit());
+		Stamina = FixedMath.Min(Stamina, GetMinCourtLimit());
 		if (!initial)
 		{
-			eix.emh("MaxEnergyLimit", dzz.dde(), ConfigStore.Config);
+			SettingsSection.emh("MaxEnergyLimit", StaminaMax.dde(), ConfigStore.Config);
 		}
 		if (recompute)
 		{
@@ -768,14 +768,14 @@ internal partial class PlayerController : SkinMeshRig
 
 	internal void ApplyXpBoost()
 	{
-		if (Fixed.def(csf, 0))
+		if (Fixed.def(XpBoostBase, 0))
 		{
-			Fixed halfBoost = Fixed.dek(csf, 2);
+			Fixed halfBoost = Fixed.dek(XpBoostBase, 2);
 			for (int i = 0; i < 42; i++)
 			{
 				if (TournamentScheduler.SlotUnlocked[i])
 				{
-					Fixed boost = ((!CPlayerBnk.ExtraVarianceSkills[i]) ? csf : halfBoost);
+					Fixed boost = ((!CPlayerBnk.ExtraVarianceSkills[i]) ? XpBoostBase : halfBoost);
 					Attributes[i] = Fixed.ddi(Attributes[i], Fixed.ddo(FixedMath.Max(FixedFactory.hiq, Fixed.del(100, Attributes[i])), boost));
 				}
 			}
@@ -786,21 +786,21 @@ internal partial class PlayerController : SkinMeshRig
 	{
 		for (int i = 0; i < 42; i++)
 		{
-			dzp[i] = Attributes[i];
+			BaseAttributes[i] = Attributes[i];
 		}
 		eaa = FixedFactory.hin;
-		ehg = false;
+		AbilityUsed = false;
 		// The starting coaching malus comes from talent 9. It is derived and limited by deh with
 		// -5.
-		ehb = Fixed.deh(-5, Fixed.dem(1, Fixed.ddo(Modifiers[9], FixedFactory.hio)));
-		crw = Fixed.dda(-1);
+		SideSpeed = Fixed.deh(-5, Fixed.dem(1, Fixed.ddo(Modifiers[9], FixedFactory.hio)));
+		Form = Fixed.dda(-1);
 		SetGrunt();
-		efu = dxw;
+		LockTime = dxw;
 		// The step value is kept at 1 or more.
-		efu = FixedMath.Max(FixedFactory.dey(1), Fixed.ddi(efu, Fixed.dek(Fixed.ddo(Fixed.ddj(Fixed.dek(Fixed.ddi(Attributes[19], Attributes[21]), 2), Attributes[34]), FixedFactory.dey(ShortRange)), 20)));
-		ImportStrategy(Bank.Strategy, must_exist: true);
+		LockTime = FixedMath.Max(FixedFactory.dey(1), Fixed.ddi(LockTime, Fixed.dek(Fixed.ddo(Fixed.ddj(Fixed.dek(Fixed.ddi(Attributes[19], Attributes[21]), 2), Attributes[34]), FixedFactory.dey(ShortRange)), 20)));
+		ImportStrategy(Bank.Strategy, rbSetGlobalArray: true);
 		SetCoachingBonus(AbilityKind.fok, 100);
-		egw = Attributes[31].dcm();
+		StateIndex = Attributes[31].dcm();
 	}
 
 	internal void Load(string tag, bool want_new_value = false)
@@ -809,7 +809,7 @@ internal partial class PlayerController : SkinMeshRig
 		// and Weight.
 		ConfigStore.Config.eni(tag, "ProHeight", ConfigStore.Config.end(tag, "Height", 185.0));
 		ConfigStore.Config.eni(tag, "ProWeight", ConfigStore.Config.end(tag, "Weight", 85.0));
-		Bank.Load(tag);
+		Bank.Load(tag, true);
 		Profile.Load(tag);
 		if (Profile.Soul == PlayerRole.fdq)
 		{
@@ -859,23 +859,23 @@ internal partial class PlayerController : SkinMeshRig
 		// The baseline is saved after rounding, so dzp holds the rounded values that
 		// RecalculateSkills starts from.
 		SaveBaseline();
-		if (Court.td && Bank.TourNum != -1)
+		if (Court.IsSoundOn && Bank.TourNum != -1)
 		{
 			CPlayerBnk bnk = CGame.WorldTour.GetPlayerBank(Bank.TourNum);
 			ArrayUtil.ckn(Bank.BirthAndCareerDates, bnk.BirthAndCareerDates, 0);
 			Bank.RankPerYear = bnk.RankPerYear;
 			Bank.NameSplitIndex = bnk.NameSplitIndex;
-			Attributes[34] = (dzp[34] = Fixed.dcu(CGame.WorldTour.ComputeHomeAdvantage(bnk.TourNum)));
+			Attributes[34] = (BaseAttributes[34] = Fixed.dcu(CGame.WorldTour.ComputeHomeAdvantage(bnk.TourNum)));
 			Competitor competitor = CGame.WorldTour.GetPlayer(Bank.TourNum);
 			if (competitor.Human)
 			{
 				CoachState.PlayerState state = CGame.WorldTour.GetZoneCell(competitor);
 				eaa = Fixed.dcu(state.GetEfficiency());
-				ehg = true;
+				AbilityUsed = true;
 				if (!CGame.WorldTour.Teams[competitor.Reserved].IsSelected(Bank.TourNum))
 				{
 					float bonus = CGame.WorldTour.GetEquipmentBonus(bnk, CoachGrade.exv, TournamentScheduler.ArrayFactory.Closed);
-					ehb = Fixed.ddj(ehb, Fixed.deh(-5, Fixed.dcu((25f - bonus) * 4f * 0.01f)));
+					SideSpeed = Fixed.ddj(SideSpeed, Fixed.deh(-5, Fixed.dcu((25f - bonus) * 4f * 0.01f)));
 				}
 			}
 		}
@@ -888,7 +888,7 @@ internal partial class PlayerController : SkinMeshRig
 		Boost = Fixed.dcu(Profile.fek);
 		DefenseStat = Fixed.dcu(Profile.PrecisionScale);
 		ReloadRequested = ConfigStore.Config.ena(tag, "NoAltAcc");
-		if (!Court.td)
+		if (!Court.IsSoundOn)
 		{
 			ResetSoulState();
 		}
@@ -896,14 +896,14 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			if (Profile.Soul != PlayerRole.fdp || ConfigStore.Config.ena("WT_FormOfDay", "ApplyOnHuman"))
 			{
-				crw = new Fixed(ConfigStore.Config.emz(tag, "FormOfDay", "1"));
+				Form = new Fixed(ConfigStore.Config.emz(tag, "FormOfDay", "1"));
 				Fixed blend = new Fixed(ConfigStore.Config.emz("WT_FormOfDay", "BlendRandom", "0"));
 				// Form 1 or below reads the Bad range and above 1 the Good range. BlendRandom
 				// mixes the stored form with the random draw.
-				Fixed formMax = new Fixed(ConfigStore.Config.emz("WT_FormOfDay", Fixed.ded(crw, 1) ? "BadMax" : "GoodMax", "0"));
-				Fixed formAverage = new Fixed(ConfigStore.Config.emz("WT_FormOfDay", Fixed.ded(crw, 1) ? "BadAverage" : "GoodAverage", "0"));
+				Fixed formMax = new Fixed(ConfigStore.Config.emz("WT_FormOfDay", Fixed.ded(Form, 1) ? "BadMax" : "GoodMax", "0"));
+				Fixed formAverage = new Fixed(ConfigStore.Config.emz("WT_FormOfDay", Fixed.ded(Form, 1) ? "BadAverage" : "GoodAverage", "0"));
 				Fixed randomForm = CGameTe.RandomStep(Fixed.ddc(formMax) ? formMax : FixedFactory.dey(ShortRange), formAverage);
-				crw = FixedMath.dbw(crw, Fixed.dem(1, randomForm), blend);
+				Form = FixedMath.dbw(Form, Fixed.dem(1, randomForm), blend);
 			}
 		}
 		if (GameSettings.m_Trial)
@@ -939,15 +939,15 @@ internal partial class PlayerController : SkinMeshRig
 		// Per-match motion and boost state is cleared before the initial skill pass.
 		CursorPose.x = (CursorPose.y = Fixed.dda(0));
 		Heading = Fixed.dda(0);
-		ede = (edf = 0f);
-		egz = (csf = Fixed.dda(0));
+		BlendStart = (BlendEnd = 0f);
+		RunSpeed = (XpBoostBase = Fixed.dda(0));
 		RecalculateSkills(recompute: false, initial: true);
 		int unlockedCount = 0;
 		for (int n = 0; n < 42; n++)
 		{
 			if (TournamentScheduler.SlotUnlocked[n])
 			{
-				egz = Fixed.ddi(egz, Fixed.del(100, Attributes[n]));
+				RunSpeed = Fixed.ddi(RunSpeed, Fixed.del(100, Attributes[n]));
 				unlockedCount++;
 			}
 		}
@@ -955,55 +955,55 @@ internal partial class PlayerController : SkinMeshRig
 		// are unlocked.
 		if (unlockedCount > 0)
 		{
-			egz = Fixed.dek(egz, unlockedCount);
+			RunSpeed = Fixed.dek(RunSpeed, unlockedCount);
 		}
 	}
 
 	internal void InitInGameState()
 	{
 		string sectionName = $"InGame_p{CourtSlot + 1:D}";
-		eix = ConfigStore.Config.emr(Localizer.dlr(sectionName), true, true);
-		eix.iys = true;
-		eix.emh("InjuryNum", -1.0, ConfigStore.Config);
-		eix.emg("NameS", Bank.cls, ConfigStore.Config);
-		eix.emg("NameVS", Bank.clt, ConfigStore.Config);
-		csf = Fixed.dda(egv = 0);
-		efr = Fixed.dda(1);
+		SettingsSection = ConfigStore.Config.emr(Localizer.dlr(sectionName), true, true);
+		SettingsSection.iys = true;
+		SettingsSection.emh("InjuryNum", -1.0, ConfigStore.Config);
+		SettingsSection.emg("NameS", Bank.cls, ConfigStore.Config);
+		SettingsSection.emg("NameVS", Bank.clt, ConfigStore.Config);
+		XpBoostBase = Fixed.dda(StateCount = 0);
+		Stamina = Fixed.dda(1);
 		Charge = Fixed.dda(1);
 		LockOffset = Fixed.dda(0);
-		if (!Court.tf)
+		if (!Court.IsArmed)
 		{
 			dzy = Fixed.dda(0);
 		}
 		Bonus = ((Feminize() && Profile.Female) ? FixedFactory.dey(AnimOffset) : FixedFactory.him);
 		GroundLevel = Fixed.dda(-1000);
-		ehe = AbilityKind.bi;
-		ehf = false;
-		ehc = Fixed.dda(0);
-		eha = ehb;
-		eix.emh("XpBoostBonus", egz.dde(), ConfigStore.Config);
-		eix.emh("CoachingMalusStart", ehb.dde(), ConfigStore.Config);
+		Ability = AbilityKind.bi;
+		AbilityActive = false;
+		BackSpeed = Fixed.dda(0);
+		WalkSpeed = SideSpeed;
+		SettingsSection.emh("XpBoostBonus", RunSpeed.dde(), ConfigStore.Config);
+		SettingsSection.emh("CoachingMalusStart", SideSpeed.dde(), ConfigStore.Config);
 		if (ShadowObject != null)
 		{
-			ShadowObject.SetActive(value: false);
+			ShadowObject.SetActive(active: false);
 		}
-		Actor.bqj();
-		AuxSettings.bqj();
+		Actor.ResetState();
+		AuxSettings.ResetState();
 	}
 
 	internal void RefreshRivalState()
 	{
 		// Slot parity picks the opposing side. Rivals are those slots with the other parity, below
 		// 4.
-		if (!Court.uy[1 - CourtSlot % 2] && Fixed.ded(Court.yf[1 - CourtSlot % 2].Modifiers[FrictionDamp], 0))
+		if (!Court.FlagsPerPlayer[1 - CourtSlot % 2] && Fixed.ded(Court.Players[1 - CourtSlot % 2].Modifiers[FrictionDamp], 0))
 		{
 			Attributes[31] = Fixed.ddl(Attributes[31], ShortRange);
-			dzp[31] = Fixed.ddl(dzp[31], ShortRange);
+			BaseAttributes[31] = Fixed.ddl(BaseAttributes[31], ShortRange);
 		}
 		WasAirborne = false;
 		for (int i = 1 - CourtSlot % 2; i < 4; i += 2)
 		{
-			PlayerController rival = Court.yf[i];
+			PlayerController rival = Court.Players[i];
 			if (rival.Profile.Soul == PlayerRole.fdq && rival.Profile.Level >= 3)
 			{
 				WasAirborne = true;

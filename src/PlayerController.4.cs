@@ -11,19 +11,19 @@ internal partial class PlayerController : SkinMeshRig
 		if (Marker == null)
 		{
 			Marker = new CObject3D("Smoke", CObject3D.MaterialMode.Shared, false);
-			MarkerParticles = Marker.Instance.GetComponent<ParticleSystem>();
+			DustEffect = Marker.Instance.GetComponent<ParticleSystem>();
 			Marker.SetActive(false);
 			Marker.PrefixName(CourtSlot, null);
 		}
-		Fixed xpBoost = Fixed.Mul(XpBoostBase, XpBoostRate);
-		StatsRecorder.SetNumber("XpBoostChoice", (double)Mathf.Round(xpBoost.ToFloat()), ConfigStore.Config);
+		Fixed xpBoost = Fixed.Mul(XpBoostBase, RunSpeed);
+		SettingsSection.SetNumber("XpBoostChoice", (double)Mathf.Round(xpBoost.ToFloat()), ConfigStore.Config);
 		for (int side = 0; side < 2; side++)
 		{
 			for (int i = 0; i < 18; i++)
 			{
 				// Entries are created lazily once per side and index; on later calls only their
 				// values are updated.
-				if (CoachingEntries[side][i] == null)
+				if (OutfitEntries[side][i] == null)
 				{
 					string key;
 					AbilityKind kind = (AbilityKind)i;
@@ -36,17 +36,17 @@ internal partial class PlayerController : SkinMeshRig
 						// The XpBoost slot uses a fixed key, with a dummy key for side 1.
 						key = side == 0 ? "XpBoost" : "XpBoostDummy";
 					}
-					CoachingEntries[side][i] = GameSettings.CreateEntry(StatsRecorder.Root, Localizer.Get(key), 0f);
+					OutfitEntries[side][i] = GameSettings.CreateEntry(SettingsSection.Name, Localizer.Get(key), 0f);
 				}
-				CoachingEntries[side][i].SetValue((double)CoachingBonuses[side][i]);
+				OutfitEntries[side][i].SetValue((double)OutfitSlots[side][i]);
 			}
 		}
-		if (CoachingMalusEntry == null)
+		if (HeightEntry == null)
 		{
-			CoachingMalusEntry = GameSettings.CreateEntry(StatsRecorder.Root, "CoachingMalus", 0f);
+			HeightEntry = GameSettings.CreateEntry(SettingsSection.Name, "CoachingMalus", 0f);
 		}
-		CoachingMalusEntry.SetValue((double)CoachingMalus.ToFloat());
-		StatsRecorder.SetNumber("TacticForCoaching", (double)CoachingTactic, ConfigStore.Config);
+		HeightEntry.SetValue((double)StepScale.ToFloat());
+		SettingsSection.SetNumber("TacticForCoaching", (double)StateIndex, ConfigStore.Config);
 		FootState.Reset5();
 	}
 
@@ -84,13 +84,13 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			ownSide = true;
 		}
-		return CoachingBonuses[ConfigStore.ToIndex(ownSide)][(int)kind];
+		return OutfitSlots[ConfigStore.ToIndex(ownSide)][(int)kind];
 	}
 
 	internal void SetCoachingBonus(AbilityKind kind, int value)
 	{
 		// Sets the same value in both side rows.
-		CoachingBonuses[0][(int)kind] = CoachingBonuses[1][(int)kind] = value;
+		OutfitSlots[0][(int)kind] = OutfitSlots[1][(int)kind] = value;
 	}
 
 	internal void PublishSkillStats(string section)
@@ -105,12 +105,12 @@ internal partial class PlayerController : SkinMeshRig
 				sum += Attributes[(int)JointGroups[group][j]].ToFloat();
 			}
 			// The Max with 1 avoids a division by zero for an empty group.
-			SkillGroupValues[group] = Mathf.RoundToInt(sum / Mathf.Max(1, JointGroups[group].Length));
+			ActionCounts[group] = Mathf.RoundToInt(sum / Mathf.Max(1, JointGroups[group].Length));
 			if (ShotNames[group] != null)
 			{
 				string key = "Skill_" + ShotNames[group];
-				ConfigStore.Config.SetNumber(section, Localizer.Get(key), (double)SkillGroupValues[group]);
-				total += SkillGroupValues[group] * JointWeights[group];
+				ConfigStore.Config.SetNumber(section, Localizer.Get(key), (double)ActionCounts[group]);
+				total += ActionCounts[group] * JointWeights[group];
 			}
 		}
 		ConfigStore.Config.SetNumber(section, "Skill_Total", (double)Mathf.Round(total));
@@ -183,10 +183,10 @@ internal partial class PlayerController : SkinMeshRig
 	internal void SaveTournamentState(string section, SurfaceType kind = SurfaceType.Default, bool force = false)
 	{
 		// Only a default or None surface does a full save, which also republishes the skill stats.
-		CPlayerBnk.SaveMode mode = kind == default(SurfaceType) || kind == SurfaceType.None ? CPlayerBnk.SaveMode.Full : CPlayerBnk.SaveMode.Partial;
+		CPlayerBnk.SaveMode mode = kind == default(SurfaceType) || kind == SurfaceType.None ? CPlayerBnk.SaveMode.Default : CPlayerBnk.SaveMode.Minimal;
 		Bank.WriteConfig(section, mode, false);
-		Profile.Save(section, kind, force);
-		if (mode == CPlayerBnk.SaveMode.Full)
+		Profile.SaveSettings(section, kind, force);
+		if (mode == CPlayerBnk.SaveMode.Default)
 		{
 			PublishSkillStats(section);
 		}
@@ -194,10 +194,10 @@ internal partial class PlayerController : SkinMeshRig
 
 	internal void SaveDefaultState(string section)
 	{
-		ArrayUtil.Reset<int>(Profile.Records);
+		ArrayUtil.ClearJagged<int>(Profile.Stats);
 		ArrayUtil.Clear<int>(Profile.Ace);
 		ArrayUtil.Clear<int>(Profile.Dist);
-		Profile.Save(section, SurfaceType.Default, true);
+		Profile.SaveSettings(section, SurfaceType.Default, true);
 	}
 
 	internal Fixed GetStyleBase()
@@ -207,7 +207,7 @@ internal partial class PlayerController : SkinMeshRig
 
 	internal Fixed GetEffectiveLimit()
 	{
-		if (Profile.UsesFatigue && Fixed.IsNonZero(LockOffset))
+		if (Profile.Tiredness && Fixed.IsNonZero(LockOffset))
 		{
 			Fixed penalty = Fixed.Mul(LockOffset, FixedFactory.Percent(16));
 			penalty = Fixed.Add(penalty, FixedMath.Max(FixedFactory.Zero, Fixed.ShiftLeft(Fixed.Mul(FixedFactory.Percent(ShortRange), Fixed.Sub(FixedFactory.Half, Charge)), 1)));
@@ -257,7 +257,7 @@ internal partial class PlayerController : SkinMeshRig
 		HitWindowStart = -100;
 		HitOffset = 0;
 		Cooldown2 = Fixed.FromInt(0);
-		Reference = SavedReference = new FixedVector(Fixed.FromInt(0), Fixed.FromInt(0), Fixed.FromInt(0));
+		Reference = TargetPose = new FixedVector(Fixed.FromInt(0), Fixed.FromInt(0), Fixed.FromInt(0));
 		PrevContext.Set(0);
 		SwingStart = SwingEnd = Fixed.FromInt(0);
 		PendingCount = 0;
@@ -276,22 +276,22 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			Schedules[i].Reset4();
 		}
-		for (int i = 0; i < Chains.Length; i++)
+		for (int i = 0; i < LinkedPairs.Length; i++)
 		{
-			for (int count = Chains[i].Length, j = 0; j < count; j++)
+			for (int count = LinkedPairs[i].Length, j = 0; j < count; j++)
 			{
-				Chains[i][j].Reset();
+				LinkedPairs[i][j].Clear();
 			}
 		}
-		DelayStart = Delay = 0;
+		ActionTime = Delay = 0;
 		IsAirborne = Fast = false;
 		PathSegments.Invalidate();
-		if (AimFront == null)
+		if (LeftFootShadow == null)
 		{
-			AimFront = new CInterpolableObject3D("Aiming", CObject3D.MaterialMode.Instance);
-			AimBack = new CInterpolableObject3D("Aiming", CObject3D.MaterialMode.Instance);
-			AimFront.PrefixName(CourtSlot, "-Front");
-			AimBack.PrefixName(CourtSlot, "-Back");
+			LeftFootShadow = new CInterpolableObject3D("Aiming", CObject3D.MaterialMode.Instance);
+			RightFootShadow = new CInterpolableObject3D("Aiming", CObject3D.MaterialMode.Instance);
+			LeftFootShadow.PrefixName(CourtSlot, "-Front");
+			RightFootShadow.PrefixName(CourtSlot, "-Back");
 			HideSideModels(true);
 		}
 		else
@@ -339,11 +339,11 @@ internal partial class PlayerController : SkinMeshRig
 			SkinLayer.Transform.localRotation = Quaternion.Euler(0f, 1024 * (1 + Physics.Value) * 0.087890625f, 0f);
 		}
 		RecalculateSkills(!full, false);
-		StatsRecorder.SetNumber("Experience", (double)Attributes[35].ToFloat(), ConfigStore.Config);
+		SettingsSection.SetNumber("Experience", (double)Attributes[35].ToFloat(), ConfigStore.Config);
 		ComputeStageOffset(AnimEvent.Reset);
 		DeferOrStart(true);
-		StatsRecorder.SetFlag("PinnedDownServe", Court.CallIndex == 0 || (Court.BounceFrame == 1) ^ IsOpponentSide(), ConfigStore.Config);
-		StatsRecorder.SetFlag("PinnedDownRally", Court.CallIndex == 0 || IsOpponentSide(), ConfigStore.Config);
+		SettingsSection.SetFlag("PinnedDownServe", Court.CallIndex == 0 || (Court.BounceFrame == 1) ^ IsOpponentSide(), ConfigStore.Config);
+		SettingsSection.SetFlag("PinnedDownRally", Court.CallIndex == 0 || IsOpponentSide(), ConfigStore.Config);
 	}
 
 	internal void UpdateCourtFactors()
@@ -357,7 +357,7 @@ internal partial class PlayerController : SkinMeshRig
 		ReachFactor = FixedMath.Lerp(FixedFactory.Zero, FixedFactory.Percent(ShortRange), Fixed.MulInt(Fixed.Sub(reach, FixedFactory.Percent(HalfRange)), 2));
 		FatigueMalus = Fixed.FromInt(0);
 		slopeAngle = 0f;
-		if (!Court.IsOnline && Form.Raw >= 0L)
+		if (!Court.IsOnline && Form.bbv >= 0L)
 		{
 			// The form slope is only used offline and for non-negative form; a bank skill of 50
 			// halves the effect of 1 minus form, before the result is scaled by 5.
@@ -366,9 +366,9 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		// Fatigue applies only when the raw attribute is above the court threshold; the difference
 		// is negative, so the Min with MinPower caps it from below.
-		if (Fixed.Above(RawAttributes[29], Court.CourtZone06))
+		if (Fixed.Above(BaseAttributes[29], Court.CourtZone06))
 		{
-			FatigueMalus = FixedMath.Min(MinPower, Fixed.Mul(Fixed.Sub(Court.CourtZone06, RawAttributes[29]), FixedFactory.Hundredth));
+			FatigueMalus = FixedMath.Min(MinPower, Fixed.Mul(Fixed.Sub(Court.CourtZone06, BaseAttributes[29]), FixedFactory.Hundredth));
 			FatigueMalus = Fixed.Add(FatigueMalus, SmoothFactor);
 			slopeAngle += FatigueMalus.ToFloat() * 100f;
 			// The malus is halved for the slot whose return block is lower than the opponent's.
@@ -414,7 +414,7 @@ internal partial class PlayerController : SkinMeshRig
 		// both reductions.
 		for (int i = 0; i < 42; i++)
 		{
-			EffectiveAttributes[i] = Attributes[i];
+			BonusAttributes[i] = Attributes[i];
 		}
 		ApplyEnergySaving();
 		Endurance = FixedFactory.Percent(ShortRange);
@@ -424,7 +424,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		for (int i = 0; i < 3; i++)
 		{
-			Endurance = Fixed.Add(Endurance, Fixed.Div(Fixed.Mul(Fixed.Sub(RawAttributes[i], RawAttributes[3 + i]), FixedFactory.Hundredth), FixedFactory.Percent(ArmAngle)));
+			Endurance = Fixed.Add(Endurance, Fixed.Div(Fixed.Mul(Fixed.Sub(BaseAttributes[i], BaseAttributes[3 + i]), FixedFactory.Hundredth), FixedFactory.Percent(ArmAngle)));
 		}
 		// A signed square root keeps the sign of the endurance sum and compresses its size; 0.25
 		// becomes 0.5 and -0.25 becomes -0.5.
@@ -519,9 +519,9 @@ internal partial class PlayerController : SkinMeshRig
 		Fixed prevSpeed = Fixed.FromInt(0);
 		Fixed prevAccel = Fixed.FromInt(0);
 		bool smoothNext = false;
-		for (int i = 0; i < AccelSegments.Length; i++)
+		for (int i = 0; i < TuningSets.Length; i++)
 		{
-			AccelSegments[i].ResetState();
+			TuningSets[i].ResetState();
 		}
 		while (true)
 		{
@@ -529,7 +529,7 @@ internal partial class PlayerController : SkinMeshRig
 			elapsed = Fixed.Add(elapsed, CGameTe.FrameTimeMs);
 			if (Fixed.GreaterThan(CarryPower, 0))
 			{
-				AiTuning current = AccelSegments[segment];
+				AiTuning current = TuningSets[segment];
 				Fixed accel = Fixed.Div(Fixed.Sub(speed, prevSpeed), CGameTe.FrameTimeMs);
 				// A segment with no slip yet takes this frame's acceleration; the next frame then
 				// adjusts it by half of the difference once.
@@ -570,9 +570,9 @@ internal partial class PlayerController : SkinMeshRig
 					current.Resistance = lastSpeed;
 					current.UpdateAcceleration();
 					current.Advance(accel, prevAccel);
-					CruiseTuning.Time = elapsed;
-					CruiseTuning.Dist = FixedMath.Abs(PosX);
-					CruiseTuning.UpdateAcceleration();
+					EasyTuning.Time = elapsed;
+					EasyTuning.Dist = FixedMath.Abs(PosX);
+					EasyTuning.UpdateAcceleration();
 					// Resetting the time and distance makes the next phase measure from zero.
 					elapsed = PosX = Fixed.FromInt(0);
 					CarryPower = Fixed.FromInt(-1);
@@ -596,9 +596,9 @@ internal partial class PlayerController : SkinMeshRig
 			}
 			else if (!Fixed.IsNonZero(speed))
 			{
-				StopTuning.Time = elapsed;
-				StopTuning.Dist = FixedMath.Abs(PosX);
-				StopTuning.UpdateAcceleration();
+				HardTuning.Time = elapsed;
+				HardTuning.Dist = FixedMath.Abs(PosX);
+				HardTuning.UpdateAcceleration();
 				break;
 			}
 		}
@@ -778,20 +778,20 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		// The recovery cost is 2 raised to twice the recovery value, then scaled by frame time
 		// over 40; a recovery of 0 gives 1 before scaling.
-		EnergyCosts[2] = FixedMath.Pow(Fixed.FromInt(2), Fixed.ShiftLeft(recovery, 1));
-		EnergyCosts[2] = Fixed.Mul(EnergyCosts[2], Fixed.DivInt(Fixed.MulInt(CGameTe.FrameTimeMs, 1), 40));
+		AimHistory[2] = FixedMath.Pow(Fixed.FromInt(2), Fixed.ShiftLeft(recovery, 1));
+		AimHistory[2] = Fixed.Mul(AimHistory[2], Fixed.DivInt(Fixed.MulInt(CGameTe.FrameTimeMs, 1), 40));
 		if (HasStatus(StatusFlags.Injured))
 		{
-			EnergyCosts[2] = Fixed.Mul(EnergyCosts[2], FixedFactory.Percent(95));
+			AimHistory[2] = Fixed.Mul(AimHistory[2], FixedFactory.Percent(95));
 		}
 		Fixed drain = FixedMath.Lerp(FixedFactory.Percent(875), FixedFactory.Units(20), Fixed.Mul(Attributes[20], FixedFactory.Hundredth));
-		EnergyCosts[0] = Fixed.Mul(Fixed.DivFrom(1, Fixed.Add(Fixed.Mul(drain, FixedFactory.Percent(HalfRange)), FixedFactory.Percent(750))), FixedFactory.Percent(5));
+		AimHistory[0] = Fixed.Mul(Fixed.DivFrom(1, Fixed.Add(Fixed.Mul(drain, FixedFactory.Percent(HalfRange)), FixedFactory.Percent(750))), FixedFactory.Percent(5));
 		int order = Orders[(byte)Bank.Style];
 		drain = Fixed.Mul(drain, Fixed.AddTo(1, Fixed.DivInt(new Fixed(order), ShortRange)));
-		EnergyCosts[1] = Fixed.DivFrom(1, drain);
+		AimHistory[1] = Fixed.DivFrom(1, drain);
 		Fixed malus = Fixed.AddTo(1, Fixed.DivInt(Fixed.Mul(FixedFactory.Percent(ShortRange), Fixed.Sub(Attributes[32], Fixed.DivInt(Fixed.Add(Attributes[19], Attributes[21]), 2))), 20));
-		EnergyCosts[0] = Fixed.Mul(EnergyCosts[0], malus);
-		EnergyCosts[1] = Fixed.Mul(EnergyCosts[1], malus);
+		AimHistory[0] = Fixed.Mul(AimHistory[0], malus);
+		AimHistory[1] = Fixed.Mul(AimHistory[1], malus);
 	}
 
 	internal void ApplyBallControlPhase(ServeKind kind)
@@ -874,7 +874,7 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			return;
 		}
-		amount = Fixed.Mul(amount, EnergyCosts[(int)kind]);
+		amount = Fixed.Mul(amount, AimHistory[(int)kind]);
 		Stamina = Fixed.Sub(Stamina, amount);
 		Charge = FixedMath.Max(FixedFactory.Zero, Fixed.Sub(Charge, Fixed.Mul(amount, chargeRate)));
 		Fixed wear = Fixed.Mul(amount, Court.CourtZone07);
@@ -907,10 +907,10 @@ internal partial class PlayerController : SkinMeshRig
 
 	internal void SyncCourtMarkers()
 	{
-		if (SkinLayer != null && SkinLayer.AnimContext != null && AnimContext.Transform != null)
+		if (SkinLayer != null && SkinLayer.racketBone != null && AnimContext.bone != null)
 		{
-			SkinLayer.AnimContext.Transform.localPosition = AnimContext.Transform.localPosition = RestPosition;
-			SkinLayer.AnimContext.Transform.localRotation = AnimContext.Transform.localRotation = Rotation;
+			SkinLayer.racketBone.bone.localPosition = AnimContext.bone.localPosition = HandPosition;
+			SkinLayer.racketBone.bone.localRotation = AnimContext.bone.localRotation = Rotation;
 		}
 	}
 }

@@ -467,7 +467,7 @@ internal partial class PlayerController : SkinMeshRig {
 		if (!skipRecord) {
 			// The replay record is written before the animators change, so playback sees this
 			// frame's input state.
-			CGameTe.ReplaySystem.bvy[CourtSlot].Set(this);
+			CGameTe.ReplaySystem.StateEntries[CourtSlot].Set(this);
 		}
 		PendingPlay pending;
 		int playedFlag;
@@ -506,7 +506,7 @@ internal partial class PlayerController : SkinMeshRig {
 				// A new clip is played only when the kind differs or the drift is over a quarter
 				// frame; a snap is allowed only past one and a quarter frames.
 				if (layerPending.PendingKind != SkinLayer.animator.CurrentKind || (drift = UnityEngine.Mathf.Abs(startTime - GameSettings.m_SecondByFrame - SkinLayer.animator.GetNormalizedTime(false))) > GameSettings.m_SecondByFrame * 0.25f) {
-					bool snap = drift > GameSettings.m_SecondByFrame * 1.25f ? layerPending.doc : false;
+					bool snap = drift > GameSettings.m_SecondByFrame * 1.25f ? layerPending.UseCrossFade : false;
 					// Swing kinds below HalfRange blend over the remaining timer frames; others
 					// use 9999, which keeps the blend open.
 					float blendTime = ((int)layerPending.PendingKind < HalfRange && AnimTimer >= 0) ? AnimTimer * GameSettings.m_SecondByFrame : 9999f;
@@ -535,7 +535,7 @@ internal partial class PlayerController : SkinMeshRig {
 				}
 				bool snap;
 				if (drift > GameSettings.m_SecondByFrame * 1.25f) {
-					snap = pending.doc;
+					snap = pending.UseCrossFade;
 				} else if (IsHandRight) {
 					snap = (pending.Delay < Fixed.ddo(Animations[(int)pending.PendingKind].Infos[0], FixedFactory.hiq).dde());
 				} else {

@@ -7,18 +7,18 @@ internal partial class PlayerController : SkinMeshRig
 			// Starting the new animation at the negated remaining time of the current one carries
 			// the leftover frame time into it instead of dropping it.
 			Fixed val = Fixed.ddi(Fixed.ddj(Animations[(int)rPlayer].Infos[0], Fixed.deh(AnimTimer - 1, global::CGameTe.FrameTimeMs)), FixedFactory.hio);
-			Actor.bqm(rPlayer, true, Fixed.ddf(val), global::AnimId.bjy);
+			Actor.StartAnim(rPlayer, true, Fixed.ddf(val), global::AnimId.bjy);
 			// The anchor stores an offset per facing; the old facing's x offset is added back
 			// before the new one is subtracted, so the two steps must stay paired and in this
 			// order.
 			ref Fixed reference = ref Anchor.x;
-			reference = Fixed.ddi(reference, bxc(CurrentFacing).x * Physics);
+			reference = Fixed.ddi(reference, GetFrontPose(CurrentFacing).x * Physics);
 			if (bAction)
 			{
-				bwx(rPlayer);
+				SetSwingBounds(rPlayer);
 			}
 			ref Fixed reference2 = ref Anchor.x;
-			reference2 = Fixed.ddj(reference2, bxc(rPlayer).x * Physics);
+			reference2 = Fixed.ddj(reference2, GetFrontPose(rPlayer).x * Physics);
 			CurrentFacing = (AnimState = rPlayer);
 			return true;
 		}
@@ -26,31 +26,31 @@ internal partial class PlayerController : SkinMeshRig
 		if (AnimState != global::AnimId.bhx)
 		{
 			ref Fixed reference3 = ref Anchor.x;
-			reference3 = Fixed.ddi(reference3, bxc(AnimState).x * Physics);
+			reference3 = Fixed.ddi(reference3, GetFrontPose(AnimState).x * Physics);
 		}
 		ref Fixed reference4 = ref Anchor.x;
-		reference4 = Fixed.ddj(reference4, bxc(rPlayer).x * Physics);
+		reference4 = Fixed.ddj(reference4, GetFrontPose(rPlayer).x * Physics);
 		AnimState = rPlayer;
 		if (Mode == ct.ery)
 		{
 			Mode = ct.oz;
-			if (!bxa(Actor.dob))
+			if (!IsVariableSpeedAnim(Actor.CurrentKind))
 			{
 				// Falls back to animation 58 when no auxiliary animation is configured.
-				Actor.bqm((global::AnimId)((AuxSettings.dob != global::AnimId.bhx) ? ((int)AuxSettings.dob) : 58), true, default(Fixed), global::AnimId.bjy);
+				Actor.StartAnim((global::AnimId)((AuxSettings.CurrentKind != global::AnimId.bhx) ? ((int)AuxSettings.CurrentKind) : 58), true, default(Fixed), global::AnimId.bjy);
 			}
 		}
 		if (bAction)
 		{
-			bwx(rPlayer);
+			SetSwingBounds(rPlayer);
 		}
 		return false;
 	}
 
 	internal void UpdateBodyLean(bool bWire = false)
 	{
-		ebh.Transform.localPosition = ecb;
-		ebi.Transform.localPosition = ecc;
+		SpineBone.bone.localPosition = HandDirection;
+		ChestBone.bone.localPosition = HandUp;
 		if (TurnLatched)
 		{
 			CaptureStartA();
@@ -68,25 +68,25 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			return;
 		}
-		CAnim3D cAnim3D = Animations[(int)Actor.dob];
+		CAnim3D cAnim3D = Animations[(int)Actor.CurrentKind];
 		if (cAnim3D.IsFlagged)
 		{
 			if (Court.Ball2.BallState != global::BallPhysics.BallState2.Bounced)
 			{
-				float y = global::CObject3D.ToUnityVector(GetTargetPosition(global::CGameTe.ReplaySystem.bvm ? Side.Left : Side.None)).y;
-				float kc = cAnim3D.SmoothSettings[0].kc;
+				float y = global::CObject3D.ToUnityVector(GetTargetPosition(global::CGameTe.ReplaySystem.IsRecording ? Side.Left : Side.None)).y;
+				float kc = cAnim3D.SmoothSettings[0].Target;
 				// Below the first curve's threshold the stiffness goes negative through the
 				// low-strike curve, at or above it positive through the high-strike curve; either
 				// side is zero when that strike kind is absent.
-				FootState.Stiffness = ((y < kc) ? ((!cAnim3D.HasLowStrike) ? 0f : (0f - cAnim3D.SmoothSettings[1].bpl(y, kc))) : ((!cAnim3D.HasHighStrike) ? 0f : cAnim3D.SmoothSettings[2].bpl(y, kc)));
+				FootState.Stiffness = ((y < kc) ? ((!cAnim3D.HasLowStrike) ? 0f : (0f - cAnim3D.SmoothSettings[1].Evaluate(y, kc))) : ((!cAnim3D.HasHighStrike) ? 0f : cAnim3D.SmoothSettings[2].Evaluate(y, kc)));
 			}
 		}
 		else
 		{
 			FootState.Stiffness = 0f;
 		}
-		Animator.bqd(FootState.Stiffness);
-		SkinLayer.@in.bqd(FootState.Stiffness);
+		Animator.SetBlend(FootState.Stiffness);
+		SkinLayer.animator.SetBlend(FootState.Stiffness);
 	}
 
 	internal FixedVector GetTargetPosition(Side location)
@@ -96,7 +96,7 @@ internal partial class PlayerController : SkinMeshRig
 		case Side.Right:
 			return Court.Ball2.State;
 		case Side.Left:
-			return global::CGameTe.ReplaySystem.bvy[CourtSlot].buc;
+			return global::CGameTe.ReplaySystem.StateEntries[CourtSlot].PosA;
 		}
 		return Court.Ball2.GetStep(AnimTimer, true, true).Pos;
 	}
@@ -106,7 +106,7 @@ internal partial class PlayerController : SkinMeshRig
 		ResetRacketScale();
 		// Pose and IK updates are skipped only while the replay flag bvm is set and bvr is not;
 		// the follower transform is synced in every case.
-		if (!(global::CGameTe.ReplaySystem.bvm && !global::CGameTe.ReplaySystem.bvr))
+		if (!(global::CGameTe.ReplaySystem.IsRecording && !global::CGameTe.ReplaySystem.HasPlayerChanges))
 		{
 			ApplyMirrorPose();
 			if (HasRacket)
@@ -139,15 +139,15 @@ internal partial class PlayerController : SkinMeshRig
 		if (ShoulderBone != null)
 		{
 			SkinMeshRig.BoneEntry entry = SelectThrowAction();
-			ShoulderBone.Transform.position = entry.bone.position;
-			ShoulderBone.Transform.rotation = entry.bone.rotation;
+			ShoulderBone.bone.position = entry.bone.position;
+			ShoulderBone.bone.rotation = entry.bone.rotation;
 		}
 	}
 
 	internal void ShowSideModels()
 	{
-		eex.Instance.SetActive(true);
-		eey.Instance.SetActive(true);
+		LeftFootShadow.Instance.SetActive(true);
+		RightFootShadow.Instance.SetActive(true);
 	}
 
 	internal void HideSideModels(bool bForce = false)
@@ -155,8 +155,8 @@ internal partial class PlayerController : SkinMeshRig
 		// Side models are hidden for any nonzero role unless forced.
 		if ((byte)Profile.Soul != 0 || bForce)
 		{
-			eex.Instance.SetActive(false);
-			eey.Instance.SetActive(false);
+			LeftFootShadow.Instance.SetActive(false);
+			RightFootShadow.Instance.SetActive(false);
 		}
 	}
 
@@ -202,7 +202,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		// Positions are kept in centi-units; 0.01 converts them to scene units.
 		Transform.localPosition = new UnityEngine.Vector3(PosX.dde(), num, PosY.dde()) * 0.01f;
-		if (Court.IsLastRallyShot && Court.IsCameraLocked && Profile.Soul == PlayerRole.fdp && eee)
+		if (Court.IsLastRallyShot && Court.IsCameraLocked && Profile.Soul == PlayerRole.fdp && IsDiving)
 		{
 			// Blends toward the pivot over ten steps of eiq, ending at 0.2 with an action and 0.15
 			// without.
@@ -239,7 +239,7 @@ internal partial class PlayerController : SkinMeshRig
 	internal void ProcessInput(global::CTooInterface pbInput)
 	{
 		int num = GetFacingDirection();
-		eko = pbInput;
+		Interface = pbInput;
 		if (pbInput == GameSettings.m_pAttachedInput[0])
 		{
 			// Packs three buttons into one action value: bit 0, bit 1, and button 14 weighted by
@@ -250,19 +250,19 @@ internal partial class PlayerController : SkinMeshRig
 				float num2 = GameSettings.m_MouseSens * 5f * (float)num;
 				// Halving the accumulated mouse deltas each frame decays them, so a movement's
 				// effect fades over a few frames.
-				edc *= 0.5f;
-				edd *= 0.5f;
-				edc += (pbInput.cyg(3) - pbInput.cyg(2)) * num2;
-				edd += (pbInput.cyg(0) - pbInput.cyg(1)) * num2;
+				BlendWeight *= 0.5f;
+				BlendSpeed *= 0.5f;
+				BlendWeight += (pbInput.cyg(3) - pbInput.cyg(2)) * num2;
+				BlendSpeed += (pbInput.cyg(0) - pbInput.cyg(1)) * num2;
 				// Vertical mouse motion under 2.5 is treated as jitter and dropped.
-				if (UnityEngine.Mathf.Abs(edd) < 2.5f)
+				if (UnityEngine.Mathf.Abs(BlendSpeed) < 2.5f)
 				{
-					edd = 0f;
+					BlendSpeed = 0f;
 				}
 				// Deltas above 3 map to an axis in [-1, 1] by dividing by 5; for example, 4
 				// becomes 0.8 and 12 is clamped to 1.
-				CarryPower = ((UnityEngine.Mathf.Abs(edc) > 3f) ? Fixed.dcu(UnityEngine.Mathf.Clamp(edc / 5f, -1f, 1f)) : FixedFactory.him);
-				Cooldown = ((UnityEngine.Mathf.Abs(edd) > 3f) ? Fixed.dcu(UnityEngine.Mathf.Clamp(edd / 5f, -1f, 1f)) : FixedFactory.him);
+				CarryPower = ((UnityEngine.Mathf.Abs(BlendWeight) > 3f) ? Fixed.dcu(UnityEngine.Mathf.Clamp(BlendWeight / 5f, -1f, 1f)) : FixedFactory.him);
+				Cooldown = ((UnityEngine.Mathf.Abs(BlendSpeed) > 3f) ? Fixed.dcu(UnityEngine.Mathf.Clamp(BlendSpeed / 5f, -1f, 1f)) : FixedFactory.him);
 			}
 			else if (MatchState2.ieg == MatchState2.EStatus.acz && global::CGameTe.ReplayCourt.IsPaused)
 			{
@@ -325,7 +325,7 @@ internal partial class PlayerController : SkinMeshRig
 			if (ActionCost == 0)
 			{
 				int num4 = +Physics;
-				for (int j = 0; j < ConfigStore.dzl(dyh) + 1; j++)
+				for (int j = 0; j < ConfigStore.dzl(IsMirrored) + 1; j++)
 				{
 					// Only the first pass for the active player in an early action mode reads the
 					// three-button layout starting at input 23; every other pass reads nine
@@ -411,7 +411,7 @@ internal partial class PlayerController : SkinMeshRig
 			LastStepX = CarryPower.dde();
 			LastStepY = Cooldown.dde();
 		}
-		NetworkMatchSession.PackedPlayerInput.ComputeAim(ref CarryPower, ref Cooldown, spread, out ees, out eet, ref edx, ref edl);
+		NetworkMatchSession.PackedPlayerInput.ComputeAim(ref CarryPower, ref Cooldown, spread, out PhaseCount, out PhaseTarget, ref StrideTime, ref TurnSpeed);
 		// The hold-and-repeat logic below runs only in phase 0, in an early action mode, for the
 		// active player.
 		if (Court.Phase != 0 || Court.ActionMode >= global::ActionKind.bkv || CourtSlot != Court.ActiveIndex)
@@ -420,53 +420,53 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		if (ActionCost == 0)
 		{
-			if (eer == 0)
+			if (PhaseTime == 0)
 			{
 				return;
 			}
-			if (!Fixed.ddc(egb))
+			if (!Fixed.ddc(AimX))
 			{
-				egb = global::CGameTe.MatchTimer;
+				AimX = global::CGameTe.MatchTimer;
 			}
 			// A released action is replayed with its stored aim for 750 ms after release, then
 			// cleared.
-			if (Fixed.ddx(global::CGameTe.MatchTimer, Fixed.ddk(egb, 750)))
+			if (Fixed.ddx(global::CGameTe.MatchTimer, Fixed.ddk(AimX, 750)))
 			{
-				ActionCost = eer;
-				CarryPower = edm;
-				Cooldown = edn;
+				ActionCost = PhaseTime;
+				CarryPower = TurnAccel;
+				Cooldown = TurnDamping;
 			}
 			else
 			{
-				egb = (egc = Fixed.dda(0));
-				eer = 0;
+				AimX = (AimY = Fixed.dda(0));
+				PhaseTime = 0;
 			}
 		}
-		else if (ActionCost != eer)
+		else if (ActionCost != PhaseTime)
 		{
 			// Any new action except a switch away from action 3 is stored at once; leaving action
 			// 3 keeps it for MaxSpeed ms before accepting the change.
-			if (eer != 3)
+			if (PhaseTime != 3)
 			{
-				eer = ActionCost;
-				edm = CarryPower;
-				edn = Cooldown;
+				PhaseTime = ActionCost;
+				TurnAccel = CarryPower;
+				TurnDamping = Cooldown;
 				return;
 			}
-			if (!Fixed.ddc(egc))
+			if (!Fixed.ddc(AimY))
 			{
-				egc = global::CGameTe.MatchTimer;
+				AimY = global::CGameTe.MatchTimer;
 			}
-			if (Fixed.ddx(global::CGameTe.MatchTimer, Fixed.ddk(egc, MaxSpeed)))
+			if (Fixed.ddx(global::CGameTe.MatchTimer, Fixed.ddk(AimY, MaxSpeed)))
 			{
-				ActionCost = eer;
-				CarryPower = edm;
-				Cooldown = edn;
+				ActionCost = PhaseTime;
+				CarryPower = TurnAccel;
+				Cooldown = TurnDamping;
 			}
 			else
 			{
-				egc = (egb = Fixed.dda(0));
-				eer = ActionCost;
+				AimY = (AimX = Fixed.dda(0));
+				PhaseTime = ActionCost;
 			}
 		}
 	}
@@ -689,7 +689,7 @@ internal partial class PlayerController : SkinMeshRig
 	{
 		// Local control means the fdp role on the first input while eee is unset, or a human-held
 		// fdq entry during qualifiers.
-		if ((Profile.Soul == PlayerRole.fdp && eko == GameSettings.m_pInput[0] && !eee) || (global::CGame.WorldTour.CurrentState == TournamentScheduler.EntryType.Qualifier && Profile.Soul == PlayerRole.fdq && Bank.TourNum != -1 && global::CGame.WorldTour.GetPlayer(Bank.TourNum).Human))
+		if ((Profile.Soul == PlayerRole.fdp && Interface == GameSettings.m_pInput[0] && !IsDiving) || (global::CGame.WorldTour.CurrentState == TournamentScheduler.EntryType.Qualifier && Profile.Soul == PlayerRole.fdq && Bank.TourNum != -1 && global::CGame.WorldTour.GetPlayer(Bank.TourNum).Human))
 		{
 			return true;
 		}
@@ -735,12 +735,12 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		if (Mode != 0)
 		{
-			Actor.dof = nPlayer;
-			Actor.dog = true;
+			Actor.QueuedKind = nPlayer;
+			Actor.QueuedBlend = true;
 		}
 		else
 		{
-			Actor.bqm(nPlayer, true, default(Fixed), global::AnimId.bjy);
+			Actor.StartAnim(nPlayer, true, default(Fixed), global::AnimId.bjy);
 		}
 		ControlFlags |= ShotFlags.esb;
 		ComputeSpawnPosition(out Anchor, true);
@@ -801,7 +801,7 @@ internal partial class PlayerController : SkinMeshRig
 	internal void ApplyEnergySaving()
 	{
 		float num = UnityEngine.Mathf.Sqrt(ComputeMaxEnergy().dde()) * UnityEngine.Mathf.Lerp(TournamentScheduler.MatchWeightTable[0, 1], 1f, 2f * (GetCoachingBonus(AbilityKind.fok) - HalfRange) * 0.01f);
-		StatsRecorder.emh("EnergySaving", (double)num, ConfigStore.Config);
+		SettingsSection.emh("EnergySaving", (double)num, ConfigStore.Config);
 		if (GetCoachingBonus(AbilityKind.fok) == 100)
 		{
 			return;
@@ -812,7 +812,7 @@ internal partial class PlayerController : SkinMeshRig
 		for (int i = 0; i < PrimaryJoints.Length; i++)
 		{
 			int num3 = (int)PrimaryJoints[i];
-			Fixed val = dzq[num3];
+			Fixed val = BonusAttributes[num3];
 			Fixed val2 = FixedMath.Min(Fixed.dda(HalfRange), val);
 			Attributes[num3] = Fixed.ddj(val, Fixed.ddo(Fixed.ddo(val2, num2), StrokeTimes[i]));
 		}
@@ -833,11 +833,11 @@ internal partial class PlayerController : SkinMeshRig
 				{
 					continue;
 				}
-				int num2 = egx[i][j].cme();
+				int num2 = OutfitEntries[i][j].cme();
 				text = text + " " + num2;
 				if (num)
 				{
-					egu[i][j] = num2;
+					OutfitColors[i][j] = num2;
 				}
 			}
 		}
@@ -852,10 +852,10 @@ internal partial class PlayerController : SkinMeshRig
 
 	internal void ImportStrategy(string rsStrategy, bool rbSetGlobalArray = true)
 	{
-		for (int i = 0; i < bah.Length; i++)
+		for (int i = 0; i < OutfitSlots.Length; i++)
 		{
-			global::ArrayUtil.ckh<int>(bah[i]);
-			global::ArrayUtil.ckh<int>(egu[i]);
+			global::ArrayUtil.ckh<int>(OutfitSlots[i]);
+			global::ArrayUtil.ckh<int>(OutfitColors[i]);
 		}
 		// Accepts a full "key = value" line by keeping only the text after '='.
 		if (rsStrategy.IndexOf('=') >= 0)
@@ -904,14 +904,14 @@ internal partial class PlayerController : SkinMeshRig
 			{
 				if (num < 18)
 				{
-					int num3 = (bah[num2][num] = ConfigStore.ebw(rsStrategy, ref k));
+					int num3 = (OutfitSlots[num2][num] = ConfigStore.ebw(rsStrategy, ref k));
 					if (rbSetGlobalArray)
 					{
-						egu[num2][num] = num3;
+						OutfitColors[num2][num] = num3;
 					}
 					else
 					{
-						egx[num2][num].cmh(num3);
+						OutfitEntries[num2][num].cmh(num3);
 					}
 				}
 				else if (num == 18)
@@ -937,7 +937,7 @@ internal partial class PlayerController : SkinMeshRig
 	internal bool ApplyStrategy(int[][] iArray = null, bool rbSkipSetStrategy = false)
 	{
 		// xz collects a bit per changed ability, 32 bits per section, and is the return value.
-		xz = 0L;
+		StateMask = 0L;
 		if (iArray == null && !rbSkipSetStrategy)
 		{
 			iArray = RandomRoll;
@@ -945,21 +945,21 @@ internal partial class PlayerController : SkinMeshRig
 			{
 				for (int j = 0; j < 18; j++)
 				{
-					RandomRoll[i][j] = egx[i][j].cme();
+					RandomRoll[i][j] = OutfitEntries[i][j].cme();
 				}
 			}
 		}
 		bool result = false;
-		Fixed val = eha;
-		eha = ehb;
+		Fixed val = WalkSpeed;
+		WalkSpeed = SideSpeed;
 		for (int k = 0; k < 2; k++)
 		{
 			for (int l = 0; l < 18; l++)
 			{
-				if (iArray != null && iArray[k][l] != bah[k][l])
+				if (iArray != null && iArray[k][l] != OutfitSlots[k][l])
 				{
 					bool flag = true;
-					bah[k][l] = iArray[k][l];
+					OutfitSlots[k][l] = iArray[k][l];
 					switch ((AbilityKind)l)
 					{
 					case AbilityKind.boh:
@@ -977,19 +977,19 @@ internal partial class PlayerController : SkinMeshRig
 						ApplyEnergySaving();
 						break;
 					case AbilityKind.fpa:
-						if (bah[k][l] != 0)
+						if (OutfitSlots[k][l] != 0)
 						{
 							// An XP boost choice is consumed: csf is set from it and the stored
 							// choice reset to zero.
-							CAssert.Check(Fixed.ddt(csf, 0), "");
-							csf = Fixed.dej(bah[k][l], egz);
-							egx[k][l].cmh(0.0);
-							Attributes[35] = FixedMath.Max(FixedFactory.him, Fixed.ddl(Attributes[35], StatsRecorder.emc("XpBoostCost", 0, true)));
-							egv = StatsRecorder.emc("XpBoostNbPoint", 0, true);
-							StatsRecorder.emh("XpBoostChoice", (double)bah[k][l], ConfigStore.Config);
+							CAssert.Check(Fixed.ddt(XpBoostBase, 0), "");
+							XpBoostBase = Fixed.dej(OutfitSlots[k][l], RunSpeed);
+							OutfitEntries[k][l].cmh(0.0);
+							Attributes[35] = FixedMath.Max(FixedFactory.him, Fixed.ddl(Attributes[35], SettingsSection.emc("XpBoostCost", 0, true)));
+							StateCount = SettingsSection.emc("XpBoostNbPoint", 0, true);
+							SettingsSection.emh("XpBoostChoice", (double)OutfitSlots[k][l], ConfigStore.Config);
 							if (GameSettings.m_DemoMode == global::DemoMode.RecordDemo)
 							{
-								bah[k][l] = 0;
+								OutfitSlots[k][l] = 0;
 							}
 							result = true;
 						}
@@ -1001,41 +1001,41 @@ internal partial class PlayerController : SkinMeshRig
 					}
 					if (flag)
 					{
-						xz |= 1L << l + k * 32;
-						if (ehf && l != (int)ehe)
+						StateMask |= 1L << l + k * 32;
+						if (AbilityActive && l != (int)Ability)
 						{
-							ehc = Fixed.ddi(ehc, HitThreshold);
+							BackSpeed = Fixed.ddi(BackSpeed, HitThreshold);
 						}
-						ehe = (AbilityKind)l;
+						Ability = (AbilityKind)l;
 						GroundLevel = global::CGameTe.MatchTimer;
-						ehf = true;
+						AbilityActive = true;
 					}
 				}
 				if (l != 0 && l != 17)
 				{
 					// Drift from the global strategy accumulates, except for abilities 0 and 17.
-					eha = Fixed.ddi(eha, Fixed.ddo(Fixed.deh(UnityEngine.Mathf.Abs(bah[k][l] - egu[k][l]), FixedFactory.hio), egt));
+					WalkSpeed = Fixed.ddi(WalkSpeed, Fixed.ddo(Fixed.deh(UnityEngine.Mathf.Abs(OutfitSlots[k][l] - OutfitColors[k][l]), FixedFactory.hio), StepScale));
 				}
 			}
 		}
 		// The change penalty is applied once the last change is older than 1500 ms.
-		if (ehf && Fixed.ddw(global::CGameTe.MatchTimer, Fixed.ddk(GroundLevel, 1500)))
+		if (AbilityActive && Fixed.ddw(global::CGameTe.MatchTimer, Fixed.ddk(GroundLevel, 1500)))
 		{
-			ehc = Fixed.ddi(ehc, HitThreshold);
-			ehf = false;
+			BackSpeed = Fixed.ddi(BackSpeed, HitThreshold);
+			AbilityActive = false;
 		}
-		eha = Fixed.ddi(eha, ehc);
-		if (Fixed.ddr(eha, val))
+		WalkSpeed = Fixed.ddi(WalkSpeed, BackSpeed);
+		if (Fixed.ddr(WalkSpeed, val))
 		{
 			// Drift is reported capped at 15.
-			egy.cmh(UnityEngine.Mathf.Min(eha.dde(), 15f));
+			HeightEntry.cmh(UnityEngine.Mathf.Min(WalkSpeed.dde(), 15f));
 			result = true;
 		}
 		if (result)
 		{
 			RecalculateSkills(true, false);
 		}
-		return xz != 0;
+		return StateMask != 0;
 	}
 
 	internal Fixed ComputeMaxSpeed()
@@ -1051,7 +1051,7 @@ internal partial class PlayerController : SkinMeshRig
 	internal Fixed ComputeGuardPosition(PlayerController rPlayer)
 	{
 		Fixed val = Fixed.deh(GetCoachingBonus(AbilityKind.fon), FixedFactory.hio);
-		return FixedMath.dbx(rPlayer.egd, Fixed.dei(rPlayer.Modifiers[FrictionDamp], 5), Fixed.dei(Fixed.ddf(rPlayer.Modifiers[FrictionDamp]), 5), Fixed.ddo(val, FixedMath.dbi(val)));
+		return FixedMath.dbx(rPlayer.AimDepth, Fixed.dei(rPlayer.Modifiers[FrictionDamp], 5), Fixed.dei(Fixed.ddf(rPlayer.Modifiers[FrictionDamp]), 5), Fixed.ddo(val, FixedMath.dbi(val)));
 	}
 
 	internal bool IsSpecialMoveActive()
@@ -1166,7 +1166,7 @@ internal partial class PlayerController : SkinMeshRig
 			// + x·75%.
 			val4 = (Fixed.ded(val4, 0) ? Fixed.dej(4, Fixed.dem(4, Fixed.ddo(val4, FixedFactory.dey(MaxSpeed)))) : Fixed.del(1, Fixed.ddo(val4, FixedFactory.dey(75))));
 			val = Fixed.ddi(val, Fixed.ddi(Fixed.ddj(FixedMath.dbw(FixedFactory.dfa(-60), FixedFactory.dfa(0), FixedMath.dbr(global::CGameTe.RandomHb(), val4)), FixedFactory.dfa(BaseSpeed)), Fixed.ddo(val3, FixedFactory.dfa(FrictionDamp))));
-			val = Fixed.ddi(val, dxy);
+			val = Fixed.ddi(val, ReturnDelay);
 			break;
 		}
 		}

@@ -43,7 +43,7 @@ internal partial class PlayerController : SkinMeshRig
 		// components pass the AutoPos checks against end and AnchorOffsets.
 		if (Fixed.ddx(distance, range) || this.IsHandLeft)
 		{
-			this.StepCount = ((Fixed.ddy(FixedMath.dbi(this.CursorPose.x), end[(int)ConfigFlags.AutoPos]) && Fixed.ddy(FixedMath.dbi(this.CursorPose.y), this.AnchorOffsets[(int)ConfigFlags.AutoPos])) ? Counter.esl : Counter.esn);
+			this.StepCount = ((Fixed.ddy(FixedMath.dbi(this.CursorPose.x), BodyHeightsLimit[(int)this.Profile.AutoPos]) && Fixed.ddy(FixedMath.dbi(this.CursorPose.y), AnchorOffsets[(int)this.Profile.AutoPos])) ? Counter.esl : Counter.esn);
 		}
 		else if (this.IsHandRight)
 		{
@@ -91,7 +91,7 @@ internal partial class PlayerController : SkinMeshRig
 				{
 					// While reachDistance is still running, target.y is held at PosY unless
 					// CounterBuffer[3] is 8 or 5 and the PosY gap check fails.
-					if (!(this.Court.CounterBuffer[3] == 8 || this.Court.CounterBuffer[3] == 5) || Fixed.ded(Fixed.ddj(this.PosY, target.y) * this.Physics, 200))
+					if (!(Court.CounterBuffer[3] == 8 || Court.CounterBuffer[3] == 5) || Fixed.ded(Fixed.ddj(this.PosY, target.y) * this.Physics, 200))
 					{
 						target.y = this.PosY;
 					}
@@ -103,7 +103,7 @@ internal partial class PlayerController : SkinMeshRig
 					this.reachDistance = ((this.ChooseAction() ? FixedFactory.him : FixedFactory.dfa(1)));
 					if (this.Mode == AnimState2.ery && steps != NoCooldown && (int)this.Actor.CurrentKind < HalfRange && this.AnimState != AnimId.bhx)
 					{
-						Fixed elapsed = Fixed.ddj(this.Animations[(int)this.AnimState].dnc[0], Fixed.deh(steps - 1, CGameTe.FrameTimeMs));
+						Fixed elapsed = Fixed.ddj(this.Animations[(int)this.AnimState].Infos[0], Fixed.deh(steps - 1, CGameTe.FrameTimeMs));
 						this.Actor.StartAnim(this.AnimState, true, Fixed.ddf(elapsed), AnimId.bjy);
 					}
 				}
@@ -137,7 +137,7 @@ internal partial class PlayerController : SkinMeshRig
 		internal void UpdateMovement()
 	{
 		MoveFlags moveFlags = MoveFlags.be;
-		BallPhysics ball = this.Court.Ball2;
+		BallPhysics ball = Court.Ball2;
 		// The outputs are cleared first, so a frame that takes no branch moves nothing instead of
 		// reusing last frame's values.
 		this.CarryPower = (this.Cooldown = Fixed.dda(0));
@@ -156,15 +156,15 @@ internal partial class PlayerController : SkinMeshRig
 					this.ActionCost = 1;
 				}
 			}
-			else if (Mathf.Abs(Fixed.ddb(this.PosY)) > 1114 && this.StepCount != Counter.eso && !this.Court.FlagsPerPlayer[this.CourtSlot + 1 & 1] && (Fixed.ddx(FixedMath.dbi(this.PosX), Fixed.ddo(CCourt.BaseStep, FixedFactory.dey(75))) || (Fixed.ddw(this.CursorPose.crh(), Fixed.ddn(this.BaseX, 1)) && FixedMath.dbm(this.PosX, this.CursorPose.x))))
+			else if (Mathf.Abs(Fixed.ddb(this.PosY)) > 1114 && this.StepCount != Counter.eso && !Court.FlagsPerPlayer[this.CourtSlot + 1 & 1] && (Fixed.ddx(FixedMath.dbi(this.PosX), Fixed.ddo(CCourt.BaseStep, FixedFactory.dey(75))) || (Fixed.ddw(this.CursorPose.crh(), Fixed.ddn(this.BaseX, 1)) && FixedMath.dbm(this.PosX, this.CursorPose.x))))
 			{
 				if (this.Physics * ball.HeightLimitA < 0)
 				{
 					// (CourtSlot + 1) & 1 adds before masking, so slots 0 and 2 give 1, and slots
 					// 1 and 3 give 0.
-					PlayerController opponent = this.Court.Players[this.CourtSlot + 1 & 1];
+					PlayerController opponent = Court.Players[this.CourtSlot + 1 & 1];
 					Fixed threshold = FixedFactory.dey(20);
-					threshold = Fixed.ddi(threshold, Fixed.ddi(Fixed.ddo(Fixed.ddj(FixedFactory.dey(65), this.Court.CourtZone04), FixedFactory.dey(AnimOffset)), Fixed.ddo(Fixed.ddj(FixedFactory.dey(HalfRange), this.Court.CounterBalance), FixedFactory.dey(HalfRange))));
+					threshold = Fixed.ddi(threshold, Fixed.ddi(Fixed.ddo(Fixed.ddj(FixedFactory.dey(65), Court.CourtZone04), FixedFactory.dey(AnimOffset)), Fixed.ddo(Fixed.ddj(FixedFactory.dey(HalfRange), Court.CounterBalance), FixedFactory.dey(HalfRange))));
 					if (opponent.AnimTimer != NoCooldown && Fixed.ddx(Fixed.deh(opponent.AnimTimer, CGameTe.FrameTimeMs), threshold))
 					{
 						this.CarryPower = (this.Cooldown = Fixed.dda(0));
@@ -177,13 +177,13 @@ internal partial class PlayerController : SkinMeshRig
 				}
 			}
 		}
-		else if (this.Court.FlagsPerPlayer[this.CourtSlot & 1] && Fixed.ddy(this.CursorPose.crh(), FixedFactory.dey(90)) && this.Mode != AnimState2.erz)
+		else if (Court.FlagsPerPlayer[this.CourtSlot & 1] && Fixed.ddy(this.CursorPose.crh(), FixedFactory.dey(90)) && this.Mode != AnimState2.erz)
 		{
 			if (Fixed.ddw(ball.CourtMode * this.Physics, Fixed.ddk(this.PosY * this.Physics, BaseSpeed)) || this.Physics * ball.HeightLimitA < 0)
 			{
 				// CourtSlot ^ 2 picks the slot that differs only in bit 1: 0 and 2 pair up, as do
 				// 1 and 3.
-				PlayerController partner = this.Court.Players[this.CourtSlot ^ 2];
+				PlayerController partner = Court.Players[this.CourtSlot ^ 2];
 				FixedVector spawn;
 				this.ComputeSpawnPosition(out spawn, false);
 				this.Anchor.x = Fixed.dda((Fixed.ded(partner.Anchor.x, 0) ? FullTurn : -256));
@@ -216,7 +216,7 @@ internal partial class PlayerController : SkinMeshRig
 			{
 				if (ball.BounceSteps[0] != -1)
 				{
-					this.bzo();
+					this.PlanPosition();
 				}
 			}
 			else if (this.CurrentAttack == PhaseKind.dos && ball.ShotMode == GameMode2.bbf)
@@ -229,7 +229,7 @@ internal partial class PlayerController : SkinMeshRig
 					// slot 1 checks 0 and 2, slot 2 checks only 3, and slot 3 checks only 2.
 					for (slot = this.CourtSlot ^ 1; slot < 4; slot += 2)
 					{
-						PlayerController other = this.Court.Players[slot];
+						PlayerController other = Court.Players[slot];
 						if (other.AnimTimer != NoCooldown && Fixed.ddz(other.AnimTimer, Fixed.dek(ball.Depth, 4)))
 						{
 							break;
@@ -279,7 +279,7 @@ internal partial class PlayerController : SkinMeshRig
 						// below.
 						if (Fixed.ddx(CGameTe.RandomHb(), FixedFactory.dey(75)))
 						{
-							Fixed jitter = Fixed.ddj(this.Court.Ball2.RollStart.x, this.Anchor.x);
+							Fixed jitter = Fixed.ddj(Court.Ball2.RollStart.x, this.Anchor.x);
 							jitter = Fixed.ddo(Fixed.ddo(FixedMath.dbv(jitter), FixedMath.dbj(Fixed.ddl(FixedMath.dbi(jitter), 100), FixedFactory.him, Fixed.dda(125))), CGameTe.RandomHb());
 							if (Fixed.deg(FixedMath.dbi(jitter), 40))
 							{
@@ -302,17 +302,17 @@ internal partial class PlayerController : SkinMeshRig
 						}
 					}
 					this.StepCount = Counter.esm;
-					this.Court.HasServed = true;
+					Court.HasServed = true;
 				}
 			}
 		}
 		// esd is set first inside, so this block runs at most once while the flag stays set. It
 		// also needs a nonzero CallIndex and ActionMode 4 or higher.
-		if ((this.ControlFlags & ShotFlags.esd) == ShotFlags.be && ball.BounceCount == 0 && ball.BounceSteps[0] != -1 && this.Court.CallIndex != 0L && ball.HeightLimitA * this.Physics > 0 && (int)this.Court.ActionMode >= 4)
+		if ((this.ControlFlags & ShotFlags.esd) == ShotFlags.be && ball.BounceCount == 0 && ball.BounceSteps[0] != -1 && Court.CallIndex != 0L && ball.HeightLimitA * this.Physics > 0 && (int)Court.ActionMode >= 4)
 		{
 			this.ControlFlags |= ShotFlags.esd;
 			Fixed sideOffset;
-			if (this.Court.FlagsPerPlayer[this.CourtSlot & 1])
+			if (Court.FlagsPerPlayer[this.CourtSlot & 1])
 			{
 				sideOffset = CCourt.ActiveLineMark;
 			}
@@ -320,16 +320,16 @@ internal partial class PlayerController : SkinMeshRig
 			{
 				sideOffset = CCourt.BaseStep;
 			}
-			Fixed marginX = Fixed.ddj(Fixed.ddj(FixedMath.dbi(this.Court.Ball2.RollStart.x), sideOffset), CCourt.CourtCenterOffset);
-			Fixed marginY = Fixed.ddj(Fixed.ddl(FixedMath.dbi(this.Court.Ball2.RollStart.y), 1189), CCourt.CourtCenterOffset);
+			Fixed marginX = Fixed.ddj(Fixed.ddj(FixedMath.dbi(Court.Ball2.RollStart.x), sideOffset), CCourt.CourtCenterOffset);
+			Fixed marginY = Fixed.ddj(Fixed.ddl(FixedMath.dbi(Court.Ball2.RollStart.y), 1189), CCourt.CourtCenterOffset);
 			Fixed tolerance;
 			if (Fixed.ddw(this.PosY * this.Physics, ball.RollStart.y * this.Physics))
 			{
-				tolerance = Fixed.ddl(Fixed.deh(elb[(int)this.Bank.Style], FixedFactory.dey(HalfRange)), 2);
+				tolerance = Fixed.ddl(Fixed.deh(HitWindows[(int)this.Bank.Style], FixedFactory.dey(HalfRange)), 2);
 			}
 			else
 			{
-				tolerance = Fixed.deh(elc[(int)this.Bank.Style], FixedFactory.dey(75));
+				tolerance = Fixed.deh(HitWindowsAlt[(int)this.Bank.Style], FixedFactory.dey(75));
 			}
 			if (Fixed.def(marginX, 0))
 			{
@@ -351,14 +351,14 @@ internal partial class PlayerController : SkinMeshRig
 			{
 				// ShotMode bbg and eea are set on this random pass whether or not the player then
 				// idles.
-				this.Court.Ball2.ShotMode = GameMode2.bbg;
-				this.eea = true;
+				Court.Ball2.ShotMode = GameMode2.bbg;
+				this.IsSliding = true;
 				if (Fixed.ded(FixedMath.dbi(this.Anchor.y), 600) || Fixed.def(marginX, 75) || Fixed.def(marginY, 125))
 				{
 					this.EnterIdle(true);
 					if (Fixed.ddx(CGameTe.RandomHb(), FixedFactory.dey(75)))
 					{
-						Fixed jitter = Fixed.ddj(this.Court.Ball2.RollStart.x, this.Anchor.x);
+						Fixed jitter = Fixed.ddj(Court.Ball2.RollStart.x, this.Anchor.x);
 						jitter = Fixed.ddo(Fixed.ddo(FixedMath.dbv(jitter), FixedMath.dbj(Fixed.ddl(FixedMath.dbi(jitter), 100), FixedFactory.him, Fixed.dda(125))), CGameTe.RandomHb());
 						if (Fixed.deg(FixedMath.dbi(jitter), 40))
 						{
@@ -379,7 +379,7 @@ internal partial class PlayerController : SkinMeshRig
 
 		/// <summary>
 		/// Returns false whenever offset fails the MinSpeed check. Otherwise it compares the
-		/// from–to gap with bxd(side).x plus a Scale2 term.
+		/// from–to gap with GetBackPose(side).x plus a Scale2 term.
 		/// </summary>
 		internal bool IsFacingTarget(Fixed from, Fixed to, Fixed offset)
 	{
@@ -389,7 +389,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		// The XOR flips the side when exactly one of the two tests changes.
 		AnimId side = (Fixed.ddx(from, to) ^ Fixed.def(this.Physics * this.Modifiers[FrictionDamp], 0)) ? AnimId.bhx : AnimId.bif;
-		return Fixed.ddx(FixedMath.dbi(Fixed.ddj(to, from)), Fixed.ddi(FixedMath.dbi(this.bxd(side).x), Fixed.deh(75, this.Scale2)));
+		return Fixed.ddx(FixedMath.dbi(Fixed.ddj(to, from)), Fixed.ddi(FixedMath.dbi(this.GetBackPose(side).x), Fixed.deh(75, this.Scale2)));
 	}
 
 		internal bool RecalculatePath()
@@ -401,7 +401,7 @@ internal partial class PlayerController : SkinMeshRig
 		// The latch is cleared before any early return, so one latch produces at most one
 		// recalculation.
 		this.PathLatched = false;
-		BallPhysics ball = this.Court.Ball2;
+		BallPhysics ball = Court.Ball2;
 		if (this.AnimTimer == NoCooldown || ball.HitGround || ball.BallState == BallPhysics.BallState2.Bounced)
 		{
 			this.PathLatched = false;
@@ -432,13 +432,13 @@ internal partial class PlayerController : SkinMeshRig
 		AnimId savedAnim = this.AnimState;
 		bool cancelled = false;
 		Fixed lastHeading = Fixed.dda(-1000000);
-		Fixed turnThreshold = FixedMath.dbn(this.bwo(((this.AuxSettings.CurrentKind != AnimId.bhx) ? this.AuxSettings : this.Actor).CurrentKind));
-		AnimId stance = this.NormalizeMode(this.AnimState);
+		Fixed turnThreshold = FixedMath.dbn(this.GetReachThreshold(((this.AuxSettings.CurrentKind != AnimId.bhx) ? this.AuxSettings : this.Actor).CurrentKind));
+		AnimId stance = NormalizeMode(this.AnimState);
 		bool wideStance = stance == AnimId.bkd || stance == AnimId.ble;
 		int bounceStep = 10000;
 		// With camera smoothing, Gravity.y is held at -1 during the lookahead and is set from
 		// Anchor2 after it.
-		if (this.Court.IsCameraSmoothed)
+		if (Court.IsCameraSmoothed)
 		{
 			this.FootState.Gravity.y = -1f;
 		}
@@ -496,7 +496,7 @@ internal partial class PlayerController : SkinMeshRig
 			// with an animation other than bhx, the ball must also pass the leftReach/rightReach
 			// and ForwardBound/BackwardBound checks. Failing a reach check marks the foot state as
 			// reversed.
-			if (!beyondDepth && !ahead && !behind && this.Court.CallKind + i >= this.BlockCount)
+			if (!beyondDepth && !ahead && !behind && Court.CallKind + i >= this.BlockCount)
 			{
 				canStop = true;
 				if (this.Mode == AnimState2.ery || (this.Mode == AnimState2.oz && this.AnimState != AnimId.bhx))
@@ -550,7 +550,7 @@ internal partial class PlayerController : SkinMeshRig
 				flags |= MoveFlags.esf;
 			}
 			// With BackdropIndex 8 or more, AnimTimer follows the growing horizon on every step.
-			if (this.Court.BackdropIndex >= 8)
+			if (Court.BackdropIndex >= 8)
 			{
 				this.AnimTimer = lastStep;
 			}
@@ -573,7 +573,7 @@ internal partial class PlayerController : SkinMeshRig
 				break;
 			}
 		}
-		if (this.Court.IsCameraSmoothed)
+		if (Court.IsCameraSmoothed)
 		{
 			this.FootState.Gravity = CObject3D.ToUnityVector(this.Anchor2);
 		}
@@ -588,8 +588,8 @@ internal partial class PlayerController : SkinMeshRig
 		this.Heading = savedHeading;
 		this.PendingSteer = savedSteer;
 		this.AnimState = savedAnim;
-		this.eng += ConfigStore.Clock.edu() - startTime;
-		this.enh++;
+		LastLoadTime += ConfigStore.Clock.edu() - startTime;
+		LoadCount++;
 		if (isRunning)
 		{
 			ConfigStore.Clock.Stop();
@@ -598,7 +598,7 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			// On a cancel, BlockCount moves to the absolute call index of the chosen step, so
 			// later checks of CallKind + i start from there.
-			this.BlockCount = this.Court.CallKind + this.AnimTimer - 1;
+			this.BlockCount = Court.CallKind + this.AnimTimer - 1;
 		}
 		// MoveToZone runs only when the lookahead changed the animation or the step count.
 		if (newAnim != this.AnimState || this.AnimTimer != this.CurrentStep)
@@ -633,7 +633,7 @@ internal partial class PlayerController : SkinMeshRig
 		Fixed baseLimit = this.ApplyBaseOffset(lowerBound);
 		if (this.Profile.fem)
 		{
-			timeScale = Fixed.ddi(timeScale, Fixed.ddo(FixedFactory.dey(ShortRange), Fixed.ddj(this.LockOffset, this.efw)));
+			timeScale = Fixed.ddi(timeScale, Fixed.ddo(FixedFactory.dey(ShortRange), Fixed.ddj(this.LockOffset, this.LockAngle)));
 		}
 		if (Fixed.dee(projection, 0))
 		{
@@ -655,7 +655,7 @@ internal partial class PlayerController : SkinMeshRig
 			// Momentum check. index < 7 afterwards means a segment was only partly used.
 			for (index = 0; index < 7; index++)
 			{
-				PlayerController.AiTuning segment = ehi[index];
+				PlayerController.AiTuning segment = TuningSets[index];
 				if (Fixed.ddw(segment.Momentum, lateral))
 				{
 					break;
@@ -666,7 +666,7 @@ internal partial class PlayerController : SkinMeshRig
 			}
 			if (index < 7)
 			{
-				PlayerController.AiTuning lastSegment = ehi[index];
+				PlayerController.AiTuning lastSegment = TuningSets[index];
 				Fixed discriminant = Fixed.ddi(FixedMath.dbn(lastSegment.Slip), Fixed.ddo(Fixed.deh(2, lastSegment.Wear), lateral));
 				// The last entry, index 6, is exempt from both checks.
 				CAssert.Check(Fixed.def(discriminant, 0) || index == 6, "");
@@ -706,7 +706,7 @@ internal partial class PlayerController : SkinMeshRig
 		bool finished = false;
 		for (index = 0; index < 7; index++)
 		{
-			PlayerController.AiTuning segment = ehi[index];
+			PlayerController.AiTuning segment = TuningSets[index];
 			Fixed segTime;
 			Fixed segStart = remaining;
 			if (Fixed.ddy(remaining, segment.Dist))
@@ -769,7 +769,7 @@ internal partial class PlayerController : SkinMeshRig
 						Fixed overshoot = FixedFactory.him;
 						int iteration;
 						// The last segment has no next, so the search stays inside it.
-						PlayerController.AiTuning next = (index < 6) ? ehi[index + 1] : null;
+						PlayerController.AiTuning next = (index < 6) ? TuningSets[index + 1] : null;
 						bool needSearch = true;
 						if (Fixed.ddw(high, segment.Time) && next != null)
 						{
@@ -940,7 +940,7 @@ internal partial class PlayerController : SkinMeshRig
 				elapsed = Fixed.ddi(elapsed, tailTime);
 				if (mode == PlayerController.Direction2.Low && Fixed.ddw(elapsed, budget))
 				{
-					PlayerController.AiTuning tail = ehi[6];
+					PlayerController.AiTuning tail = TuningSets[6];
 					Fixed extra;
 					Fixed beforeTail = Fixed.ddj(elapsed, tailTime);
 					if (Fixed.ddv(budget, beforeTail))

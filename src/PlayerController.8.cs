@@ -65,7 +65,7 @@ internal partial class PlayerController : SkinMeshRig
         CAssert.Check(this.Coach != null, "");
         Fixed ceiling = this.GetCeilingLimit();
         Fixed levelFactor = Fixed.dem(this.Profile.Level, this.LevelFactor);
-        PlayerController opponent = PlayerController.Court.Players[this.bzp()];
+        PlayerController opponent = PlayerController.Court.Players[this.GetReceiverIndex()];
         opponent.ComputeSpawnPosition(out FixedVector opponentPos, true);
         this.GetBounds(out Fixed boundMin, out Fixed boundMax);
         // The ball counts as bounced when a bounce has happened, or when a first bounce is
@@ -93,7 +93,7 @@ internal partial class PlayerController : SkinMeshRig
                 if (Fixed.ddy(this.Anchor.d, ceiling) && Fixed.ddw(FixedMath.dbi(Fixed.ddi(opponent.PosY, Fixed.dei(Fixed.ddo(opponent.CursorPose.y, FixedMath.dbi(opponent.CursorPose.y)), 2))), Fixed.ddj(Fixed.ddj(Fixed.del(1439, Fixed.ddo(heightMargin, FixedFactory.dey(50))), Fixed.dei(reach, 50)), Fixed.dei(spinFactor, 100))) && Fixed.ddx(ballSpeed, Fixed.dem(35, Fixed.ddo(Fixed.deh(20, this.Attributes[12]), FixedFactory.hio))) && Fixed.ded(Fixed.ddo(CGameTe.RandomHb(), chance), 1))
                 {
                     this.Action = PhaseKind.dos;
-                    if (this.GetBoneRig(this.AnimState) != default(Limb))
+                    if (GetBoneRig(this.AnimState) != default(Limb))
                     {
                         return AnimId.bky;
                     }
@@ -102,7 +102,7 @@ internal partial class PlayerController : SkinMeshRig
             }
             // The lob check needs a speed below a style-scaled threshold and the neutral rig
             // Limb.bjz.
-            if (Fixed.ddw(this.ComputedSpeed, Fixed.ddi(FixedFactory.dey(-5), Fixed.dek(Fixed.dei(FixedFactory.dey(20), PlayerController.ForceScales[(int)this.Bank.Style]), 150))) && this.GetBoneRig(this.AnimState) == Limb.bjz)
+            if (Fixed.ddw(this.ComputedSpeed, Fixed.ddi(FixedFactory.dey(-5), Fixed.dek(Fixed.dei(FixedFactory.dey(20), PlayerController.ForceScales[(int)this.Bank.Style]), 150))) && GetBoneRig(this.AnimState) == Limb.bjz)
             {
                 if (ballBounced && (Fixed.ddw(this.ComputedSpeed, FixedFactory.dey(5)) || (Fixed.ddx(FixedMath.dbi(this.Anchor.y), FixedMath.dbi(this.PosY)) && Fixed.ddw(FixedMath.dbi(Fixed.ddj(this.Anchor.y, this.PosY)), Fixed.dei(FixedMath.dbi(Fixed.ddj(this.Anchor.x, this.PosX)), 2)))) && Fixed.ddx(FixedMath.dbi(this.Anchor.x), sideLimit) && Fixed.ddy(this.Anchor.d, ceiling) && Fixed.deg(FixedMath.dbi(this.Anchor.y), 690) && Fixed.dee(FixedMath.dbi(this.Anchor.y), 1389 - PlayerController.ForceScales[(int)this.Bank.Style]) && Fixed.def(FixedMath.dbi(opponentPos.y), 1089) && Fixed.ddx(CGameTe.RandomHb(), Fixed.ddi(Fixed.dek(FixedFactory.dey(60), 1 + 11 * (PlayerController.ForceOffsets[(int)this.Bank.Style] -50) / 150), Fixed.ddp(FixedMath.Max(FixedFactory.him, Fixed.ddj(this.Anchor.d, Fixed.ddo(this.HeadingLimit, FixedFactory.dey(50)))), Fixed.ddn(this.HeadingLimit, 1)))))
                 {
@@ -127,13 +127,13 @@ internal partial class PlayerController : SkinMeshRig
             // With no special shot, the ordinary shot parameters are built and their Discipline
             // becomes the aim angle.
             this.BuildShotParams(PlayerController.ActiveBody, ActionIds.etj);
-            this.bzh(PlayerController.ActiveBody, true);
+            this.ChooseShot(PlayerController.ActiveBody, true);
             this.BaseAngleA = PlayerController.ActiveBody.Discipline;
             // The same swing id is returned in the bky/blb split as for the smash, chosen by
             // whether the current rig is non-default.
             if (this.Action == PhaseKind.dot)
             {
-                if (this.GetBoneRig(this.AnimState) != default(Limb))
+                if (GetBoneRig(this.AnimState) != default(Limb))
                 {
                     return AnimId.bky;
                 }
@@ -161,8 +161,8 @@ internal partial class PlayerController : SkinMeshRig
             // arithmetic, so reordering AnimId breaks this.
             AnimId baseAnim = (AnimId)(mirrored ? (3 + this.Modifiers[31].dcm()) : (0 + this.Modifiers[32].dcm()));
             Fixed targetX = this.Anchor.x;
-            targetX = Fixed.ddi(targetX, this.bxc(this.AnimState).x * this.Physics);
-            targetX = Fixed.ddj(targetX, this.bxc(baseAnim).x * this.Physics);
+            targetX = Fixed.ddi(targetX, this.GetFrontPose(this.AnimState).x * this.Physics);
+            targetX = Fixed.ddj(targetX, this.GetFrontPose(baseAnim).x * this.Physics);
             // Distance is the Euclidean length from the player to the anchor, with x corrected for
             // the swap from the current to the base animation.
             Fixed distance = FixedMath.dbs(Fixed.ddi(FixedMath.dbn(Fixed.ddj(targetX, this.PosX)), FixedMath.dbn(Fixed.ddj(this.Anchor.y, this.PosY))));
@@ -170,7 +170,7 @@ internal partial class PlayerController : SkinMeshRig
             // Jumps are allowed only below level 5, after a bounce, in the neutral rig and when
             // canJump is nonzero. The speed threshold falls with jump reach, bounds and distance
             // within 600, and also carries random noise.
-            if (ballBounced && this.Profile.Level < 5 && this.GetBoneRig(this.AnimState) == Limb.bjz && Fixed.deg(jumpReach, 5) && Fixed.ddy(this.Anchor.d, ceiling) && Fixed.def(FixedMath.dbi(this.Anchor.y), 800) && Fixed.ded(FixedMath.dbi(this.Anchor.y), 1439) && Fixed.deg(FixedMath.dbi(opponentPos.y), 1089) && Fixed.ddc(this.canJump) && Fixed.ddw(this.ComputedSpeed, Fixed.ddi(Fixed.ddj(Fixed.ddj(Fixed.ddj(FixedFactory.dey(110), FixedMath.Min(FixedFactory.dey(25), Fixed.ddo(jumpReach, FixedFactory.hio))), Fixed.ddo(boundMin, FixedFactory.dey(10))), Fixed.dek(Fixed.ddo(FixedFactory.dey(40), FixedMath.Max(FixedFactory.him, Fixed.del(600, distance))), 600)), Fixed.ddo(Fixed.ddo(CGameTe.RandomHb(), FixedFactory.dey(15)), Fixed.ddj(FixedFactory.dey(150), Fixed.ddo(this.Attributes[32], FixedFactory.hio))))))
+            if (ballBounced && this.Profile.Level < 5 && GetBoneRig(this.AnimState) == Limb.bjz && Fixed.deg(jumpReach, 5) && Fixed.ddy(this.Anchor.d, ceiling) && Fixed.def(FixedMath.dbi(this.Anchor.y), 800) && Fixed.ded(FixedMath.dbi(this.Anchor.y), 1439) && Fixed.deg(FixedMath.dbi(opponentPos.y), 1089) && Fixed.ddc(this.canJump) && Fixed.ddw(this.ComputedSpeed, Fixed.ddi(Fixed.ddj(Fixed.ddj(Fixed.ddj(FixedFactory.dey(110), FixedMath.Min(FixedFactory.dey(25), Fixed.ddo(jumpReach, FixedFactory.hio))), Fixed.ddo(boundMin, FixedFactory.dey(10))), Fixed.dek(Fixed.ddo(FixedFactory.dey(40), FixedMath.Max(FixedFactory.him, Fixed.del(600, distance))), 600)), Fixed.ddo(Fixed.ddo(CGameTe.RandomHb(), FixedFactory.dey(15)), Fixed.ddj(FixedFactory.dey(150), Fixed.ddo(this.Attributes[32], FixedFactory.hio))))))
             {
                 Fixed weight = Fixed.ddj(Fixed.ddk(this.ComputeMaxSpeed(), 150), Fixed.dei(levelFactor, 10));
                 // depthFactor is 0 at y 1189 and reaches 1 at 1800, so standing deeper lowers the
@@ -254,10 +254,10 @@ internal partial class PlayerController : SkinMeshRig
             // both scaled by Physics. The anchor then stays on the same world point after the
             // switch. Both steps must run before AnimState is overwritten.
             ref Fixed anchorX = ref this.Anchor.x;
-            anchorX = Fixed.ddi(anchorX, this.bxc(this.AnimState).x * this.Physics);
+            anchorX = Fixed.ddi(anchorX, this.GetFrontPose(this.AnimState).x * this.Physics);
             ref Fixed shiftedX = ref this.Anchor.x;
-            shiftedX = Fixed.ddj(shiftedX, this.bxc(action).x * this.Physics);
-            this.bwx(action);
+            shiftedX = Fixed.ddj(shiftedX, this.GetFrontPose(action).x * this.Physics);
+            this.SetSwingBounds(action);
             this.AnimState = action;
             // Coach is cleared after any chosen action. On no action it is cleared only outside
             // jump mode, so a failed jump check leaves it for the later normal check.

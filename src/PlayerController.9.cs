@@ -364,9 +364,9 @@ internal partial class PlayerController : SkinMeshRig
 									start = startPos;
 								}
 								start.y = candidate.y;
-								stroke = this.ChooseStroke(ref candidate, ref start);
+								stroke = this.SelectRallyAnim(ref candidate, ref start);
 							}
-							target.x = Fixed.Subtract(target.x, this.GetStrokeOffset(stroke).x * this.Physics);
+							target.x = Fixed.Subtract(target.x, this.GetFrontPose(stroke).x * this.Physics);
 							Fixed reach = Fixed.IntMultiply(PlayerController.BodyRadius, this.Scale2);
 							Fixed candidateDepth = FixedMath.Abs(candidate.y);
 							Fixed ownDepth = FixedMath.Abs(this.PosY);
@@ -461,7 +461,7 @@ internal partial class PlayerController : SkinMeshRig
 							stroke = this.AnimState;
 							if (this.AnimState == AnimId.None)
 							{
-								this.AnimState = this.ChooseStroke(ref bestPos, ref bestStart);
+								this.AnimState = this.SelectRallyAnim(ref bestPos, ref bestStart);
 							}
 						}
 						else
@@ -540,7 +540,7 @@ internal partial class PlayerController : SkinMeshRig
 					}
 					if (tryAlternate && Fixed.LessOrEqual(score, FixedFactory.Percent(5)))
 					{
-						Limb limb = this.GetBoneRig(this.AnimState);
+						Limb limb = GetBoneRig(this.AnimState);
 						if ((limb == Limb.Forehand && bonus < 0) || (limb == Limb.Backhand && bonus > 0))
 						{
 							// Switch to the weaker-side alternate stroke only when the score beats
@@ -549,8 +549,8 @@ internal partial class PlayerController : SkinMeshRig
 							{
 								AnimId alternate = (AnimId)((limb == Limb.Forehand) ? (3 + this.Modifiers[31].ToInt()) : this.Modifiers[32].ToInt());
 								target = this.Anchor;
-								target.x = Fixed.Add(target.x, this.GetStrokeOffset(this.AnimState).x * this.Physics);
-								target.x = Fixed.Subtract(target.x, this.GetStrokeOffset(alternate).x * this.Physics);
+								target.x = Fixed.Add(target.x, this.GetFrontPose(this.AnimState).x * this.Physics);
+								target.x = Fixed.Subtract(target.x, this.GetFrontPose(alternate).x * this.Physics);
 								if (Fixed.LessOrEqual(score = this.SolveApproachTime(ref target, time, ref startPos, out offset, PlayerController.Direction2.Lowest), FixedFactory.Percent(5)))
 								{
 									this.IsFatigued = true;
@@ -621,17 +621,17 @@ internal partial class PlayerController : SkinMeshRig
 							start = startPos;
 						}
 						FixedVector reference = start;
-						bool overhead = stroke != AnimId.None && this.GetBoneRig(stroke) == Limb.Overhead;
+						bool overhead = stroke != AnimId.None && GetBoneRig(stroke) == Limb.Overhead;
 						// Choose the stroke again if none is set, if the overhead choice no longer
 						// fits the height, or if the stroke offset points away from the ball.
-						if (stroke == AnimId.None || overhead ^ Fixed.Less(point.d, this.HeadingLimit) || (!overhead && Fixed.LessInt(Fixed.Multiply(this.GetStrokeOffset(stroke).x * this.Physics, Fixed.Subtract(point.x, start.x)), 0)))
+						if (stroke == AnimId.None || overhead ^ Fixed.Less(point.d, this.HeadingLimit) || (!overhead && Fixed.LessInt(Fixed.Multiply(this.GetFrontPose(stroke).x * this.Physics, Fixed.Subtract(point.x, start.x)), 0)))
 						{
 							start.y = point.y;
-							stroke = this.ChooseStroke(ref point, ref start);
+							stroke = this.SelectRallyAnim(ref point, ref start);
 						}
 						Fixed yShift = (behind ? Fixed.IntMultiply(-13, this.Scale2) : Fixed.Subtract(Fixed.IntMultiply(40, this.Scale2), stepOffset)) * this.Physics;
 						Fixed originalX = target.x;
-						target.x = Fixed.Subtract(target.x, this.GetStrokeOffset(stroke).x * this.Physics);
+						target.x = Fixed.Subtract(target.x, this.GetFrontPose(stroke).x * this.Physics);
 						target.y = Fixed.Add(target.y, yShift);
 						// Never let the stroke offset move the target past the player's start, on
 						// either axis.
@@ -648,7 +648,7 @@ internal partial class PlayerController : SkinMeshRig
 						// stroke offset.
 						if (Fixed.LessInt(score, 0) && Fixed.Less(score, Fixed.Negate(FixedFactory.Percent(5))) && Fixed.Equal(target.x, reference.x))
 						{
-							target.x = Fixed.Subtract(originalX, this.GetAltStrokeOffset(stroke).x * this.Physics);
+							target.x = Fixed.Subtract(originalX, this.GetBackPose(stroke).x * this.Physics);
 							if (FixedMath.OppositeSign(Fixed.Subtract(target.x, reference.x), Fixed.Subtract(point.x, reference.x)))
 							{
 								target.x = reference.x;
@@ -668,12 +668,12 @@ internal partial class PlayerController : SkinMeshRig
 								score = bestScore;
 								if (this.AnimState == AnimId.None)
 								{
-									this.AnimState = this.ChooseStroke(ref bestPos, ref bestStart);
+									this.AnimState = this.SelectRallyAnim(ref bestPos, ref bestStart);
 								}
 								chosen = true;
 								break;
 							}
-							this.Anchor.x = Fixed.Subtract(point.x, this.GetStrokeOffset(stroke).x * this.Physics);
+							this.Anchor.x = Fixed.Subtract(point.x, this.GetFrontPose(stroke).x * this.Physics);
 							this.Anchor.y = Fixed.Add(point.y, Fixed.Subtract(Fixed.IntMultiply(40, this.Scale2), stepOffset) * this.Physics);
 							this.Anchor.d = point.d;
 							this.AnimState = stroke;
@@ -696,7 +696,7 @@ internal partial class PlayerController : SkinMeshRig
 							bestStep = step;
 							bestScore = score;
 							bestOffset = offset;
-							bestAnchor.x = Fixed.Subtract(point.x, this.GetStrokeOffset(stroke).x * this.Physics);
+							bestAnchor.x = Fixed.Subtract(point.x, this.GetFrontPose(stroke).x * this.Physics);
 							bestAnchor.y = point.y;
 							if (!behind)
 							{
@@ -755,7 +755,7 @@ internal partial class PlayerController : SkinMeshRig
 				if (this.AnimState == AnimId.None || (stroke != AnimId.None && stroke != this.AnimState) || (bestStroke != AnimId.None && bestStroke != stroke))
 				{
 					bestStart.y = this.Anchor.y;
-					this.AnimState = this.ChooseStroke(ref bestPos, ref bestStart);
+					this.AnimState = this.SelectRallyAnim(ref bestPos, ref bestStart);
 				}
 				chosen = true;
 				break;
@@ -776,7 +776,7 @@ internal partial class PlayerController : SkinMeshRig
 				this.ComputedOffset = offset;
 				if (this.AnimState == AnimId.None || (stroke != AnimId.None && stroke != this.AnimState) || (bestStroke != AnimId.None && bestStroke != stroke))
 				{
-					this.AnimState = this.ChooseStroke(ref bestPos, ref bestStart);
+					this.AnimState = this.SelectRallyAnim(ref bestPos, ref bestStart);
 				}
 			}
 			else
@@ -822,7 +822,7 @@ internal partial class PlayerController : SkinMeshRig
 					handOver = true;
 				}
 			}
-			else if (Fixed.GreaterInt(FixedMath.Abs(this.Anchor.y), 840) && FixedMath.OppositeSign(this.Anchor.x, Fixed.Add(this.Anchor.x, this.GetStrokeOffset(stroke).x * this.Physics)) && Fixed.GreaterInt(FixedMath.Abs(partner.PosY), 840) && FixedMath.OppositeSign(partner.Anchor.x, this.Anchor.x))
+			else if (Fixed.GreaterInt(FixedMath.Abs(this.Anchor.y), 840) && FixedMath.OppositeSign(this.Anchor.x, Fixed.Add(this.Anchor.x, this.GetFrontPose(stroke).x * this.Physics)) && Fixed.GreaterInt(FixedMath.Abs(partner.PosY), 840) && FixedMath.OppositeSign(partner.Anchor.x, this.Anchor.x))
 			{
 				leave = true;
 				mirror = true;

@@ -53,7 +53,7 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal static HitSource[] BoneIndexTable;
 
-    internal static string[] ShotLabels;
+    internal static string[] ShotNames;
 
     internal static int[] ForceScales;
 
@@ -65,15 +65,15 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal static Fixed SweetSpotBonus;
 
-    internal static Fixed SweetSpotRange;
+    internal static Fixed HitRangeBackhand;
 
     internal static Fixed SpeedBonus;
 
-    internal static Fixed SpeedMin;
+    internal static Fixed SmashRange;
 
-    internal static Fixed SpeedMax;
+    internal static Fixed VolleyBallDiff;
 
-    internal static Fixed ServeMin;
+    internal static Fixed ServeRange;
 
     internal static Fixed ServeThreshold;
 
@@ -81,23 +81,23 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal static Fixed ExtraBonus;
 
-    internal static Fixed ReachMin;
+    internal static Fixed StretchLimit;
 
-    internal static Fixed ReachMax;
+    internal static Fixed ReturnDelay;
 
-    internal static Fixed[] SlotWeights;
+    internal static Fixed[] PlayerSlots;
 
-    internal static Fixed[] SkillTable;
+    internal static Fixed[] SkillCurves;
 
-    internal static Fixed[] ForehandTable;
+    internal static Fixed[] ForehandWeights;
 
-    internal static Fixed[] BackhandTable;
+    internal static Fixed[] BackhandWeights;
 
-    internal static Fixed[] ServeTable;
+    internal static Fixed[] ServeWeights;
 
     internal static PlayerState ActiveBody;
 
-    internal static PlayerState PassiveBody;
+    internal static PlayerState PlayerRight;
 
     internal static UnityEngine.Quaternion BaseRotation;
 
@@ -145,9 +145,9 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal static DataMode LastMode;
 
-    internal static BallState3 LastBall;
+    internal static BallState3 LastSeed;
 
-    internal static string[] StateLabels;
+    internal static string[] StateNames;
 
     internal FixedVector Anchor2;
 
@@ -707,7 +707,7 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal IniFile.CSection SettingsSection;
 
-    internal static ControlInput[] Inputs;
+    internal static ControlInput[] ShotInputs;
 
     internal PlayerController.AnimSlot[] Schedules = ArrayUtil.cjw<PlayerController.AnimSlot>(32, true);
 
@@ -757,7 +757,7 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal static CAnimList[][] AnimLists;
 
-    internal static PlayerController.AnimSet[] AnimSets;
+    internal static PlayerController.AnimSet[] BoneTable;
 
     internal double LoadTime;
 
@@ -769,27 +769,27 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal PlayerController.CMirrorAnimation[] MirrorAnimations;
 
-    private static readonly Fixed StretchFactor;
+    private static readonly Fixed BoneLimit;
 
-    private static readonly SkillKind[][] SkillGroups;
+    private static readonly SkillKind[][] JointGroups;
 
-    private static readonly float[] SkillWeights;
+    private static readonly float[] JointWeights;
 
-    private static Fixed SmoothingFactor;
+    private static Fixed SmoothFactor;
 
-    private static Fixed MinimumPower;
+    private static Fixed MinPower;
 
-    private static readonly Fixed[] RallyTimeTable;
+    private static readonly Fixed[] RallyLengths;
 
-    private static readonly Fixed[] LobTimeTable;
+    private static readonly Fixed[] LobTimes;
 
-    private static readonly Fixed[] ServeTimeTable;
+    private static readonly Fixed[] ServeTimes;
 
-    private static readonly Fixed[] VolleyTimeTable;
+    private static readonly Fixed[] VolleyTimes;
 
     private static readonly Fixed[][] CurveTable;
 
-    private static Fixed MinimumAngle;
+    private static Fixed MinAngle;
 
     private static readonly AnimState IdleUnit;
 
@@ -803,29 +803,29 @@ internal partial class PlayerController : SkinMeshRig {
 
     private static readonly int[] StyleOffsetB;
 
-    private static readonly int[] CooldownTable;
+    private static readonly int[] ShotCooldowns;
 
-    private static readonly SkillKind[] PrimarySkills;
+    private static readonly SkillKind[] PrimaryJoints;
 
-    private static readonly Fixed[] StrokeTimeTable;
+    private static readonly Fixed[] StrokeTimes;
 
-    internal static Fixed HitLimit;
+    internal static Fixed HitThreshold;
 
-    internal static Fixed HitSlack;
+    internal static Fixed HitMargin;
 
-    private static readonly int[][] RollTable;
+    private static readonly int[][] RandomRoll;
 
-    internal static int[] BounceHeightTable;
+    internal static int[] BounceHeights;
 
-    private static readonly Fixed[] ServeSpeedTable;
+    private static readonly Fixed[] ServeSpeeds;
 
-    private static readonly int[] ComboCountTable;
+    private static readonly int[] ComboCounts;
 
     internal Fixed HitWindow;
 
-    private static readonly int[] HitWindowTable;
+    private static readonly int[] HitWindows;
 
-    private static readonly int[] HitWindowTableAlt;
+    private static readonly int[] HitWindowsAlt;
 
     private static readonly Fixed maxCharge;
 
@@ -837,23 +837,23 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal static byte[] ActionRecoveryTable;
 
-    private static readonly PhaseKind[] SideTable;
+    private static readonly PhaseKind[] BodySides;
 
-    private static readonly PhaseKind[] SideTableAlt;
+    private static readonly PhaseKind[] BodySidesAlt;
 
-    private static readonly int[] ShotGroupTable;
+    private static readonly int[] ShotGroups;
 
-    private static readonly Fixed[] DurationTable;
+    private static readonly Fixed[] Durations;
 
-    private static readonly Fixed[][] OffsetGrid;
+    private static readonly Fixed[][] OffsetTable;
 
-    internal static int[] PriorityTable;
+    internal static int[] Priorities;
 
-    internal static int[] DeltaTable;
+    internal static int[] Deltas;
 
-    internal static int[] ThresholdTable;
+    internal static int[] Thresholds;
 
-    internal static int[] OrderTable;
+    internal static int[] Orders;
 
     private static readonly Fixed[] styleScales;
 
@@ -929,11 +929,11 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal static string[] NormalSuffixes;
 
-    private static readonly Fixed[] BodyWeightTable;
+    private static readonly Fixed[] BodyWeights;
 
-    private static readonly Fixed[] BodyHeightTable;
+    private static readonly Fixed[] AnchorOffsets;
 
-    private static readonly Fixed[] BodyHeightCaps;
+    private static readonly Fixed[] BodyHeightsLimit;
 
     internal static PlayerController.ComboStep2[][] ComboTable;
 
@@ -953,13 +953,13 @@ internal partial class PlayerController : SkinMeshRig {
 
     private static Fixed RampHigh;
 
-    private static readonly float[][] HeatColorTable;
+    private static readonly float[][] HeatColors;
 
     private static readonly Fixed[] BoostCurves;
 
-    private static readonly Fixed RefHeight;
+    private static readonly Fixed ReferenceHeight;
 
-    private static readonly Fixed RefWidth;
+    private static readonly Fixed ReferenceWidth;
 
     private static readonly FixedVector[] corners;
 
@@ -969,9 +969,9 @@ internal partial class PlayerController : SkinMeshRig {
 
     private static readonly int[] overlapMasks;
 
-    private static readonly Fixed[] TimerTable;
+    private static readonly Fixed[] Timers;
 
-    private static readonly ClipSelector ClipChooser;
+    private static readonly ClipSelector workMatrix;
 
     private static readonly global::BallPhysics.SurfaceProfile[] RowResults;
 
@@ -1148,7 +1148,7 @@ internal partial class PlayerController : SkinMeshRig {
             {
                 // The spawn factor is 0.65 when Physics times the camera rig's nk is positive and
                 // 0.9 otherwise.
-                float factor = Physics * Court.CameraRig.nk > 0 ? 0.65f : 0.9f;
+                float factor = Physics * Court.CameraRig.Projection > 0 ? 0.65f : 0.9f;
                 ShotsLeft--;
                 LastShotTime = CGameTe.MatchTimer.dcm();
                 // The horizontal position is passed in units of 16, truncated toward zero, e.g.
@@ -1240,13 +1240,13 @@ internal partial class PlayerController : SkinMeshRig {
         SetBoneScale(name, value, recursive);
     }
 
-    internal SkinMeshRig.BoneEntry FindBone2(string name, bool warn = true)
+    internal SkinMeshRig.BoneEntry FindBone2(string name, bool must_exist = true)
     {
         name = ResolveBoneName(name);
         SkinMeshRig.BoneEntry entry = FindBone(name, false);
         // Non-short-circuit & is used, but both sides are plain bools, so the result is the same
         // as &&.
-        if (entry == null & warn)
+        if (entry == null & must_exist)
         {
             UnityEngine.Debug.LogWarningFormat("Warning: bone '{0}' not found for player {1:D}\n", new object[] { name, CourtSlot });
         }

@@ -894,7 +894,7 @@ internal partial class PlayerController : SkinMeshRig {
         }
         // The opponent's depth is read from Court.Players at index state.Age, so state.Age must be
         // a valid player index.
-        Fixed opponentDepth = global::FixedMath.dbi(Court.Players[state.Age].y);
+        Fixed opponentDepth = global::FixedMath.dbi(Court.Players[state.Age].PosY);
         // The reach adjustment applies only when the branch set Hand to dme or dmf. Branches that
         // leave Hand alone keep the incoming value, which then decides this check.
         if (state.Hand == DataMode.dme || state.Hand == DataMode.dmf) {

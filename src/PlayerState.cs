@@ -113,6 +113,14 @@ internal class PlayerState
 
 	internal Limb Inventory;
 
+	// Position of the opponent the shot is played against.
+	internal FixedVector Approach;
+
+	// Aimed landing point of the shot (x, y).
+	internal Fixed equ;
+
+	internal Fixed eqv;
+
 	/// <summary>
 	/// Copies every field, including Control, Range, Timing and Sharpness, which are assigned last
 	/// rather than in declaration order. A field added to the class must be added here too, or
@@ -178,5 +186,8 @@ internal class PlayerState
 		Range = source.Range;
 		Timing = source.Timing;
 		Sharpness = source.Sharpness;
+		Approach = source.Approach;
+		equ = source.equ;
+		eqv = source.eqv;
 	}
 }

@@ -81,22 +81,22 @@ internal static class PredictionCopyExtensions
 			Final.AnimStateCurrent = Source.AnimStateCurrent;
 			Final.ArmLength = Source.ArmLength;
 			Final.Lag = Source.Lag;
-			// SkinLayer was just taken from Source in CopyEntityState, so its Owner is pointed
+			// SkinLayer was just taken from Source in CopyEntityState, so its sourceLayer is pointed
 			// back at Final here.
-			Final.SkinLayer.Owner = Final;
+			Final.SkinLayer.sourceLayer = Final;
 			// Holding, racket and force-hold flags are set to fixed values rather than copied, so
 			// Final never inherits Source's grip state.
-			Final.IsHolding = false;
+			Final.IsVisible = false;
 			Final.HasRacket = false;
 			Final.ForceHold = true;
-			Final.FootState.StepPhase = Source.FootState.StepPhase;
-			Final.FootState.StepWeight = Source.FootState.StepWeight;
+			Final.FootState.Timer = Source.FootState.Timer;
+			Final.FootState.Weight4 = Source.FootState.Weight4;
 			// Assigned after the copy of AnimStateCurrent a few lines above, so Final always ends
 			// this block in Idle.
 			Final.AnimStateCurrent = AnimId.Idle;
 			Final.DefaultRotations = Source.DefaultRotations;
-			Final.RestRotation = Source.RestRotation;
-			Final.RestPosition = Source.RestPosition;
+			Final.Rotation = Source.Rotation;
+			Final.HandPosition = Source.HandPosition;
 			Final.CommandName = Source.CommandName;
 		}
 	}
@@ -535,22 +535,22 @@ internal static class PredictionCopyExtensions
 		// These four arrays use the overload with explicit offsets of 0. The length still comes
 		// from Final, so each Source array must be at least that long.
 		Array.Copy(Source.Attributes, 0, Final.Attributes, 0, Final.Attributes.Length);
-		Array.Copy(Source.SkillLevels, 0, Final.SkillLevels, 0, Final.SkillLevels.Length);
-		Array.Copy(Source.SkillCaps, 0, Final.SkillCaps, 0, Final.SkillCaps.Length);
+		Array.Copy(Source.BaseAttributes, 0, Final.BaseAttributes, 0, Final.BaseAttributes.Length);
+		Array.Copy(Source.BonusAttributes, 0, Final.BonusAttributes, 0, Final.BonusAttributes.Length);
 		Array.Copy(Source.Modifiers, 0, Final.Modifiers, 0, Final.Modifiers.Length);
 		Final.Boost = Source.Boost;
 		Final.DefenseStat = Source.DefenseStat;
 		Final.LevelFactor = Source.LevelFactor;
-		Final.StaminaStat = Source.StaminaStat;
+		Final.BaseHeight = Source.BaseHeight;
 		Final.Stamina = Source.Stamina;
-		Final.PowerStat = Source.PowerStat;
-		Final.SpeedStat = Source.SpeedStat;
-		Final.ControlStat = Source.ControlStat;
-		Final.Handedness = Source.Handedness;
+		Final.Power = Source.Power;
+		Final.Speed = Source.Speed;
+		Final.Precision = Source.Precision;
+		Final.Agility = Source.Agility;
 		Final.BlendSource = Source.BlendSource;
 		Final.BlendWeight = Source.BlendWeight;
 		Final.BlendTarget = Source.BlendTarget;
-		Final.BlendTime = Source.BlendTime;
+		Final.BlendValue = Source.BlendValue;
 		Final.ActionState = Source.ActionState;
 		Final.NextStage = Source.NextStage;
 		Final.Bank = Source.Bank;
@@ -564,23 +564,23 @@ internal static class PredictionCopyExtensions
 		// well.
 		Final.Actor.CopyHandler(Source.Actor);
 		Final.AuxSettings.CopyHandler(Source.AuxSettings);
-		Final.AnimSpeed = Source.AnimSpeed;
+		Final.ModelSection = Source.ModelSection;
 		Final.AnimState = Source.AnimState;
 		Final.PrimaryAction = Source.PrimaryAction;
 		Final.SecondaryAction = Source.SecondaryAction;
 		Final.AnimContext = Source.AnimContext;
-		Final.HandTarget = Source.HandTarget;
+		Final.PalmBone = Source.PalmBone;
 		Final.HandBone = Source.HandBone;
-		Final.HandRotation = Source.HandRotation;
+		Final.HandDirection = Source.HandDirection;
 		Final.HandPosition = Source.HandPosition;
 		Final.AnchorTarget = Source.AnchorTarget;
 		Final.ForearmBone = Source.ForearmBone;
 		Final.PartnerChest = Source.PartnerChest;
 		Final.ElbowBone = Source.ElbowBone;
 		Final.WristBone = Source.WristBone;
-		Final.RacketBone = Source.RacketBone;
-		Final.RacketGripBone = Source.RacketGripBone;
-		Final.RacketHeadBone = Source.RacketHeadBone;
+		Final.UpperArmBone = Source.UpperArmBone;
+		Final.GripBone = Source.GripBone;
+		Final.ClavicleBone = Source.ClavicleBone;
 		Final.ShoulderBone = Source.ShoulderBone;
 		Final.ImpactBone = Source.ImpactBone;
 		Final.TipBone = Source.TipBone;
@@ -597,7 +597,7 @@ internal static class PredictionCopyExtensions
 		Final.RollAxis = Source.RollAxis;
 		Final.YawAxis = Source.YawAxis;
 		Final.HandAxisIndex = Source.HandAxisIndex;
-		Final.ThrowAction = Source.ThrowAction;
+		Final.HandUp = Source.HandUp;
 		Final.Rotation = Source.Rotation;
 		Final.FrontPoses = Source.FrontPoses;
 		Final.BackPoses = Source.BackPoses;
@@ -613,7 +613,7 @@ internal static class PredictionCopyExtensions
 		Final.Anchor = Source.Anchor;
 		Final.Reference = Source.Reference;
 		Final.CursorPose = Source.CursorPose;
-		Final.PreviousState = Source.PreviousState;
+		Final.TargetPose = Source.TargetPose;
 		Final.CurrentState = Source.CurrentState;
 		Final.OutputState = Source.OutputState;
 		Final.ActionCost = Source.ActionCost;
@@ -624,38 +624,38 @@ internal static class PredictionCopyExtensions
 		// Final's lengths.
 		Array.Copy(Source.Counters, Final.Counters, Final.Counters.Length);
 		Array.Copy(Source.Offsets, Final.Offsets, Final.Offsets.Length);
-		Array.Copy(Source.Thresholds, Final.Thresholds, Final.Thresholds.Length);
-		Final.AngleOffsetA = Source.AngleOffsetA;
-		Final.AngleOffsetB = Source.AngleOffsetB;
-		Final.AngleOffsetC = Source.AngleOffsetC;
-		Final.TargetAngle = Source.TargetAngle;
+		Array.Copy(Source.SavedOffsets, Final.SavedOffsets, Final.SavedOffsets.Length);
+		Final.BlendSpeed = Source.BlendSpeed;
+		Final.BlendStart = Source.BlendStart;
+		Final.BlendEnd = Source.BlendEnd;
+		Final.PreviousTarget = Source.PreviousTarget;
 		Final.slopeAngle = Source.slopeAngle;
 		Final.BaseAngleA = Source.BaseAngleA;
 		Final.BaseAngleB = Source.BaseAngleB;
 		Final.BaseAngleC = Source.BaseAngleC;
 		Final.CarryPower = Source.CarryPower;
 		Final.Cooldown = Source.Cooldown;
-		Final.CooldownMax = Source.CooldownMax;
-		Final.RecoveryTime = Source.RecoveryTime;
-		Final.RecoveryRate = Source.RecoveryRate;
-		Final.TurnRate = Source.TurnRate;
+		Final.TurnSpeed = Source.TurnSpeed;
+		Final.TurnAccel = Source.TurnAccel;
+		Final.TurnDamping = Source.TurnDamping;
+		Final.Weight = Source.Weight;
 		Final.BaseSpeed2 = Source.BaseSpeed2;
 		Final.ComputedSpeed = Source.ComputedSpeed;
 		Final.ComputedOffset = Source.ComputedOffset;
-		Final.ShotPower = Source.ShotPower;
-		Final.ShotSpin = Source.ShotSpin;
+		Final.LastImpact = Source.LastImpact;
+		Final.LastImpactTime = Source.LastImpactTime;
 		Final.ShotLift = Source.ShotLift;
 		Final.ShotDrift = Source.ShotDrift;
 		Final.Cooldown2 = Source.Cooldown2;
-		Final.Cooldown3 = Source.Cooldown3;
-		Final.FinishTime = Source.FinishTime;
+		Final.StrideLength = Source.StrideLength;
+		Final.StrideTime = Source.StrideTime;
 		Final.AtFinish = Source.AtFinish;
 		Final.IsStopping = Source.IsStopping;
 		Final.IsTurning = Source.IsTurning;
 		Final.IsReturning = Source.IsReturning;
 		Final.NeedsReset = Source.NeedsReset;
 		Final.IsFatigued = Source.IsFatigued;
-		Final.IsRecovering = Source.IsRecovering;
+		Final.IsDiving = Source.IsDiving;
 		Final.playState = Source.playState;
 		Final.Mode = Source.Mode;
 		Final.CurrentFacing = Source.CurrentFacing;
@@ -664,21 +664,21 @@ internal static class PredictionCopyExtensions
 		Final.CurrentStep = Source.CurrentStep;
 		Final.BlockCount = Source.BlockCount;
 		Final.RetryCount = Source.RetryCount;
-		Final.FrontRange = Source.FrontRange;
-		Final.SideRange = Source.SideRange;
+		Final.IdleTime = Source.IdleTime;
+		Final.IdleCount = Source.IdleCount;
 		Final.CourtSlot = Source.CourtSlot;
 		Final.ShotsLeft = Source.ShotsLeft;
 		Final.LastShotTime = Source.LastShotTime;
-		Final.ShotPhase = Source.ShotPhase;
+		Final.IsSliding = Source.IsSliding;
 		Final.Phase = Source.Phase;
 		Final.PhaseTime = Source.PhaseTime;
-		Final.PhaseLength = Source.PhaseLength;
-		Final.PhaseBlend = Source.PhaseBlend;
+		Final.PhaseCount = Source.PhaseCount;
+		Final.PhaseTarget = Source.PhaseTarget;
 		Final.Marker = Source.Marker;
 		Final.ShadowObject = Source.ShadowObject;
-		Final.MarkerPosition = Source.MarkerPosition;
-		Final.MarkerScale = Source.MarkerScale;
-		Final.MarkerVisible = Source.MarkerVisible;
+		Final.DustEffect = Source.DustEffect;
+		Final.LeftFootShadow = Source.LeftFootShadow;
+		Final.RightFootShadow = Source.RightFootShadow;
 		Final.ControlFlags = Source.ControlFlags;
 		Final.SegIndex = Source.SegIndex;
 		Final.Momentum = Source.Momentum;
@@ -696,29 +696,29 @@ internal static class PredictionCopyExtensions
 		Final.BackSweetSpot = Source.BackSweetSpot;
 		Final.canJump = Source.canJump;
 		Final.Cost = Source.Cost;
-		Final.CostRate = Source.CostRate;
+		Final.Drag = Source.Drag;
 		Final.Charge = Source.Charge;
 		Final.ChargeRate = Source.ChargeRate;
 		Final.ChargeMax = Source.ChargeMax;
-		Final.ChargeTime = Source.ChargeTime;
+		Final.ChargeMin = Source.ChargeMin;
 		Final.LockOffset = Source.LockOffset;
 		Final.LockTime = Source.LockTime;
-		Final.LockTarget = Source.LockTarget;
-		Final.LockActive = Source.LockActive;
+		Final.LockAngle = Source.LockAngle;
+		Final.LockDistance = Source.LockDistance;
 		Final.ReferenceTime = Source.ReferenceTime;
 		Final.Tick = Source.Tick;
 		Final.Aim = Source.Aim;
-		Final.AimTarget = Source.AimTarget;
-		Final.AimSpeed = Source.AimSpeed;
-		Final.AimTime = Source.AimTime;
+		Final.AimX = Source.AimX;
+		Final.AimY = Source.AimY;
+		Final.AimDepth = Source.AimDepth;
 		Final.Timer = Source.Timer;
-		Array.Copy(Source.History, Final.History, Final.History.Length);
+		Array.Copy(Source.AimHistory, Final.AimHistory, Final.AimHistory.Length);
 		Final.Status = Source.Status;
-		Final.StatusTime = Source.StatusTime;
-		Final.StatusPrev = Source.StatusPrev;
-		Final.StatusNext = Source.StatusNext;
+		Final.SpeedEntry = Source.SpeedEntry;
+		Final.PowerEntry = Source.PowerEntry;
+		Final.ReachEntry = Source.ReachEntry;
 		Final.Config = Source.Config;
-		Final.ConfigIndex = Source.ConfigIndex;
+		Final.StyleEntry = Source.StyleEntry;
 		Final.ComboState = Source.ComboState;
 		Final.ComboDone = Source.ComboDone;
 		Final.ComboStep = Source.ComboStep;
@@ -727,30 +727,30 @@ internal static class PredictionCopyExtensions
 		Final.AimIk = Source.AimIk;
 		Final.RotationLimits = Source.RotationLimits;
 		Final.AimAxis = Source.AimAxis;
-		Final.TeamIndex = Source.TeamIndex;
-		Final.AimWeight = Source.AimWeight;
-		Final.Visibility = Source.Visibility;
-		Final.LookTarget = Source.LookTarget;
-		Final.LookWeight = Source.LookWeight;
-		Final.LookSpeed = Source.LookSpeed;
-		Final.LookTime = Source.LookTime;
-		Final.LookAngle = Source.LookAngle;
-		Final.Side = Source.Side;
-		Final.GroundNormal = Source.GroundNormal;
-		Final.GroundHeight = Source.GroundHeight;
-		Final.GroundTime = Source.GroundTime;
+		Final.StateMask = Source.StateMask;
+		Final.StateCount = Source.StateCount;
+		Final.StateIndex = Source.StateIndex;
+		Final.OutfitSlots = Source.OutfitSlots;
+		Final.OutfitColors = Source.OutfitColors;
+		Final.OutfitEntries = Source.OutfitEntries;
+		Final.HeightEntry = Source.HeightEntry;
+		Final.RunSpeed = Source.RunSpeed;
+		Final.WalkSpeed = Source.WalkSpeed;
+		Final.SideSpeed = Source.SideSpeed;
+		Final.BackSpeed = Source.BackSpeed;
+		Final.SprintSpeed = Source.SprintSpeed;
 		Final.GroundLevel = Source.GroundLevel;
-		Final.FallSpeed = Source.FallSpeed;
-		Final.FallTime = Source.FallTime;
-		Final.LandTime = Source.LandTime;
+		Final.Ability = Source.Ability;
+		Final.AbilityActive = Source.AbilityActive;
+		Final.AbilityUsed = Source.AbilityUsed;
 		// Every tuning entry, plus the attack, defense and base tuning, is copied field by field
 		// into Final's existing objects.
-		for (int i = 0; i < Final.TuningLevels.Length; i++)
+		for (int i = 0; i < Final.TuningSets.Length; i++)
 		{
-			Final.TuningLevels[i].CopyEntityEvent(Source.TuningLevels[i]);
+			Final.TuningSets[i].CopyEntityEvent(Source.TuningSets[i]);
 		}
-		Final.AttackTuning.CopyEntityEvent(Source.AttackTuning);
-		Final.DefenseTuning.CopyEntityEvent(Source.DefenseTuning);
+		Final.EasyTuning.CopyEntityEvent(Source.EasyTuning);
+		Final.HardTuning.CopyEntityEvent(Source.HardTuning);
 		Final.tuning.CopyEntityEvent(Source.tuning);
 		Final.StepCount = Source.StepCount;
 		// Physics and PrevContext copy only the inner Value, so Final keeps its own Sign2
@@ -784,12 +784,12 @@ internal static class PredictionCopyExtensions
 		Final.CurrentRoll = Source.CurrentRoll;
 		Final.YawBase = Source.YawBase;
 		Final.RollBase = Source.RollBase;
-		Final.Facing = Source.Facing;
+		Final.BodyYaw = Source.BodyYaw;
 		Final.CurrentShot = Source.CurrentShot;
 		Final.ActionIndex = Source.ActionIndex;
 		Final.Action = Source.Action;
 		Final.CurrentAttack = Source.CurrentAttack;
-		Final.AttackTime = Source.AttackTime;
+		Final.ActionTime = Source.ActionTime;
 		Final.Delay = Source.Delay;
 		Final.IsAirborne = Source.IsAirborne;
 		Final.Fast = Source.Fast;
@@ -802,10 +802,10 @@ internal static class PredictionCopyExtensions
 		{
 			Final.Schedules[j].CopyFireData(Source.Schedules[j]);
 		}
-		for (int k = 0; k < Final.PathBuffers.Length; k++)
+		for (int k = 0; k < Final.LinkedPairs.Length; k++)
 		{
-			LinkedPair[] array = Final.PathBuffers[k];
-			LinkedPair[] array2 = Source.PathBuffers[k];
+			LinkedPair[] array = Final.LinkedPairs[k];
+			LinkedPair[] array2 = Source.LinkedPairs[k];
 			int l = 0;
 			int num = array2.Length;
 			while (l < num)
@@ -815,21 +815,21 @@ internal static class PredictionCopyExtensions
 			}
 		}
 		Final.configName = Source.configName;
-		Final.PathStart = Source.PathStart;
-		Final.PathEnd = Source.PathEnd;
+		Final.Strikes = Source.Strikes;
+		Final.StrikeCounts = Source.StrikeCounts;
 		Final.PathSegments = Source.PathSegments;
 		Final.AnimDirty = Source.AnimDirty;
-		Final.IkTarget = Source.IkTarget;
-		Final.IkWeight = Source.IkWeight;
-		Final.IkBlend = Source.IkBlend;
+		Final.LoadTime = Source.LoadTime;
+		Final.LoadJob = Source.LoadJob;
+		Final.IsLoaded = Source.IsLoaded;
 		Final.ThrowAltAction = Source.ThrowAltAction;
-		Final.ThrowTime = Source.ThrowTime;
+		Final.MirrorAnimations = Source.MirrorAnimations;
 		Final.playerDesc = Source.playerDesc;
-		Final.SkinMesh = Source.SkinMesh;
-		Final.SkinMaterial = Source.SkinMaterial;
+		Final.Interface = Source.Interface;
+		Final.HitWindow = Source.HitWindow;
 		Final.WasOnLeft = Source.WasOnLeft;
 		Final.GroundOffset = Source.GroundOffset;
-		Final.Outline = Source.Outline;
+		Final.ColorLayers = Source.ColorLayers;
 		Final.bones = Source.bones;
 		Final.Scale = Source.Scale;
 		Final.firstSkinBoneIndex = Source.firstSkinBoneIndex;
@@ -955,7 +955,7 @@ internal static class PredictionCopyExtensions
 		Final.PendingKind = Source.PendingKind;
 		Final.Delay = Source.Delay;
 		Final.Length = Source.Length;
-		Final.Blend = Source.Blend;
+		Final.UseCrossFade = Source.UseCrossFade;
 		Final.StartTime = Source.StartTime;
 	}
 

@@ -328,7 +328,7 @@ internal class ReplayRecorder
 
 	internal void UpdatePlayback()
 	{
-		if (ip.m_OverlayOn) return;
+		if (SteamOverlay.m_OverlayOn) return;
 
 		PlaybackSpeed = CGameTe.ReplaySpeedEntry.cmd();
 		PendingSpeedStep = 0;
@@ -1072,11 +1072,11 @@ internal class ReplayRecorder
 			switch (b)
 			{
 				case 1: return a.AnimContext;
-				case 2: return a.ebf;
-				case 3: return a.ebg;
+				case 2: return a.UpperArmBone;
+				case 3: return a.ClavicleBone;
 				case 4: return a.SelectThrowAction();
 				case 5: return a.HandBone;
-				default: return a.ebb;
+				default: return a.FingerBone;
 			}
 		}
 
@@ -1293,7 +1293,7 @@ internal class ReplayRecorder
 					// and Load rebases it on the offset at load time.
 					float time = Fixed.ddj(CGameTe.MainCourt.GetSwingOffset(), dk.StartTime).dde();
 					a.efm((short)(dk.Delay * 1000f + time));
-					a.ega(dk.doc);
+					a.ega(dk.UseCrossFade);
 				}
 				a.efm((short)(dk.Length * 1000f));
 			}
@@ -1337,7 +1337,7 @@ internal class ReplayRecorder
 				if (dk.PendingKind != AnimId.bhx)
 				{
 					dk.Delay = a.efk(0, true) * .001f;
-					dk.doc = a.egc(0, true);
+					dk.UseCrossFade = a.egc(0, true);
 				}
 				dk.Length = a.efk(0, true) * .001f;
 
@@ -1365,7 +1365,7 @@ internal class ReplayRecorder
 			}
 			Restore(b);
 
-			b.bwt(true);
+			b.SyncAnimators(true);
 		}
 	}
 

@@ -16,7 +16,6 @@ using MethodImpl = System.Runtime.CompilerServices.MethodImplAttribute;
 using MethodImplOptions = System.Runtime.CompilerServices.MethodImplOptions;
 
 using BSerializable = System.SerializableAttribute;
-using cs = CSerializable;
 
 #pragma warning disable
 
@@ -42,7 +41,7 @@ public class StadiumCourtSwitch : CStadiumDesc
     {
         // Registers this instance as the stadium and as the game options; OnDestroy clears the
         // options only while they still point here.
-        CGameTe.MainCourt.Stadium.mi = CGame.GameOptions = this;
+        CGameTe.MainCourt.Stadium.Desc = CGame.GameOptions = this;
         CGameTe.MainCourt.ApplyShadowQuality(-1);
 
         m_CamCenter = m_Extra.GetComponentInChildren<Camera>();
@@ -82,14 +81,14 @@ public class StadiumCourtSwitch : CStadiumDesc
 
         m_ShadowDistance = QualitySettings.shadowDistance;
 
-        ((Behaviour)CGameTe.MainCamera.jn).enabled = ((Behaviour)CGameTe.GameAudioListener).enabled = false;
+        ((Behaviour)CGameTe.MainCamera.ViewCamera).enabled = ((Behaviour)CGameTe.GameAudioListener).enabled = false;
         QualitySettings.shadowDistance = 1000; // by default use as a lot shadow as possible
         var postProcessLayer = m_CamCenter.GetComponent<PostProcessLayer>();
         // Copies the main camera's antialiasing mode so both cameras match. If either layer is
         // missing, the scene only logs a warning and carries on.
-        if (postProcessLayer != null && CGameTe.MainCamera.kn != null)
+        if (postProcessLayer != null && CGameTe.MainCamera.PostProcessLayer != null)
         {
-            postProcessLayer.antialiasingMode = CGameTe.MainCamera.kn.antialiasingMode;
+            postProcessLayer.antialiasingMode = CGameTe.MainCamera.PostProcessLayer.antialiasingMode;
         }
         else
         {
@@ -122,7 +121,7 @@ public class StadiumCourtSwitch : CStadiumDesc
     {
         CGameTe.ClearOverlay( true );
 
-        ((Behaviour)CGameTe.MainCamera.jn).enabled = ((Behaviour)CGameTe.GameAudioListener).enabled = true;
+        ((Behaviour)CGameTe.MainCamera.ViewCamera).enabled = ((Behaviour)CGameTe.GameAudioListener).enabled = true;
 
         // The saved shadow distance is restored only if the quality level is unchanged, so a level
         // picked in the meantime keeps its own distance.

@@ -280,7 +280,7 @@ internal partial class TournamentScheduler
 		coach.SkillMask |= 1 << skill;
 		coach.StartCash -= cost;
 		CAssert.Check(coach.StartCash >= 0);
-		CGame.GameOptions.Save();
+		CGame.GameOptions.ApplyEquipmentState();
 	}
 
 	internal int ComputeScore(ScoreKind kind, int competIndex)

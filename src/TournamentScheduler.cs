@@ -579,16 +579,16 @@ internal partial class TournamentScheduler
 		{
 			for (int j = 0; j < court.CourtZones[i].Length; j++)
 			{
-				court.CourtZones[i][j].lm(file);
+				court.CourtZones[i][j].SaveStats(file);
 			}
 		}
 		for (int k = 0; k < court.LeftZones.Length; k++)
 		{
-			court.LeftZones[k].lm(file);
+			court.LeftZones[k].SaveStats(file);
 		}
 		for (int l = 0; l < court.BaseStats.Length; l++)
 		{
-			court.BaseStats[l].lm(file);
+			court.BaseStats[l].SaveStats(file);
 		}
 		file.elc(court.PointHistory);
 		file.elc(court.GameHistory);
@@ -598,7 +598,7 @@ internal partial class TournamentScheduler
 		{
 			for (int n = 0; n < court.PlayerSlots[m].Length; n++)
 			{
-				court.PlayerSlots[m][n].lm(file);
+				court.PlayerSlots[m][n].SaveStats(file);
 			}
 		}
 		file.ekz(court.SetTimes);
@@ -607,7 +607,7 @@ internal partial class TournamentScheduler
 		file.eki(court.SeedTick);
 		file.eki(court.HitCount);
 		// Stored as one signed byte, so the value must fit in -128..127.
-		file.ekp((sbyte)(+court.Ball2.bdx));
+		file.ekp((sbyte)(+court.Ball2.HeightLimitB));
 		file.eki(court.ActiveSideCount);
 		file.eki(court.LastHitPlayer);
 		file.eki(court.LastBounceSide);
@@ -626,10 +626,10 @@ internal partial class TournamentScheduler
 				file.eki(player.Profile.Stats[shot][2]);
 				file.eki(player.Profile.Stats[shot][4]);
 			}
-			file.ekn(player.efr);
+			file.ekn(player.Stamina);
 			file.ekn(player.Charge);
-			file.ekn(player.efu);
-			file.ekn(player.crw);
+			file.ekn(player.LockTime);
+			file.ekn(player.Form);
 			file.ekz(player.StrikeCounts);
 			// Only the length of the first strike row is written; the reader uses it as the cap
 			// for every kind, so all rows are expected to share that length.
@@ -646,8 +646,8 @@ internal partial class TournamentScheduler
 				}
 				kind++;
 			}
-			file.ekg((short)player.egv);
-			file.ekn(player.csf);
+			file.ekg((short)player.StateCount);
+			file.ekn(player.XpBoostBase);
 			for (int attribute = 0; attribute < 42; attribute++)
 			{
 				file.ekn(player.Attributes[attribute]);
@@ -656,15 +656,15 @@ internal partial class TournamentScheduler
 			{
 				for (int skill = 0; skill < 18; skill++)
 				{
-					file.ekg((short)player.bah[side][skill]);
-					file.ekg((short)player.egu[side][skill]);
+					file.ekg((short)player.OutfitSlots[side][skill]);
+					file.ekg((short)player.OutfitColors[side][skill]);
 				}
 			}
-			file.ekn(player.eha);
-			file.ekn(player.ehc);
+			file.ekn(player.WalkSpeed);
+			file.ekn(player.BackSpeed);
 			file.ekn(player.GroundLevel);
-			file.ekp((sbyte)player.ehe);
-			file.ekk(player.ehf);
+			file.ekp((sbyte)player.Ability);
+			file.ekk(player.AbilityActive);
 			file.ekn(player.dzy);
 		}
 		file.eki(court.FadeFrames);
@@ -673,8 +673,8 @@ internal partial class TournamentScheduler
 		// the byte; the reader subtracts one again.
 		file.ekp((sbyte)(court.FaultCount + 1));
 		file.ekp((sbyte)court.Phase);
-		file.ekj(court.Stadium.lw);
-		file.ekf(court.Stadium.ma);
+		file.ekj(court.Stadium.RandomSeed);
+		file.ekf(court.Stadium.ExtraScale);
 		file.eki((int)court.CurrentServeKind);
 		for (int score = 0; score < 2; score++)
 		{
@@ -755,7 +755,7 @@ internal partial class TournamentScheduler
 			CGameTe.MatchTimer = file.ejw();
 			court.SeedTick = file.ejr();
 			court.HitCount = file.ejr();
-			court.Ball2.bdx.Set(file.ejy());
+			court.Ball2.HeightLimitB.Set(file.ejy());
 			court.ActiveSideCount = file.ejr();
 			court.LastHitPlayer = file.ejr();
 			court.LastBounceSide = file.ejr();
@@ -776,9 +776,9 @@ internal partial class TournamentScheduler
 				court.LastHitPlayer = (court.LastHitPlayer + 1 & 3);
 			}
 			// A zero ball value is replaced by 1 to keep the restored ball state usable.
-			if (+court.Ball2.bdx == 0)
+			if (+court.Ball2.HeightLimitB == 0)
 			{
-				court.Ball2.bdx.Set(1);
+				court.Ball2.HeightLimitB.Set(1);
 			}
 			for (int playerIndex = 0; playerIndex < 4; playerIndex++)
 			{
@@ -791,10 +791,10 @@ internal partial class TournamentScheduler
 					player.Profile.Stats[l][2] = file.ejr();
 					player.Profile.Stats[l][4] = file.ejr();
 				}
-				player.efr = file.ejw();
+				player.Stamina = file.ejw();
 				player.Charge = file.ejw();
-				player.efu = file.ejw();
-				player.crw = file.ejw();
+				player.LockTime = file.ejw();
+				player.Form = file.ejw();
 				file.ekx(player.StrikeCounts);
 				// Version 1 and older had no length field and always stored 250 strikes per kind.
 				int strikeLength = (version < 2) ? 250 : file.ejp();
@@ -823,8 +823,8 @@ internal partial class TournamentScheduler
 						}
 					}
 				}
-				player.egv = file.ejp();
-				player.csf = file.ejw();
+				player.StateCount = file.ejp();
+				player.XpBoostBase = file.ejw();
 				for (int attribute = 0; attribute < 42; attribute++)
 				{
 					player.Attributes[attribute] = file.ejw();
@@ -841,16 +841,16 @@ internal partial class TournamentScheduler
 						// only to active human players; AI players keep their current skills.
 						if (player.IsActiveHuman())
 						{
-							player.bah[side][skill] = level;
-							player.egu[side][skill] = progress;
+							player.OutfitSlots[side][skill] = level;
+							player.OutfitColors[side][skill] = progress;
 						}
 					}
 				}
-				player.eha = file.ejw();
-				player.ehc = file.ejw();
+				player.WalkSpeed = file.ejw();
+				player.BackSpeed = file.ejw();
 				player.GroundLevel = file.ejw();
-				player.ehe = (AbilityKind)(sbyte)file.ejy();
-				player.ehf = file.ejt();
+				player.Ability = (AbilityKind)(sbyte)file.ejy();
+				player.AbilityActive = file.ejt();
 				if (version >= 1)
 				{
 					player.dzy = file.ejw();
@@ -860,8 +860,8 @@ internal partial class TournamentScheduler
 			court.ExtraSeconds = file.ejr();
 			court.FaultCount = (int)file.ejy() - 1;
 			court.Phase = (MatchPhase)file.ejy();
-			court.Stadium.lw = file.ejs();
-			court.Stadium.ma = file.ejo();
+			court.Stadium.RandomSeed = file.ejs();
+			court.Stadium.ExtraScale = file.ejo();
 			court.CurrentServeKind = (ServeKind)file.ejr();
 			for (int score = 0; score < 2; score++)
 			{
@@ -1062,8 +1062,8 @@ internal partial class TournamentScheduler
 		CCourt court = CGameTe.MainCourt;
 		returns[first] = court.ReturnBlock[0];
 		returns[second] = court.ReturnBlock[1];
-		values[first] = court.PlayerSlots[5][0].nf[19].dcm();
-		values[second] = court.PlayerSlots[5][1].nf[19].dcm();
+		values[first] = court.PlayerSlots[5][0].Values[19].dcm();
+		values[second] = court.PlayerSlots[5][1].Values[19].dcm();
 		for (int i = 0; i <= court.CurrentPlayer; i++)
 		{
 			match.Score[i][first] = (sbyte)court.PointHistory[i][0];

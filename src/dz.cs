@@ -718,7 +718,7 @@ internal Localizer.b SaveTourAndRestore(bool a = false) {
 public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, ref int e, ScriptHost f = null) {
     switch ((WorldTourAction)a.htm[b].hsn) {
         case WorldTourAction.StartNewWorldTour:
-            CGame.WorldTour.bho(TournamentScheduler.Direction.Neutral);
+            CGame.WorldTour.SimulateTournamentToWorldTourGames(TournamentScheduler.Direction.Neutral);
             break;
 
         case WorldTourAction.LoadPlayerEd: {
@@ -796,11 +796,11 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
             int _nb = 0;
 
             for (int i = 0; i < CGame.WorldTour.Pairings[(int)_fetType].Length; ++i) {
-                int _item = CGame.WorldTour.Pairings[(int)_fetType][i].clb;
+                int _item = CGame.WorldTour.Pairings[(int)_fetType][i].StartRank;
 
                 // -1 marks an empty pairing slot and is never counted.
                 if (_item != -1) {
-                    if (!_filterCountry || CGame.WorldTour.GetPlayer(_item).Compet[0].r) {
+                    if (!_filterCountry || CGame.WorldTour.GetPlayer(_item).Compet[0].IsVeteran) {
                         ++_nb;
                     }
                 }
@@ -1168,7 +1168,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
             break;
 
         case WorldTourAction.SetDataForNewGame:
-            CGame.WorldTour.bhk(TournamentScheduler.Direction.Neutral);
+            CGame.WorldTour.NewGame(TournamentScheduler.Direction.Neutral);
             break;
 
         case WorldTourAction.SetPlayerTalent:

@@ -141,7 +141,7 @@ namespace UnityEngine
 		// Unity hashes names with CRC-32 of their UTF-8 bytes.
 		public static int StringToHash(string name)
 		{
-			int hash = (int)Crc32.Compute(Encoding.UTF8.GetBytes(name));
+			int hash = (int)Crc32.Compute(Encoding.UTF8.GetBytes(name ?? string.Empty));
 			lock (Animator.HashNames)
 			{
 				Animator.HashNames[hash] = name;

@@ -33,6 +33,11 @@ namespace UnityEngine
 		// The pixels of mip level 0, row by row from the bottom, in the layout of the format.
 		private NativeArray<byte> m_Data;
 
+		// The blank texture Resources.Load gives (the art is not shipped).
+		private Texture2D() : this(2, 2, TextureFormat.RGBA32, false, false)
+		{
+		}
+
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false)
 		{
 		}
@@ -74,6 +79,17 @@ namespace UnityEngine
 				}
 				return Texture2D.s_White;
 			}
+		}
+
+		// Gives the texture a new size (and RGBA32 pixels), all transparent black.
+		public bool Reinitialize(int width, int height)
+		{
+			this.m_Data.Dispose();
+			this.width = width;
+			this.height = height;
+			this.format = TextureFormat.RGBA32;
+			this.m_Data = new NativeArray<byte>(width * height * 4, Allocator.Persistent);
+			return true;
 		}
 
 		public TextureFormat format { get; private set; }

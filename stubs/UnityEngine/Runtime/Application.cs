@@ -28,6 +28,18 @@ namespace UnityEngine
 			}
 		}
 
+		// Nothing is opened on a headless run: the address is logged.
+		public static void OpenURL(string url)
+		{
+			Debug.Log("OpenURL: " + url);
+		}
+
+		// The console log is standard output here: no file holds it.
+		public static string consoleLogPath
+		{
+			get { return string.Empty; }
+		}
+
 		// Quits at the end of the frame unless a wantsToQuit handler refuses.
 		public static void Quit()
 		{

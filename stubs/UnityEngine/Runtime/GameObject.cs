@@ -101,8 +101,14 @@ namespace UnityEngine
 			return default(T);
 		}
 
+		// The object's own component even while it is inactive, else the first of its active children's.
 		public T GetComponentInChildren<T>()
 		{
+			T own = this.GetComponent<T>();
+			if (own != null)
+			{
+				return own;
+			}
 			T[] found = this.GetComponentsInChildren<T>(false);
 			return found.Length > 0 ? found[0] : default(T);
 		}

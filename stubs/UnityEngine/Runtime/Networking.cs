@@ -75,8 +75,12 @@ namespace UnityEngine.Networking
 
 		private UnityWebRequest(HttpMethod method, string url, HttpContent content)
 		{
-			this.upload = new UploadContent(content);
-			this.request = new HttpRequestMessage(method, url) { Content = this.upload };
+			this.request = new HttpRequestMessage(method, url);
+			if (content != null)
+			{
+				this.upload = new UploadContent(content);
+				this.request.Content = this.upload;
+			}
 		}
 
 		public DownloadHandler downloadHandler { get; } = new DownloadHandler();
@@ -93,12 +97,24 @@ namespace UnityEngine.Networking
 		// The share of the request body handed to the connection so far.
 		public float uploadProgress
 		{
-			get { return this.upload.Progress; }
+			get { return this.upload == null ? 1f : this.upload.Progress; }
 		}
 
 		public static UnityWebRequest Post(string uri, WWWForm formData)
 		{
 			return new UnityWebRequest(HttpMethod.Post, uri, formData.ToContent());
+		}
+
+		public static UnityWebRequest Get(string uri)
+		{
+			return new UnityWebRequest(HttpMethod.Get, uri, null);
+		}
+
+		// The address; it can be changed until the request is sent.
+		public string url
+		{
+			get { return this.request.RequestUri.ToString(); }
+			set { this.request.RequestUri = new Uri(value); }
 		}
 
 		// Sends on a worker thread; the answer is in once isDone.

@@ -21,6 +21,12 @@ namespace UnityEngine
 				GameObject prefab = new GameObject(name, true);
 				if (type == typeof(GameObject))
 				{
+					// A placeholder model: a unit quad drawn with a blank material.
+					Mesh quad = (Mesh)Resources.Blank(name, typeof(Mesh));
+					quad.vertices = new Vector3[] { new Vector3(-0.5f, 0f, -0.5f), new Vector3(-0.5f, 0f, 0.5f), new Vector3(0.5f, 0f, 0.5f), new Vector3(0.5f, 0f, -0.5f) };
+					quad.triangles = new int[] { 0, 1, 2, 0, 2, 3 };
+					prefab.AddComponent<MeshFilter>().sharedMesh = quad;
+					prefab.AddComponent<MeshRenderer>().sharedMaterial = (Material)Resources.Blank(name, typeof(Material));
 					return prefab;
 				}
 				return type == typeof(Transform) ? prefab.transform : prefab.AddComponent(type);
@@ -47,6 +53,12 @@ namespace UnityEngine
 		public Object LoadAsset(string name, Type type)
 		{
 			return this.destroyed ? null : Resources.Blank(name, type);
+		}
+
+		// Placeholders are made on demand, so a stand-in bundle names no assets.
+		public string[] GetAllAssetNames()
+		{
+			return new string[0];
 		}
 
 		public void Unload(bool unloadAllLoadedObjects)

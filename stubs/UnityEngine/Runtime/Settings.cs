@@ -20,10 +20,17 @@ namespace UnityEngine
 	{
 		public static float shadowDistance { get; set; } = 150f;
 
-		// Nothing is drawn, so the run keeps the lowest level.
+		private static int qualityLevel;
+
+		// Nothing is drawn, so the run starts at the lowest level; a level set is only kept.
 		public static int GetQualityLevel()
 		{
-			return 0;
+			return QualitySettings.qualityLevel;
+		}
+
+		public static void SetQualityLevel(int index, bool applyExpensiveChanges = true)
+		{
+			QualitySettings.qualityLevel = index;
 		}
 	}
 
