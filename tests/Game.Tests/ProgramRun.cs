@@ -1,0 +1,30 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+// Runs the program as its users start it (the player, in a process of its own) with the given
+// actions, in a fresh user folder, and gives back what it wrote to the console.
+internal static class ProgramRun
+{
+	internal static string Run(string actions, out string userFolder)
+	{
+		userFolder = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(userFolder);
+		string actionFile = Path.Combine(userFolder, "actions.txt");
+		File.WriteAllText(actionFile, actions);
+		ProcessStartInfo start = new ProcessStartInfo("dotnet");
+		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+		start.ArgumentList.Add(actionFile);
+		start.Environment["GAME_USER_FOLDER"] = userFolder;
+		start.RedirectStandardOutput = true;
+		start.RedirectStandardError = true;
+		using (Process process = Process.Start(start))
+		{
+			process.ErrorDataReceived += (sender, e) => { };
+			process.BeginErrorReadLine();
+			string output = process.StandardOutput.ReadToEnd();
+			process.WaitForExit();
+			return output;
+		}
+	}
+}
