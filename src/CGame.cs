@@ -135,6 +135,8 @@ internal abstract class CGame : MonoBehaviour
 		{
 			CGame.WorldTour = new TournamentScheduler();
 		}
+		// Its static tables (the faces' blendshapes among them) serve every player, trial or not.
+		CGame.WorldTour.LoadStaticConfig();
 		if (!GameSettings.m_Trial && this.m_LoadTour)
 		{
 			this.LoadSavedTour();

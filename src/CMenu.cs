@@ -166,7 +166,7 @@ internal class CMenu : ListNode
 	}
 
 	// Reads the menu file. One statement a line, '#' starts a comment:
-	//   title TEXT       the title          flags WORD...   fullscreen, showhud, runsgame
+	//   title TEXT       the title          flags WORD...   fullscreen, showhud, runsgame, refresh
 	//   art NAME         the background     do COMMAND...   a script line: of the menu's opening
 	//   item TEXT        a new item                          before the first item, else of the item
 	//   include NAME     the lines of Menu/NAME
@@ -298,6 +298,9 @@ internal class CMenu : ListNode
 				break;
 			case "runsgame":
 				flags |= MenuFlag.RunsGame;
+				break;
+			case "refresh":
+				flags |= MenuFlag.Refresh;
 				break;
 			default:
 				Debug.LogWarningFormat("Warning: unknown menu flag '{0}'\n", word);

@@ -4,7 +4,7 @@ internal enum DemoMode
 {
 	None = 0,
 	f = None,
-	kg = None,
+	kg = Playing,
 	Recording = 1,
 	RecordDemo = Recording,
 	gpx = Recording,

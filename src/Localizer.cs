@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 // The menus. As a class it is the base of the menu handlers (WorldTourMenuHandler, then
@@ -679,7 +680,8 @@ internal class Localizer
 	}
 
 	// Once a frame (from CGame.Update): opens the main menu when the menus are on and none is open, goes
-	// back to the menus when asked (demo end, Boot) and closes the menu on top on Escape.
+	// back to the menus when asked (demo end, Boot), closes the menu on top on Escape, else runs again the
+	// opening script of a menu flagged refresh.
 	internal static void Update()
 	{
 		if (GameSettings.m_Initializing != GameSettings.GeLevel.Done)
@@ -712,6 +714,10 @@ internal class Localizer
 		else if (GameSettings.m_Menu == MenuState.Menu && Input.GetKeyDown(KeyCode.Escape) && Localizer.CurrentMenu != null && Localizer.CurrentMenu.Next != null)
 		{
 			Localizer.MenuBack(false, true);
+		}
+		else if (GameSettings.m_Menu == MenuState.Menu && Localizer.CurrentMenu != null && (Localizer.CurrentMenu.Flags & MenuFlag.Refresh) != 0 && Localizer.CurrentMenu.Data != null && !Localizer.IsBusy)
+		{
+			Localizer.CurrentMenu.Data.Enter.Run(0, null);
 		}
 	}
 
@@ -843,6 +849,24 @@ internal class Localizer
 		args.SetValue(value, -1);
 	}
 
+	// if A [B]: A equals B (as numbers when both are), or without B, A is neither empty nor 0.
+	private static bool Holds(ScriptHost.ArgList args)
+	{
+		string a = args.GetString(0);
+		if (args.Count < 2)
+		{
+			return a.Length > 0 && IniFile.ToDouble(a, 1.0) != 0.0;
+		}
+		string b = args.GetString(1);
+		double x;
+		double y;
+		if (double.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out x) && double.TryParse(b, NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+		{
+			return x == y;
+		}
+		return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+	}
+
 	// Runs the items of menu flagged random with a new random pick each.
 	private static void Randomize(CMenu menu)
 	{
@@ -877,9 +901,10 @@ internal class Localizer
 
 	// Localizer's words: menu NAME [$1..$9], back, closeall, quit, menukey, save, random, set TARGET VALUE,
 	// add TARGET AMOUNT, toggle TARGET, text TARGET KEY, slide TARGET MIN MAX STEP, message NAME [P1..P5],
-	// startgame [SECTION], setlanguage LANGUAGE, updatesound, applydisplay; and the words of the codes the
-	// game's handler runs: endmatch, pause, eloresult N, netinit, nethost (6 arguments, the 6th a section),
-	// netjoin SLOT HOST, netroominfo ROOM SECTION SORTED.
+	// if A [B] (the next line runs only when A equals B, or without B when A is set),
+	// startgame [SECTION [MODE]] (MODE NwGame: the online match), setlanguage LANGUAGE, updatesound,
+	// applydisplay; and the words of the codes the game's handler runs: endmatch, pause, eloresult N,
+	// netinit, nethost (6 arguments, the 6th a section), netjoin SLOT HOST, netroominfo ROOM SECTION SORTED.
 	public virtual bool MapCommandToAction(ScriptHost a, ScriptHost.ScriptCall b, string c, string d, ref int e, CMenu f)
 	{
 		GameFlags.icz = true;
@@ -907,6 +932,10 @@ internal class Localizer
 		case "random":
 			b.hsn = ScriptHost.CommandCode.Random;
 			break;
+		case "if":
+			b.hsn = ScriptHost.CommandCode.If;
+			e = Localizer.ParseArgs(a, b, d, e, f, 2, 1);
+			break;
 		case "set":
 			b.hsn = ScriptHost.CommandCode.Set;
 			e = a.dhl(b, c, d, e, f, ScriptHost.CommandCode.None, 1, 0);
@@ -933,7 +962,7 @@ internal class Localizer
 			break;
 		case "startgame":
 			b.hsn = ScriptHost.CommandCode.StartGame;
-			e = Localizer.ParseArgs(a, b, d, e, f, 1, 1);
+			e = Localizer.ParseArgs(a, b, d, e, f, 2, 2);
 			break;
 		case "setlanguage":
 			b.hsn = ScriptHost.CommandCode.SetLanguage;
@@ -1094,6 +1123,12 @@ internal class Localizer
 		case ScriptHost.CommandCode.Random:
 			Localizer.Randomize(host.Menu);
 			break;
+		case ScriptHost.CommandCode.If:
+			if (!Localizer.Holds(args))
+			{
+				pos++;
+			}
+			break;
 		case ScriptHost.CommandCode.Set:
 			args.Entry.SetText(args.GetString(0));
 			break;
@@ -1115,7 +1150,7 @@ internal class Localizer
 			break;
 		case ScriptHost.CommandCode.StartGame:
 			Localizer.CloseAll();
-			GameSettings.m_pCurrent.StartGame2((args.Count > 0 && args.GetString(0).Length > 0) ? args.GetString(0) : null, null, true);
+			GameSettings.m_pCurrent.StartGame2((args.Count > 0 && args.GetString(0).Length > 0) ? args.GetString(0) : null, (args.Count > 1) ? args.GetString(1) : null, true);
 			stop = true;
 			break;
 		case ScriptHost.CommandCode.SetLanguage:

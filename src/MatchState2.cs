@@ -566,6 +566,12 @@ internal class MatchState2
 	{
 		while (MatchState2.Current != null)
 		{
+			// A menu asks for the session to end (set [NW_Intern]CloseSession 1): a host's room closes.
+			if (ConfigStore.Config.GetInt("NW_Intern", "CloseSession", 0, false) != 0)
+			{
+				ConfigStore.Config.SetNumber("NW_Intern", "CloseSession", 0.0);
+				MatchState2.CloseSession();
+			}
 			if (MatchState2.Protocol == MatchState2.ServerKind.Http)
 			{
 				if (MatchState2.iob.Changed)

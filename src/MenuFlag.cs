@@ -14,6 +14,10 @@ internal static class MenuFlag
 	// The menu lays over a running game (pause and in-game menus): the match keeps its state.
 	internal const int RunsGame = 8;
 
+	// The menu's opening script runs again every frame while it is on top (a menu that waits for
+	// something, with if).
+	internal const int Refresh = 16;
+
 	// Item: a slide wraps from one end of its range to the other.
 	internal const int Wrap = 256;
 

@@ -28,6 +28,7 @@ internal class ScriptHost
 		Random = 12,
 		UpdateSound = 13,
 		Resume = 14,
+		If = 15,
 		ApplyDisplay = 18,
 		EndMatch = 25,
 		Slide = 29,
