@@ -717,7 +717,7 @@ internal class MatchState2
 		}
 	}
 
-	private static void OnRoomList(bool success, object data, object state)
+	internal static void OnRoomList(bool success, object data, object state)
 	{
 		if (!success)
 		{
@@ -807,7 +807,7 @@ internal class MatchState2
 		form.AddField("Id", MatchState2.ioc[row].Id.ToString());
 		WebRequests.Request(MatchState2.ServerUrl, form, delegate(bool success, object data, object unused)
 		{
-			IPEndPoint host = success ? MatchState2.ParseAddress(MatchState2.Text(MatchState2.ParseFields(data as string), "Address")) : null;
+			IPEndPoint host = success ? MatchState2.JoinAddress(data as string) : null;
 			if (host == null || MatchState2.Status != MatchState2.EStatus.Listening)
 			{
 				if (MatchState2.Status == MatchState2.EStatus.Listening)
@@ -962,10 +962,10 @@ internal class MatchState2
 		return int.TryParse(MatchState2.Text(fields, key), out value) ? value : 0;
 	}
 
-	// A host's address from the server; only this machine's.
-	private static IPEndPoint ParseAddress(string text)
+	// The host's address in the server's join answer (Address=IP:PORT); only this machine's.
+	internal static IPEndPoint JoinAddress(string answer)
 	{
 		IPEndPoint address;
-		return (IPEndPoint.TryParse(text, out address) && IPAddress.IsLoopback(address.Address) && address.Port != 0) ? address : null;
+		return (IPEndPoint.TryParse(MatchState2.Text(MatchState2.ParseFields(answer), "Address"), out address) && IPAddress.IsLoopback(address.Address) && address.Port != 0) ? address : null;
 	}
 }
