@@ -133,7 +133,12 @@ internal abstract class CGame : MonoBehaviour
 		}
 		if (CGame.WorldTour == null)
 		{
+			// The tour's tables of the current language: countries, money, injuries, sponsors and
+			// trainers (read again when the language changes).
 			CGame.WorldTour = new TournamentScheduler();
+			CGame.WorldTour.LoadIniData();
+			// Which rank the computer players' skills follow (CPlayerBnk.RankSource, or a year).
+			CPlayerBnk.ConfigEntry = GameSettings.CreateIniEntry("WT_Intern", "SkillRankSource", 0f);
 		}
 		if (!GameSettings.m_Trial && this.m_LoadTour)
 		{

@@ -365,7 +365,7 @@ internal partial class TournamentScheduler
 		internal float PlayEfficiency;
 		internal	TournamentScheduler.InjuryInfo.InjurySkill[]  Levels;
 
-		internal class InjurySkill
+		internal struct InjurySkill
 		{
 			internal sbyte Num;
 			internal sbyte Level;

@@ -508,8 +508,11 @@ internal partial class TournamentScheduler
 		return table;
 	}
 
-	// Every style weighs the playing skills (0-23) and the mental ones (27-34) by 1, and leaves out
-	// form, injury, experience, double spirit and surfaces.
+	// Every style weighs the skills alike, in percent: ComputeEffectiveRating sums the weighted
+	// strokes (0-5) and skills 10 and up and takes a quarter of it, so the weights counted there sum
+	// to 400 and a player with every skill at 100 rates 100, on the scale of the base rating and
+	// the serve. Strokes and serve 30, return 20, the other shots 8, the physical skills 20, the
+	// mental ones 6; form, injury, experience, double spirit and surfaces are left out.
 	private static int[,] BuildStyleSkillDeltas()
 	{
 		int[,] table = new int[10, 42];
@@ -517,7 +520,7 @@ internal partial class TournamentScheduler
 		{
 			for (int skill = 0; skill < 42; skill++)
 			{
-				table[style, skill] = (skill <= 23 || (skill >= 27 && skill <= 34)) ? 1 : 0;
+				table[style, skill] = (skill <= 8) ? 30 : (skill == 9) ? 20 : (skill <= 18) ? 8 : (skill <= 23) ? 20 : (skill >= 27 && skill <= 34) ? 6 : 0;
 			}
 		}
 		return table;

@@ -6,9 +6,15 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
+		// Set by the host (the player): fills a placeholder whose content the game reads, such as the entries of an
+		// animation list.
+		public static Action<string, Object> FillPlaceholder;
+
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			return Resources.Blank(path, systemTypeInstance);
+			Object asset = Resources.Blank(path, systemTypeInstance);
+			Resources.FillPlaceholder?.Invoke(path, asset);
+			return asset;
 		}
 
 		// A new blank object of the asked type named after the path's last part; a GameObject or component is a prefab
