@@ -55,9 +55,11 @@ internal static class ArrayUtil
 		return array;
 	}
 
+	// The rows only: the callers of object rows (checksum tables, country lists, outfit entries)
+	// make each element themselves where they find it null.
 	internal static T[][] cjx<T>(int rows, int columns, bool makeThemColrName = true)
 	{
-		return ArrayUtil.CreateJagged<T>(rows, columns, makeThemColrName);
+		return ArrayUtil.CreateJagged<T>(rows, columns, false);
 	}
 
 	internal static T[][] ckv<T>(int rows, int columns)

@@ -1,5 +1,7 @@
 // Save file chunk ids (a short before each chunk). etl is the header, checked as 18688 when the
-// saves are listed; the ids count up in declaration order.
+// saves are listed; the ids count up in declaration order. Load tracks the 23 ids from etn to euh
+// and reads euh (the archived ranks) as its chunk 22 (AchievementBaseId); the two ids before euh
+// name no chunk that is still written.
 internal enum EChunk : ushort
 {
 	etl = 18688,
@@ -24,5 +26,5 @@ internal enum EChunk : ushort
 	eue,
 	euf,
 	eug,
-	euh,
+	euh = etn + 22,
 }

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// The career (the world tour), run as its players run it: through the career's menus, in the player
+// of its own process (a trial: the career the program makes when there is no save, men's or
+// women's at random).
+public class CareerTests
+{
+	// Plans the Futures of the 4th week from the calendar, then lets the tour run to it.
+	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\n";
+
+	// The player's match, simulated at once; the tour stops after it.
+	private const string SimulateMatch = "click Simulate the match\nclick Play the match out at once\nclick Back\nwait 30\n";
+
+	// Rank, name and points of each line of a ranking export.
+	private static Dictionary<string, string> ReadRanking(string path)
+	{
+		Dictionary<string, string> ranking = new Dictionary<string, string>();
+		foreach (string line in File.ReadAllLines(path))
+		{
+			string[] parts = line.Split(';');
+			if (parts.Length == 6 && parts[0].Trim() != "Rank")
+			{
+				ranking[parts[1].Trim()] = parts[3].Trim() + ";" + parts[5].Trim();
+			}
+		}
+		return ranking;
+	}
+
+	[Fact]
+	public void NewCareerReachesItsFirstWeek()
+	{
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\nclick setdatafornewgame\nclick startnewworldtour\nclick Back\n" + PlanAndPlay + "wait 10\nquit\n", out string user);
+		Assert.Contains("==> Starting new game", screen);
+		Assert.Contains("Loaded 'Ini/Tour.", screen);
+		// The weeks before the planned one go by, and the player's first match is offered.
+		Assert.Contains("DoRound: week 1, day 7", screen);
+		Assert.Contains("[Simulate the match]", screen);
+		Assert.True(screen.IndexOf("DoRound: week 1") < screen.IndexOf("[Simulate the match]"));
+	}
+
+	[Fact]
+	public void WeeksGoByWithTheOtherPlayersMatchesAndTheRankingsChange()
+	{
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick exportranktocsv\nclick Back\n" + PlanAndPlay + SimulateMatch + "click Back\nclick Rankings\nclick exportranktocsv\nquit\n", out string user);
+		Assert.Contains("DoRound: week 2, day 7", screen);
+		string[] exports = Directory.GetFiles(user, "TE4_ProRankingSinglesEntry_*.csv").OrderBy(name => name).ToArray();
+		Assert.Equal(2, exports.Length);
+		Assert.EndsWith("2016-52.csv", exports[0]);
+		Assert.EndsWith("2017-03.csv", exports[1]);
+		Dictionary<string, string> before = ReadRanking(exports[0]);
+		Dictionary<string, string> after = ReadRanking(exports[1]);
+		// The same players, most of whom played and moved: their points and tournaments changed.
+		Assert.True(before.Count > 200);
+		Assert.Equal(before.Keys.OrderBy(name => name), after.Keys.OrderBy(name => name));
+		Assert.True(before.Count(entry => entry.Value != after[entry.Key]) > before.Count / 4);
+	}
+
+	// The chunks of a save by id (a short id, an int length, a version byte, the body).
+	private static Dictionary<int, byte[]> ReadChunks(string path)
+	{
+		Dictionary<int, byte[]> chunks = new Dictionary<int, byte[]>();
+		byte[] data = File.ReadAllBytes(path);
+		for (int at = 0; at < data.Length;)
+		{
+			int id = BitConverter.ToUInt16(data, at);
+			int length = BitConverter.ToInt32(data, at + 2);
+			chunks[id] = data.Skip(at + 6).Take(length + 1).ToArray();
+			at += 7 + length;
+		}
+		return chunks;
+	}
+
+	[Fact]
+	public void SavedCareerLoadsBackToItsState()
+	{
+		// Saved in slot 1 after the player's match, loaded back, saved again in slot 2.
+		string screen = ProgramRun.Run("wait 5\nclick Career\n" + PlanAndPlay + SimulateMatch + "click Save slot (-1: the current one)\nclick savetour\nclick loadtour\nwait 5\nclick Save slot (-1: the current one)\nclick savetour\nquit\n", out string user);
+		Assert.Contains("Loading Saved Game:", screen);
+		string saved = Directory.GetFiles(user, "Tour01.sav", SearchOption.AllDirectories).Single();
+		Dictionary<int, byte[]> before = ReadChunks(saved);
+		Dictionary<int, byte[]> after = ReadChunks(saved.Replace("Tour01", "Tour02"));
+		// The calendar, draws, archived results, players, team and the player's own bank come back
+		// as saved; only the header (its time), the ranking records the load works out again from
+		// them (18692) and the random state the load draws from (18702) may differ.
+		Assert.Equal(before.Keys.OrderBy(id => id), after.Keys.OrderBy(id => id));
+		Assert.True(before.Count >= 22);
+		foreach (int id in before.Keys.Where(id => id != 18688 && id != 18692 && id != 18702))
+		{
+			Assert.True(before[id].SequenceEqual(after[id]), "chunk " + id + " differs");
+		}
+		Assert.Equal(before[18692].Length, after[18692].Length);
+	}
+
+	[Fact]
+	public void RankingPlayerSheetAndYearlyStatsAreExportedToCsv()
+	{
+		ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick exportranktocsv\nclick Back\nclick Players\nclick exportcharsheettocsv\nclick Back\nclick Matches and statistics\nclick exportyearlystattocsv\nquit\n", out string user);
+		string ranking = File.ReadAllText(Path.Combine(user, "TE4_ProRankingSinglesEntry_2016-52.csv"));
+		Assert.StartsWith("Rank; Name; Country; Points", ranking);
+		Assert.Contains("\r\n1; ", ranking);
+		// The player's sheet and yearly statistics, under the career player's name.
+		string sheet = File.ReadAllText(Path.Combine(user, "TE4_Player # Player # 2016-52.csv"));
+		Assert.StartsWith("Name; Player", sheet);
+		Assert.Contains("SkillName01; ", sheet);
+		string yearly = File.ReadAllText(Path.Combine(user, "TE4_YearlyStat # Player.csv"));
+		Assert.StartsWith("Name; Player", yearly);
+		Assert.Contains("\r\n2017; ", yearly);
+	}
+
+	[Fact]
+	public void TrainingRaisesASkillAndACoachJoinsTheTeam()
+	{
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick loadplayered\nclick Back\nclick Training\nclick trainskill\nclick Back\nclick Players\nclick loadplayered\nclick Back\nclick Team and sponsors\nclick getnbtrainer\nclick hirefire\nclick getnbtrainer\nquit\n", out string user);
+		// The values shown after the player's forehand power and the count of hired trainers.
+		List<string> lines = screen.Split('\n').Select(line => line.TrimEnd('\r')).ToList();
+		List<float> power = new List<float>();
+		List<int> trainers = new List<int>();
+		for (int i = 0; i + 1 < lines.Count; i++)
+		{
+			if (lines[i] == "[loadplayered]" && float.TryParse(lines[i + 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float value))
+			{
+				power.Add(value);
+			}
+			if (lines[i] == "[getnbtrainer]" && int.TryParse(lines[i + 1], out int count))
+			{
+				trainers.Add(count);
+			}
+		}
+		Assert.True(power.Count >= 2 && power.Last() > power.First() + 1f);
+		Assert.True(trainers.Count >= 2 && trainers.Last() == trainers.First() + 1);
+	}
+}
