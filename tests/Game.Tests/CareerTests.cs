@@ -134,3 +134,129 @@ public class CareerTests
 		Assert.True(trainers.Count >= 2 && trainers.Last() == trainers.First() + 1);
 	}
 }
+
+// The rules the career rests on, run on the scheduler's own code in this process: its settings and
+// the world tour are put back afterwards.
+public class CareerRuleTests
+{
+	private static TournamentScheduler NewScheduler()
+	{
+		TestFolders.Use();
+		if (ConfigStore.Config == null)
+		{
+			ConfigStore.Config = new IniFile("Tennis.Ini", true, false);
+		}
+		return new TournamentScheduler();
+	}
+
+	[Fact]
+	public void CategoryPointsGiveTheDrawSizeAndTheFirstRoundValue()
+	{
+		IniFile saved = ConfigStore.Config;
+		try
+		{
+			TournamentScheduler tour = NewScheduler();
+			Directory.CreateDirectory(Path.Combine(TestFolders.User, "Ini"));
+			File.WriteAllText(Path.Combine(TestFolders.User, "Ini/PointsTest.Ini"), "[Category1]\nEntryPoints = 250 150 90 45 20 10\nRacePoints = -1\nJuniorPoints = 60\nQualifEntryPts = 12 6 3 1 0 0 0 0 0\n");
+			IniFile.CSection section = new IniFile("Ini/PointsTest.Ini", true, false).FindSection("Category1");
+			short[] points = new short[8];
+			// Winner first: six values make a draw of 2^5 = 32 and the last is the first round's.
+			Assert.Equal(6, tour.ReadPoints(points, section, "EntryPoints", "test"));
+			Assert.Equal(new short[] { 250, 150, 90, 45, 20, 10, 0, 10 }, points);
+			// -1 takes the entry points again; a single value gets a first round worth nothing.
+			short[] race = new short[8];
+			Assert.Equal(6, tour.ReadPoints(race, section, "RacePoints", "test"));
+			Assert.Equal(points, race);
+			short[] junior = new short[8];
+			Assert.Equal(2, tour.ReadPoints(junior, section, "JuniorPoints", "test"));
+			Assert.Equal(new short[] { 60, 0, 0, 0, 0, 0, 0, 0 }, junior);
+			// At most eight values are read.
+			Assert.Equal(8, tour.ReadPoints(new short[8], section, "QualifEntryPts", "test"));
+		}
+		finally
+		{
+			ConfigStore.Config = saved;
+		}
+	}
+
+	[Fact]
+	public void SeedsAreOrderedByPointsThenBonusThenFewerTournaments()
+	{
+		IniFile saved = ConfigStore.Config;
+		TournamentScheduler savedTour = CGame.WorldTour;
+		try
+		{
+			TournamentScheduler tour = CGame.WorldTour = NewScheduler();
+			tour.CupMatches = ArrayFactory.CreateFcUnitArray(5);
+			for (int table = 0; table < tour.RankTables.Length; table++)
+			{
+				tour.RankTables[table] = ArrayFactory.CreateCtTimerArray(5);
+			}
+			tour.BankOrder = new int[5];
+			tour.ActiveCount = 5;
+			// Player: points, bonus, tournaments played, row.
+			int[,] ranks = { { 100, 0, 10, 0 }, { 300, 0, 10, 1 }, { 100, 5, 10, 2 }, { 100, 0, 8, 3 }, { 100, 0, 10, 4 } };
+			for (int i = 0; i < 5; i++)
+			{
+				TournamentScheduler.RankEntry rank = tour.GetPlayer(i).Compet[0].Rank[0][0];
+				rank.TotalPoint = (ushort)ranks[i, 0];
+				rank.TotalBonus = (ushort)ranks[i, 1];
+				rank.Group3 = (byte)ranks[i, 2];
+				rank.Pos = (short)ranks[i, 3];
+				tour.SetSeedCell(TourLevel.Main, i, 0, 0, 4 - i);
+			}
+			tour.SortSeeds(TourLevel.Main, 0, 0);
+			int[] order = new int[5];
+			for (int i = 0; i < 5; i++)
+			{
+				order[i] = tour.RankTables[0][i].Counts[0][0][0];
+			}
+			// Most points, then the bonus, then fewer tournaments, then the earlier row.
+			Assert.Equal(new int[] { 1, 2, 3, 0, 4 }, order);
+		}
+		finally
+		{
+			CGame.WorldTour = savedTour;
+			ConfigStore.Config = saved;
+		}
+	}
+
+	[Fact]
+	public void SaveChunksAreReadByTheirVersion()
+	{
+		TournamentScheduler.Competition competition = new TournamentScheduler.Competition();
+		competition.StartRound = 3;
+		competition.Rank[0][1].TotalPoint = 725;
+		competition.Reputation = 12.5f;
+		competition.Flags = TournamentScheduler.Competition.CompetitionFlag.Active;
+		FileUtil file = FileUtil.eif("competition", false, FileAccess.ReadWrite, 1024, 0);
+		Competitor player = new Competitor();
+		player.Compet[0] = competition;
+		player.Rating = 17;
+		player.TourNum = 250;
+		// The player's record says its version; read back with it, every field comes back and the
+		// whole record is read.
+		int version = player.Save(file);
+		long length = file.ejg();
+		file.ejd(0L, SeekOrigin.Begin);
+		Competitor loaded = new Competitor();
+		loaded.Load(file, version);
+		Assert.Equal(length, file.ejg());
+		Assert.Equal(3, loaded.Compet[0].StartRound);
+		Assert.Equal(725, loaded.Compet[0].Rank[0][1].TotalPoint);
+		Assert.Equal(12.5f, loaded.Compet[0].Reputation);
+		Assert.Equal(TournamentScheduler.Competition.CompetitionFlag.Active, loaded.Compet[0].Flags);
+		Assert.Equal(17, loaded.Rating);
+		Assert.Equal(250, loaded.TourNum);
+		// A version 0 record has no competition flags: they keep their value and the record is
+		// two bytes (one a competition) shorter.
+		file.ejd(0L, SeekOrigin.Begin);
+		Competitor old = new Competitor();
+		old.Compet[0].Flags = TournamentScheduler.Competition.CompetitionFlag.Junior2;
+		old.Load(file, 0);
+		Assert.Equal(length - 2, file.ejg());
+		Assert.Equal(TournamentScheduler.Competition.CompetitionFlag.Junior2, old.Compet[0].Flags);
+		Assert.Equal(3, old.Compet[0].StartRound);
+		file.Close();
+	}
+}
