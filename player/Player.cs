@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 // The game's scene, as the Unity player would load it: the main camera object with its Camera,
 // AudioListener and the game, and the split-screen camera. Then the frame loop runs, taking the
@@ -12,6 +14,52 @@ internal static class Player
 		main.AddComponent<AudioListener>();
 		CGameTe game = main.AddComponent<CGameTe>();
 		game.m_SplitCam = new GameObject("Split Camera").AddComponent<Camera>();
+		SceneManager.sceneLoaded += Player.OnSceneLoaded;
+		Resources.placeholderMade += Player.OnPlaceholderMade;
 		FrameLoop.Run(args.Length > 0 ? args[0] : null);
+	}
+
+	// A stadium scene holds its root with the stadium's description and its shadowing light; its
+	// art is left blank.
+	private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+	{
+		if (!scene.name.StartsWith("Stadium"))
+		{
+			return;
+		}
+		GameObject root = new GameObject(scene.name);
+		Light light = new GameObject("Sun").AddComponent<Light>();
+		light.transform.SetParent(root.transform, false);
+		CStadiumDesc desc = root.AddComponent<CStadiumDesc>();
+		desc.m_ServeSpeed = desc.m_SpeedUnit = desc.m_MatchTime = desc.m_Prop = new GameObject[0];
+		desc.m_ShadowingLight = new Light[] { light };
+		desc.m_LineJudge = new Transform[0];
+		desc.m_SeatZone = new CStadiumDesc.CSeatZone[0];
+	}
+
+	// The bones of a player model's rig that the game binds (each a child of the one it names
+	// after it), all at the model's origin.
+	private static readonly string[][] PlayerBones =
+	{
+		new string[] { "Base", null }, new string[] { "RootRotation", "Base" }, new string[] { "Pelvis", "RootRotation" },
+		new string[] { "ThighL", "Pelvis" }, new string[] { "ThighR", "Pelvis" }, new string[] { "Spine", "Pelvis" },
+		new string[] { "UpperSpine", "Spine" }, new string[] { "Neck", "UpperSpine" }, new string[] { "Head", "Neck" },
+		new string[] { "ClavicleL", "UpperSpine" }, new string[] { "HandL", "ClavicleL" }, new string[] { "ClavicleR", "UpperSpine" },
+		new string[] { "HandR", "ClavicleR" }, new string[] { "Racket", "HandR" }, new string[] { "RacketMirrored", "HandL" },
+	};
+
+	// A player model's placeholder gets its rig.
+	private static void OnPlaceholderMade(GameObject prefab)
+	{
+		if (!prefab.name.StartsWith("PlayerMale") && !prefab.name.StartsWith("PlayerFemale"))
+		{
+			return;
+		}
+		Dictionary<string, Transform> bones = new Dictionary<string, Transform>();
+		foreach (string[] bone in Player.PlayerBones)
+		{
+			bones[bone[0]] = new GameObject(bone[0]).transform;
+			bones[bone[0]].SetParent(bone[1] == null ? prefab.transform : bones[bone[1]], false);
+		}
 	}
 }

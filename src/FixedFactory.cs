@@ -65,9 +65,13 @@ internal class FixedFactory
 		return Fixed.ShiftRight(FixedFactory.One, n);
 	}
 
+	/// <summary>
+	/// The exponential decay e^-a: 1 at 0, falling toward 0 as a grows (its one caller takes
+	/// 1 - Exp(10 * (level - 2)) as a speed factor that rises from 0 toward 1 with the level).
+	/// </summary>
 	internal static Fixed Exp(Fixed a)
 	{
-		return Fixed.FromDouble(System.Math.Exp(a.ToDouble()));
+		return Fixed.FromDouble(System.Math.Exp(-a.ToDouble()));
 	}
 
 	internal static Fixed dey(int n) { return FixedFactory.Percent(n); }

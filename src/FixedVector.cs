@@ -99,11 +99,10 @@ internal struct FixedVector
 		return new FixedVector(Fixed.Subtract(Fixed.Multiply(a.y, b.d), Fixed.Multiply(a.d, b.y)), Fixed.Subtract(Fixed.Multiply(a.d, b.x), Fixed.Multiply(a.x, b.d)), Fixed.Subtract(Fixed.Multiply(a.x, b.y), Fixed.Multiply(a.y, b.x)));
 	}
 
-	/// <summary>A copy of a scaled to length 1.</summary>
+	/// <summary>The opposite vector, -a (the outward normals of a rectangle are axis, -normal, -axis, normal).</summary>
 	internal static FixedVector cra(FixedVector a)
 	{
-		a.Normalize();
-		return a;
+		return new FixedVector(Fixed.Negate(a.x), Fixed.Negate(a.y), Fixed.Negate(a.d));
 	}
 
 	internal Fixed Magnitude()

@@ -459,7 +459,7 @@ internal partial class TournamentScheduler
 
 	private TournamentScheduler.EventList[] FacialSections;
 
-	internal TournamentScheduler.EventList.EventEntry[] FacialEntries;
+	internal TournamentScheduler.EventList.EventEntry[] FacialEntries = new TournamentScheduler.EventList.EventEntry[0];
 
 	private Competitor[] SavedPlayerRecords;
 

@@ -6,6 +6,10 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
+		// Not Unity's: lets the host give a blank model prefab the parts the game looks for in it (a rig's
+		// bones), as the real asset has them.
+		public static event Action<GameObject> placeholderMade;
+
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			return Resources.Blank(path, systemTypeInstance);
@@ -21,12 +25,17 @@ namespace UnityEngine
 				GameObject prefab = new GameObject(name, true);
 				if (type == typeof(GameObject))
 				{
-					// A placeholder model: a unit quad drawn with a blank material.
+					// A placeholder model: a unit quad drawn with a blank material (a blank texture), with an
+					// animator whose controller has no clips.
 					Mesh quad = (Mesh)Resources.Blank(name, typeof(Mesh));
 					quad.vertices = new Vector3[] { new Vector3(-0.5f, 0f, -0.5f), new Vector3(-0.5f, 0f, 0.5f), new Vector3(0.5f, 0f, 0.5f), new Vector3(0.5f, 0f, -0.5f) };
 					quad.triangles = new int[] { 0, 1, 2, 0, 2, 3 };
 					prefab.AddComponent<MeshFilter>().sharedMesh = quad;
-					prefab.AddComponent<MeshRenderer>().sharedMaterial = (Material)Resources.Blank(name, typeof(Material));
+					Material material = (Material)Resources.Blank(name, typeof(Material));
+					material.mainTexture = (Texture)Resources.Blank(name, typeof(Texture2D));
+					prefab.AddComponent<MeshRenderer>().sharedMaterial = material;
+					prefab.AddComponent<Animator>().runtimeAnimatorController = (RuntimeAnimatorController)Resources.Blank(name, typeof(RuntimeAnimatorController));
+					Resources.placeholderMade?.Invoke(prefab);
 					return prefab;
 				}
 				return type == typeof(Transform) ? prefab.transform : prefab.AddComponent(type);

@@ -1,8 +1,20 @@
 // Stand-in for Unity's scenes (UnityEngine.SceneManagement): one active scene by name; a scene holds no objects of its own.
 using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+}
 
 namespace UnityEngine.SceneManagement
 {
+	public enum LoadSceneMode
+	{
+		Single,
+		Additive
+	}
+
 	public struct Scene
 	{
 		internal Scene(string name)
@@ -24,6 +36,9 @@ namespace UnityEngine.SceneManagement
 		private static Scene active = new Scene("Main");
 
 		private static string pending;
+
+		// The host builds a loaded scene's objects here (the stand-in has no scene files).
+		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
 		public static int sceneCount
 		{
@@ -57,6 +72,7 @@ namespace UnityEngine.SceneManagement
 				FrameLoop.DestroyScene();
 				SceneManager.active = new Scene(SceneManager.pending);
 				SceneManager.pending = null;
+				SceneManager.sceneLoaded?.Invoke(SceneManager.active, LoadSceneMode.Single);
 			}
 		}
 	}
