@@ -48,18 +48,42 @@ internal static class Player
 		new string[] { "HandR", "ClavicleR" }, new string[] { "Racket", "HandR" }, new string[] { "RacketMirrored", "HandL" },
 	};
 
-	// A player model's placeholder gets its rig.
+	// A player model's placeholder gets its rig and its animator's controller.
 	private static void OnPlaceholderMade(GameObject prefab)
 	{
 		if (!prefab.name.StartsWith("PlayerMale") && !prefab.name.StartsWith("PlayerFemale"))
 		{
 			return;
 		}
+		prefab.GetComponent<Animator>().runtimeAnimatorController = new PlaceholderController();
 		Dictionary<string, Transform> bones = new Dictionary<string, Transform>();
 		foreach (string[] bone in Player.PlayerBones)
 		{
 			bones[bone[0]] = new GameObject(bone[0]).transform;
 			bones[bone[0]].SetParent(bone[1] == null ? prefab.transform : bones[bone[1]], false);
+		}
+	}
+
+	// The controller of a player model: a blank clip for each of the game's animations (bank 01),
+	// a second long at 30 frames a second.
+	private sealed class PlaceholderController : RuntimeAnimatorController
+	{
+		private readonly List<AnimationClip> clips = new List<AnimationClip>();
+
+		internal PlaceholderController()
+		{
+			foreach (string anim in PlayerController.AnimNames)
+			{
+				if (anim != null)
+				{
+					this.clips.Add(new AnimationClip { name = anim + "01", length = 1f, frameRate = 30f });
+				}
+			}
+		}
+
+		public override AnimationClip[] animationClips
+		{
+			get { return this.clips.ToArray(); }
 		}
 	}
 }

@@ -7,9 +7,9 @@ internal enum ActionKind
 	Intro = bks,
 	Rally = bks,
 	bkp = 1,			// bouncing the ball
-	bkq = bkp,
 	Swing = bkp,
 	Toss = 2,
+	bkq = Toss,
 	Tossed = 3,			// the ball has left the hand
 	bkw = Tossed,
 	avk = Tossed,

@@ -26,6 +26,7 @@ internal enum AnimId
 	ble = 7,			// SmashBH
 	bkc = 8,			// Service
 	Serve = bkc,
+	bkm = bkc,
 	bka = 9,			// VolleyFH
 	bkb = 10,			// VolleyBH
 	blf = 11,			// Slide-Forehand
@@ -45,7 +46,6 @@ internal enum AnimId
 	bmt = 50,			// Waiting
 	Toss = bmt,
 	bmv = 51,			// ServiceWaiting
-	bkm = bmv,
 	BallBounce = bmv,
 	ServeOnline = bmv,
 	ServeReady = bmv,

@@ -1114,7 +1114,9 @@ internal class Localizer
 			stop = true;
 			break;
 		case ScriptHost.CommandCode.StartGame:
+			// The game takes over from the menus (its match brings them back at its end).
 			Localizer.CloseAll();
+			GameSettings.m_Menu = MenuState.InGame;
 			GameSettings.m_pCurrent.StartGame2((args.Count > 0 && args.GetString(0).Length > 0) ? args.GetString(0) : null, null, true);
 			stop = true;
 			break;

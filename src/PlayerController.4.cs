@@ -183,10 +183,10 @@ internal partial class PlayerController : SkinMeshRig
 	internal void SaveTournamentState(string section, SurfaceType kind = SurfaceType.Default, bool force = false)
 	{
 		// Only a default or None surface does a full save, which also republishes the skill stats.
-		CPlayerBnk.SaveMode mode = kind == default(SurfaceType) || kind == SurfaceType.None ? CPlayerBnk.SaveMode.Default : CPlayerBnk.SaveMode.Minimal;
+		CPlayerBnk.SaveMode mode = kind == default(SurfaceType) || kind == SurfaceType.None ? CPlayerBnk.SaveMode.None : CPlayerBnk.SaveMode.Minimal;
 		Bank.WriteConfig(section, mode, false);
 		Profile.SaveSettings(section, kind, force);
-		if (mode == CPlayerBnk.SaveMode.Default)
+		if (mode == CPlayerBnk.SaveMode.None)
 		{
 			PublishSkillStats(section);
 		}

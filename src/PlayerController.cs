@@ -1381,10 +1381,10 @@ internal partial class PlayerController : SkinMeshRig {
         Fixed height = (object) ModelSection != null
                 ? new Fixed(ModelSection.elz("Height", "185", true))
                 : FixedFactory.dew(185);
-        // Returns BaseHeight scaled by 185 / model height: a 185 model keeps BaseHeight, and
-        // taller models give a smaller result. A configured height of zero would divide by zero.
+        // Returns the player's height scale (Scale2, height / 185) divided by 185 / model height:
+        // a 185 model keeps it. A configured height of zero would divide by zero.
         Fixed ratio = Fixed.dej(185, height);
-        return Fixed.ddp(BaseHeight, ratio);
+        return Fixed.ddp(Scale2, ratio);
     }
 
     internal FixedVector GetRootOffset(global::AnimId anim, int extra = 0)
