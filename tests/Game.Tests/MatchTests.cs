@@ -88,4 +88,35 @@ public class MatchTests
 			CGameTe.SimulMatchTimeEntry = CGameTe.InfoBoardEntry = null;
 		}
 	}
+
+	// The line judge (BallPhysics.CheckHazards, a quick check): a ball going to the far side (y > 0)
+	// is in when it touches a line (3.35 cm ball, 80% of it), out past the baseline at 1189, the
+	// singles side line at 411.5 (the doubles one, 548.5, when that side plays doubles) and on the
+	// hitter's own side.
+	[Fact]
+	public void BallBounceInOrOutAgainstTheLines()
+	{
+		CCourt court = new CCourt();
+		BallPhysics ball = court.Ball2;
+		ball.Court = court;
+		ball.HeightLimitA.Set(1);
+		court.Players[0].Physics.Set(-1);
+		court.ActionMode = ActionKind.bkv;
+		bool Out(float x, float y)
+		{
+			FixedVector landing = new FixedVector(Fixed.FromFloat(x), Fixed.FromFloat(y), Fixed.FromInt(0));
+			return ball.CheckHazards(ref landing, false, true);
+		}
+		Assert.False(Out(0f, 1000f));
+		Assert.False(Out(-300f, 200f));
+		Assert.False(Out(0f, 1191f));
+		Assert.True(Out(0f, 1193f));
+		Assert.False(Out(413f, 1000f));
+		Assert.True(Out(415f, 1000f));
+		Assert.True(Out(-415f, 1000f));
+		Assert.True(Out(0f, -10f));
+		court.FlagsPerPlayer[court.GetServerIndex()] = true;
+		Assert.False(Out(540f, 1000f));
+		Assert.True(Out(552f, 1000f));
+	}
 }
