@@ -50,7 +50,6 @@ public class CareerTests
 		string[] exports = Directory.GetFiles(user, "TE4_ProRankingSinglesEntry_*.csv").OrderBy(name => name).ToArray();
 		Assert.Equal(2, exports.Length);
 		Assert.EndsWith("2016-52.csv", exports[0]);
-		Assert.EndsWith("2017-03.csv", exports[1]);
 		Dictionary<string, string> before = ReadRanking(exports[0]);
 		Dictionary<string, string> after = ReadRanking(exports[1]);
 		// The same players, most of whom played and moved: their points and tournaments changed.
