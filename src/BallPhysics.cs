@@ -703,8 +703,8 @@ internal class BallPhysics : CObject3D
 
 	/// <summary>
 	/// Loads the precomputed surface table only if the header matches the current step, speed and
-	/// drift settings, the flags equal 2, and the file size matches exactly. Any mismatch leaves
-	/// the table as it was.
+	/// drift settings, the flags equal 2, and the file size matches exactly. Otherwise the table is
+	/// built and saved under path in the user folder.
 	/// </summary>
 	internal void LoadState(string path)
 	{
@@ -724,7 +724,138 @@ internal class BallPhysics : CObject3D
 				}
 				file.Close();
 			}
+			BallPhysics.BuildTable();
+			file = FileUtil.eid(path);
+			if (file == null)
+			{
+				ConfigStore.RunCoroutine(this.WarnMissingFile(path, false));
+				return;
+			}
+			BallPhysics.SaveHeader saved = new BallPhysics.SaveHeader();
+			saved.Tolerance = this.TimeStep;
+			saved.MaxDelta = this.MinSpeed;
+			saved.Scale = this.Drift;
+			saved.Flags = 2;
+			saved.Save(file);
+			BallPhysics.HeightTable.Save(file);
+			file.Close();
 		}
+	}
+
+	/// <summary>
+	/// Fills HeightTable: its start heights (Height), its spin amounts (Speeds, turns a second,
+	/// topspin down to slice, as PlanShot's curve amount), and every cell flown by FlyProfile.
+	/// </summary>
+	internal static void BuildTable()
+	{
+		BallPhysics.SurfaceTable table = BallPhysics.HeightTable;
+		int[] heights = new int[] { 10, 30, 50, 70, 90, 110, 130, 150, 175, 200, 225, 250, 275, 300, 325, 350 };
+		int[] amounts = new int[] { 90, 72, 56, 42, 30, 20, 10, 0, -12, -25, -37, -50 };
+		table.Height = new Fixed[16];
+		table.Speeds = new Fixed[12];
+		for (int i = 0; i < 16; i++)
+		{
+			table.Height[i] = Fixed.FromInt(heights[i]);
+		}
+		for (int k = 0; k < 12; k++)
+		{
+			table.Speeds[k] = Fixed.FromInt(amounts[k]);
+		}
+		// From 2 m on, ComputeShot hits a slice with side spin (blended in from the height below).
+		table.HeightIndex = 9;
+		BallPhysics flight = new BallPhysics();
+		for (int i = 0; i < 16; i++)
+		{
+			for (int j = 0; j < 2; j++)
+			{
+				for (int k = 0; k < 12; k++)
+				{
+					for (int l = 0; l < 40; l++)
+					{
+						for (int m = 0; m < 32; m++)
+						{
+							flight.FlyProfile(table.Cells[i][j][k][l][m], i, j, k, l, m);
+						}
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Flies one cell of HeightTable with this ball's integrator up to the first bounce, and fills
+	/// it as PlanShot reads it. Restitution is the launch speed of the row (800 to 7703 cm/s) and
+	/// Angle the elevation of the slot (65536 a turn, -35 to 46 degrees, closest around the flat
+	/// shot); the ball starts at Height[height] with the spin that ComputeShot gives the curve
+	/// amount Speeds[curve] under Effect2 effect (the rows with topspin of effect 1 are the shots
+	/// with topspin and curve: the same amount, tilted by a side spin). Distances are horizontal,
+	/// from the start: Grip to the bounce, Damping to the apex and Threshold its height, Drag and
+	/// Spin where the ball rises over and falls under the net's top at the posts
+	/// (CourtAlleyOffset), both -1 when it never reaches it. Duration is the turn (65536 a turn)
+	/// that puts a launch with negative curve back onto the line of its bounce.
+	/// </summary>
+	internal void FlyProfile(BallPhysics.SurfaceProfile profile, int height, int effect, int curve, int row, int slot)
+	{
+		BallPhysics.SurfaceTable table = BallPhysics.HeightTable;
+		int u = slot - 14;
+		int angle = (u * (150 + 7 * Mathf.Abs(u)) * 4096 + Math.Sign(u) * 18000) / 36000;
+		profile.Angle = (short)(angle * 16);
+		profile.Restitution = Fixed.FromInt(800 + 60 * row + 3 * row * row);
+		this.ShotStart = new FixedVector(Fixed.FromInt(0), Fixed.FromInt(0), table.Height[height]);
+		this.ShotSpeed = new FixedVector(Fixed.FromInt(0), Fixed.Multiply(FixedFactory.dex(angle), profile.Restitution), Fixed.Multiply(FixedFactory.Sin(angle), profile.Restitution));
+		Fixed amount = table.Speeds[curve];
+		Fixed topSpin = FixedMath.Max(amount, Fixed.FromInt(0));
+		Fixed sideSpin = FixedMath.Min(amount, Fixed.FromInt(0));
+		if (effect == 1 && Fixed.GreaterThan(amount, 0))
+		{
+			topSpin = Fixed.ShiftRight(amount, 1);
+			sideSpin = Fixed.Negate(topSpin);
+		}
+		this.ComputeShot(topSpin, sideSpin, true, (Effect2)effect, ref this.ShotStart, ref this.ShotSpeed, ref this.ShotTarget);
+		// One step a call, until the first bounce fills BounceStates[0].
+		this.StepCount = (this.BounceIndex = (this.BufferStart = 0));
+		this.BounceStates[0].d = Fixed.FromInt(-1);
+		int last = 0;
+		while (Fixed.LessThan(this.BounceStates[0].d, 0) && last < BallPhysics.BufferSize - 1)
+		{
+			this.SimulateSteps(++last, ref BallPhysics.ScratchResult, ref BallPhysics.ScratchStart, ref BallPhysics.ScratchSpeed, ref BallPhysics.ScratchSpin, false, false);
+		}
+		FixedVector landing = Fixed.LessThan(this.BounceStates[0].d, 0) ? this.PathSteps[last].Pos : this.BounceStates[0];
+		Fixed level = CCourt.CourtAlleyOffset;
+		profile.Drag = (profile.Spin = Fixed.FromInt(-1));
+		// The apex is the step SimulateSteps records as the last one still rising (the first step
+		// for a ball hit downward), or the start when the ball lands at once.
+		int apex = Mathf.Max(0, this.BounceStepIndex[0]);
+		profile.Threshold = this.PathSteps[apex].Pos.d;
+		profile.Damping = new FixedVector(this.PathSteps[apex].Pos.x, this.PathSteps[apex].Pos.y, Fixed.FromInt(0)).crh();
+		FixedVector previous = this.ShotStart;
+		Fixed previousDistance = Fixed.FromInt(0);
+		if (Fixed.GreaterOrEqual(this.ShotStart.d, level))
+		{
+			profile.Drag = Fixed.FromInt(0);
+		}
+		for (int step = 1; step <= last; step++)
+		{
+			FixedVector position = (step < last) ? this.PathSteps[step].Pos : landing;
+			Fixed distance = new FixedVector(position.x, position.y, Fixed.FromInt(0)).crh();
+			bool rises = Fixed.LessThan(previous.d, level) && Fixed.GreaterOrEqual(position.d, level);
+			if (rises || (Fixed.GreaterOrEqual(previous.d, level) && Fixed.LessThan(position.d, level)))
+			{
+				Fixed crossing = Fixed.Add(previousDistance, Fixed.Multiply(Fixed.Divide(Fixed.Subtract(level, previous.d), Fixed.Subtract(position.d, previous.d)), Fixed.Subtract(distance, previousDistance)));
+				if (rises)
+				{
+					profile.Drag = crossing;
+				}
+				else
+				{
+					profile.Spin = crossing;
+				}
+			}
+			previous = position;
+			previousDistance = distance;
+		}
+		profile.Grip = previousDistance;
+		profile.Duration = (short)Fixed.ToInt(Fixed.Divide(Fixed.Multiply(FixedMath.dbt(landing.x, landing.y), Fixed.FromInt(32768)), FixedFactory.hir));
 	}
 
 	internal IEnumerator WarnMissingFile(string fileName = null, bool overwrite = false)
