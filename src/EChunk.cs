@@ -1,7 +1,6 @@
 // Save file chunk ids (a short before each chunk). etl is the header, checked as 18688 when the
-// saves are listed; the ids count up in declaration order. Load tracks the 23 ids from etn to euh
-// and reads euh (the archived ranks) as its chunk 22 (AchievementBaseId); the two ids before euh
-// name no chunk that is still written.
+// saves are listed; the ids count up in declaration order. The writer writes every kind once
+// (eub once a year, euc and eug once a player of the team); Load tracks the 21 from etn.
 internal enum EChunk : ushort
 {
 	etl = 18688,
@@ -26,5 +25,5 @@ internal enum EChunk : ushort
 	eue,
 	euf,
 	eug,
-	euh = etn + 22,
+	euh,
 }

@@ -669,7 +669,9 @@ internal partial class TournamentScheduler
                 // AsciiZero weeks.
                 int activeWeeks = rankValue < 150f ? firstWeek : AsciiZero;
 
-                for (int week = weekOffset; week < 52; week++)
+                // The weeks from weekOffset on are this history's. At a load the first of them
+                // already holds the career's first ranking position, so it is written, not cleared.
+                for (int week = weekOffset + 1; week < 52; week++)
                 {
                     for (int j2 = 0; j2 < 2; j2++)
                     {

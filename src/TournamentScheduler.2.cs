@@ -678,11 +678,12 @@ internal partial class TournamentScheduler
                                 // Top-ranked players on the IsActive side must fill their first
                                 // two best picks from non-forced national results. The threshold
                                 // is the top 10 when IsActive is set and the top 30 otherwise,
-                                // judged on last week's rolling position.
+                                // judged on last week's rolling position (at a load too, where the
+                                // player's own position is already this week's).
                                 int topRanked = 0;
                                 if (this.IsActive)
                                 {
-                                    if (phase != TournamentScheduler.RankPhase.Shown || this.Calendar.Week == 0)
+                                    if (phase == TournamentScheduler.RankPhase.Unknown || this.Calendar.Week == 0)
                                     {
                                         topRanked = ((rank.Pos < 10) ? 1 : 0);
                                     }

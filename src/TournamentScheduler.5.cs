@@ -12,7 +12,7 @@ internal partial class TournamentScheduler
     /// </summary>
     internal bool Load(string a = "WT_Current.Sav", bool b = false)
     {
-        const int chunkCount = 23;
+        const int chunkCount = 21;
         int chunkSize = 0;
         ushort chunkId = 0;
         int version = 0;
@@ -121,7 +121,7 @@ internal partial class TournamentScheduler
                 // previous end of 100 and a size of 40 give data from 107 to 147.
                 int chunkStart = chunkEnd + 2 + 4 + 1;
                 chunkEnd = chunkStart + chunkSize;
-                // Only ids in the 23-entry range starting at etn are tracked. Other ids are still
+                // Only ids in the 21-entry range starting at etn are tracked. Other ids are still
                 // dispatched but are never marked as loaded.
                 int chunkIndex = (int)chunk - (int)EChunk.etn;
                 if (chunkIndex >= 0 && chunkIndex < chunkCount)
@@ -520,8 +520,8 @@ internal partial class TournamentScheduler
                     });
                 }
             }
-            // Without the achievement chunk, both archive rank lists are filled with -1.
-            if (!this.ChunkLoaded[TournamentScheduler.AchievementBaseId])
+            // Without the archived ranks chunk, both archive rank lists are filled with -1.
+            if (!this.ChunkLoaded[(int)EChunk.euh - (int)EChunk.etn])
             {
                 ArrayUtil.ckb<int>(this.ArchiveRanks[0], -1, -1);
                 ArrayUtil.ckb<int>(this.ArchiveRanks[1], -1, -1);
@@ -711,11 +711,13 @@ internal partial class TournamentScheduler
                 player.Potential[0] = 0f;
             }
         }
+        this.SimulateTournament();
+        // In the first season the weeks from the current one back hold the history made before the
+        // career; it goes in after the season's own weeks, whose rebuild clears the first of them.
         if ((int)this.Calendar.StartOffset == 0)
         {
             this.UpdateSchedules((int)this.Calendar.Week, false);
         }
-        this.SimulateTournament();
         this.ActiveSchedule.HumanPlayed = false;
         this.BreakPending = false;
         this.RunSeason(TournamentScheduler.RankPhase.None);

@@ -83,15 +83,39 @@ public class CareerTests
 		Dictionary<int, byte[]> before = ReadChunks(saved);
 		Dictionary<int, byte[]> after = ReadChunks(saved.Replace("Tour01", "Tour02"));
 		// The calendar, draws, archived results, players, team and the player's own bank come back
-		// as saved; only the header (its time), the ranking records the load works out again from
-		// them (18692) and the random state the load draws from (18702) may differ.
+		// as saved; only the header (its time) and the random state the load draws from (18702)
+		// may differ. Every chunk kind is there, the archived ranks (18710) the last.
 		Assert.Equal(before.Keys.OrderBy(id => id), after.Keys.OrderBy(id => id));
-		Assert.True(before.Count >= 22);
+		Assert.Equal(Enumerable.Range(18688, 23), before.Keys.OrderBy(id => id));
 		foreach (int id in before.Keys.Where(id => id != 18688 && id != 18692 && id != 18702))
 		{
 			Assert.True(before[id].SequenceEqual(after[id]), "chunk " + id + " differs");
 		}
-		Assert.Equal(before[18692].Length, after[18692].Length);
+		// The ranking records (18692), which the load works out again from the results, come back
+		// too: every player's positions, points and tournaments played in every ranking.
+		Assert.Equal(ReadRankings(before[18692]), ReadRankings(after[18692]));
+	}
+
+	// Position, row, points, bonus and tournaments played of each ranking of each player's record,
+	// read by the game's own reader (the movement since the last ranking is left out: a load
+	// starts it again).
+	private static List<string> ReadRankings(byte[] chunk)
+	{
+		List<string> rankings = new List<string>();
+		FileUtil file = new FileUtil(new MemoryStream(chunk, 1, chunk.Length - 1), "rankings");
+		while (file.ejg() < chunk.Length - 1)
+		{
+			Competitor player = new Competitor();
+			player.Load(file, chunk[0]);
+			foreach (TournamentScheduler.Competition competition in player.Compet)
+			{
+				foreach (TournamentScheduler.RankEntry rank in competition.Rank.SelectMany(ranks => ranks))
+				{
+					rankings.Add(player.TourNum + ": " + rank.Pos + " " + rank.Losses + " " + rank.TotalPoint + " " + rank.TotalBonus + " " + rank.Group3);
+				}
+			}
+		}
+		return rankings;
 	}
 
 	[Fact]
