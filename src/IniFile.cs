@@ -159,7 +159,8 @@ internal class IniFile
 		return null;
 	}
 
-	internal IniFile.CSection GetSection(string name, bool create = false, bool mustExist = false)
+	// The game's menu handlers write into the section they name, made when it is missing.
+	internal IniFile.CSection GetSection(string name, bool create = true, bool mustExist = false)
 	{
 		return this.FindSection(name, create, mustExist);
 	}
