@@ -439,7 +439,7 @@ internal partial class TournamentScheduler
 			ConfigStore.Config.SetNumber(section, "Cash", (double)travel.Cash);
 			showTeam = true;
 			this.GetBankAt(player.Morale, -1).WritePhotos(ConfigStore.Config.GetSection(section, true, false));
-			return;
+			break;
 		}
 		case MessageKind.Skill20:
 		{

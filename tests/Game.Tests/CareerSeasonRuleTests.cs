@@ -84,6 +84,26 @@ public class CareerSeasonRuleTests
 			Assert.Equal(-taxes, state.Counters[0, 1]);
 			Assert.Equal(-share, state.Counters[0, 5]);
 			Assert.Equal(weekly - taxes - share, state.Counters[0, 2]);
+			// The objective of a Futures' semi final (Objective1): a quarter final misses it, a semi
+			// final meets it and pays its wage once (taxed as the sponsor's); a Futures doesn't count
+			// for a Challenger's objective (Objective2).
+			TournamentScheduler.CategoryInfo futures = tour.Categories[4];
+			state.Objective = 1;
+			tour.AdvanceObjective(tour.GetPlayer(0), futures, 0, 0);
+			Assert.Equal(0, state.NbObjectiveDone);
+			state.Objective = 0;
+			tour.UpdateSponsorObjective(state);
+			Assert.True(state.ObjectiveWage > 0);
+			tour.AdvanceObjective(tour.GetPlayer(0), futures, 3, 0);
+			Assert.Equal(0, state.NbObjectiveDone);
+			cash = state.Cash;
+			tour.AdvanceObjective(tour.GetPlayer(0), futures, 2, 0);
+			Assert.Equal(1, state.NbObjectiveDone);
+			int bonusTaxes = (int)(state.ObjectiveWage * 0.1f);
+			Assert.Equal(cash + state.ObjectiveWage - bonusTaxes - (int)Math.Round((state.ObjectiveWage - bonusTaxes) * 0.1, MidpointRounding.ToEven), state.Cash);
+			cash = state.Cash;
+			tour.AdvanceObjective(tour.GetPlayer(0), futures, 1, 0);
+			Assert.Equal(cash, state.Cash);
 			// The last week ends the contract; a reputation as high as at the signing renews it: the
 			// same sponsor offers the same length again, its whole wage to sign.
 			int sponsor = state.Sponsor;
@@ -193,6 +213,43 @@ public class CareerSeasonRuleTests
 			Assert.Equal(-800, state.Cash);
 			Assert.Equal(-1, coach.Slots[0].Num);
 			Assert.Equal(0, coach.HiredCount);
+		});
+	}
+
+	[Fact]
+	public void ATripToATournamentIsPaidByThePlayerAndForTheStaffWhoGo()
+	{
+		WithTour((tour, state) =>
+		{
+			Competitor player = tour.GetPlayer(0);
+			CoachState coach = tour.Teams[0];
+			// Ana Ruiz (plane class 2) goes with the player, Marc Petit (1) stays at home.
+			for (int slot = 0; slot < 2; slot++)
+			{
+				coach.Slots[slot].Num = (sbyte)(1 - slot);
+				coach.Slots[slot].SlotIndex = -1;
+				coach.Slots[slot].PayFor = 1;
+				coach.Slots[slot].TravelWith = (short)(1 - slot);
+				coach.HiredCount++;
+			}
+			// From the coach's country to Osaka's Futures: the plane price of Money.Ini between
+			// their zones; the trip's question (its menu, its choices kept: plane class 1) sends
+			// the player off.
+			int price = tour.PlanCoachTrip(player, false, 2);
+			Assert.True(price > 0);
+			Assert.Equal(2, state.SlotIndex);
+			tour.OpenMenu(TournamentScheduler.MessageKind.Skill18, -1, -1, 0, price, 1f, false);
+			Assert.True(state.IsBusy);
+			// The flights: the player's own at its class, the travelling trainer's at hers, who is
+			// then at the tournament and helps there; the one at home does neither.
+			tour.SettleFlights();
+			Assert.Equal(-price, state.Counters[0, 7]);
+			Assert.Equal(-price * 2, state.Counters[0, 6]);
+			Assert.Equal(2, coach.Slots[0].SlotIndex);
+			Assert.Equal(-1, coach.Slots[1].SlotIndex);
+			Assert.False(state.IsBusy);
+			Assert.Equal(10f, tour.GetEquipmentBonus(tour.GetPlayerBank(0), CoachGrade.Fitness, TournamentScheduler.ArrayFactory.Closed));
+			Assert.Equal(1f, tour.GetEquipmentBonus(tour.GetPlayerBank(0), CoachGrade.Strokes, TournamentScheduler.ArrayFactory.Closed));
 		});
 	}
 
