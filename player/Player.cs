@@ -48,9 +48,10 @@ internal static class Player
 		new string[] { "HandR", "ClavicleR" }, new string[] { "Racket", "HandR" }, new string[] { "RacketMirrored", "HandL" },
 	};
 
-	// A player model's placeholder gets its rig and its animator's controller; an animation list
-	// (Animation/NAME/!List) lists three blank clips, NAME01 to NAME03 (the game draws a player's
-	// strokes from the second entry on).
+	// A player model's placeholder, and that of the upper body layer played over it, gets its rig and
+	// its animator's controller; an animation list
+	// (Animation/NAME/!List) lists three blank clips, NAME01 to NAME03, as long as the controller's
+	// (the game draws a player's strokes from the second entry on).
 	private static void OnPlaceholderMade(string path, GameObject prefab)
 	{
 		if (path.StartsWith("Animation/") && path.EndsWith("/!List"))
@@ -60,13 +61,12 @@ internal static class Player
 			for (int i = 0; i < list.Length; i++)
 			{
 				list[i] = new CAnimList.CAnimInfo();
-				list[i].m_Strike = new AnimationClip();
-				list[i].m_Strike.name = anim + (i + 1).ToString("D2");
+				list[i].m_Strike = new AnimationClip { name = anim + (i + 1).ToString("D2"), length = 1f, frameRate = 30f };
 			}
 			prefab.AddComponent<CAnimList>().m_List = list;
 			return;
 		}
-		if (!prefab.name.StartsWith("PlayerMale") && !prefab.name.StartsWith("PlayerFemale"))
+		if (!prefab.name.StartsWith("PlayerMale") && !prefab.name.StartsWith("PlayerFemale") && !prefab.name.StartsWith("PlayerUpperBiped"))
 		{
 			return;
 		}

@@ -471,23 +471,22 @@ internal class CGameTe : CGame
 	/// </summary>
 	internal static Fixed RandomStepClamped(Fixed a, Fixed b)
 	{
-		// The spread is sqrt(b - a) minus sqrt(50). When b - a is 50 the spread is zero and the
-		// result is a.
-		Fixed left = Fixed.Subtract(FixedMath.Sqrt(Fixed.Subtract(b, a)), FixedMath.Sqrt(FixedFactory.FromInt(50)));
-		// The draw is scaled by 50 and shifted down by 1 to centre it before the curve is applied.
-		Fixed right = Fixed.SubtractInt(Fixed.Multiply(CGameTe.RandomHb(), FixedFactory.FromInt(50)), 1);
+		// The spread is b - a.
+		Fixed left = Fixed.Subtract(b, a);
+		// The draw is doubled and shifted down by 1 to centre it on 0 before the curve is applied.
+		Fixed right = Fixed.SubtractInt(Fixed.Multiply(CGameTe.RandomHb(), FixedFactory.FromInt(2)), 1);
 		Fixed left2 = Fixed.Add2(a, FixedMath.Multiply(FixedMath.Curve(right), left));
 		return (!Fixed.GreaterThan(right, 0) ? Fixed.Negate(left2) : left2);
 	}
 
 	/// <summary>
-	/// Returns a plus a curved random offset scaled by sqrt(b - a) - sqrt(50). It consumes one draw
-	/// from the shared generator.
+	/// Returns a plus a curved random offset scaled by b - a: a value from a to b, most often near
+	/// a. It consumes one draw from the shared generator.
 	/// </summary>
 	internal static Fixed RandomStep(Fixed a, Fixed b)
 	{
-		Fixed left = Fixed.Subtract(FixedMath.Sqrt(Fixed.Subtract(b, a)), FixedMath.Sqrt(FixedFactory.FromInt(50)));
-		Fixed right = Fixed.SubtractInt(Fixed.Multiply(CGameTe.RandomHb(), FixedFactory.FromInt(50)), 1);
+		Fixed left = Fixed.Subtract(b, a);
+		Fixed right = Fixed.SubtractInt(Fixed.Multiply(CGameTe.RandomHb(), FixedFactory.FromInt(2)), 1);
 		return Fixed.Add2(a, FixedMath.Multiply(FixedMath.Curve(right), left));
 	}
 

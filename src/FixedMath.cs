@@ -136,10 +136,10 @@ internal class FixedMath
 		return Fixed.FromDouble(Math.Log(a.ToDouble()));
 	}
 
-	/// <summary>A curved random offset: the cube keeps the sign and gathers values near zero.</summary>
+	/// <summary>A curved random offset: the square of a draw from -1 to 1 gathers values near zero.</summary>
 	internal static Fixed Curve(Fixed a)
 	{
-		return Fixed.Multiply(FixedMath.Square(a), a);
+		return FixedMath.Square(a);
 	}
 
 	internal static Fixed dbn(Fixed a) { return FixedMath.Square(a); }

@@ -608,7 +608,7 @@ internal class ReplayRecorder
 
 	internal void RecordSnapshot(bool a = false)
 	{
-		CCourt court = CGameTe.MainCourt.IsFirstFrame ? CGameTe.MainCourt : CGameTe.ReplayCourt;
+		CCourt court = CGameTe.MainCourt.IsCameraSmoothed ? CGameTe.MainCourt : CGameTe.ReplayCourt;
 
 		//------------------------------
 		// key skip auto enable

@@ -35,9 +35,11 @@ namespace UnityEngine
 		internal static bool quitRequested;
 
 		// Runs frames at up to 60 a second until the application quits. actionFile names the user's actions
-		// (see UserActions), or is null to run without them.
+		// (see UserActions), or is null to run without them. With GAME_NO_FRAME_WAIT=1 the frames run one after
+		// another without waiting, each still counted as 1/60 s.
 		public static void Run(string actionFile)
 		{
+			bool noWait = Environment.GetEnvironmentVariable("GAME_NO_FRAME_WAIT") == "1";
 			UserActions.Open(actionFile);
 			FrameLoop.RunInitializeOnLoadMethods();
 			Stopwatch clock = Stopwatch.StartNew();
@@ -45,7 +47,7 @@ namespace UnityEngine
 			while (true)
 			{
 				double now = clock.Elapsed.TotalSeconds;
-				Time.BeginFrame(Time.frameCount == 0 ? (float)FrameLoop.FrameSeconds : (float)(now - frameStart));
+				Time.BeginFrame(Time.frameCount == 0 || noWait ? (float)FrameLoop.FrameSeconds : (float)(now - frameStart));
 				frameStart = now;
 				FrameLoop.RunFrame();
 				if (FrameLoop.quitRequested)
@@ -57,7 +59,7 @@ namespace UnityEngine
 					}
 				}
 				double wait = frameStart + FrameLoop.FrameSeconds - clock.Elapsed.TotalSeconds;
-				if (wait > 0.0)
+				if (wait > 0.0 && !noWait)
 				{
 					Thread.Sleep(TimeSpan.FromSeconds(wait));
 				}
