@@ -3,11 +3,11 @@
 internal enum Effect
 {
 	None,
+	bsa = None,			// live play: set when a replay starts (its FixedUpdate runs only then) and when a practice point ends
 	Cleared,
 	bhb = Cleared,
 	Playback,
-	bsa,				// replay of the point just won
-	InjuryBreak,
+	InjuryBreak = 4,
 	SkipPoint,
 	SkipGame,
 	SkipSet,
