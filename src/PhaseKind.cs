@@ -3,13 +3,13 @@
 // ActionRecoveryTable, BodySides, ShotInputs). oz is no stroke.
 internal enum PhaseKind
 {
-	be = 0,					// ShortStrike
-	Block = be,
-	Start = be,
-	don = 1,				// Normal
-	Normal = don,
-	Flat = don,
-	BreakPoint = don,
+	don = 0,				// ShortStrike
+	Block = don,
+	Start = don,
+	be = 1,					// Normal
+	Normal = be,
+	Flat = be,
+	BreakPoint = be,
 	doo = 2,				// TopSpin
 	Topspin = doo,
 	Kick = doo,

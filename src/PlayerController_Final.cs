@@ -411,7 +411,7 @@ internal partial class PlayerController : SkinMeshRig {
             } else {
                 // Action depends on whether the cooldown passes ddc. Both outcomes share the rest
                 // of this branch.
-                Action = ((!global::Fixed.ddc(cooldown)) ? PhaseKind.dou : PhaseKind.doo);
+                Action = ((!global::Fixed.ddc(cooldown)) ? PhaseKind.be : PhaseKind.doo);
                 result = 100;
                 state.Experience = 2;
                 // Pressure carries over from the incoming state only after a finished combo in

@@ -5,11 +5,31 @@ using System;
 // words), reads and restores (SeedA, SeedB, SeedC). The same state always gives the same numbers.
 internal class RandomSource
 {
-	internal uint SeedA;
+	// The state. A word set from outside (a demo's seeds, a resync) also becomes the start that
+	// Restart goes back to.
+	internal uint SeedA
+	{
+		get { return this.m_A; }
+		set { this.m_A = this.m_Start[0] = value; }
+	}
 
-	internal uint SeedB;
+	internal uint SeedB
+	{
+		get { return this.m_B; }
+		set { this.m_B = this.m_Start[1] = value; }
+	}
 
-	internal uint SeedC;
+	internal uint SeedC
+	{
+		get { return this.m_C; }
+		set { this.m_C = this.m_Start[2] = value; }
+	}
+
+	private uint m_A;
+
+	private uint m_B;
+
+	private uint m_C;
 
 	private uint[] m_Start = new uint[3];
 
@@ -50,7 +70,6 @@ internal class RandomSource
 		this.SeedA = a;
 		this.SeedB = b;
 		this.SeedC = c;
-		this.m_Start = new uint[] { a, b, c };
 	}
 
 	internal void Init(uint a, uint b, uint c)
@@ -110,14 +129,14 @@ internal class RandomSource
 
 	private uint[] State()
 	{
-		return new uint[] { this.SeedA, this.SeedB, this.SeedC };
+		return new uint[] { this.m_A, this.m_B, this.m_C };
 	}
 
 	private void Set(uint[] state)
 	{
-		this.SeedA = state[0];
-		this.SeedB = state[1];
-		this.SeedC = state[2];
+		this.m_A = state[0];
+		this.m_B = state[1];
+		this.m_C = state[2];
 	}
 
 	// A draw of 29 bits: as a raw Fixed it lies in 0 (included) to 1 (excluded).
@@ -128,13 +147,13 @@ internal class RandomSource
 
 	private uint Next()
 	{
-		uint b = ((this.SeedA << 13) ^ this.SeedA) >> 19;
-		this.SeedA = ((this.SeedA & 0xFFFFFFFEu) << 12) ^ b;
-		b = ((this.SeedB << 2) ^ this.SeedB) >> 25;
-		this.SeedB = ((this.SeedB & 0xFFFFFFF8u) << 4) ^ b;
-		b = ((this.SeedC << 3) ^ this.SeedC) >> 11;
-		this.SeedC = ((this.SeedC & 0xFFFFFFF0u) << 17) ^ b;
-		return this.SeedA ^ this.SeedB ^ this.SeedC;
+		uint b = ((this.m_A << 13) ^ this.m_A) >> 19;
+		this.m_A = ((this.m_A & 0xFFFFFFFEu) << 12) ^ b;
+		b = ((this.m_B << 2) ^ this.m_B) >> 25;
+		this.m_B = ((this.m_B & 0xFFFFFFF8u) << 4) ^ b;
+		b = ((this.m_C << 3) ^ this.m_C) >> 11;
+		this.m_C = ((this.m_C & 0xFFFFFFF0u) << 17) ^ b;
+		return this.m_A ^ this.m_B ^ this.m_C;
 	}
 
 	// 0 (included) to 1 (excluded).
