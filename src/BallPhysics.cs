@@ -1291,7 +1291,7 @@ internal class BallPhysics : CObject3D
 		Fixed landingX = landing.x;
 		// Out when any of these holds: the ball lands on the hitter's own side, past the baseline,
 		// past the side line, or, in the service action, outside the service box.
-		if (Fixed.ded(landing.y * this.HeightLimitA, 0) || Fixed.ddw(FixedMath.dbi(landing.y), Fixed.dem(1189, CCourt.CourtCenterOffset)) || Fixed.ddw(FixedMath.dbi(landing.x), sideLimit) || (this.Court.ActionMode == ActionKind.bks && (Fixed.ddx(landing.x * this.HeightLimitB * this.Court.Players[this.Court.ActiveIndex].Physics, Fixed.ddf(Fixed.ddi(Fixed.deh(7, FixedFactory.hiq), CCourt.CourtCenterOffset))) || Fixed.ddw(FixedMath.dbi(landing.x), Fixed.ddi(CCourt.BaseStep, CCourt.CourtCenterOffset)) || Fixed.ddw(FixedMath.dbi(landing.y), Fixed.dem(640, CCourt.CourtCenterOffset)))))
+		if (Fixed.ded(landing.y * this.HeightLimitA, 0) || Fixed.ddw(FixedMath.dbi(landing.y), Fixed.dem(1189, CCourt.CourtCenterOffset)) || Fixed.ddw(FixedMath.dbi(landing.x), sideLimit) || (this.Court.ActionMode == ActionKind.Struck && (Fixed.ddx(landing.x * this.HeightLimitB * this.Court.Players[this.Court.ActiveIndex].Physics, Fixed.ddf(Fixed.ddi(Fixed.deh(7, FixedFactory.hiq), CCourt.CourtCenterOffset))) || Fixed.ddw(FixedMath.dbi(landing.x), Fixed.ddi(CCourt.BaseStep, CCourt.CourtCenterOffset)) || Fixed.ddw(FixedMath.dbi(landing.y), Fixed.dem(640, CCourt.CourtCenterOffset)))))
 		{
 			// A hazard already called in this rally does not record a second fault.
 			if (quickCheck || (this.ShotMode == GameMode2.Hazard && this.Court.CallIndex != 0))
@@ -1404,7 +1404,7 @@ internal class BallPhysics : CObject3D
 		}
 		PlayerController striker = this.Court.Players[this.Court.CounterBuffer[0]];
 		striker.playState = ClassKind.eta;
-		if (this.Court.ActionMode != ActionKind.bks)
+		if (this.Court.ActionMode != ActionKind.Struck)
 		{
 			if (Fixed.def(FixedMath.dbi(landing.y), 1189) || Fixed.ddw(FixedMath.dbi(landing.x), Fixed.ddj(sideLimit, CCourt.CourtCenterOffset)))
 			{
@@ -1412,7 +1412,7 @@ internal class BallPhysics : CObject3D
 			}
 		}
 		this.ShotMode = GameMode2.Normal;
-		if (this.Court.ActionMode == ActionKind.bks)
+		if (this.Court.ActionMode == ActionKind.Struck)
 		{
 			if (Fixed.ded(FixedMath.dbi(landing.x), 15))
 			{
@@ -2017,7 +2017,7 @@ internal class BallPhysics : CObject3D
 						markerPosition.x += markerSize * ((markerPosition.x < 0f) ? -1f : 1f);
 					}
 					lineLimit = FixedFactory.dfi(CCourt.CourtCenterOffset);
-					if (this.Court.ActionMode == ActionKind.bks)
+					if (this.Court.ActionMode == ActionKind.Struck)
 					{
 						lineLimit += 640f;
 						float centerOffset = markerPosition.x * +this.HeightLimitB * +this.Court.Players[this.Court.ActiveIndex].Physics;
