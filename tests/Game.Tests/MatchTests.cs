@@ -1,7 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class MatchTests
 {
+	// The shipped settings with the match of Play a match made short: one set of one game, with a
+	// tie-break at one game all.
+	internal static string ShortMatch()
+	{
+		string ini = File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Tennis.Ini"));
+		Regex section = new Regex(@"(\[TrainingClub\][^\[]*?)GamesPerSet = 6\s*TieInLastSet = 0");
+		Assert.Matches(section, ini);
+		return section.Replace(ini, "${1}GamesPerSet = 1\nTieInLastSet = 1", 1);
+	}
+
+	// Play a match, the person tapping the first stroke key (LeftAlt: Strike1, the flat serve and
+	// shot) every ten frames: a tap in the serve's wait tosses the ball, one as the ball comes
+	// plays the stroke.
+	internal static string KeyboardMatch(int taps)
+	{
+		StringBuilder actions = new StringBuilder("wait 5\nclick Play a match\n");
+		for (int i = 0; i < taps; i++)
+		{
+			actions.Append("key LeftAlt\nwait 9\n");
+		}
+		return actions.ToString();
+	}
+
+	// The text drawn below a label, on the first screen at or after from that draws it.
+	internal static string ValueOf(string screen, int from, string label)
+	{
+		Match value = new Regex("\n" + Regex.Escape(label) + "\n([^\n]*)\n").Match(screen, from);
+		Assert.True(value.Success, "no " + label);
+		return value.Groups[1].Value;
+	}
+
+	[Fact]
+	public void AMatchPlayedWithTheKeyboardEndsWithItsResultBackAtTheMenus()
+	{
+		string screen = ProgramRun.Run(MatchTests.KeyboardMatch(2000) + "click Back to the main menu\nwait 10\n", out string user, MatchTests.ShortMatch(), true);
+		Assert.DoesNotContain("Exception", screen);
+		int end = screen.IndexOf("Match over");
+		Assert.True(end > 0, "the match did not end");
+		// One set is played: one player won it, with two games to none or to one and the
+		// tie-break's points (team 1's games/team 2's).
+		int[] sets = { int.Parse(MatchTests.ValueOf(screen, end, "Sets won by player 1")), int.Parse(MatchTests.ValueOf(screen, end, "Sets won by player 2")) };
+		Assert.Equal(1, sets[0] + sets[1]);
+		Match score = Regex.Match(MatchTests.ValueOf(screen, end, "Score"), @"^(\d)/(\d)(\((\d+)\))?$");
+		Assert.True(score.Success, MatchTests.ValueOf(screen, end, "Score"));
+		int winner = sets[0] == 1 ? 0 : 1;
+		int[] games = { int.Parse(score.Groups[1].Value), int.Parse(score.Groups[2].Value) };
+		Assert.Equal(2, games[winner]);
+		Assert.Equal(games[1 - winner] == 1, score.Groups[3].Success);
+		// Each game needs four points: the winner took at least eight (or six and a tie-break).
+		int[] points = { int.Parse(MatchTests.ValueOf(screen, end, "Points won by player 1")), int.Parse(MatchTests.ValueOf(screen, end, "Points won by player 2")) };
+		Assert.True(points[winner] >= 8 || (games[1 - winner] == 1 && points[winner] >= 11), string.Join("-", points));
+		// Back to the main menu.
+		Assert.Contains("[Play a match]", screen.Substring(screen.IndexOf("[Back to the main menu]", end)));
+	}
 	[Fact]
 	public void PlayAMatchStartsTheMatchOnTheTrialCourt()
 	{
@@ -118,5 +177,94 @@ public class MatchTests
 		court.FlagsPerPlayer[court.GetServerIndex()] = true;
 		Assert.False(Out(540f, 1000f));
 		Assert.True(Out(552f, 1000f));
+	}
+
+	// The serve (BallPhysics.CheckHazards while the struck serve flies, a quick check): it is in
+	// only in the service box diagonal to the server (the half given by the serving side), inside
+	// the service line at 640 and the singles side line at 411.5; in the rally the same balls are in.
+	[Fact]
+	public void TheServeIsInOnlyInTheDiagonalServiceBox()
+	{
+		CCourt court = new CCourt();
+		BallPhysics ball = court.Ball2;
+		ball.Court = court;
+		ball.HeightLimitA.Set(1);
+		court.Players[0].Physics.Set(-1);
+		court.Players[1].Physics.Set(1);
+		court.ActiveIndex = 1;
+		bool Out(float x, float y)
+		{
+			FixedVector landing = new FixedVector(Fixed.FromFloat(x), Fixed.FromFloat(y), Fixed.FromInt(0));
+			return ball.CheckHazards(ref landing, false, true);
+		}
+		court.ActionMode = ActionKind.Struck;
+		ball.HeightLimitB.Set(1);
+		Assert.False(Out(200f, 500f));
+		Assert.False(Out(0f, 630f));
+		Assert.True(Out(-200f, 500f));
+		Assert.True(Out(200f, 650f));
+		Assert.True(Out(415f, 300f));
+		// From the other half of the baseline the other box is the right one.
+		ball.HeightLimitB.Set(-1);
+		Assert.False(Out(-200f, 500f));
+		Assert.True(Out(200f, 500f));
+		// A ball in play may land anywhere up to the baseline.
+		court.ActionMode = ActionKind.bkv;
+		Assert.False(Out(200f, 650f));
+		Assert.False(Out(-200f, 1000f));
+	}
+
+	// The calls of a match between two computers, as the court's board (HudAbove) shows them: each
+	// point starts with a first serve; a fault on it gives a second serve and no point; a fault on
+	// the second serve (a double fault) gives the point away; the net on a serve that comes down in
+	// (a let) serves it again, else it is a fault; a serve played is one point.
+	[Fact]
+	public void ServesFaultsLetsAndDoubleFaultsAsTheBoardCallsThem()
+	{
+		string ini = MatchTests.ShortMatch();
+		ini = ini.Replace("[TrainingClub_p1]\nSoul = 1", "[TrainingClub_p1]\nSoul = 2");
+		string screen = ProgramRun.Run("wait 5\nclick Play a match\nwait 40000\nclick Back to the main menu\n", out string user, ini, true);
+		Assert.Contains("Match over", screen);
+		// The board, screen by screen: the call and the points won so far.
+		List<(string call, int points)> boards = new List<(string, int)>();
+		foreach (Match board in new Regex("\nCall\n([^\n]*)\nGames\n[^\n]*\nPoints of player 1\n(\\d+)\nPoints of player 2\n(\\d+)\n").Matches(screen))
+		{
+			(string, int) now = (board.Groups[1].Value, int.Parse(board.Groups[2].Value) + int.Parse(board.Groups[3].Value));
+			if (boards.Count == 0 || boards[boards.Count - 1] != now)
+			{
+				boards.Add(now);
+			}
+		}
+		Assert.Equal(("First serve", 0), boards[0]);
+		int faults = 0;
+		for (int i = 1; i < boards.Count; i++)
+		{
+			(string call, int points) before = boards[i - 1];
+			(string call, int points) now = boards[i];
+			// The points only ever go up by one.
+			Assert.InRange(now.points - before.points, 0, 1);
+			if (now.call == "Second serve")
+			{
+				// Only a fault on the first serve gives a second serve, with no point.
+				Assert.Equal("Fault", before.call);
+				Assert.Equal("First serve", boards[i - 2].call);
+				Assert.Equal(boards[i - 2].points, now.points);
+				faults++;
+			}
+			if (now.call == "Fault" && before.call == "Second serve")
+			{
+				// A double fault: the point is given before the next first serve.
+				int next = boards.FindIndex(i, board => board.call == "First serve");
+				Assert.Equal(now.points + 1, boards[next].points);
+			}
+			if (before.call == "Net" && (boards[i - 2].call == "First serve" || boards[i - 2].call == "Second serve"))
+			{
+				// A let serves the same serve again; a serve in the net is a fault.
+				Assert.True(now.call == boards[i - 2].call || now.call == "Fault", now.call);
+				Assert.Equal(before.points, now.points);
+			}
+		}
+		// Some serves missed the box.
+		Assert.True(faults > 0);
 	}
 }
