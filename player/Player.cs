@@ -37,8 +37,8 @@ internal static class Player
 		desc.m_SeatZone = new CStadiumDesc.CSeatZone[0];
 	}
 
-	// The bones of a player model's rig that the game binds (each a child of the one it names
-	// after it), all at the model's origin.
+	// The bones of a player model's rig that the game binds and scales (each a child of the one it
+	// names after it), all at the model's origin.
 	private static readonly string[][] PlayerBones =
 	{
 		new string[] { "Base", null }, new string[] { "RootRotation", "Base" }, new string[] { "Pelvis", "RootRotation" },
@@ -46,6 +46,10 @@ internal static class Player
 		new string[] { "UpperSpine", "Spine" }, new string[] { "Neck", "UpperSpine" }, new string[] { "Head", "Neck" },
 		new string[] { "ClavicleL", "UpperSpine" }, new string[] { "HandL", "ClavicleL" }, new string[] { "ClavicleR", "UpperSpine" },
 		new string[] { "HandR", "ClavicleR" }, new string[] { "Racket", "HandR" }, new string[] { "RacketMirrored", "HandL" },
+		new string[] { "BaseGeneric", "Base" }, new string[] { "RacketVisible", "Racket" }, new string[] { "RacketVisiMesh", "RacketVisible" },
+		new string[] { "UpperArmL", "ClavicleL" }, new string[] { "UpperArmR", "ClavicleR" }, new string[] { "Finger0L", "HandL" },
+		new string[] { "Finger1L", "HandL" }, new string[] { "Finger0R", "HandR" }, new string[] { "Finger1R", "HandR" },
+		new string[] { "FootL", "ThighL" }, new string[] { "FootR", "ThighR" }, new string[] { "ToeL", "FootL" }, new string[] { "ToeR", "FootR" },
 	};
 
 	// A player model's placeholder, and that of the upper body layer played over it, gets its rig and
