@@ -3,7 +3,8 @@
 internal enum Effect
 {
 	None,
-	bsa = None,			// live play: set when a replay starts (its FixedUpdate runs only then) and when a practice point ends
+	// Live play: a replay starts in it (its fixed steps run only then), a practice point ends in it.
+	bsa = None,
 	Cleared,
 	bhb = Cleared,
 	Playback,
