@@ -37,8 +37,8 @@ internal static class Player
 		desc.m_SeatZone = new CStadiumDesc.CSeatZone[0];
 	}
 
-	// The bones of a player model's rig that the game binds (each a child of the one it names
-	// after it), all at the model's origin.
+	// The bones of a player model's rig that the game binds and scales (each a child of the one it
+	// names after it), all at the model's origin.
 	private static readonly string[][] PlayerBones =
 	{
 		new string[] { "Base", null }, new string[] { "RootRotation", "Base" }, new string[] { "Pelvis", "RootRotation" },
@@ -46,11 +46,16 @@ internal static class Player
 		new string[] { "UpperSpine", "Spine" }, new string[] { "Neck", "UpperSpine" }, new string[] { "Head", "Neck" },
 		new string[] { "ClavicleL", "UpperSpine" }, new string[] { "HandL", "ClavicleL" }, new string[] { "ClavicleR", "UpperSpine" },
 		new string[] { "HandR", "ClavicleR" }, new string[] { "Racket", "HandR" }, new string[] { "RacketMirrored", "HandL" },
+		new string[] { "BaseGeneric", "Base" }, new string[] { "RacketVisible", "Racket" }, new string[] { "RacketVisiMesh", "RacketVisible" },
+		new string[] { "UpperArmL", "ClavicleL" }, new string[] { "UpperArmR", "ClavicleR" }, new string[] { "Finger0L", "HandL" },
+		new string[] { "Finger1L", "HandL" }, new string[] { "Finger0R", "HandR" }, new string[] { "Finger1R", "HandR" },
+		new string[] { "FootL", "ThighL" }, new string[] { "FootR", "ThighR" }, new string[] { "ToeL", "FootL" }, new string[] { "ToeR", "FootR" },
 	};
 
-	// A player model's placeholder gets its rig and its animator's controller; an animation list
-	// (Animation/NAME/!List) lists three blank clips, NAME01 to NAME03 (the game draws a player's
-	// strokes from the second entry on).
+	// A player model's placeholder, and that of the upper body layer played over it, gets its rig and
+	// its animator's controller; an animation list
+	// (Animation/NAME/!List) lists three blank clips, NAME01 to NAME03, as long as the controller's
+	// (the game draws a player's strokes from the second entry on).
 	private static void OnPlaceholderMade(string path, GameObject prefab)
 	{
 		if (path.StartsWith("Animation/") && path.EndsWith("/!List"))
@@ -60,13 +65,12 @@ internal static class Player
 			for (int i = 0; i < list.Length; i++)
 			{
 				list[i] = new CAnimList.CAnimInfo();
-				list[i].m_Strike = new AnimationClip();
-				list[i].m_Strike.name = anim + (i + 1).ToString("D2");
+				list[i].m_Strike = new AnimationClip { name = anim + (i + 1).ToString("D2"), length = 1f, frameRate = 30f };
 			}
 			prefab.AddComponent<CAnimList>().m_List = list;
 			return;
 		}
-		if (!prefab.name.StartsWith("PlayerMale") && !prefab.name.StartsWith("PlayerFemale"))
+		if (!prefab.name.StartsWith("PlayerMale") && !prefab.name.StartsWith("PlayerFemale") && !prefab.name.StartsWith("PlayerUpperBiped"))
 		{
 			return;
 		}

@@ -3,11 +3,12 @@
 internal enum Effect
 {
 	None,
+	// Live play: a replay starts in it (its fixed steps run only then), a practice point ends in it.
+	bsa = None,
 	Cleared,
 	bhb = Cleared,
 	Playback,
-	bsa,				// replay of the point just won
-	InjuryBreak,
+	InjuryBreak = 4,
 	SkipPoint,
 	SkipGame,
 	SkipSet,
