@@ -233,13 +233,12 @@ public class CareerSeasonRuleTests
 				coach.HiredCount++;
 			}
 			// From the coach's country to Osaka's Futures: the plane price of Money.Ini between
-			// their zones; the trip's question (its menu, its choices kept: plane class 1) sends
-			// the player off.
+			// their zones; the trip's answer (its choices kept: plane class 1, see
+			// CareerMessageTests) sends the player off.
 			int price = tour.PlanCoachTrip(player, false, 2);
 			Assert.True(price > 0);
 			Assert.Equal(2, state.SlotIndex);
-			tour.OpenMenu(TournamentScheduler.MessageKind.Skill18, -1, -1, 0, price, 1f, false);
-			Assert.True(state.IsBusy);
+			state.IsBusy = true;
 			// The flights: the player's own at its class, the travelling trainer's at hers, who is
 			// then at the tournament and helps there; the one at home does neither.
 			tour.SettleFlights();

@@ -9,11 +9,13 @@ using Xunit;
 // women's at random).
 public class CareerTests
 {
-	// Plans the Futures of the 4th week from the calendar, then lets the tour run to it.
-	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\n";
+	// Plans the Futures of the 4th week from the calendar, then lets the tour run to it (its messages
+	// on the way, the entry's, the trip's and the training's, left as they are).
+	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\nclick OK\nclick OK\nclick OK\n";
 
-	// The player's match, simulated at once; the tour stops after it.
-	private const string SimulateMatch = "click Simulate the match\nclick Play the match out at once\nclick Back\nwait 30\n";
+	// The player's match, simulated at once; the tour stops after it (and after its messages: the
+	// trip home's, the draw's, at times the other qualifying draws' before them).
+	private const string SimulateMatch = "click Simulate the match\nclick Play the match out at once\nclick Back\nclick OK\nclick OK\nclick OK\nwait 30\n";
 
 	// Rank, name and points of each line of a ranking export.
 	private static Dictionary<string, string> ReadRanking(string path)
