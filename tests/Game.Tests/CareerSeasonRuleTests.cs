@@ -43,6 +43,8 @@ public class CareerSeasonRuleTests
 		}
 		finally
 		{
+			// The messages its tour opened (without a running game they are not waited on).
+			Array.Clear(GameSettings.m_BufferedMenu, 0, GameSettings.m_BufferedMenu.Length);
 			CGame.TeEnabled = savedTe;
 			CGame.WorldTour = savedTour;
 			ConfigStore.Config = saved;
