@@ -543,6 +543,7 @@ internal static class PredictionCopyExtensions
 		Final.LevelFactor = Source.LevelFactor;
 		Final.BaseHeight = Source.BaseHeight;
 		Final.Stamina = Source.Stamina;
+		Final.StaminaMax = Source.StaminaMax;
 		Final.Power = Source.Power;
 		Final.Speed = Source.Speed;
 		Final.Precision = Source.Precision;
@@ -571,6 +572,7 @@ internal static class PredictionCopyExtensions
 		Final.AnimContext = Source.AnimContext;
 		Final.PalmBone = Source.PalmBone;
 		Final.HandBone = Source.HandBone;
+		Final.FingerBone = Source.FingerBone;
 		Final.HandDirection = Source.HandDirection;
 		Final.HandPosition = Source.HandPosition;
 		Final.AnchorTarget = Source.AnchorTarget;
@@ -585,6 +587,7 @@ internal static class PredictionCopyExtensions
 		Final.ImpactBone = Source.ImpactBone;
 		Final.TipBone = Source.TipBone;
 		Final.SpineBone = Source.SpineBone;
+		Final.ChestBone = Source.ChestBone;
 		Final.TipRootBone = Source.TipRootBone;
 		Final.NeckBone = Source.NeckBone;
 		Final.HeadBone = Source.HeadBone;

@@ -37,8 +37,9 @@ internal class RandomSource
 
 	private uint[] m_Paused;
 
-	// Seeded from the clock.
-	internal RandomSource() : this((uint)Environment.TickCount)
+	// A fixed start, the same in every copy of the program: a match starts from it (Restart), so the
+	// two copies of an online match draw the same numbers.
+	internal RandomSource() : this(12345u)
 	{
 	}
 
