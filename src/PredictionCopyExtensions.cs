@@ -566,6 +566,7 @@ internal static class PredictionCopyExtensions
 		Final.Actor.CopyHandler(Source.Actor);
 		Final.AuxSettings.CopyHandler(Source.AuxSettings);
 		Final.ModelSection = Source.ModelSection;
+		Final.SettingsSection = Source.SettingsSection;
 		Final.AnimState = Source.AnimState;
 		Final.PrimaryAction = Source.PrimaryAction;
 		Final.SecondaryAction = Source.SecondaryAction;
