@@ -217,7 +217,7 @@ public class OnlineTests
 	}
 
 	// The stand-in for the game's server, in a process of its own on a free port of this machine.
-	private sealed class GameServer : IDisposable
+	internal sealed class GameServer : IDisposable
 	{
 		private readonly Process process;
 

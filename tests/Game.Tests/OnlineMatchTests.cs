@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xunit;
+
+public class OnlineMatchTests
+{
+	// The shipped settings with the host's room made short: one set of one game, with a tie-break
+	// at one game all. The client keeps the shipped settings and plays the room's.
+	private static string ShortRoom()
+	{
+		string ini = File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Tennis.Ini"));
+		Regex section = new Regex(@"(\[NW_Host\][^\[]*?)GamesPerSet = 6\s*TieInLastSet = 0");
+		Assert.Matches(section, ini);
+		return section.Replace(ini, "${1}GamesPerSet = 1\nTieInLastSet = 1", 1);
+	}
+
+	// A click that waits on the other copy, repeated: frames run without waiting, and a click waits
+	// only 600 frames for its text.
+	private static string Await(string text)
+	{
+		StringBuilder clicks = new StringBuilder();
+		for (int i = 0; i < 2000; i++)
+		{
+			clicks.Append("click " + text + "\n");
+		}
+		return clicks.ToString();
+	}
+
+	// The match: the stroke key every ten frames (with chat, the first preset message every fifty
+	// for a while: it goes out between a point's end and the next serve), then back to the menus.
+	private static string Play(bool chat)
+	{
+		StringBuilder actions = new StringBuilder();
+		for (int i = 0; i < 4000; i++)
+		{
+			actions.Append(chat && i % 5 == 2 && i < 600 ? "key LeftAlt\nwait 9\nkey F6+Alpha1\n" : "key LeftAlt\nwait 9\n");
+		}
+		for (int i = 0; i < 20; i++)
+		{
+			actions.Append("click Back to the main menu\n");
+		}
+		return actions.Append("wait 30\n").ToString();
+	}
+
+	// The host hosts a room and starts the match once the client is in; the client joins and its
+	// match starts with the host's. Each copy plays its own player, the other one's comes over the
+	// link; both end on the same result, see the host's chat, and go back to the main menu.
+	[Fact]
+	public async Task TwoCopiesPlayAnOnlineMatchToItsEndWithTheSameResult()
+	{
+		using (OnlineTests.GameServer server = new OnlineTests.GameServer())
+		{
+			string saved = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+			string host;
+			string client;
+			try
+			{
+				string room = OnlineMatchTests.ShortRoom();
+				// The host starts once its opponent shows; the client joins once the room is listed and
+				// plays once its match shows.
+				string hostActions = "wait 5\nclick Online\nclick Host a room\n" + OnlineMatchTests.Await("Player") + "wait 5\nclick Start the match\n" + OnlineMatchTests.Play(true);
+				string clientActions = "wait 5\nclick Online\n" + OnlineMatchTests.Await("Player") + "click Join the room\n" + OnlineMatchTests.Await("Games") + OnlineMatchTests.Play(false);
+				Task<string> hosting = Task.Run(() => ProgramRun.Run(hostActions, out string _, room, true));
+				Task<string> joining = Task.Run(() => ProgramRun.Run(clientActions, out string _, null, true));
+				host = await hosting;
+				client = await joining;
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("GAME_SERVER_URL", saved);
+			}
+			Assert.DoesNotContain("Exception", host);
+			Assert.DoesNotContain("Exception", client);
+			int[] ends = { host.IndexOf("Match over"), client.IndexOf("Match over") };
+			Assert.True(ends[0] > 0, "the host's match did not end");
+			Assert.True(ends[1] > 0, "the client's match did not end");
+			// One set of one game and a tie-break: the same sets, points, score and time on both.
+			foreach (string label in new[] { "Sets won by player 1", "Sets won by player 2", "Points won by player 1", "Points won by player 2", "Score", "Time" })
+			{
+				Assert.Equal(MatchTests.ValueOf(host, ends[0], label), MatchTests.ValueOf(client, ends[1], label));
+			}
+			Assert.Equal(1, int.Parse(MatchTests.ValueOf(host, ends[0], "Sets won by player 1")) + int.Parse(MatchTests.ValueOf(host, ends[0], "Sets won by player 2")));
+			Assert.Matches(@"^(2/[01]|[01]/2)\(\d+\)$", MatchTests.ValueOf(host, ends[0], "Score"));
+			// The host's chat shows on both, then both are back at the main menu.
+			Assert.Contains("\n> Hello!\n", host);
+			Assert.Contains("\n< Hello!\n", client);
+			Assert.Contains("[Play a match]", host.Substring(ends[0]));
+			Assert.Contains("[Play a match]", client.Substring(ends[1]));
+		}
+	}
+}
