@@ -30,7 +30,8 @@ public class OnlineMatchTests
 	}
 
 	// The match: the stroke key every ten frames (with chat, the first preset message every fifty
-	// for a while: it goes out between a point's end and the next serve), then back to the menus.
+	// for a while: it goes out between a point's end and the next serve), then back to the main
+	// menu and to the rooms.
 	private static string Play(bool chat)
 	{
 		StringBuilder actions = new StringBuilder();
@@ -42,12 +43,14 @@ public class OnlineMatchTests
 		{
 			actions.Append("click Back to the main menu\n");
 		}
-		return actions.Append("wait 30\n").ToString();
+		return actions.Append("wait 30\nclick Online\n").ToString();
 	}
 
 	// The host hosts a room and starts the match once the client is in; the client joins and its
 	// match starts with the host's. Each copy plays its own player, the other one's comes over the
-	// link; both end on the same result, see the host's chat, and go back to the main menu.
+	// link; both end on the same result, see the host's chat, and go back to the main menu. The
+	// session ends there: the host opens its room again, the client joins it, and once the host
+	// has seen it and left, the client is back at the rooms.
 	[Fact]
 	public async Task TwoCopiesPlayAnOnlineMatchToItsEndWithTheSameResult()
 	{
@@ -64,6 +67,8 @@ public class OnlineMatchTests
 				// plays once its match shows.
 				string hostActions = "wait 5\nclick Online\nclick Host a room\n" + OnlineMatchTests.Await("Player") + "wait 5\nclick Start the match\n" + OnlineMatchTests.Play(true);
 				string clientActions = "wait 5\nclick Online\n" + OnlineMatchTests.Await("Player") + "click Join the room\n" + OnlineMatchTests.Await("Games") + OnlineMatchTests.Play(false);
+				hostActions += "click Host a room\n" + OnlineMatchTests.Await("Player") + "wait 60\n";
+				clientActions += OnlineMatchTests.Await("Player") + "click Join the room\n" + OnlineMatchTests.Await("Host a room");
 				Task<string> hosting = Task.Run(() => ProgramRun.Run(hostActions, out string _, room, true));
 				Task<string> joining = Task.Run(() => ProgramRun.Run(clientActions, out string _, null, true));
 				host = await hosting;
@@ -90,6 +95,11 @@ public class OnlineMatchTests
 			Assert.Contains("\n< Hello!\n", client);
 			Assert.Contains("[Play a match]", host.Substring(ends[0]));
 			Assert.Contains("[Play a match]", client.Substring(ends[1]));
+			// The room again: listed under the host's name, the client in it, then back at the rooms.
+			Assert.Contains("Host a room\nOpponent\nPlayer\n[Start the match]", host.Substring(ends[0]));
+			int again = client.IndexOf("Join the room\nOpponent\nPlayer\n[Leave]", ends[1]);
+			Assert.True(again > 0, "the client did not join the room again");
+			Assert.True(client.IndexOf("Online\n[Host a room]", again) > 0, "the client is not back at the rooms");
 		}
 	}
 }
