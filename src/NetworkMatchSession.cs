@@ -1208,7 +1208,7 @@ internal class NetworkMatchSession : MatchState2
 			double waitStart = ConfigStore.dzg();
 			// Spins for at most 70% of a frame, pumping the network every millisecond, so a late
 			// packet can still make this frame.
-			float waitTime = GameSettings.m_TimeByFrame * 0.7f;
+			float waitTime = GameSettings.m_TimeByFrame * 700f;
 			while (ConfigStore.dzg() < waitStart + (double)waitTime)
 			{
 				System.Threading.Thread.Sleep(1);
@@ -1408,7 +1408,7 @@ internal class NetworkMatchSession : MatchState2
 		{
 			// The sleep is capped at vt frames, and a third of the delay is used per step to avoid
 			// overcorrecting. For example, a delay of 9 sleeps 3 frames.
-			System.Threading.Thread.Sleep(Mathf.FloorToInt(Mathf.Min((float)resyncDelay * 0.33f, (float)MatchState2.vt) * GameSettings.m_TimeByFrame));
+			System.Threading.Thread.Sleep(Mathf.FloorToInt(Mathf.Min((float)resyncDelay * 0.33f, (float)MatchState2.vt) * GameSettings.m_TimeByFrame * 1000f));
 			CGameTe.ResetTimers();
 		}
 		return true;
