@@ -543,6 +543,7 @@ internal static class PredictionCopyExtensions
 		Final.LevelFactor = Source.LevelFactor;
 		Final.BaseHeight = Source.BaseHeight;
 		Final.Stamina = Source.Stamina;
+		Final.StaminaMax = Source.StaminaMax;
 		Final.Power = Source.Power;
 		Final.Speed = Source.Speed;
 		Final.Precision = Source.Precision;
@@ -565,12 +566,14 @@ internal static class PredictionCopyExtensions
 		Final.Actor.CopyHandler(Source.Actor);
 		Final.AuxSettings.CopyHandler(Source.AuxSettings);
 		Final.ModelSection = Source.ModelSection;
+		Final.SettingsSection = Source.SettingsSection;
 		Final.AnimState = Source.AnimState;
 		Final.PrimaryAction = Source.PrimaryAction;
 		Final.SecondaryAction = Source.SecondaryAction;
 		Final.AnimContext = Source.AnimContext;
 		Final.PalmBone = Source.PalmBone;
 		Final.HandBone = Source.HandBone;
+		Final.FingerBone = Source.FingerBone;
 		Final.HandDirection = Source.HandDirection;
 		Final.HandPosition = Source.HandPosition;
 		Final.AnchorTarget = Source.AnchorTarget;
@@ -585,6 +588,7 @@ internal static class PredictionCopyExtensions
 		Final.ImpactBone = Source.ImpactBone;
 		Final.TipBone = Source.TipBone;
 		Final.SpineBone = Source.SpineBone;
+		Final.ChestBone = Source.ChestBone;
 		Final.TipRootBone = Source.TipRootBone;
 		Final.NeckBone = Source.NeckBone;
 		Final.HeadBone = Source.HeadBone;
