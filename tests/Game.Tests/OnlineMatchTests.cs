@@ -30,14 +30,14 @@ public class OnlineMatchTests
 	}
 
 	// The match: the stroke key every ten frames (with chat, the first preset message every fifty
-	// for a while: it goes out between a point's end and the next serve), then back to the main
-	// menu and to the rooms.
+	// frames: it goes out only when leaving the match isn't blocked, such as between a point's end
+	// and the next serve), then back to the main menu and to the rooms.
 	private static string Play(bool chat)
 	{
 		StringBuilder actions = new StringBuilder();
 		for (int i = 0; i < 4000; i++)
 		{
-			actions.Append(chat && i % 5 == 2 && i < 600 ? "key LeftAlt\nwait 9\nkey F6+Alpha1\n" : "key LeftAlt\nwait 9\n");
+			actions.Append(chat && i % 5 == 2 ? "key LeftAlt\nwait 9\nkey F6+Alpha1\n" : "key LeftAlt\nwait 9\n");
 		}
 		for (int i = 0; i < 20; i++)
 		{
