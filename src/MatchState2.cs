@@ -627,9 +627,11 @@ internal class MatchState2
 		form.AddField("Id", MatchState2.s_RoomId.ToString());
 		form.AddField("Host", MatchState2.LocalName());
 		form.AddField("Port", ic.Port.ToString());
-		form.AddField("Open", (MatchState2.Status == MatchState2.EStatus.Hosting) ? "1" : "0");
-		form.AddField("Title", (MatchState2.Status == MatchState2.EStatus.Hosting) ? string.Empty : (MatchState2.ijz ?? string.Empty));
-		form.AddField("Score", (MatchState2.Status == MatchState2.EStatus.Hosting) ? string.Empty : (MatchState2.vi ?? string.Empty));
+		// An open room carries no match title or score.
+		bool open = MatchState2.Status == MatchState2.EStatus.Hosting;
+		form.AddField("Open", open ? "1" : "0");
+		form.AddField("Title", open ? string.Empty : (MatchState2.ijz ?? string.Empty));
+		form.AddField("Score", open ? string.Empty : (MatchState2.vi ?? string.Empty));
 		form.AddField("Emc", MatchState2.EmailCode.ToString());
 		foreach (MatchState2.h.a key in Enum.GetValues(typeof(MatchState2.h.a)))
 		{

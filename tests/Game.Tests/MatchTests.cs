@@ -7,12 +7,12 @@ using Xunit;
 
 public class MatchTests
 {
-	// The shipped settings with the match of Play a match made short: one set of one game, with a
-	// tie-break at one game all.
-	internal static string ShortMatch()
+	// The shipped settings with the match of a section (Play a match's, else an online host's room)
+	// made short: one set of one game, with a tie-break at one game all.
+	internal static string ShortMatch(string name = "TrainingClub")
 	{
 		string ini = File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Tennis.Ini"));
-		Regex section = new Regex(@"(\[TrainingClub\][^\[]*?)GamesPerSet = 6\s*TieInLastSet = 0");
+		Regex section = new Regex(@"(\[" + name + @"\][^\[]*?)GamesPerSet = 6\s*TieInLastSet = 0");
 		Assert.Matches(section, ini);
 		return section.Replace(ini, "${1}GamesPerSet = 1\nTieInLastSet = 1", 1);
 	}

@@ -1,22 +1,10 @@
 using System;
-using System.IO;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
 public class OnlineMatchTests
 {
-	// The shipped settings with the host's room made short: one set of one game, with a tie-break
-	// at one game all. The client keeps the shipped settings and plays the room's.
-	private static string ShortRoom()
-	{
-		string ini = File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Tennis.Ini"));
-		Regex section = new Regex(@"(\[NW_Host\][^\[]*?)GamesPerSet = 6\s*TieInLastSet = 0");
-		Assert.Matches(section, ini);
-		return section.Replace(ini, "${1}GamesPerSet = 1\nTieInLastSet = 1", 1);
-	}
-
 	// A click that waits on the other copy, repeated: frames run without waiting, and a click waits
 	// only 600 frames for its text.
 	private static string Await(string text)
@@ -62,7 +50,7 @@ public class OnlineMatchTests
 			string client;
 			try
 			{
-				string room = OnlineMatchTests.ShortRoom();
+				string room = MatchTests.ShortMatch("NW_Host");
 				// The host starts once its opponent shows; the client joins once the room is listed and
 				// plays once its match shows.
 				string hostActions = "wait 5\nclick Online\nclick Host a room\n" + OnlineMatchTests.Await("Player") + "wait 5\nclick Start the match\n" + OnlineMatchTests.Play(true);
