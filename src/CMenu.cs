@@ -170,7 +170,7 @@ internal class CMenu : ListNode
 	//   art NAME         the background     do COMMAND...   a script line: of the menu's opening
 	//   item TEXT        a new item                          before the first item, else of the item
 	//   include NAME     the lines of Menu/NAME
-	// Other lines set the item before them (value, label, at, wrap, edit, random, image and the
+	// Other lines set the item before them (value, label, at, wrap, edit, random, typed, image and the
 	// handlers' own words, see Localizer.TranslateFlagCommand).
 	internal bool Load()
 	{
@@ -411,7 +411,7 @@ internal class CMenu : ListNode
 			}
 			box.Text = this.Expand(Localizer.Translate(item.Text, true, false));
 			bool chosen = box.Draw(this, offset, flags);
-			string value = item.Params.Entry.GetText();
+			string value = item.Params.Entry.GetText() + ((item == Localizer.Typing) ? "_" : string.Empty);
 			if (value.Length > 0)
 			{
 				RectUtil.Label(new Rect(offset.x + box.jo.x + box.Area.width + 20f, offset.y + box.jo.y, (float)(LayoutBox.Column - 440), box.Area.height), value);

@@ -203,6 +203,9 @@ internal class Localizer
 
 	internal static long RandomCount;
 
+	// The item flagged typed that takes the characters the user types, null when none.
+	internal static ScriptHost Typing;
+
 	internal static Localizer Manager
 	{
 		get { return GameSettings.m_pMenuManager ?? Localizer.s_Plain; }
@@ -606,9 +609,16 @@ internal class Localizer
 	}
 
 	// Runs the item's script as chosen; the menu's opening script runs again after it, to refresh the
-	// values it shows, unless a call asked not to.
+	// values it shows, unless a call asked not to. An item flagged typed takes the typing first, and runs
+	// when it ends.
 	internal static void Choose(ScriptHost item)
 	{
+		if ((item.Flags & MenuFlag.Typed) != 0 && Localizer.Typing != item)
+		{
+			Localizer.Typing = item;
+			return;
+		}
+		Localizer.Typing = null;
 		if (item.Run(1, null) && item.Menu != null && item.Menu == Localizer.CurrentMenu && item.Menu.Data != null)
 		{
 			item.Menu.Data.Enter.Run(0, null);
@@ -679,14 +689,42 @@ internal class Localizer
 		RectUtil.Label(new Rect(0f, RectUtil.Height * 0.5f - 20f, RectUtil.Width, 40f), Localizer.Translate("Pause", true, false));
 	}
 
-	// Once a frame (from CGame.Update): opens the main menu when the menus are on and none is open, goes
-	// back to the menus when asked (demo end, Boot), closes the menu on top on Escape, else runs again the
-	// opening script of a menu flagged refresh.
+	// The characters typed go into the value of the item typed in: Backspace takes one off, Return ends
+	// the typing.
+	private static void Type(string typed)
+	{
+		NumericOutput value = Localizer.Typing.Params.Entry;
+		foreach (char c in typed)
+		{
+			string text = value.GetText();
+			if (c == '\n' || c == '\r')
+			{
+				Localizer.Choose(Localizer.Typing);
+				return;
+			}
+			value.SetText((c != '\b') ? text + c : text.Substring(0, Math.Max(0, text.Length - 1)));
+		}
+	}
+
+	// Once a frame (from CGame.Update): takes the typing, opens the main menu when the menus are on and
+	// none is open, goes back to the menus when asked (demo end, Boot), closes the menu on top on Escape,
+	// else runs again the opening script of a menu flagged refresh.
 	internal static void Update()
 	{
 		if (GameSettings.m_Initializing != GameSettings.GeLevel.Done)
 		{
 			return;
+		}
+		if (Localizer.Typing != null)
+		{
+			if (Localizer.Typing.Menu == Localizer.CurrentMenu && GameSettings.m_Menu == MenuState.Menu)
+			{
+				Localizer.Type(Input.inputString);
+			}
+			else
+			{
+				Localizer.Typing = null;
+			}
 		}
 		if (Localizer.hyj == null)
 		{
@@ -1010,7 +1048,7 @@ internal class Localizer
 	}
 
 	// Localizer's item words: value VALUE (what the item shows), label (not clickable), at X Y, size W H,
-	// image ART (a texture of Menu/Art/), and the flags wrap, edit and random. x, y and button are the
+	// image ART (a texture of Menu/Art/), and the flags wrap, edit, random and typed. x, y and button are the
 	// item's position and whether it is a button.
 	public virtual bool TranslateFlagCommand(ScriptHost a, ref string b, string c, ref int d, CMenu e, ref int f, ref int g, ref bool h)
 	{
@@ -1050,6 +1088,9 @@ internal class Localizer
 			break;
 		case "random":
 			a.Flags |= MenuFlag.Random;
+			break;
+		case "typed":
+			a.Flags |= MenuFlag.Typed;
 			break;
 		default:
 			return false;

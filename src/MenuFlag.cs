@@ -24,6 +24,9 @@ internal static class MenuFlag
 	// Item: its value may be set directly (Localizer.EditValue, a 0..1 position).
 	internal const int EditValue = 512;
 
+	// Item: once clicked, its value is the text the user types (Localizer.Typing) until Return.
+	internal const int Typed = 1024;
+
 	// Item: it takes part in a random pick (Localizer.RandomRatio).
 	internal const int Random = 65536;
 }

@@ -120,19 +120,22 @@ public class CareerTests
 		return rankings;
 	}
 
+	// The career's player is renamed by the name typed in the players' menu first.
 	[Fact]
 	public void RankingPlayerSheetAndYearlyStatsAreExportedToCsv()
 	{
-		ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick exportranktocsv\nclick Back\nclick Players\nclick exportcharsheettocsv\nclick Back\nclick Matches and statistics\nclick exportyearlystattocsv\nquit\n", out string user);
+		ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick Your name (click it, type, Return)\ntype Zed Typist\nclick Back\nclick Rankings\nclick exportranktocsv\nclick Back\nclick Players\nclick exportcharsheettocsv\nclick Back\nclick Matches and statistics\nclick exportyearlystattocsv\nquit\n", out string user);
 		string ranking = File.ReadAllText(Path.Combine(user, "TE4_ProRankingSinglesEntry_2016-52.csv"));
 		Assert.StartsWith("Rank; Name; Country; Points", ranking);
 		Assert.Contains("\r\n1; ", ranking);
+		Assert.Contains("; Zed Typist; ", ranking);
+		Assert.DoesNotContain("; Player; ", ranking);
 		// The player's sheet and yearly statistics, under the career player's name.
-		string sheet = File.ReadAllText(Path.Combine(user, "TE4_Player # Player # 2016-52.csv"));
-		Assert.StartsWith("Name; Player", sheet);
+		string sheet = File.ReadAllText(Path.Combine(user, "TE4_Player # Zed Typist # 2016-52.csv"));
+		Assert.StartsWith("Name; Zed Typist", sheet);
 		Assert.Contains("SkillName01; ", sheet);
-		string yearly = File.ReadAllText(Path.Combine(user, "TE4_YearlyStat # Player.csv"));
-		Assert.StartsWith("Name; Player", yearly);
+		string yearly = File.ReadAllText(Path.Combine(user, "TE4_YearlyStat # Zed Typist.csv"));
+		Assert.StartsWith("Name; Zed Typist", yearly);
 		Assert.Contains("\r\n2017; ", yearly);
 	}
 

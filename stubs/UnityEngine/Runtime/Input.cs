@@ -12,6 +12,9 @@ namespace UnityEngine
 		// In screen pixels from the bottom left, as in Unity.
 		public static Vector3 mousePosition { get; private set; }
 
+		// The characters typed this frame ('\b' for Backspace, '\n' for Return).
+		public static string inputString { get; private set; } = "";
+
 		public static bool GetKey(KeyCode key)
 		{
 			return Input.held.Contains(key);
@@ -37,6 +40,12 @@ namespace UnityEngine
 		{
 			Input.held.Clear();
 			Input.pressed.Clear();
+			Input.inputString = "";
+		}
+
+		internal static void Type(string text)
+		{
+			Input.inputString = text;
 		}
 
 		internal static void Press(KeyCode key)

@@ -4,6 +4,7 @@
 //   key NAME[+NAME...]  press keys together for one frame, by their KeyCode names (key Escape, key LeftShift+A, key Alpha1)
 //   click TEXT          click the label or button drawn with this text (exactly, else ignoring case); when no drawn
 //                       text matches yet, the click waits for it for up to 600 frames, then is dropped with a warning
+//   type TEXT           type TEXT then Return, in one frame (Input.inputString)
 //   wait N              let N frames pass (the loop runs 60 frames a second)
 //   quit                ask the application to quit (Application.Quit); the end of the file does the same
 // One action is taken a frame. Whenever the text drawn in a frame differs from the previous frame's, the console
@@ -107,6 +108,9 @@ namespace UnityEngine
 				UserActions.clickText = argument;
 				UserActions.clickPatience = UserActions.ClickPatience;
 				UserActions.TryClick();
+				break;
+			case "type":
+				Input.Type(argument + "\n");
 				break;
 			case "wait":
 				if (!int.TryParse(argument, out UserActions.waitFrames))
