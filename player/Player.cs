@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
 
 // The game's scene, as the Unity player would load it: the main camera object with its Camera,
@@ -16,11 +17,15 @@ internal static class Player
 		game.m_SplitCam = new GameObject("Split Camera").AddComponent<Camera>();
 		SceneManager.sceneLoaded += Player.OnSceneLoaded;
 		Resources.placeholderMade += Player.OnPlaceholderMade;
+		Resources.placeholderMade += Player.OnCrowdPlaceholderMade;
 		FrameLoop.Run(args.Length > 0 ? args[0] : null);
 	}
 
-	// A stadium scene holds its root with the stadium's description and its shadowing light; its
-	// art is left blank.
+	// A stadium scene holds its root with the stadium's description, its post-processing volume (a
+	// profile with ambient occlusion) and its shadowing light; a 3-D one also holds its ground (the
+	// outer and inner court's materials), its extras (a reflection probe), a prop with one part, the
+	// line judges' places at both ends, the boards (serve speed, its unit and the match time, back
+	// and front) and its stands: a near and a far zone of four seats. Its art is left blank.
 	private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
 		if (!scene.name.StartsWith("Stadium"))
@@ -28,13 +33,80 @@ internal static class Player
 			return;
 		}
 		GameObject root = new GameObject(scene.name);
-		Light light = new GameObject("Sun").AddComponent<Light>();
-		light.transform.SetParent(root.transform, false);
+		Light light = Player.Part("Sun", root).AddComponent<Light>();
+		PostProcessProfile profile = new PostProcessProfile();
+		profile.settings.Add(new AmbientOcclusion());
+		root.AddComponent<PostProcessVolume>().profile = profile;
 		CStadiumDesc desc = root.AddComponent<CStadiumDesc>();
+		desc.m_PostProcessingProfile = root;
 		desc.m_ServeSpeed = desc.m_SpeedUnit = desc.m_MatchTime = desc.m_Prop = new GameObject[0];
 		desc.m_ShadowingLight = new Light[] { light };
 		desc.m_LineJudge = new Transform[0];
 		desc.m_SeatZone = new CStadiumDesc.CSeatZone[0];
+		if (scene.name.StartsWith("Stadium2d"))
+		{
+			return;
+		}
+		desc.m_Ground = Player.Part("Ground", root);
+		desc.m_Ground.AddComponent<MeshFilter>().sharedMesh = (Mesh)Resources.Load("Ground", typeof(Mesh));
+		Material ground = (Material)Resources.Load("Ground", typeof(Material));
+		desc.m_Ground.AddComponent<MeshRenderer>().sharedMaterials = new Material[] { ground, new Material(ground) };
+		desc.m_Extra = Player.Part("Extra", root);
+		Player.Part("ReflectionProbe", desc.m_Extra).AddComponent<ReflectionProbe>();
+		desc.m_Prop = new GameObject[] { Player.Part("Prop", root) };
+		Player.Part("Bench", desc.m_Prop[0]);
+		desc.m_LineJudge = new Transform[] { Player.Part("LineJudgeNear", root).transform, Player.Part("LineJudgeFar", root).transform };
+		desc.m_LineJudge[0].localPosition = new Vector3(-8.45f, 0f, -18.5f);
+		desc.m_LineJudge[1].localPosition = new Vector3(-8.45f, 0f, 18.5f);
+		GameObject[][] boards = { desc.m_ServeSpeed = new GameObject[2], desc.m_SpeedUnit = new GameObject[2], desc.m_MatchTime = new GameObject[2] };
+		for (int i = 0; i < 6; i++)
+		{
+			boards[i / 2][i % 2] = Player.Part(new[] { "ServeSpeed", "ServeSpeed-Unit", "MatchTime" }[i / 2] + (i % 2 == 0 ? "B" : "F"), root);
+			boards[i / 2][i % 2].AddComponent<TMPro.TextMeshPro>();
+		}
+		desc.m_SeatRoot = Player.Part("Seats", root);
+		desc.m_SeatZone = new CStadiumDesc.CSeatZone[2];
+		for (int zone = 0; zone < 2; zone++)
+		{
+			desc.m_SeatZone[zone] = new CStadiumDesc.CSeatZone { m_Root = Player.Part("Zone" + (zone + 1), desc.m_SeatRoot), m_Level = zone + 1, m_Seat = new CStadiumDesc.CSeat[4] };
+			for (int i = 0; i < 4; i++)
+			{
+				desc.m_SeatZone[zone].m_Seat[i] = new CStadiumDesc.CSeat { m_Pos = new Vector3(i - 1.5f, 1f + zone, -20f - 5f * zone) };
+			}
+		}
+	}
+
+	// An empty object under another one.
+	private static GameObject Part(string name, GameObject parent)
+	{
+		GameObject part = new GameObject(name);
+		part.transform.SetParent(parent.transform, false);
+		return part;
+	}
+
+	// The crowd's rigs (Crowd/ and Crowd.Low/ CrowdMale_N and CrowdFemale_N, the seats' skinned
+	// models, and the CrowdMaleAnim and CrowdFemaleAnim that play the crowd's poses) have a skinned
+	// mesh and the biped's arms from the clavicles down; the seats copy the poses bone by bone.
+	private static void OnCrowdPlaceholderMade(string path, GameObject prefab)
+	{
+		if (!path.StartsWith("Crowd") || path.Contains("Static"))
+		{
+			return;
+		}
+		Player.Part("Body", prefab).AddComponent<SkinnedMeshRenderer>();
+		GameObject neck = prefab;
+		foreach (string bone in new[] { "Bip01", "Bip01 Pelvis", "Bip01 Spine", "Bip01 Neck" })
+		{
+			neck = Player.Part(bone, neck);
+		}
+		foreach (string side in new[] { " L ", " R " })
+		{
+			GameObject bone = neck;
+			foreach (string part in new[] { "Clavicle", "UpperArm", "Forearm", "Hand" })
+			{
+				bone = Player.Part("Bip01" + side + part, bone);
+			}
+		}
 	}
 
 	// The bones of a player model's rig that the game binds and scales (each a child of the one it

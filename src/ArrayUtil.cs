@@ -77,12 +77,13 @@ internal static class ArrayUtil
 		return array;
 	}
 
+	// The arrays only, as cjx: the court's crowd grid makes each element where it finds it null.
 	internal static T[][][][] cjz<T>(int a, int b, int c, int d, bool fill = true)
 	{
 		T[][][][] array = new T[a][][][];
 		for (int i = 0; i < a; i++)
 		{
-			array[i] = ArrayUtil.cjy<T>(b, c, d, fill);
+			array[i] = ArrayUtil.cjy<T>(b, c, d, false);
 		}
 		return array;
 	}

@@ -61,6 +61,21 @@ public class MatchTests
 		// Back to the main menu.
 		Assert.Contains("[Play a match]", screen.Substring(screen.IndexOf("[Back to the main menu]", end)));
 	}
+
+	// With the 3-D stadium chosen (a new profile has the 2-D backdrop), a match loads the stadium's
+	// scene, seats its crowd and plays to its end.
+	[Fact]
+	public void AMatchInThe3dStadiumPlaysToItsEnd()
+	{
+		string screen = ProgramRun.Run(MatchTests.KeyboardMatch(2000) + "click Back to the main menu\nwait 10\n", out string user, MatchTests.ShortMatch(), true, "[3dEngine]\nStadium3d = 1\n");
+		Assert.DoesNotContain("Exception", screen);
+		Assert.DoesNotContain("Assert", screen);
+		Assert.DoesNotContain("Init 2D Stadium", screen);
+		Assert.Contains("Total Crowd Combine Time", screen);
+		Assert.True(screen.IndexOf("Match over") > 0, "the match did not end");
+		Assert.Contains("[Play a match]", screen.Substring(screen.IndexOf("Match over")));
+	}
+
 	[Fact]
 	public void PlayAMatchStartsTheMatchOnTheTrialCourt()
 	{

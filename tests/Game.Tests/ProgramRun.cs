@@ -4,10 +4,11 @@ using System.IO;
 
 // Runs the program as its users start it (the player, in a process of its own) with the given
 // actions, in a fresh user folder, and gives back what it wrote to the console. A settings text
-// given is the user's own Tennis.Ini; noFrameWait runs the frames without waiting (GAME_NO_FRAME_WAIT).
+// given is the user's own Tennis.Ini, a profile text the settings of the user's profile (Default) as a
+// run before saved them; noFrameWait runs the frames without waiting (GAME_NO_FRAME_WAIT).
 internal static class ProgramRun
 {
-	internal static string Run(string actions, out string userFolder, string tennisIni = null, bool noFrameWait = false)
+	internal static string Run(string actions, out string userFolder, string tennisIni = null, bool noFrameWait = false, string profile = null)
 	{
 		userFolder = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(userFolder);
@@ -16,6 +17,11 @@ internal static class ProgramRun
 		if (tennisIni != null)
 		{
 			File.WriteAllText(Path.Combine(userFolder, "Tennis.Ini"), tennisIni);
+		}
+		if (profile != null)
+		{
+			Directory.CreateDirectory(Path.Combine(userFolder, "Profiles"));
+			File.WriteAllText(Path.Combine(userFolder, "Profiles", "Default.ini"), profile);
 		}
 		ProcessStartInfo start = new ProcessStartInfo("dotnet");
 		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
