@@ -3,7 +3,8 @@
 // setting GAME_SERVER_URL) and keeps everything in memory:
 //   .../*_ServerList.php   GET: the rooms, one a line of Key=Value&... fields (values escaped)
 //   .../*_Server.php       POST Action=Update (a host's room; answers Id=N), Close, Join (answers
-//                          Address=IP:PORT of the room's host), Result (a match's result)
+//                          Address=IP:PORT of the room's host), Result (a match's result, written
+//                          to the log)
 //   .../*_SessionAlive.php GET: a player's online ranking (kc, emc, State, Ac, s, ll)
 //   .../*_ChatLog.php      POST: a session's chat lines
 //   .../mail.php           POST: a crash report
@@ -145,6 +146,7 @@ public static class Program
 			return "Address=" + Uri.EscapeDataString(room.Address + ":" + Program.Get(room.Fields, "Port"));
 		case "Result":
 			Program.Results.Add(fields);
+			Console.WriteLine("Result " + string.Join("&", fields.Where(f => f.Key != "Action").Select(f => f.Key + "=" + f.Value)));
 			return "Ok";
 		}
 		throw new InvalidOperationException("unknown action " + action);

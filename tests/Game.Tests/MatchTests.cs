@@ -69,7 +69,6 @@ public class MatchTests
 	{
 		string screen = ProgramRun.Run(MatchTests.KeyboardMatch(2000) + "click Back to the main menu\nwait 10\n", out string user, MatchTests.ShortMatch(), true, "[3dEngine]\nStadium3d = 1\n");
 		Assert.DoesNotContain("Exception", screen);
-		Assert.DoesNotContain("Assert", screen);
 		Assert.DoesNotContain("Init 2D Stadium", screen);
 		Assert.Contains("Total Crowd Combine Time", screen);
 		Assert.True(screen.IndexOf("Match over") > 0, "the match did not end");

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -36,9 +38,9 @@ public class OnlineMatchTests
 
 	// The host hosts a room and starts the match once the client is in; the client joins and its
 	// match starts with the host's. Each copy plays its own player, the other one's comes over the
-	// link; both end on the same result, see the host's chat, and go back to the main menu. The
-	// session ends there: the host opens its room again, the client joins it, and once the host
-	// has seen it and left, the client is back at the rooms.
+	// link; both end on the same result, see the host's chat, send the result with their Elo to the
+	// server and go back to the main menu. The session ends there: the host opens its room again,
+	// the client joins it, and once the host has seen it and left, the client is back at the rooms.
 	[Fact]
 	public async Task TwoCopiesPlayAnOnlineMatchToItsEndWithTheSameResult()
 	{
@@ -48,6 +50,8 @@ public class OnlineMatchTests
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
 			string host;
 			string client;
+			string hostUser = null;
+			string clientUser = null;
 			try
 			{
 				string room = MatchTests.ShortMatch("NW_Host");
@@ -57,8 +61,8 @@ public class OnlineMatchTests
 				string clientActions = "wait 5\nclick Online\n" + OnlineMatchTests.Await("Player") + "click Join the room\n" + OnlineMatchTests.Await("Games") + OnlineMatchTests.Play(false);
 				hostActions += "click Host a room\n" + OnlineMatchTests.Await("Player") + "wait 60\n";
 				clientActions += OnlineMatchTests.Await("Player") + "click Join the room\n" + OnlineMatchTests.Await("Host a room");
-				Task<string> hosting = Task.Run(() => ProgramRun.Run(hostActions, out string _, room, true));
-				Task<string> joining = Task.Run(() => ProgramRun.Run(clientActions, out string _, null, true));
+				Task<string> hosting = Task.Run(() => ProgramRun.Run(hostActions, out hostUser, room, true));
+				Task<string> joining = Task.Run(() => ProgramRun.Run(clientActions, out clientUser, null, true));
 				host = await hosting;
 				client = await joining;
 			}
@@ -88,6 +92,19 @@ public class OnlineMatchTests
 			int again = client.IndexOf("Join the room\nOpponent\nPlayer\n[Leave]", ends[1]);
 			Assert.True(again > 0, "the client did not join the room again");
 			Assert.True(client.IndexOf("Online\n[Host a room]", again) > 0, "the client is not back at the rooms");
+			// Leaving the match-over menu, each copy sent its result to the server with the Elo it
+			// worked out and saved as the match ended (a match played to its end: kind 0), the host's
+			// with its room; the winner's Elo is not below the loser's.
+			int[] elo = new int[2];
+			string[] users = { hostUser, clientUser };
+			for (int i = 0; i < 2; i++)
+			{
+				elo[i] = int.Parse(Regex.Match(File.ReadAllText(Path.Combine(users[i], "Profiles", "Default.ini")), @"\[OnlineRanking\][^\[]*?\nElo\s*=\s*(\d+)").Groups[1].Value);
+				Assert.Matches(@"\nResult Id=" + (i == 0 ? "[1-9]" : "0&") + @".*&Kind=0&.*&Elo=" + elo[i] + "&", server.Log);
+			}
+			Assert.Equal(2, Regex.Matches(server.Log, "\nResult ").Count);
+			int winner = MatchTests.ValueOf(host, ends[0], "Sets won by player 1") == "1" ? 0 : 1;
+			Assert.True(elo[winner] >= elo[1 - winner], string.Join(" ", elo));
 		}
 	}
 }

@@ -223,6 +223,8 @@ public class OnlineTests
 
 		private readonly HttpClient client = new HttpClient();
 
+		private readonly System.Text.StringBuilder log = new System.Text.StringBuilder();
+
 		internal readonly string Url;
 
 		internal GameServer()
@@ -237,9 +239,29 @@ public class OnlineTests
 			start.ArgumentList.Add(port.ToString());
 			start.RedirectStandardOutput = true;
 			this.process = Process.Start(start);
-			// Its first line says it listens.
+			// Its first line says it listens; the next ones are its log.
 			this.process.StandardOutput.ReadLine();
-			Task.Run(() => this.process.StandardOutput.ReadToEnd());
+			Task.Run(() =>
+			{
+				for (string line = this.process.StandardOutput.ReadLine(); line != null; line = this.process.StandardOutput.ReadLine())
+				{
+					lock (this.log)
+					{
+						this.log.AppendLine(line);
+					}
+				}
+			});
+		}
+
+		internal string Log
+		{
+			get
+			{
+				lock (this.log)
+				{
+					return this.log.ToString();
+				}
+			}
 		}
 
 		internal string Get(string page)
