@@ -1056,8 +1056,8 @@ internal partial class CCourt
 		int side = slot - 1 & 1;
 		bool bothPlayers = this.FlagsPerPlayer[side];
 		// Slots of 30 and above are shown only for sides with both players set, and then they
-		// print just one name. Below 30, slots under 10 are used when both players are set and 10
-		// and above when not, because of the XOR.
+		// print just one name. Below 30, slots under 10 name a side of one player, and 10 and above
+		// a side of two (the XOR).
 		if (slot >= 30)
 		{
 			if (!bothPlayers)

@@ -401,6 +401,7 @@ internal partial class CCourt
 		RallyFrames = 0;
 		BounceCount = 0;
 		ExtraSeconds = 0;
+		NextPointTime = 0;
 
 		MatchPhase phase = MatchPhase.Starting;
 		// Resume flag is cleared before loading so a failed load is not retried.

@@ -26,8 +26,9 @@ internal enum HitResult
 	Call1 = 18,
 	AdvantageServer = 33,
 	AdvantageReceiver = 34,
-	GameWonTeam1 = 35,
-	GameWonTeam2 = 36,
+	// The set won (37 + team): the stats board shown at a set's end ([Game]EndOfSetStat) waits for it.
+	GameWonTeam1 = 37,
+	GameWonTeam2 = 38,
 	CallLast = 42,
 	Umpire1 = 43,
 	Umpire3 = 45,
