@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -266,5 +267,80 @@ public class MatchTests
 		}
 		// Some serves missed the box.
 		Assert.True(faults > 0);
+	}
+
+	// Two matches in a session, the statistics opened in the first (the key MatchStat, then the key
+	// PlayerStat2), then Replays: the second match serves as soon as it starts; the statistics show
+	// the points the board shows; the match log has the game's head, English words and, for each
+	// side, no more breaks than games with a break point; Replays names player 1 and the log.
+	[Fact]
+	public void ASecondMatchServesAtOnceTheStatisticsShowTheMatchAndTheLogReadsAsWords()
+	{
+		string match = MatchTests.KeyboardMatch(2000).Substring("wait 5\n".Length) + "click Back to the main menu\nwait 10\n";
+		string actions = MatchTests.KeyboardMatch(100) + "key S\nwait 5\nkey S\nwait 5\nkey F2\nwait 5\nclick Back\n" + match.Substring("click Play a match\n".Length)
+			+ match + "click Replays\nclick Player 1's name\nclick Match log\nwait 5\n";
+		string screen = ProgramRun.Run(actions, out string user, MatchTests.ShortMatch(), true);
+		Assert.DoesNotContain("Exception", screen);
+		int Frame(int at) => int.Parse(Regex.Matches(screen.Substring(0, at), @"--- screen \(frame (\d+)\)")[^1].Groups[1].Value);
+		string Before(int at, string label) => Regex.Matches(screen.Substring(0, at), "\n" + Regex.Escape(label) + "\n([^\n]*)\n")[^1].Groups[1].Value;
+		// The statistics of the match: each player's points as on the board, his serves as counted.
+		int stats = screen.IndexOf("\nStatistics of the match\n");
+		Assert.True(stats > 0, "no statistics");
+		int second = screen.IndexOf("\nPlayer 2\n", stats);
+		Assert.Equal(Before(stats, "Points of player 1"), MatchTests.ValueOf(screen, stats, "Points won"));
+		Assert.Equal(Before(stats, "Points of player 2"), MatchTests.ValueOf(screen, second, "Points won"));
+		Assert.NotEqual("00", Before(stats, "Points of player 1") + Before(stats, "Points of player 2"));
+		Assert.Matches(@"^\d+ / \d+ = \d+%$", MatchTests.ValueOf(screen, second, "First serves in"));
+		// Player 2's, once the key picked him.
+		int player = screen.LastIndexOf("\nStatistics of a player\n");
+		Assert.Equal(Before(player, "Points of player 2"), MatchTests.ValueOf(screen, player, "Points won"));
+		// Each match's first point comes within seconds of its start.
+		int[] ends = { screen.IndexOf("Match over"), screen.IndexOf("Match over", screen.IndexOf("[Play a match]", screen.IndexOf("Match over"))) };
+		Assert.True(ends[1] > 0, "the second match did not end");
+		foreach (int from in new[] { 0, screen.IndexOf("[Play a match]", ends[0]) })
+		{
+			int start = screen.IndexOf("\nCall\n", from);
+			int point = new Regex("\nPoints of player 1\n(\\d+)\nPoints of player 2\n(\\d+)\n").Matches(screen, start).First(board => board.Groups[1].Value + board.Groups[2].Value != "00").Index;
+			Assert.InRange(Frame(point) - Frame(start), 0, 1500);
+		}
+		// Replays: player 1's name, the log of both matches.
+		Assert.Equal("Player", MatchTests.ValueOf(screen, screen.LastIndexOf("Replays and demos"), "[Player 1's name]"));
+		string log = Path.Combine(user, "MatchLogs", "MatchLog - TrainingClub.001.html");
+		Assert.Contains("[Match log]\n" + log + "\n", screen);
+		string text = File.ReadAllText(log);
+		Assert.StartsWith(File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Ini/MatchLog-Header.html")), text);
+		Assert.Equal(2, Regex.Matches(text, @"<p><input type=""checkbox"" onClick=""SetVis\(this, '\d+'\)"">Player defeated Player \(level \d-\d+\) : [^<]* - Court 7 - ").Count);
+		Assert.Contains(" km/h</td>", text);
+		Assert.Contains(">First serves in</td>", text);
+		Assert.Contains(">Points won</td>", text);
+		Assert.Matches(">Average rally: [0-9.]+ strokes</td>", text);
+		foreach (Match row in new Regex("<td class=\"d.\">(\\d+) / (\\d+) = \\d+%</td>\n<td class=\"c.\">Breaks of the games with a break point</td>\n<td class=\"d.\">(\\d+) / (\\d+) = \\d+%</td>").Matches(text))
+		{
+			Assert.True(int.Parse(row.Groups[1].Value) <= int.Parse(row.Groups[2].Value) && int.Parse(row.Groups[3].Value) <= int.Parse(row.Groups[4].Value), row.Value);
+		}
+		Assert.Equal(2, Regex.Matches(text, "Breaks of the games with a break point").Count);
+	}
+
+	// The break point's call (CCourt.ReportHud, a quick check) counts the game with a break point
+	// for the receiving side, once a game.
+	[Fact]
+	public void TheBreakPointCallCountsItsGameOnce()
+	{
+		IniFile saved = ConfigStore.Config;
+		ConfigStore.Config = new IniFile("Tennis.Ini", true, false);
+		try
+		{
+			CCourt court = new CCourt();
+			court.ActivePlayer = 1;
+			court.BallHeight = -10000f;
+			court.ReportHud(AnnouncementType.BreakPoint, 1f, 1, true);
+			court.ReportHud(AnnouncementType.BreakPoint, 2f, 1, true);
+			Assert.Equal(1, court.PlayerSlots[0][1].Values[30].ToInt());
+			Assert.Equal(0, court.PlayerSlots[0][0].Values[30].ToInt());
+		}
+		finally
+		{
+			ConfigStore.Config = saved;
+		}
 	}
 }

@@ -40,7 +40,7 @@ public class ReplayTests
 	public void AMatchRecordedAsADemoPlaysBackAsItWasPlayed()
 	{
 		string actions = "wait 5\nclick Replays\nclick Record the matches as demos\nclick Back\n" + MatchTests.KeyboardMatch(2000).Substring("wait 5\n".Length)
-			+ "click Back to the main menu\nclick Replays\nclick Play the demo\nwait 20000\nclick Back to the main menu\nwait 10\n";
+			+ "click Back to the main menu\nclick Replays\nclick Match log\nclick Play the demo\nwait 20000\nclick Back to the main menu\nwait 10\n";
 		string screen = ProgramRun.Run(actions, out string user, MatchTests.ShortMatch(), true);
 		// The match is saved as a demo named after its players and score, and the Replays menu
 		// finds it.
@@ -53,6 +53,9 @@ public class ReplayTests
 		string name = MatchTests.ValueOf(screen, listed, "First demo");
 		Assert.Equal(Path.GetFileNameWithoutExtension(demos[0]), name);
 		Assert.EndsWith(" " + MatchTests.ValueOf(screen, played, "Score").Replace('/', '-').Split('(')[0], name);
+		// The match recorded is logged (Replays finds its log), and the demo's name shows as it plays.
+		Assert.Contains("[Match log]\n" + Path.Combine(user, "MatchLogs", "MatchLog - TrainingClub.001.html") + "\n", screen.Substring(listed));
+		Assert.Equal(name, MatchTests.ValueOf(screen, listed, "Demo playing"));
 		// Played back, the demo is the same match: the same points, score and time.
 		int replayed = screen.IndexOf("Match over", listed);
 		Assert.True(replayed > 0, "the demo did not end");
@@ -111,5 +114,17 @@ public class ReplayTests
 			GameSettings.m_DemoMode = DemoMode.None;
 			Environment.SetEnvironmentVariable("GAME_USER_FOLDER", null);
 		}
+	}
+
+	// Replays with no demo: the menu and its items run without one, and Play the demo starts nothing.
+	[Fact]
+	public void ReplaysWithoutADemoPlaysNothing()
+	{
+		string screen = ProgramRun.Run("wait 5\nclick Replays\nclick Player 1's name\nclick Play the demo\nwait 60\nclick Back\nwait 5\n", out string user);
+		Assert.DoesNotContain("Exception", screen);
+		int listed = screen.IndexOf("Replays and demos");
+		Assert.Equal("0", MatchTests.ValueOf(screen, listed, "Demos"));
+		Assert.DoesNotContain("Loading Player", screen);
+		Assert.Contains("[Play a match]", screen.Substring(screen.LastIndexOf("Replays and demos")));
 	}
 }
