@@ -15,6 +15,7 @@ internal static class Player
 		CGameTe game = main.AddComponent<CGameTe>();
 		game.m_SplitCam = new GameObject("Split Camera").AddComponent<Camera>();
 		SceneManager.sceneLoaded += Player.OnSceneLoaded;
+		SceneManager.sceneLoaded += Player.OnCoachCenterLoaded;
 		Resources.placeholderMade += Player.OnPlaceholderMade;
 		FrameLoop.Run(args.Length > 0 ? args[0] : null);
 	}
@@ -35,6 +36,32 @@ internal static class Player
 		desc.m_ShadowingLight = new Light[] { light };
 		desc.m_LineJudge = new Transform[0];
 		desc.m_SeatZone = new CStadiumDesc.CSeatZone[0];
+	}
+
+	// The coach center, the menus' scene, holds its root (the StadiumCourtSwitch) with its camera among
+	// its extras, and an entry for the equipment of each staff skill (CoachSkill): the object shown once
+	// it is bought and the one shown before.
+	private static void OnCoachCenterLoaded(Scene scene, LoadSceneMode mode)
+	{
+		if (scene.name != CGameTe.CoachCenterScene)
+		{
+			return;
+		}
+		GameObject root = new GameObject(scene.name);
+		GameObject extra = new GameObject("Extra");
+		extra.transform.SetParent(root.transform, false);
+		new GameObject("CoachCenterCamera").AddComponent<Camera>().transform.SetParent(extra.transform, false);
+		StadiumCourtSwitch center = root.AddComponent<StadiumCourtSwitch>();
+		center.m_Extra = extra;
+		center.m_Equipment = new StadiumCourtSwitch.CEquipement[(int)CoachSkill.Count];
+		for (int i = 0; i < center.m_Equipment.Length; i++)
+		{
+			center.m_Equipment[i] = new StadiumCourtSwitch.CEquipement { m_Type = (CoachSkill)i, m_Require = CoachSkill.None };
+			center.m_Equipment[i].m_On = new GameObject("EquipmentOn" + i.ToString("D2"));
+			center.m_Equipment[i].m_Off = new GameObject("EquipmentOff" + i.ToString("D2"));
+			center.m_Equipment[i].m_On.transform.SetParent(root.transform, false);
+			center.m_Equipment[i].m_Off.transform.SetParent(root.transform, false);
+		}
 	}
 
 	// The bones of a player model's rig that the game binds and scales (each a child of the one it

@@ -635,6 +635,9 @@ internal class CGameTe : CGame
 		return result;
 	}
 
+	// The scene of the coach center (its root is the StadiumCourtSwitch, CGame.GameOptions).
+	internal const string CoachCenterScene = "CoachCenter";
+
 	public override void ShowCoachCenterScene(string a)
 	{
 		if (SceneManager.GetActiveScene().name == a && CGame.GameOptions != null)
@@ -1809,9 +1812,22 @@ internal class CGameTe : CGame
 			}
 			this.StartGame2(null, null, true);
 		}
-		else if (!GameSettings.m_Trial)
+		else
 		{
-			CGameTe.PlaySound(HitResult.Music, CGameTe.NoPosition, true, 0, -1, 1f, null, -1);
+			// The menus' scene is the coach center: loaded at the start, shown again when the
+			// session is initialised again in it (another profile).
+			if (SceneManager.GetActiveScene().name == CGameTe.CoachCenterScene)
+			{
+				this.ShowCoachCenterScene(CGameTe.CoachCenterScene);
+			}
+			else
+			{
+				SceneManager.LoadScene(CGameTe.CoachCenterScene);
+			}
+			if (!GameSettings.m_Trial)
+			{
+				CGameTe.PlaySound(HitResult.Music, CGameTe.NoPosition, true, 0, -1, 1f, null, -1);
+			}
 		}
 		Localizer.SetCursorMode(Localizer.CursorMode.Menu, true);
 		base.StartCoroutine(this.FixedStepLoop());

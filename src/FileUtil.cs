@@ -485,9 +485,10 @@ internal class FileUtil
 		return FileUtil.Open(path, false, FileAccess.ReadWrite, true, FileShare.Read);
 	}
 
+	// A new (emptied) file: a text one for a CSV export, else a binary one.
 	internal static FileUtil eid(string path)
 	{
-		return FileUtil.Create(path);
+		return FileUtil.Open(path, path.EndsWith(".csv", StringComparison.OrdinalIgnoreCase), FileAccess.ReadWrite, true, FileShare.Read);
 	}
 
 	// A new (emptied) text file; its folder is made when asked.

@@ -9,7 +9,7 @@ public class CareerMessageTests
 {
 	// Plans the Futures of the 4th week from the calendar, then lets the tour run to it: the first
 	// message is the entry's (the qualifying offered, or a place in the draw), left as it is.
-	private const string PlanAndPlay = "wait 5\nclick Career\nclick Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\n";
+	private const string PlanAndPlay = "wait 5\nclick Career\nclick Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick Play on to the next match\n";
 
 	// The screens (their lines) that begin with the given title, in the order shown.
 	private static List<List<string>> Screens(string output, string title)

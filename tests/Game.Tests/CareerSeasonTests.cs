@@ -10,15 +10,15 @@ using Xunit;
 // planned, stops at the tour's question.
 public class CareerSeasonTests
 {
-	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\nclick OK\nclick OK\nclick OK\n";
+	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick Play on to the next match\nclick OK\nclick OK\nclick OK\n";
 
 	private const string SimulateMatch = "click Simulate the match\nclick Play the match out at once\nclick Back\nclick OK\nclick OK\nclick OK\nwait 30\n";
 
 	// On to the next week's question (the week before is over, its results shown), left unanswered.
-	private const string NextWeek = "click Tour and saves\nclick playnextmatch\nclick OK\nclick No tournament planned\nclick Back\nclick Back\n";
+	private const string NextWeek = "click Tour and saves\nclick Play on to the next match\nclick OK\nclick No tournament planned\nclick Back\nclick Back\n";
 
 	// The values shown after each line that reads the given text, in the order shown.
-	private static List<string> Values(string screen, string line)
+	internal static List<string> Values(string screen, string line)
 	{
 		List<string> lines = screen.Split('\n').Select(text => text.TrimEnd('\r')).ToList();
 		List<string> values = new List<string>();
@@ -40,9 +40,9 @@ public class CareerSeasonTests
 	[Fact]
 	public void ASponsorsOfferIsSignedAndPaidByTheWeek()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\n" + PlanAndPlay + SimulateMatch + "click Back\nclick Team and sponsors\nclick signsponsor\nclick signsponsor\nclick Back\n" + NextWeek + "click Team and sponsors\nwait 2\nquit\n", out string user);
-		List<int> wage = Values(screen, "[getsponsorinfo]").Select(Money).ToList();
-		List<int> weeks = Values(screen, "[signsponsor]").Select(Money).ToList();
+		string screen = ProgramRun.Run("wait 5\nclick Career\n" + PlanAndPlay + SimulateMatch + "click Back\nclick Team and sponsors\nclick Sign the sponsor's offer (weeks of the contract)\nclick Sign the sponsor's offer (weeks of the contract)\nclick Back\n" + NextWeek + "click Team and sponsors\nwait 2\nquit\n", out string user);
+		List<int> wage = Values(screen, "[Sponsor's wage]").Select(Money).ToList();
+		List<int> weeks = Values(screen, "[Sign the sponsor's offer (weeks of the contract)]").Select(Money).ToList();
 		// The offer (after the first week): the whole contract's wage, not signed yet. Signed, it
 		// is paid by the week (rounded up) for its weeks; signing again changes nothing.
 		Assert.Equal(0, weeks[0]);
@@ -59,15 +59,15 @@ public class CareerSeasonTests
 	[Fact]
 	public void TheTournamentsPrizeAndTheWeeksExpensesMakeTheCash()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\n" + PlanAndPlay + SimulateMatch + "click Back\n" + NextWeek + "click Team and sponsors\nwait 2\nclick Back\nclick Matches and statistics\nclick getplayeryearstat\nwait 2\nquit\n", out string user);
+		string screen = ProgramRun.Run("wait 5\nclick Career\n" + PlanAndPlay + SimulateMatch + "click Back\n" + NextWeek + "click Team and sponsors\nwait 2\nclick Back\nclick Matches and statistics\nclick Your season's prize money\nwait 2\nquit\n", out string user);
 		// The prize of the round lost (a Futures' of Tour.*.Ini, or a qualifying's: the first
 		// round's halved by the round), paid last week, in the season's accounts and on the
 		// performance page.
 		int prize = Money(Values(screen, "This season's prize money").Last());
 		Assert.Contains(prize, new int[] { 100, 200, 400, 700, 1300, 2200, 50, 25, 12, 6, 3 });
 		Assert.Equal(prize, Money(Values(screen, "Last week's prize money").Last()));
-		Assert.Equal(prize, Money(Values(screen, "[getplayeryearstat]").Last()));
-		Assert.True(Money(Values(screen, "[getaccountinginfo]").Last()) < 0);
+		Assert.Equal(prize, Money(Values(screen, "[Your season's prize money]").Last()));
+		Assert.True(Money(Values(screen, "[Last week's spending]").Last()) < 0);
 		// The income: the prize less its taxes (a main draw's 30%, a qualifying's 15%) and the
 		// coach's 10% of the rest. The cash: the start's (Money.Ini) with the season's income and
 		// its spending.
@@ -84,8 +84,8 @@ public class CareerSeasonTests
 	{
 		// A body training session from the career's start, then again from the same start (the
 		// save loaded back) with Ana Ruiz of Team.Ini hired, the fitness trainer.
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\nclick Save slot (-1: the current one)\nclick savetour\nclick Back\nclick Players\nclick loadplayered\nclick Back\nclick Training\nclick trainbody\nclick Back\nclick Players\nclick loadplayered\nclick Back\nclick Tour and saves\nclick loadtour\nwait 5\nclick Back\nclick Players\nclick loadplayered\nclick Back\nclick Team and sponsors\nclick Trainer (0 to 2)\nclick gettrainerinfo\nclick hirefire\nclick Back\nclick Training\nclick trainbody\nclick Back\nclick Players\nclick loadplayered\nquit\n", out string user);
-		Assert.Equal("Ana Ruiz", Values(screen, "[gettrainerinfo]").Last());
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\nclick Save slot (-1: the current one)\nclick Save in the slot\nclick Back\nclick Players\nclick Forehand power\nclick Back\nclick Training\nclick Train the body (10 hours)\nclick Back\nclick Players\nclick Forehand power\nclick Back\nclick Tour and saves\nclick Load the slot's save\nwait 5\nclick Back\nclick Players\nclick Forehand power\nclick Back\nclick Team and sponsors\nclick Trainer (0 to 2)\nclick Trainer's name\nclick Hire or fire the trainer\nclick Back\nclick Training\nclick Train the body (10 hours)\nclick Back\nclick Players\nclick Forehand power\nquit\n", out string user);
+		Assert.Equal("Ana Ruiz", Values(screen, "[Trainer's name]").Last());
 		// The stamina read after each session and load (each screen shows it again).
 		List<float> stamina = new List<float>();
 		foreach (string value in Values(screen, "Stamina"))

@@ -11,7 +11,7 @@ public class CareerTests
 {
 	// Plans the Futures of the 4th week from the calendar, then lets the tour run to it (its messages
 	// on the way, the entry's, the trip's and the training's, left as they are).
-	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\nclick OK\nclick OK\nclick OK\n";
+	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick Play on to the next match\nclick OK\nclick OK\nclick OK\n";
 
 	// The player's match, simulated at once; the tour stops after it (and after its messages: the
 	// trip home's, the draw's, at times the other qualifying draws' before them).
@@ -35,7 +35,7 @@ public class CareerTests
 	[Fact]
 	public void NewCareerReachesItsFirstWeek()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\nclick setdatafornewgame\nclick startnewworldtour\nclick Back\n" + PlanAndPlay + "wait 10\nquit\n", out string user);
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\nclick Set up a new career\nclick Start the new career\nclick Back\n" + PlanAndPlay + "wait 10\nquit\n", out string user);
 		Assert.Contains("==> Starting new game", screen);
 		Assert.Contains("Loaded 'Ini/Tour.", screen);
 		// The weeks before the planned one go by, and the player's first match is offered.
@@ -79,7 +79,7 @@ public class CareerTests
 	public void SavedCareerLoadsBackToItsState()
 	{
 		// Saved in slot 1 after the player's match, loaded back, saved again in slot 2.
-		string screen = ProgramRun.Run("wait 5\nclick Career\n" + PlanAndPlay + SimulateMatch + "click Save slot (-1: the current one)\nclick savetour\nclick loadtour\nwait 5\nclick Save slot (-1: the current one)\nclick savetour\nquit\n", out string user);
+		string screen = ProgramRun.Run("wait 5\nclick Career\n" + PlanAndPlay + SimulateMatch + "click Save slot (-1: the current one)\nclick Save in the slot\nclick Load the slot's save\nwait 5\nclick Save slot (-1: the current one)\nclick Save in the slot\nquit\n", out string user);
 		Assert.Contains("Loading Saved Game:", screen);
 		string saved = Directory.GetFiles(user, "Tour01.sav", SearchOption.AllDirectories).Single();
 		Dictionary<int, byte[]> before = ReadChunks(saved);
@@ -124,7 +124,7 @@ public class CareerTests
 	[Fact]
 	public void RankingPlayerSheetAndYearlyStatsAreExportedToCsv()
 	{
-		ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick Your name (click it, type, Return)\ntype Zed Typist\nclick Back\nclick Rankings\nclick exportranktocsv\nclick Back\nclick Players\nclick exportcharsheettocsv\nclick Back\nclick Matches and statistics\nclick exportyearlystattocsv\nquit\n", out string user);
+		ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick Your name (click it, type, Return)\ntype Zed Typist\nclick Back\nclick Rankings\nclick exportranktocsv\nclick Back\nclick Players\nclick Export your sheet to CSV\nclick Back\nclick Matches and statistics\nclick Export your yearly statistics to CSV\nquit\n", out string user);
 		string ranking = File.ReadAllText(Path.Combine(user, "TE4_ProRankingSinglesEntry_2016-52.csv"));
 		Assert.StartsWith("Rank; Name; Country; Points", ranking);
 		Assert.Contains("\r\n1; ", ranking);
@@ -136,24 +136,25 @@ public class CareerTests
 		Assert.Contains("SkillName01; ", sheet);
 		string yearly = File.ReadAllText(Path.Combine(user, "TE4_YearlyStat # Zed Typist.csv"));
 		Assert.StartsWith("Name; Zed Typist", yearly);
+		Assert.DoesNotContain('\0', yearly);
 		Assert.Contains("\r\n2017; ", yearly);
 	}
 
 	[Fact]
 	public void TrainingRaisesASkillAndACoachJoinsTheTeam()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick loadplayered\nclick Back\nclick Training\nclick trainskill\nclick Back\nclick Players\nclick loadplayered\nclick Back\nclick Team and sponsors\nclick getnbtrainer\nclick hirefire\nclick getnbtrainer\nquit\n", out string user);
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick Forehand power\nclick Back\nclick Training\nclick Train the skill (10 hours)\nclick Back\nclick Players\nclick Forehand power\nclick Back\nclick Team and sponsors\nclick Trainers hired\nclick Hire or fire the trainer\nclick Trainers hired\nquit\n", out string user);
 		// The values shown after the player's forehand power and the count of hired trainers.
 		List<string> lines = screen.Split('\n').Select(line => line.TrimEnd('\r')).ToList();
 		List<float> power = new List<float>();
 		List<int> trainers = new List<int>();
 		for (int i = 0; i + 1 < lines.Count; i++)
 		{
-			if (lines[i] == "[loadplayered]" && float.TryParse(lines[i + 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float value))
+			if (lines[i] == "[Forehand power]" && float.TryParse(lines[i + 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float value))
 			{
 				power.Add(value);
 			}
-			if (lines[i] == "[getnbtrainer]" && int.TryParse(lines[i + 1], out int count))
+			if (lines[i] == "[Trainers hired]" && int.TryParse(lines[i + 1], out int count))
 			{
 				trainers.Add(count);
 			}
