@@ -14,9 +14,17 @@ internal static class Player
 		main.AddComponent<AudioListener>();
 		CGameTe game = main.AddComponent<CGameTe>();
 		game.m_SplitCam = new GameObject("Split Camera").AddComponent<Camera>();
+		Player.AddAnimatorWatcher(main);
 		SceneManager.sceneLoaded += Player.OnSceneLoaded;
 		Resources.placeholderMade += Player.OnPlaceholderMade;
 		FrameLoop.Run(args.Length > 0 ? args[0] : null);
+	}
+
+	// The game's object has the watcher that loops the animation the Player menu plays (playanim turns
+	// it on with the player's animator); it is off until then.
+	private static void AddAnimatorWatcher(GameObject main)
+	{
+		main.AddComponent<AnimatorWatcher>().enabled = false;
 	}
 
 	// A stadium scene holds its root with the stadium's description and its shadowing light; its

@@ -457,6 +457,10 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 curCharInfo.configName = sheetName;
                 curCharInfo.LoadTalent(curCharInfo.configName);
                 curCharInfo.ApplyPlayerModel(true);
+                // The menus' player gets its in-game section and coaching entries, as a match's
+                // players do, for setcoachstrategy and copycoachstrategytoclipboard.
+                curCharInfo.InitInGameState();
+                curCharInfo.UpdateCoachingDisplay();
                 return false;
             case CommandId.TrainConfig:
                 CGameTe.ApplyTrainingTick(host, call, delta, ref cond, ref x);
