@@ -841,7 +841,7 @@ internal class Localizer
 	// The step of a slide: its value (the result slot) moves by step (argument 2) in the direction
 	// delta within min..max (arguments 0 and 1), wrapping for an item flagged wrap. An item flagged
 	// random takes the random pick and one flagged edit the value set directly; after the first such
-	// item the menu needs no refresh (feedback 0).
+	// item the menu needs no refresh (feedback 0). The value keeps the step's decimals.
 	internal static void ExecuteCall(ScriptHost host, ref int pos, int delta, ref bool stop, ref int feedback)
 	{
 		ScriptHost.ArgList args = host.Calls[pos].Args;
@@ -852,6 +852,11 @@ internal class Localizer
 		if (step <= 0.0)
 		{
 			step = 1.0;
+		}
+		int decimals = 0;
+		while (decimals < 15 && Math.Round(step, decimals) != step)
+		{
+			decimals++;
 		}
 		if (Localizer.RandomRatio != -1f && (host.Flags & MenuFlag.Random) != 0)
 		{
@@ -884,7 +889,7 @@ internal class Localizer
 				value = wrap ? max : min;
 			}
 		}
-		args.SetValue(value, -1);
+		args.SetValue(Math.Round(value, decimals), -1);
 	}
 
 	// if A [B]: A equals B (as numbers when both are), or without B, A is neither empty nor 0.
