@@ -4,12 +4,16 @@ using System.IO;
 
 // Runs the program as its users start it (the player, in a process of its own) with the given
 // actions, in a fresh user folder, and gives back what it wrote to the console. A settings text
-// given is the user's own Tennis.Ini; noFrameWait runs the frames without waiting (GAME_NO_FRAME_WAIT).
+// given is the user's own Tennis.Ini; noFrameWait runs the frames without waiting (GAME_NO_FRAME_WAIT);
+// a folder given is used again (the next start).
 internal static class ProgramRun
 {
-	internal static string Run(string actions, out string userFolder, string tennisIni = null, bool noFrameWait = false)
+	// What the last run wrote to its error output (the game's warnings).
+	internal static string Errors;
+
+	internal static string Run(string actions, out string userFolder, string tennisIni = null, bool noFrameWait = false, string folder = null)
 	{
-		userFolder = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
+		userFolder = folder ?? Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(userFolder);
 		string actionFile = Path.Combine(userFolder, "actions.txt");
 		File.WriteAllText(actionFile, actions);
@@ -29,10 +33,12 @@ internal static class ProgramRun
 		start.RedirectStandardError = true;
 		using (Process process = Process.Start(start))
 		{
-			process.ErrorDataReceived += (sender, e) => { };
+			System.Text.StringBuilder errors = new System.Text.StringBuilder();
+			process.ErrorDataReceived += (sender, e) => errors.AppendLine(e.Data);
 			process.BeginErrorReadLine();
 			string output = process.StandardOutput.ReadToEnd();
 			process.WaitForExit();
+			ProgramRun.Errors = errors.ToString();
 			return output;
 		}
 	}
