@@ -5,6 +5,8 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
+// The tests that point GAME_SERVER_URL at a server of their own run one at a time.
+[Collection("GameServer")]
 public class OnlineMatchTests
 {
 	// A click that waits on the other copy, repeated: frames run without waiting, and a click waits

@@ -8,6 +8,8 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
+// The tests that point GAME_SERVER_URL at a server of their own run one at a time.
+[Collection("GameServer")]
 public class OnlineTests
 {
 	// Two copies of the program and the stand-in server, all on this machine: one copy hosts a room,
