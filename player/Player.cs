@@ -4,7 +4,7 @@ using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
 
 // The game's scene, as the Unity player would load it: the main camera object with its Camera,
-// AudioListener and the game, and the split-screen camera. Then the frame loop runs, taking the
+// post-processing layer, AudioListener and the game, and the split-screen camera. Then the frame loop runs, taking the
 // user's actions from the file named on the command line, until the game quits.
 internal static class Player
 {
@@ -12,6 +12,7 @@ internal static class Player
 	{
 		GameObject main = new GameObject("Main Camera");
 		main.AddComponent<Camera>();
+		main.AddComponent<PostProcessLayer>();
 		main.AddComponent<AudioListener>();
 		CGameTe game = main.AddComponent<CGameTe>();
 		game.m_SplitCam = new GameObject("Split Camera").AddComponent<Camera>();
@@ -118,9 +119,9 @@ internal static class Player
 		}
 	}
 
-	// The coach center, the menus' scene, holds its root (the StadiumCourtSwitch) with its camera among
-	// its extras, and an entry for the equipment of each staff skill (CoachSkill): the object shown once
-	// it is bought and the one shown before.
+	// The coach center, the menus' scene, holds its root (the StadiumCourtSwitch) with its shadowing
+	// light, its camera (and its post-processing layer) among its extras, and an entry for the equipment of each staff skill
+	// (CoachSkill): the object shown once it is bought and the one shown before.
 	private static void OnCoachCenterLoaded(Scene scene, LoadSceneMode mode)
 	{
 		if (scene.name != CGameTe.CoachCenterScene)
@@ -128,11 +129,13 @@ internal static class Player
 			return;
 		}
 		GameObject root = new GameObject(scene.name);
-		GameObject extra = new GameObject("Extra");
-		extra.transform.SetParent(root.transform, false);
-		new GameObject("CoachCenterCamera").AddComponent<Camera>().transform.SetParent(extra.transform, false);
+		GameObject extra = Player.Part("Extra", root);
+		GameObject camera = Player.Part("CoachCenterCamera", extra);
+		camera.AddComponent<Camera>();
+		camera.AddComponent<PostProcessLayer>();
 		StadiumCourtSwitch center = root.AddComponent<StadiumCourtSwitch>();
 		center.m_Extra = extra;
+		center.m_ShadowingLight = new Light[] { Player.Part("Sun", root).AddComponent<Light>() };
 		center.m_Equipment = new StadiumCourtSwitch.CEquipement[(int)CoachSkill.Count];
 		for (int i = 0; i < center.m_Equipment.Length; i++)
 		{

@@ -432,6 +432,7 @@ internal abstract class CGame : MonoBehaviour
 			GameSettings.m_Menu = MenuState.Menu;
 		}
 		Localizer.Update();
+		this.RequestCrashScreenshot();
 	}
 
 	internal void OnGUI()
@@ -439,9 +440,10 @@ internal abstract class CGame : MonoBehaviour
 		Localizer.Draw();
 	}
 
-	// A crash report waits for its screenshot: it is asked for here, where every frame passes, even
-	// while the game is loading (Update takes the screenshots only once it runs).
-	public virtual void OnPreRender()
+	// A crash report waits for its screenshot: it is asked for where every frame passes, here even
+	// while the game is loading (Update takes the screenshots only once it runs), and in Update while
+	// the coach center's camera draws the menus (the main camera is off then).
+	private void RequestCrashScreenshot()
 	{
 		ThreadLocks.CrashKind crash = ThreadLocks.PendingCrash;
 		if ((crash == ThreadLocks.CrashKind.Crash || crash == ThreadLocks.CrashKind.Bug) && GameSettings.m_CrashScreenshot == null && !GameSettings.m_DoScreenShot && !this.m_CapturingScreenshot)
@@ -449,6 +451,11 @@ internal abstract class CGame : MonoBehaviour
 			this.UpdateTourState();
 			this.TakeScreenshot(null, true);
 		}
+	}
+
+	public virtual void OnPreRender()
+	{
+		this.RequestCrashScreenshot();
 		if (GameSettings.m_DoScreenShot && GameSettings.m_Initializing != GameSettings.GeLevel.Done)
 		{
 			GameSettings.m_DoScreenShot = false;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 // The menus. As a class it is the base of the menu handlers (WorldTourMenuHandler, then
 // ItemCommandHandler): MapCommandToAction turns a script word into a command code and parses its
@@ -706,8 +707,8 @@ internal class Localizer
 		}
 	}
 
-	// Once a frame (from CGame.Update): takes the typing, opens the main menu when the menus are on and
-	// none is open, goes back to the menus when asked (demo end, Boot), closes the menu on top on Escape,
+	// Once a frame (from CGame.Update): takes the typing, opens the main menu (and the coach center) when
+	// the menus are on and none is open, goes back to the menus when asked (demo end, Boot), closes the menu on top on Escape,
 	// else runs again the opening script of a menu flagged refresh.
 	internal static void Update()
 	{
@@ -747,6 +748,11 @@ internal class Localizer
 		}
 		if (GameSettings.m_Menu == MenuState.Menu && Localizer.CurrentMenu == null && !Localizer.IsBusy)
 		{
+			// Back from a match, the menus' scene, the coach center, takes the stadium's place again.
+			if (!Localizer.InMatch() && SceneManager.GetActiveScene().name.StartsWith("Stadium"))
+			{
+				SceneManager.LoadScene(CGameTe.CoachCenterScene);
+			}
 			Localizer.SetMenu(Localizer.LoadMenu(Localizer.MainMenuName), Localizer.MenuMode.Push);
 		}
 		else if (GameSettings.m_Menu == MenuState.Menu && Input.GetKeyDown(KeyCode.Escape) && Localizer.CurrentMenu != null && Localizer.CurrentMenu.Next != null)

@@ -64,16 +64,18 @@ public class MatchTests
 	}
 
 	// With the 3-D stadium chosen (a new profile has the 2-D backdrop), a match loads the stadium's
-	// scene, seats its crowd and plays to its end.
+	// scene, seats its crowd and plays to its end; back at the menus, the coach center is their scene
+	// again, where the equipment bought shows.
 	[Fact]
 	public void AMatchInThe3dStadiumPlaysToItsEnd()
 	{
-		string screen = ProgramRun.Run(MatchTests.KeyboardMatch(2000) + "click Back to the main menu\nwait 10\n", out string user, MatchTests.ShortMatch(), true, "[3dEngine]\nStadium3d = 1\n");
+		string screen = ProgramRun.Run(MatchTests.KeyboardMatch(2000) + "click Back to the main menu\nclick Career\nclick Schedules and contracts\nclick Equipment (14 to 20)\nclick Buy the equipment (5000)\nwait 10\n", out string user, MatchTests.ShortMatch(), true, "[3dEngine]\nStadium3d = 1\n");
 		Assert.DoesNotContain("Exception", screen);
 		Assert.DoesNotContain("Init 2D Stadium", screen);
 		Assert.Contains("Total Crowd Combine Time", screen);
 		Assert.True(screen.IndexOf("Match over") > 0, "the match did not end");
 		Assert.Contains("[Play a match]", screen.Substring(screen.IndexOf("Match over")));
+		Assert.Contains("Its object in the coach center\nEquipmentOn14\n", screen);
 	}
 
 	[Fact]
