@@ -52,8 +52,8 @@ internal static class Player
 		new string[] { "FootL", "ThighL" }, new string[] { "FootR", "ThighR" }, new string[] { "ToeL", "FootL" }, new string[] { "ToeR", "FootR" },
 	};
 
-	// A player model's placeholder, and that of the upper body layer played over it, gets its rig and
-	// its animator's controller; an animation list
+	// A player model's placeholder, and that of the upper body layer played over it, gets its rig, its
+	// heel planter and its animator's controller; an animation list
 	// (Animation/NAME/!List) lists three blank clips, NAME01 to NAME03, as long as the controller's
 	// (the game draws a player's strokes from the second entry on).
 	private static void OnPlaceholderMade(string path, GameObject prefab)
@@ -75,6 +75,7 @@ internal static class Player
 			return;
 		}
 		prefab.GetComponent<Animator>().runtimeAnimatorController = new PlaceholderController();
+		prefab.AddComponent<PlantHeels>();
 		Dictionary<string, Transform> bones = new Dictionary<string, Transform>();
 		foreach (string[] bone in Player.PlayerBones)
 		{

@@ -753,6 +753,9 @@ internal partial class CCourt
             }
 
         ConfigStore.Config.SetDouble( "Intern", "Crushed", 0d );
+        // A career match's result goes back to its draw when the tour plays on.
+        if ( CGame.WorldTour.CurrentState == TournamentScheduler.EntryType.Qualifier )
+            ConfigStore.Config.SetBool( "Intern", "Played", true );
 
         // Sets the "Crushed" rating for a human player beating a CPU off tour. Every set must have
         // been won, and the average games conceded, scaled to 6-game sets, must be at most 2. The

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using UnityEngine;
 
@@ -62,7 +63,7 @@ internal partial class TournamentScheduler
     internal PlayerRecord[][] PlayerRecords = new PlayerRecord[4][];
     internal ChampionPath[] Calendars = global::ArrayFactory.CreateCnPointArray(4);
     internal Deadline[] Deadlines = ArrayUtil.cjw<Deadline>(4, true);
-    internal int[] PlannedSlots = new int[45];
+    internal int[] PlannedSlots = Enumerable.Repeat(-1, 45).ToArray();
     internal string EmptyString = string.Empty;
     internal int FilteredCount = -1;
     internal Schedule2 ActionLog = new Schedule2();

@@ -34,10 +34,10 @@ public class CareerMessageTests
 	[Fact]
 	public void TheTripsChoicesReachTheTrip()
 	{
-		// The trip to the Futures: three-star hotel, with the coach; the match simulated (at times
-		// other qualifying draws are offered then, left as they are); the trip home shows what the
-		// player's travel now holds.
-		string output = ProgramRun.Run(PlanAndPlay + "click OK\nclick Hotel stars (1 to 4)\nclick Hotel stars (1 to 4)\nclick Go with the coach\nclick OK\nclick OK\nclick Simulate the match\nclick Play the match out at once\nclick Back\nclick Other qualifying draws are open this week\nclick OK\nclick Your trip\nquit\n", out string user, null, true);
+		// The trip to the Futures: three-star hotel, with the coach; the draw shown; the match
+		// simulated (at times other qualifying draws are offered then, left as they are); the trip
+		// home shows what the player's travel now holds.
+		string output = ProgramRun.Run(PlanAndPlay + "click OK\nclick Hotel stars (1 to 4)\nclick Hotel stars (1 to 4)\nclick Go with the coach\nclick OK\nclick OK\nclick OK\nclick playnextmatch\nclick Simulate the match\nclick Play the match out at once\nclick Back\nclick Other qualifying draws are open this week\nclick OK\nclick Your trip\nquit\n", out string user, null, true);
 		List<List<string>> trips = Screens(output, "Your trip");
 		Assert.Equal("0", Value(trips[0], "[Go with the coach]"));
 		Assert.Equal("3", Value(trips.First(trip => Value(trip, "[Go with the coach]") == "1"), "[Hotel stars (1 to 4)]"));

@@ -10,12 +10,13 @@ using Xunit;
 // planned, stops at the tour's question.
 public class CareerSeasonTests
 {
-	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\nclick OK\nclick OK\nclick OK\n";
+	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\nclick OK\nclick OK\nclick OK\nclick OK\nclick playnextmatch\n";
 
-	private const string SimulateMatch = "click Simulate the match\nclick Play the match out at once\nclick Back\nclick OK\nclick OK\nclick OK\nwait 30\n";
+	private const string SimulateMatch = "click Simulate the match\nclick Play the match out at once\nclick Back\nclick OK\nclick OK\nclick OK\nclick OK\nwait 30\n";
 
-	// On to the next week's question (the week before is over, its results shown), left unanswered.
-	private const string NextWeek = "click Tour and saves\nclick playnextmatch\nclick OK\nclick No tournament planned\nclick Back\nclick Back\n";
+	// On to the next week's question (the week before is over, its results shown), left unanswered:
+	// the day ends.
+	private const string NextWeek = "click Tour and saves\nclick playnextmatch\nclick OK\nclick No tournament planned\nclick Back\nclick OK\nclick Back\n";
 
 	// The values shown after each line that reads the given text, in the order shown.
 	private static List<string> Values(string screen, string line)

@@ -10,12 +10,12 @@ using Xunit;
 public class CareerTests
 {
 	// Plans the Futures of the 4th week from the calendar, then lets the tour run to it (its messages
-	// on the way, the entry's, the trip's and the training's, left as they are).
-	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\nclick OK\nclick OK\nclick OK\n";
+	// on the way, the entry's, the trip's, the training's and the draw's, left as they are).
+	private const string PlanAndPlay = "click Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick playnextmatch\nclick OK\nclick OK\nclick OK\nclick OK\nclick playnextmatch\n";
 
 	// The player's match, simulated at once; the tour stops after it (and after its messages: the
-	// trip home's, the draw's, at times the other qualifying draws' before them).
-	private const string SimulateMatch = "click Simulate the match\nclick Play the match out at once\nclick Back\nclick OK\nclick OK\nclick OK\nwait 30\n";
+	// trip home's, the draw's, at times the other qualifying draws' before them, the day's end).
+	private const string SimulateMatch = "click Simulate the match\nclick Play the match out at once\nclick Back\nclick OK\nclick OK\nclick OK\nclick OK\nwait 30\n";
 
 	// Rank, name and points of each line of a ranking export.
 	private static Dictionary<string, string> ReadRanking(string path)
@@ -47,7 +47,7 @@ public class CareerTests
 	[Fact]
 	public void WeeksGoByWithTheOtherPlayersMatchesAndTheRankingsChange()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick exportranktocsv\nclick Back\n" + PlanAndPlay + SimulateMatch + "click Back\nclick Rankings\nclick exportranktocsv\nquit\n", out string user);
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick Export the ranking to a CSV file\nclick Back\n" + PlanAndPlay + SimulateMatch + "click Back\nclick Rankings\nclick Export the ranking to a CSV file\nquit\n", out string user);
 		Assert.Contains("DoRound: week 2, day 7", screen);
 		string[] exports = Directory.GetFiles(user, "TE4_ProRankingSinglesEntry_*.csv").OrderBy(name => name).ToArray();
 		Assert.Equal(2, exports.Length);
@@ -123,7 +123,7 @@ public class CareerTests
 	[Fact]
 	public void RankingPlayerSheetAndYearlyStatsAreExportedToCsv()
 	{
-		ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick exportranktocsv\nclick Back\nclick Players\nclick exportcharsheettocsv\nclick Back\nclick Matches and statistics\nclick exportyearlystattocsv\nquit\n", out string user);
+		ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick Export the ranking to a CSV file\nclick Back\nclick Players\nclick exportcharsheettocsv\nclick Back\nclick Matches and statistics\nclick exportyearlystattocsv\nquit\n", out string user);
 		string ranking = File.ReadAllText(Path.Combine(user, "TE4_ProRankingSinglesEntry_2016-52.csv"));
 		Assert.StartsWith("Rank; Name; Country; Points", ranking);
 		Assert.Contains("\r\n1; ", ranking);

@@ -3,13 +3,14 @@ using System.Diagnostics;
 using System.IO;
 
 // Runs the program as its users start it (the player, in a process of its own) with the given
-// actions, in a fresh user folder, and gives back what it wrote to the console. A settings text
-// given is the user's own Tennis.Ini; noFrameWait runs the frames without waiting (GAME_NO_FRAME_WAIT).
+// actions, in a fresh user folder (or the one of an earlier run given), and gives back what it wrote
+// to the console. A settings text given is the user's own Tennis.Ini; noFrameWait runs the frames
+// without waiting (GAME_NO_FRAME_WAIT).
 internal static class ProgramRun
 {
-	internal static string Run(string actions, out string userFolder, string tennisIni = null, bool noFrameWait = false)
+	internal static string Run(string actions, out string userFolder, string tennisIni = null, bool noFrameWait = false, string earlierFolder = null)
 	{
-		userFolder = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
+		userFolder = earlierFolder ?? Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(userFolder);
 		string actionFile = Path.Combine(userFolder, "actions.txt");
 		File.WriteAllText(actionFile, actions);
