@@ -81,7 +81,7 @@ public class CareerMatchTests
 		// Week 4's second tournament planned from the calendar; the tour runs to its draw (the other
 		// qualifying draws open to the player looked at first, none yet); the draw found again from
 		// the draws, row by row.
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tournaments and draws\nclick Other qualifying draw open to you (from 0)\n" + Repeat("click Week\n", 4) + "click Tournament of the week (from 0)\nclick Plan it or withdraw (singles or doubles as chosen above)\nclick Back\nclick Tour and saves\nclick Play on to the next match\nclick OK\nclick OK\nclick OK\nclick Your draw is made\nclick OK\nclick Back\nclick Tournaments and draws\nclick Find your draw\n" + Repeat("click Row of the page (0 to 15)\n", 16) + "quit\n", out string user, null, true);
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tournaments and draws\nclick Other qualifying draw open to you (from 0)\n" + Repeat("click Week\n", 4) + "click Tournament of the week (from 0)\nclick Plan it or withdraw (singles or doubles as chosen above)\nclick Back\nclick Tour and saves\nclick Play on to the next match\nclick OK\nclick OK\nclick OK\nclick Your draw is made\nclick OK\nclick Back\nclick Tournaments and draws\nclick Find your draw\n" + Repeat("click Row of the page (0 to 15)\n", 16) + "click Round of the page (from 0)\nclick Row of the page (0 to 15)\nclick Row of the page (0 to 15)\nclick Show the cell's match or not\nclick Show none of the draw's matches\nquit\n", out string user, null, true);
 		Assert.DoesNotContain("Exception", screen);
 		Assert.Equal("-1", Values(screen, "Its tournament's number (-1: none)").Last());
 		Assert.Equal("Paris Futures", Values(screen, "The week's tournament").Last());
@@ -91,6 +91,10 @@ public class CareerMatchTests
 		string found = screen.Substring(screen.IndexOf("[Find your draw]", screen.IndexOf("\nYour draw is made\n")));
 		Assert.Equal("Paris Futures", Values(found, "The draw's tournament")[0]);
 		Assert.Contains(Values(screen, "Player")[0], Values(found, "Cell's player"));
+		// The second round's match of rows 0 to 3, awaiting its result, is shown as it is played once
+		// picked, then none of the draw's.
+		Assert.Equal("-1", Values(found, "Cell (0: a player, -1: awaiting a result, -2: a bye, -6: empty)").Last());
+		Assert.Equal(new[] { "0", "1", "0" }, CareerMenuTests.Steps(found, "The cell's match is shown (1: yes)").TakeLast(3));
 	}
 
 	[Fact]

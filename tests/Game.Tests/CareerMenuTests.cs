@@ -13,7 +13,7 @@ public class CareerMenuTests
 	}
 
 	// The values shown after the line, each change once.
-	private static string[] Steps(string screen, string line)
+	internal static string[] Steps(string screen, string line)
 	{
 		List<string> values = CareerSeasonTests.Values(screen, line);
 		return values.Where((value, i) => i == 0 || value != values[i - 1]).ToArray();
