@@ -67,11 +67,14 @@ public class CareerMenuTests
 	}
 
 	// The start age, the country slid (France, then two on by name: Italy) and a talent's stars set
-	// for the career's player, as his sheet shows them.
+	// for the career's player, as his sheet shows them. The career opens (its courts' files read, its
+	// players' names shortened) and the first match against an opponent never met is asked for, with
+	// no assertion failing.
 	[Fact]
 	public void ThePlayersItemsActOnTheCareersPlayer()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick Age to start at\nclick Age to start at\nclick Start at that age\nclick Country picked\nclick Country picked\nclick Play for the country picked\nclick Talent\nclick Stars to set\nclick Stars to set\nclick Set the talent's stars\nwait 2\nquit\n", out string user);
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick Age to start at\nclick Age to start at\nclick Start at that age\nclick Country picked\nclick Country picked\nclick Play for the country picked\nclick Talent\nclick Stars to set\nclick Stars to set\nclick Set the talent's stars\nwait 2\nclick Back\nclick Matches and statistics\nclick Your first match against the opponent\nquit\n", out string user);
+		Assert.DoesNotContain("Assertion failed", ProgramRun.Errors);
 		Assert.Equal(new[] { "17", "13" }, Steps(screen, "Age"));
 		Assert.Equal(new[] { "France", "Italy" }, Steps(screen, "Country"));
 		Assert.Equal("Talent 2", Last(screen, "[Talent]"));
