@@ -708,8 +708,8 @@ internal class Localizer
 	}
 
 	// Once a frame (from CGame.Update): takes the typing, opens the main menu (and the coach center) when
-	// the menus are on and none is open, goes back to the menus when asked (demo end, Boot), closes the menu on top on Escape,
-	// else runs again the opening script of a menu flagged refresh.
+	// the menus are on and none is open, goes back to the menus when asked (demo end, Boot), closes the
+	// menu on top on Escape, else runs again the opening script of a menu flagged refresh.
 	internal static void Update()
 	{
 		if (GameSettings.m_Initializing != GameSettings.GeLevel.Done)

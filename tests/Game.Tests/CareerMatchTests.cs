@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static CareerSeasonTests;
 
 // The career's player's own match (on the court or simulated), its draws, its rankings and the
 // menus the tour opens on the way, through the career's menus in the player of its own process.
@@ -11,13 +12,6 @@ public class CareerMatchTests
 	// Plans the Futures of the 4th week from the calendar, then lets the tour run to its draw (the
 	// entry's, the trip's and the training's messages left as they are) and on to the match.
 	private const string PlanAndPlay = "wait 5\nclick Career\nclick Tournaments and draws\nclick Week\nclick Week\nclick Week\nclick Week\nclick Plan the week's Futures\nclick Back\nclick Tour and saves\nclick Play on to the next match\nclick OK\nclick OK\nclick OK\nclick Your draw is made\nclick OK\nclick Play on to the next match\n";
-
-	// The values drawn below the given line, in the order shown.
-	private static List<string> Values(string screen, string line)
-	{
-		List<string> lines = screen.Split('\n').Select(text => text.TrimEnd('\r')).ToList();
-		return Enumerable.Range(0, lines.Count - 1).Where(i => lines[i] == line).Select(i => lines[i + 1]).ToList();
-	}
 
 	private static string Repeat(string action, int times)
 	{

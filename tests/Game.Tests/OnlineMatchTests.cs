@@ -48,30 +48,19 @@ public class OnlineMatchTests
 	{
 		using (OnlineTests.GameServer server = new OnlineTests.GameServer())
 		{
-			string saved = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
-			string host;
-			string client;
 			string hostUser = null;
 			string clientUser = null;
-			try
-			{
-				string room = MatchTests.ShortMatch("NW_Host");
-				// The host starts once its opponent shows; the client joins once the room is listed and
-				// plays once its match shows.
-				string hostActions = "wait 5\nclick Online\nclick Host a room\n" + OnlineMatchTests.Await("Player") + "wait 5\nclick Start the match\n" + OnlineMatchTests.Play(true);
-				string clientActions = "wait 5\nclick Online\n" + OnlineMatchTests.Await("Player") + "click Join the room\n" + OnlineMatchTests.Await("Games") + OnlineMatchTests.Play(false);
-				hostActions += "click Host a room\n" + OnlineMatchTests.Await("Player") + "wait 60\n";
-				clientActions += OnlineMatchTests.Await("Player") + "click Join the room\n" + OnlineMatchTests.Await("Host a room");
-				Task<string> hosting = Task.Run(() => ProgramRun.Run(hostActions, out hostUser, room, true));
-				Task<string> joining = Task.Run(() => ProgramRun.Run(clientActions, out clientUser, null, true));
-				host = await hosting;
-				client = await joining;
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("GAME_SERVER_URL", saved);
-			}
+			string room = MatchTests.ShortMatch("NW_Host");
+			// The host starts once its opponent shows; the client joins once the room is listed and
+			// plays once its match shows.
+			string hostActions = "wait 5\nclick Online\nclick Host a room\n" + OnlineMatchTests.Await("Player") + "wait 5\nclick Start the match\n" + OnlineMatchTests.Play(true);
+			string clientActions = "wait 5\nclick Online\n" + OnlineMatchTests.Await("Player") + "click Join the room\n" + OnlineMatchTests.Await("Games") + OnlineMatchTests.Play(false);
+			hostActions += "click Host a room\n" + OnlineMatchTests.Await("Player") + "wait 60\n";
+			clientActions += OnlineMatchTests.Await("Player") + "click Join the room\n" + OnlineMatchTests.Await("Host a room");
+			Task<string> hosting = Task.Run(() => ProgramRun.Run(hostActions, out hostUser, room, true));
+			Task<string> joining = Task.Run(() => ProgramRun.Run(clientActions, out clientUser, null, true));
+			string host = await hosting;
+			string client = await joining;
 			Assert.DoesNotContain("Exception", host);
 			Assert.DoesNotContain("Exception", client);
 			int[] ends = { host.IndexOf("Match over"), client.IndexOf("Match over") };

@@ -20,21 +20,10 @@ public class OnlineTests
 	{
 		using (GameServer server = new GameServer())
 		{
-			string saved = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
-			string host;
-			string client;
-			try
-			{
-				Task<string> hosting = Task.Run(() => ProgramRun.Run("wait 5\nclick Online\nclick Host a room\nwait 300\nclick Player\nwait 30\nclick Leave\nwait 60\n", out string _));
-				Task<string> joining = Task.Run(() => ProgramRun.Run("wait 5\nclick Online\nclick Player\nclick Join the room\nwait 600\n", out string _));
-				host = await hosting;
-				client = await joining;
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("GAME_SERVER_URL", saved);
-			}
+			Task<string> hosting = Task.Run(() => ProgramRun.Run("wait 5\nclick Online\nclick Host a room\nwait 300\nclick Player\nwait 30\nclick Leave\nwait 60\n", out string _));
+			Task<string> joining = Task.Run(() => ProgramRun.Run("wait 5\nclick Online\nclick Player\nclick Join the room\nwait 600\n", out string _));
+			string host = await hosting;
+			string client = await joining;
 			// The client lists the host's open room, links with it and sees the host's player.
 			Assert.Contains("Open rooms\n1\nRoom\nPlayer\n[Join the room]", client);
 			Assert.Contains("Linked with host 'Player'", client);
@@ -218,10 +207,13 @@ public class OnlineTests
 		return received;
 	}
 
-	// The stand-in for the game's server, in a process of its own on a free port of this machine.
+	// The stand-in for the game's server, in a process of its own on a free port of this machine; the
+	// programs started while it runs reach it through GAME_SERVER_URL.
 	internal sealed class GameServer : IDisposable
 	{
 		private readonly Process process;
+
+		private readonly string savedUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 
 		private readonly HttpClient client = new HttpClient();
 
@@ -236,6 +228,7 @@ public class OnlineTests
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
 			this.Url = "http://127.0.0.1:" + port;
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", this.Url);
 			ProcessStartInfo start = new ProcessStartInfo("dotnet");
 			start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
 			start.ArgumentList.Add(port.ToString());
@@ -279,6 +272,7 @@ public class OnlineTests
 
 		public void Dispose()
 		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", this.savedUrl);
 			this.client.Dispose();
 			this.process.Kill();
 			this.process.WaitForExit();
