@@ -3034,6 +3034,8 @@ internal class CGameTe : CGame
 			ConfigStore.Config.SetNumber("NW_Intern", "CantNum", (double)num);
 			ConfigStore.Config.SetNumber("NW_Intern", "CantTime", ConfigStore.Now + 0.5);
 		}
+		// The notice shows over the match (HudAbove) while it lasts, in the words of its reason.
+		ConfigStore.Config.SetText("NW_Intern", "CantText", (ConfigStore.Now < ConfigStore.Config.GetDouble("NW_Intern", "CantTime")) ? Localizer.Translate("CantNum" + ConfigStore.Config.GetInt("NW_Intern", "CantNum"), true, false) : "");
 		if (flag6)
 		{
 			// The in-game menu opens only from play or an overlay. An online pause is resumed

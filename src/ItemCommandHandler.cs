@@ -456,6 +456,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 PlayerController curCharInfo = CGameTe.MainCourt.Players[Mathf.Max(0, SelectedSlot)];
                 curCharInfo.configName = sheetName;
                 curCharInfo.LoadTalent(curCharInfo.configName);
+                curCharInfo.Bank.Name = ConfigStore.Config.emz(sheetName, "Name", "Player");
                 curCharInfo.ApplyPlayerModel(true);
                 // The menus' player gets its in-game section and coaching entries, as a match's
                 // players do, for setcoachstrategy and copycoachstrategytoclipboard.

@@ -22,10 +22,12 @@ public class CareerMatchTests
 	public void AMatchPlayedOnCourtGoesBackToTheDraw()
 	{
 		// One set of one game a side (then a tie-break), against the computer at the career's match
-		// level ([WT_Sav]DiffMatch); the tour's day, after the draw, takes a while.
+		// level ([WT_Sav]DiffMatch); the tour's day, after the draw, takes a while. Each text asked for
+		// is found.
 		string ini = File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Tennis.Ini")) + "\n[WorldTour]\nGamesPerSet = 1\nTieInLastSet = 1\n";
 		string screen = ProgramRun.Run(PlanAndPlay + Repeat("click Your match\n", 20) + "click Play the match on court\nclick Go on court\nwait 20000\n" + Repeat("click Match over\n", 30) + "click Back to the main menu\nclick Career\nclick Tour and saves\nclick Play on to the next match\nclick OK\nquit\n", out string user, ini, true);
 		Assert.DoesNotContain("Exception", screen);
+		Assert.DoesNotContain("no text for", ProgramRun.Errors);
 		int end = screen.IndexOf("\nMatch over\n");
 		Assert.True(end > 0, "the match did not end");
 		string after = screen.Substring(end);

@@ -63,8 +63,22 @@ public class MatchTests
 		Assert.Contains("[Play a match]", screen.Substring(screen.IndexOf("[Back to the main menu]", end)));
 	}
 
+	// Escape opens the menu "Match paused": no point is played under it; Resume goes on with the match.
+	[Fact]
+	public void EscapeHaltsTheMatchUntilResume()
+	{
+		string screen = ProgramRun.Run("wait 5\nclick Play a match\nwait 300\nkey Escape\nwait 900\nclick Resume\nwait 1500\n", out string user, null, true);
+		Regex points = new Regex("\nPoints of player 1\n(\\d+)\nPoints of player 2\n(\\d+)\n");
+		int Points(int at) => points.Matches(screen.Substring(0, at)).Select(board => int.Parse(board.Groups[1].Value) + int.Parse(board.Groups[2].Value)).Last();
+		int paused = screen.IndexOf("\nMatch paused\n");
+		int resumed = screen.LastIndexOf("\nMatch paused\n");
+		Assert.True(paused > 0, "no menu");
+		Assert.Equal(Points(paused), Points(resumed));
+		Assert.True(Points(screen.Length) > Points(resumed), "the match did not go on");
+	}
+
 	// With the 3-D stadium chosen (a new profile has the 2-D backdrop), a match loads the stadium's
-	// scene, seats its crowd and plays to its end; back at the menus, the coach center is their scene
+	// scene, seats its crowd and plays to its end, each text it asks for found; back at the menus, the coach center is their scene
 	// again, where the equipment bought shows.
 	[Fact]
 	public void AMatchInThe3dStadiumPlaysToItsEnd()
@@ -73,6 +87,7 @@ public class MatchTests
 		Assert.DoesNotContain("Exception", screen);
 		Assert.DoesNotContain("Init 2D Stadium", screen);
 		Assert.Contains("Total Crowd Combine Time", screen);
+		Assert.DoesNotContain("no text for", ProgramRun.Errors);
 		Assert.True(screen.IndexOf("Match over") > 0, "the match did not end");
 		Assert.Contains("[Play a match]", screen.Substring(screen.IndexOf("Match over")));
 		Assert.Contains("Its object in the coach center\nEquipmentOn14\n", screen);

@@ -73,8 +73,10 @@ public class OnlineMatchTests
 			}
 			Assert.Equal(1, int.Parse(MatchTests.ValueOf(host, ends[0], "Sets won by player 1")) + int.Parse(MatchTests.ValueOf(host, ends[0], "Sets won by player 2")));
 			Assert.Matches(@"^(2/[01]|[01]/2)\(\d+\)$", MatchTests.ValueOf(host, ends[0], "Score"));
-			// The host's chat shows on both, then both are back at the main menu.
+			// The host's chat shows on both, then both are back at the main menu; the chat key refused
+			// while the ball is in play shows its notice.
 			Assert.Contains("\n> Hello!\n", host);
+			Assert.Contains("\nNot now: the ball is in play\n", host);
 			Assert.Contains("\n< Hello!\n", client);
 			Assert.Contains("[Play a match]", host.Substring(ends[0]));
 			Assert.Contains("[Play a match]", client.Substring(ends[1]));

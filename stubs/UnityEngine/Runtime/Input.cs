@@ -48,10 +48,15 @@ namespace UnityEngine
 			Input.inputString = text;
 		}
 
+		// As in Unity, Backspace and Return (or Enter) type their character in the frame they go down.
 		internal static void Press(KeyCode key)
 		{
 			Input.held.Add(key);
 			Input.pressed.Add(key);
+			if (key == KeyCode.Backspace || key == KeyCode.Return || key == KeyCode.KeypadEnter)
+			{
+				Input.inputString += key == KeyCode.Backspace ? "\b" : "\n";
+			}
 		}
 
 		// A left click at a point in GUI coordinates (from the top left).

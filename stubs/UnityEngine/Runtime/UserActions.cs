@@ -2,6 +2,7 @@
 //
 // The action file has one action a line; blank lines and lines starting with '#' are skipped.
 //   key NAME[+NAME...]  press keys together for one frame, by their KeyCode names (key Escape, key LeftShift+A, key Alpha1)
+//                       (Backspace and Return also type '\b' and '\n', as in Unity)
 //   click TEXT          click the label or button drawn with this text (exactly, else ignoring case); when no drawn
 //                       text matches yet, the click waits for it for up to 600 frames, then is dropped with a warning
 //   type TEXT           type TEXT then Return, in one frame (Input.inputString)
