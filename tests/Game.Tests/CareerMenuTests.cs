@@ -20,20 +20,25 @@ public class CareerMenuTests
 	}
 
 	// Two sessions recorded (a skill, the body) and kept in slot 1 under the name typed; training
-	// by it raises the career's player's forehand again. The equipment picked first (14) is bought
-	// with the coach's cash, and its 3-D object is the coach center's.
+	// by it raises the career's player's forehand again. The equipment shown first (14) is bought
+	// with the coach's cash (7000), once, and its 3-D object is the coach center's; the next piece
+	// costs more than the cash left and is not bought.
 	[Fact]
 	public void ARecordedScheduleIsKeptAndTrainedWithAndEquipmentIsBought()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Training\nclick Record the sessions as a schedule\nclick Train the skill (10 hours)\nclick Train the body (10 hours)\nclick Back\nclick Schedules and contracts\nclick Schedule slot (0 to 19)\nclick Keep the recording in the slot\nclick Name the schedule (click it, type, Return)\ntype Morning drills\nclick Back\nclick Players\nclick Back\nclick Schedules and contracts\nclick Train by the schedule\nclick Equipment (14 to 20)\nclick Buy the equipment (5000)\nclick Back\nclick Players\nwait 2\nquit\n", out string user);
+		string ini = File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Tennis.Ini")) + "\n[Coach]\nStartCash = 7000\n";
+		string buy = "click Buy the equipment (5000)\n";
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Training\nclick Record the sessions as a schedule\nclick Train the skill (10 hours)\nclick Train the body (10 hours)\nclick Back\nclick Schedules and contracts\nclick Schedule slot (0 to 19)\nclick Keep the recording in the slot\nclick Name the schedule (click it, type, Return)\ntype Morning drills\nclick Back\nclick Players\nclick Back\nclick Schedules and contracts\nclick Train by the schedule\n" + buy + buy + "click Equipment (14 to 20)\n" + buy + "click Back\nclick Players\nwait 2\nquit\n", out string user, ini);
+		Assert.DoesNotContain("Assertion failed", ProgramRun.Errors);
 		Assert.Equal("Morning drills", Last(screen, "Schedule's name"));
 		Assert.Equal("2", Last(screen, "Schedule's steps"));
 		float[] forehand = Steps(screen, "[Forehand power]").Select(value => float.Parse(value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 		Assert.Equal(2, forehand.Length);
 		Assert.True(forehand[1] > forehand[0] + 1f);
-		Assert.Equal("EquipmentOn14", Last(screen, "Its object in the coach center"));
-		Assert.Equal(new[] { "20000", "15000" }, Steps(screen, "Coach's cash"));
+		Assert.Equal("EquipmentOn14", CareerSeasonTests.Values(screen, "Its object in the coach center")[0]);
+		Assert.Equal(new[] { "7000", "2000" }, Steps(screen, "Coach's cash"));
 		Assert.Equal(new[] { "0", "1" }, Steps(screen, "Conditioning (1: bought)"));
+		Assert.Equal(new[] { "0" }, Steps(screen, "Recovery (1: bought)"));
 	}
 
 	// Player 3 recruited with a goal rank: a second player in the team, his coaching contract; let
