@@ -70,6 +70,18 @@ public class CareerMatchTests
 	}
 
 	[Fact]
+	public void ATypedScoreIsTheScoreOfTheMatchShown()
+	{
+		// The match shown takes the score typed (its first set 6-0 for the career's player, who
+		// loses this match when it is simulated): played out from it, the career's player wins.
+		string screen = ProgramRun.Run(PlanAndPlay + "click Simulate the match\nclick Your match's score (click it, type, Return)\ntype 6 0 6 0\nclick Play the match out at once\nclick Back\nquit\n", out string user, null, true);
+		string typed = screen.Substring(screen.LastIndexOf("\n[Your match's score (click it, type, Return)]\n_\n"));
+		Assert.Equal("6", Values(typed, "Set 1: player 1's games")[1]);
+		Assert.Equal("0", Values(typed, "Set 1: player 2's games")[1]);
+		Assert.Contains("You won your match: on to the next round", typed);
+	}
+
+	[Fact]
 	public void TheDrawsShowTheWeekPlannedAndTheCareersDraw()
 	{
 		// Week 4's second tournament planned from the calendar; the tour runs to its draw (the other
