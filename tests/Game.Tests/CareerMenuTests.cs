@@ -55,12 +55,13 @@ public class CareerMenuTests
 	}
 
 	// Saved in slots 1 and 2, the slots show their player, week and time; slot 1's save deleted
-	// (in the career's tour folder), its line is empty and slot 2's stays.
+	// (in the career's tour folder), its line is empty and slot 2's stays. The days of the month
+	// shown first (the calendar's, January), then of the next.
 	[Fact]
 	public void TheSlotPickedIsDeletedAndTheSlotsShowTheirSaves()
 	{
 		string slot = "click Save slot (-1: the current one)\n";
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\n" + slot + "click Save in the slot\n" + slot + "click Save in the slot\n" + string.Concat(Enumerable.Repeat(slot, 5)) + "click Delete the slot's save\nwait 2\nquit\n", out string user);
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\nclick Days in the month\nclick Month\nclick Days in the month\n" + slot + "click Save in the slot\n" + slot + "click Save in the slot\n" + string.Concat(Enumerable.Repeat(slot, 5)) + "click Delete the slot's save\nwait 2\nquit\n", out string user);
 		// (A slot without a save shows its next label right after its player's.)
 		Assert.Contains("Player", CareerSeasonTests.Values(screen, "Slot 1: player"));
 		Assert.Equal("Slot 1: week", Last(screen, "Slot 1: player"));
@@ -69,6 +70,7 @@ public class CareerMenuTests
 		Assert.Matches(@"^\d{4}/\d\d/\d\d \d\d:\d\d$", Last(screen, "Slot 2: saved on"));
 		string[] saves = Directory.GetFiles(user, "Tour0*.sav", SearchOption.AllDirectories);
 		Assert.Equal("Tour02.sav", Path.GetFileName(saves.Single()));
+		Assert.Equal(new[] { "31", "28" }, Steps(screen, "[Days in the month]"));
 	}
 
 	// The start age, the country slid (France, then two on by name: Italy) and a talent's stars set
