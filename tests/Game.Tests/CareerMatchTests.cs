@@ -106,7 +106,7 @@ public class CareerMatchTests
 	[Fact]
 	public void TheRankingsShowTheCareersPlayer()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick Your ranking\nclick Your season's end: the rank of your form\nclick Export the ranking to a CSV file\nquit\n", out string user, null, true);
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick Back\nclick Rankings\nclick Your ranking\nclick Your season's end: the rank of your form\nclick Export the ranking to a CSV file\nquit\n", out string user, null, true);
 		Assert.DoesNotContain("Exception", screen);
 		// The line of the ranking's export with the player's name has the rank shown.
 		string name = Values(screen, "Ranked player").Last();
@@ -114,6 +114,8 @@ public class CareerMatchTests
 		string line = File.ReadAllLines(Path.Combine(user, "TE4_ProRankingSinglesEntry_2016-52.csv")).Single(text => text.Contains("; " + name + "; "));
 		Assert.StartsWith(Values(screen, "[Your ranking]").Last() + "; ", line);
 		Assert.Equal(int.Parse(Values(screen, "[Your ranking]").Last()) - 1, int.Parse(Values(screen, "Singles position (from 0)").Last()));
+		// Players shows the season's rank the rankings show.
+		Assert.Equal(Values(screen, "[Your ranking]").Last(), Values(screen, "Rank").Last());
 	}
 
 	[Fact]
