@@ -47,8 +47,18 @@ public class CareerTests
 	[Fact]
 	public void WeeksGoByWithTheOtherPlayersMatchesAndTheRankingsChange()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick Export the ranking to a CSV file\nclick Back\n" + PlanAndPlay + SimulateMatch + "click Back\nclick Rankings\nclick Export the ranking to a CSV file\nquit\n", out string user);
+		// (The calendar's week, the 4th, slid on to the 2nd.)
+		string week2 = "click Tournaments and draws\n" + string.Concat(Enumerable.Repeat("click Week\n", 50)) + "click Back\n";
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick Export the ranking to a CSV file\nclick Back\n" + PlanAndPlay + SimulateMatch + "click Back\n" + week2 + "click Rankings\nclick Export the ranking to a CSV file\nclick Past champions of the tournament picked in the calendar\nquit\n", out string user);
 		Assert.Contains("DoRound: week 2, day 7", screen);
+		// The 2nd week's first tournament played: its final, the past champions' only one.
+		Assert.Equal("1", CareerSeasonTests.Values(screen, "[Past champions of the tournament picked in the calendar]").Last());
+		Assert.Equal(CareerSeasonTests.Values(screen, "The week's tournament").Last(), CareerSeasonTests.Values(screen, "Their tournament").Last());
+		Assert.Equal("2017", CareerSeasonTests.Values(screen, "1st year's final: year").Last());
+		string winner = CareerSeasonTests.Values(screen, "1st year's final: winner").Last();
+		string loser = CareerSeasonTests.Values(screen, "1st year's final: loser").Last();
+		Assert.DoesNotContain("final", winner + loser);
+		Assert.NotEqual(winner, loser);
 		string[] exports = Directory.GetFiles(user, "TE4_ProRankingSinglesEntry_*.csv").OrderBy(name => name).ToArray();
 		Assert.Equal(2, exports.Length);
 		Assert.EndsWith("2016-52.csv", exports[0]);
