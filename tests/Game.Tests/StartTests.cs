@@ -13,6 +13,8 @@ public class StartTests
 		Assert.Contains("[Play a match]", screen);
 		Assert.Contains("[Career]", screen);
 		Assert.Contains("[Quit]", screen);
+		// The career's match menu is the tour's own.
+		Assert.DoesNotContain("[Match]", screen);
 		// OnApplicationQuit saves the profile.
 		Assert.True(File.Exists(Path.Combine(user, "Profiles/Default.ini")));
 	}
