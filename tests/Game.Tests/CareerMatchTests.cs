@@ -72,13 +72,15 @@ public class CareerMatchTests
 	[Fact]
 	public void ATypedScoreIsTheScoreOfTheMatchShown()
 	{
-		// The match shown takes the score typed (its first set 6-0 for the career's player, who
-		// loses this match when it is simulated): played out from it, the career's player wins.
-		string screen = ProgramRun.Run(PlanAndPlay + "click Simulate the match\nclick Your match's score (click it, type, Return)\ntype 6 0 6 0\nclick Play the match out at once\nclick Back\nquit\n", out string user, null, true);
-		string typed = screen.Substring(screen.LastIndexOf("\n[Your match's score (click it, type, Return)]\n_\n"));
-		Assert.Equal("6", Values(typed, "Set 1: player 1's games")[1]);
-		Assert.Equal("0", Values(typed, "Set 1: player 2's games")[1]);
-		Assert.Contains("You won your match: on to the next round", typed);
+		// Typed before it starts, the score (two sets 6-0 for the career's player) is the shown
+		// match's: its players stay, its first set stays 6-0 and its second goes on from 6-0.
+		string screen = ProgramRun.Run(PlanAndPlay + "click Simulate the match\nclick Your match's score (click it, type, Return)\ntype 6 0 6 0\nclick Start the match\nwait 150\nclick Back\nquit\n", out string user, null, true);
+		string typed = screen.Substring(screen.IndexOf("\n[Your match's score (click it, type, Return)]\n_\n"));
+		Assert.Single(Values(screen, "Player 2").Distinct());
+		Assert.Equal(new[] { "0", "6" }, CareerMenuTests.Steps(screen, "Set 1: player 1's games"));
+		Assert.Equal(new[] { "0" }, CareerMenuTests.Steps(screen, "Set 1: player 2's games"));
+		Assert.Contains("6", Values(typed, "Set 2: player 1's games"));
+		Assert.All(Values(typed, "Set 2: player 1's games"), games => Assert.True(games == "-1" || int.Parse(games) >= 6));
 	}
 
 	[Fact]
