@@ -72,6 +72,20 @@ public class CareerMatchTests
 	}
 
 	[Fact]
+	public void ATypedScoreIsTheScoreOfTheMatchShown()
+	{
+		// Typed before it starts, the score (two sets 6-0 for the career's player) is the shown
+		// match's: its players stay, its first set stays 6-0 and its second goes on from 6-0.
+		string screen = ProgramRun.Run(PlanAndPlay + "click Simulate the match\nclick Your match's score (click it, type, Return)\ntype 6 0 6 0\nclick Start the match\nwait 150\nclick Back\nquit\n", out string user, null, true);
+		string typed = screen.Substring(screen.IndexOf("\n[Your match's score (click it, type, Return)]\n_\n"));
+		Assert.Single(Values(screen, "Player 2").Distinct());
+		Assert.Equal(new[] { "0", "6" }, CareerMenuTests.Steps(screen, "Set 1: player 1's games"));
+		Assert.Equal(new[] { "0" }, CareerMenuTests.Steps(screen, "Set 1: player 2's games"));
+		Assert.Contains("6", Values(typed, "Set 2: player 1's games"));
+		Assert.All(Values(typed, "Set 2: player 1's games"), games => Assert.True(games == "-1" || int.Parse(games) >= 6));
+	}
+
+	[Fact]
 	public void TheDrawsShowTheWeekPlannedAndTheCareersDraw()
 	{
 		// Week 4's second tournament planned from the calendar; the tour runs to its draw (the other
@@ -96,7 +110,7 @@ public class CareerMatchTests
 	[Fact]
 	public void TheRankingsShowTheCareersPlayer()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick Your ranking\nclick Your season's end: the rank of your form\nclick Export the ranking to a CSV file\nquit\n", out string user, null, true);
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Players\nclick Back\nclick Rankings\nclick Your ranking\nclick Your season's end: the rank of your form\nclick Export the ranking to a CSV file\nquit\n", out string user, null, true);
 		Assert.DoesNotContain("Exception", screen);
 		// The line of the ranking's export with the player's name has the rank shown.
 		string name = Values(screen, "Ranked player").Last();
@@ -104,6 +118,8 @@ public class CareerMatchTests
 		string line = File.ReadAllLines(Path.Combine(user, "TE4_ProRankingSinglesEntry_2016-52.csv")).Single(text => text.Contains("; " + name + "; "));
 		Assert.StartsWith(Values(screen, "[Your ranking]").Last() + "; ", line);
 		Assert.Equal(int.Parse(Values(screen, "[Your ranking]").Last()) - 1, int.Parse(Values(screen, "Singles position (from 0)").Last()));
+		// Players shows the season's rank the rankings show.
+		Assert.Equal(Values(screen, "[Your ranking]").Last(), Values(screen, "Rank").Last());
 	}
 
 	[Fact]

@@ -20,20 +20,25 @@ public class CareerMenuTests
 	}
 
 	// Two sessions recorded (a skill, the body) and kept in slot 1 under the name typed; training
-	// by it raises the career's player's forehand again. The equipment picked first (14) is bought
-	// with the coach's cash, and its 3-D object is the coach center's.
+	// by it raises the career's player's forehand again. The equipment shown first (14) is bought
+	// with the coach's cash (7000), once, and its 3-D object is the coach center's; the next piece
+	// costs more than the cash left and is not bought.
 	[Fact]
 	public void ARecordedScheduleIsKeptAndTrainedWithAndEquipmentIsBought()
 	{
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Training\nclick Record the sessions as a schedule\nclick Train the skill (10 hours)\nclick Train the body (10 hours)\nclick Back\nclick Schedules and contracts\nclick Schedule slot (0 to 19)\nclick Keep the recording in the slot\nclick Name the schedule (click it, type, Return)\ntype Morning drills\nclick Back\nclick Players\nclick Back\nclick Schedules and contracts\nclick Train by the schedule\nclick Equipment (14 to 20)\nclick Buy the equipment (5000)\nclick Back\nclick Players\nwait 2\nquit\n", out string user);
+		string ini = File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Tennis.Ini")) + "\n[Coach]\nStartCash = 7000\n";
+		string buy = "click Buy the equipment (5000)\n";
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Training\nclick Record the sessions as a schedule\nclick Train the skill (10 hours)\nclick Train the body (10 hours)\nclick Back\nclick Schedules and contracts\nclick Schedule slot (0 to 19)\nclick Keep the recording in the slot\nclick Name the schedule (click it, type, Return)\ntype Morning drills\nclick Back\nclick Players\nclick Back\nclick Schedules and contracts\nclick Train by the schedule\n" + buy + buy + "click Equipment (14 to 20)\n" + buy + "click Back\nclick Players\nwait 2\nquit\n", out string user, ini);
+		Assert.DoesNotContain("Assertion failed", ProgramRun.Errors);
 		Assert.Equal("Morning drills", Last(screen, "Schedule's name"));
 		Assert.Equal("2", Last(screen, "Schedule's steps"));
 		float[] forehand = Steps(screen, "[Forehand power]").Select(value => float.Parse(value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 		Assert.Equal(2, forehand.Length);
 		Assert.True(forehand[1] > forehand[0] + 1f);
-		Assert.Equal("EquipmentOn14", Last(screen, "Its object in the coach center"));
-		Assert.Equal(new[] { "20000", "15000" }, Steps(screen, "Coach's cash"));
+		Assert.Equal("EquipmentOn14", CareerSeasonTests.Values(screen, "Its object in the coach center")[0]);
+		Assert.Equal(new[] { "7000", "2000" }, Steps(screen, "Coach's cash"));
 		Assert.Equal(new[] { "0", "1" }, Steps(screen, "Conditioning (1: bought)"));
+		Assert.Equal(new[] { "0" }, Steps(screen, "Recovery (1: bought)"));
 	}
 
 	// Player 3 recruited with a goal rank: a second player in the team, his coaching contract; let
@@ -50,12 +55,13 @@ public class CareerMenuTests
 	}
 
 	// Saved in slots 1 and 2, the slots show their player, week and time; slot 1's save deleted
-	// (in the career's tour folder), its line is empty and slot 2's stays.
+	// (in the career's tour folder), its line is empty and slot 2's stays. The days of the month
+	// shown first (the calendar's, January), then of the next.
 	[Fact]
 	public void TheSlotPickedIsDeletedAndTheSlotsShowTheirSaves()
 	{
 		string slot = "click Save slot (-1: the current one)\n";
-		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\n" + slot + "click Save in the slot\n" + slot + "click Save in the slot\n" + string.Concat(Enumerable.Repeat(slot, 5)) + "click Delete the slot's save\nwait 2\nquit\n", out string user);
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\nclick Days in the month\nclick Month\nclick Days in the month\n" + slot + "click Save in the slot\n" + slot + "click Save in the slot\n" + string.Concat(Enumerable.Repeat(slot, 5)) + "click Delete the slot's save\nwait 2\nquit\n", out string user);
 		// (A slot without a save shows its next label right after its player's.)
 		Assert.Contains("Player", CareerSeasonTests.Values(screen, "Slot 1: player"));
 		Assert.Equal("Slot 1: week", Last(screen, "Slot 1: player"));
@@ -64,6 +70,7 @@ public class CareerMenuTests
 		Assert.Matches(@"^\d{4}/\d\d/\d\d \d\d:\d\d$", Last(screen, "Slot 2: saved on"));
 		string[] saves = Directory.GetFiles(user, "Tour0*.sav", SearchOption.AllDirectories);
 		Assert.Equal("Tour02.sav", Path.GetFileName(saves.Single()));
+		Assert.Equal(new[] { "31", "28" }, Steps(screen, "[Days in the month]"));
 	}
 
 	// The start age, the country slid (France, then two on by name: Italy) and a talent's stars set
