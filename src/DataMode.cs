@@ -3,14 +3,14 @@
 internal enum DataMode
 {
 	dmc,
-	Normal = dmc,
-	Preview = dmc,
 	dmd,				// forced shot
 	dme,				// soft shots
 	dmf,
-	dmg,
-	dmh,
+	dmg,				// the serve
+	Normal = dmg,
+	Preview = dmg,
+	dmh,				// aimed at the tape (a let)
+	Alternate = dmh,
 	dmi,				// may touch the net
-	Alternate = dmi,
 	dmj,
 }

@@ -96,4 +96,53 @@ public class BallCurvesTests
 			Environment.SetEnvironmentVariable("GAME_USER_FOLDER", null);
 		}
 	}
+
+	// A let (PlayerController.Serve's net cord) is planned as the ball aimed at the tape
+	// (DataMode.Alternate): it meets the net below the tape's top, and the vertical speed the serve's
+	// search may add (175) takes it over, so the search finds the flight that clips the tape.
+	[Fact]
+	public void ALetServeIsPlannedIntoTheTape()
+	{
+		CCourt savedCourt = PlayerController.Court;
+		try
+		{
+			CCourt court = new CCourt();
+			BallPhysics ball = LoadShippedTable(court, out string user);
+			PlayerController.Court = court;
+			PlayerController player = court.Players[1];
+			player.Modifiers[PlayerController.FrictionDamp] = Fixed.FromInt(1);
+			// Start x, target x, y; power, lift, curve: flat serves to the T and to the box's middle, a kick, a slice.
+			int[][] serves = new int[][]
+			{
+				new int[] { 70, -35, -488, 142, 20, 0 }, new int[] { -129, 180, -563, 143, 20, 0 },
+				new int[] { 70, -250, -500, 100, 40, 0 }, new int[] { 90, -200, -600, 120, 0, 30 },
+			};
+			foreach (int[] s in serves)
+			{
+				FixedVector start = new FixedVector(Fixed.FromInt(s[0]), Fixed.FromInt(1185), Fixed.FromInt(273));
+				Fixed targetX = Fixed.FromInt(s[1]);
+				Fixed targetY = Fixed.FromInt(s[2]);
+				Fixed lift = Fixed.FromInt(s[4]);
+				Fixed curve = Fixed.FromInt(s[5]);
+				player.PlanShot(start, out ball.ShotSpeed, ref targetX, ref targetY, Fixed.FromInt(s[3]), ref lift, ref curve, Limb.bkc, Fixed.FromInt(1), DataMode.Alternate, false, true, true);
+				ball.ShotStart = start;
+				ball.PlanShot(lift, curve, true, (Effect2)0);
+				// The ball's height over the tape as it crosses the net, with the vertical speed raised by add.
+				double Clearance(int add)
+				{
+					FixedVector net = default(FixedVector);
+					FixedVector speed = ball.ShotSpeed;
+					speed.d = Fixed.AddInt(speed.d, add);
+					ball.SimulateSteps(0, ref net, ref ball.ShotStart, ref speed, ref ball.ShotTarget, true, true);
+					return net.d.ToDouble();
+				}
+				Assert.True(Clearance(0) < 0.0 && Clearance(175) >= 0.0, string.Join(" ", s));
+			}
+		}
+		finally
+		{
+			PlayerController.Court = savedCourt;
+			Environment.SetEnvironmentVariable("GAME_USER_FOLDER", null);
+		}
+	}
 }
