@@ -428,7 +428,9 @@ internal partial class TournamentScheduler
 	internal static byte[,] PresetRestrictions = TournamentScheduler.BuildPresetRestrictions();
 
 	// Days with matches, one nibble per day over two weeks (bit 0 set: from the first match, or up
-	// to the last one). Every day plays its whole round.
+	// to the last one). Every day plays its whole round; a draw of up to three rounds (a
+	// qualifying's, in the week before its tournament) on the week's last days, as a late entry
+	// into it expects (its NbRound <= 7 - DayOfWeek).
 	internal const long EveryDay = 0x11111111111111L;
 
 	internal static long[] RoundOneMasks = new long[] { EveryDay, EveryDay, EveryDay, EveryDay };
@@ -437,7 +439,7 @@ internal partial class TournamentScheduler
 
 	internal static long[,] SingleElimMasks = new long[,]
 	{
-		{ EveryDay, EveryDay }, { EveryDay, EveryDay }, { EveryDay, EveryDay }, { EveryDay, EveryDay },
+		{ 0x1000000L, 0x1000000L }, { 0x1100000L, 0x1100000L }, { 0x1110000L, 0x1110000L }, { EveryDay, EveryDay },
 		{ EveryDay, EveryDay }, { EveryDay, EveryDay }, { EveryDay, EveryDay }, { EveryDay, EveryDay },
 	};
 

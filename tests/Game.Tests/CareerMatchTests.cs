@@ -77,6 +77,8 @@ public class CareerMatchTests
 		// the draws, row by row.
 		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tournaments and draws\nclick Other qualifying draw open to you (from 0)\n" + Repeat("click Week\n", 4) + "click Tournament of the week (from 0)\nclick Plan it or withdraw (singles or doubles as chosen above)\nclick Back\nclick Tour and saves\nclick Play on to the next match\nclick OK\nclick OK\nclick OK\nclick Your draw is made\nclick OK\nclick Back\nclick Tournaments and draws\nclick Find your draw\n" + Repeat("click Row of the page (0 to 15)\n", 16) + "click Round of the page (from 0)\nclick Row of the page (0 to 15)\nclick Row of the page (0 to 15)\nclick Show the cell's match or not\nclick Show none of the draw's matches\nquit\n", out string user, null, true);
 		Assert.DoesNotContain("Exception", screen);
+		// The weeks before's qualifying draws, archived as the weeks pass, had their qualifiers.
+		Assert.DoesNotContain("LoadArchivedDraw", ProgramRun.Errors);
 		Assert.Equal("-1", Values(screen, "Its tournament's number (-1: none)").Last());
 		Assert.Equal("Paris Futures", Values(screen, "The week's tournament").Last());
 		Assert.Equal(new string[] { "0", "1" }, Values(screen, "Singles planned (1: yes)").Distinct().TakeLast(2));

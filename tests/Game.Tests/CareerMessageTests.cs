@@ -31,6 +31,21 @@ public class CareerMessageTests
 		return screen[screen.IndexOf(line) + 1];
 	}
 
+	// A new career enters the Futures of the first week offered (its qualifying, the week before):
+	// the week's training counts the days from the career's start, the draw made is the player's
+	// (the draws' week mode set as it opens), and no assertion fails.
+	[Fact]
+	public void ANewCareersFirstWeekTrainsAndShowsItsDraw()
+	{
+		string output = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\nclick Set up a new career\nclick Start the new career\nwait 5\nclick Play on to the next match\nclick Enter the Futures\nclick OK\nclick OK\nclick OK\nclick OK\nquit\n", out string user, null, true);
+		Assert.DoesNotContain("Assertion failed", ProgramRun.Errors);
+		List<string> training = Screens(output, "The week's training").Single();
+		Assert.True(int.Parse(Value(training, "Days")) > 0);
+		Assert.Matches(@"^\d+(:\d\d)?$", Value(training, "Hours"));
+		List<string> draw = Screens(output, "Your draw is made")[0];
+		Assert.Equal(Value(Screens(output, "No tournament planned")[0], "[Enter the Futures]"), Value(draw, "The draw's tournament"));
+	}
+
 	[Fact]
 	public void TheTripsChoicesReachTheTrip()
 	{
