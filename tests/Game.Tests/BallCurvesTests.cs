@@ -50,10 +50,9 @@ public class BallCurvesTests
 		}
 	}
 
-	// PlanShot picks the launch from the table; the ball then flies with the spin ComputeShot gives
-	// (as PlayerController.Simulate does, without its random scatter) and bounces at the target.
-	[Fact]
-	public void ShotsPlannedFromTheTableLandWhereTheyWereAimed()
+	// Runs plan with the court's second player (no friction damping) and a ball on the shipped table,
+	// the court set as PlayerController's for the call.
+	private static void WithPlanningPlayer(Action<PlayerController, BallPhysics> plan)
 	{
 		CCourt savedCourt = PlayerController.Court;
 		try
@@ -63,6 +62,22 @@ public class BallCurvesTests
 			PlayerController.Court = court;
 			PlayerController player = court.Players[1];
 			player.Modifiers[PlayerController.FrictionDamp] = Fixed.FromInt(1);
+			plan(player, ball);
+		}
+		finally
+		{
+			PlayerController.Court = savedCourt;
+			Environment.SetEnvironmentVariable("GAME_USER_FOLDER", null);
+		}
+	}
+
+	// PlanShot picks the launch from the table; the ball then flies with the spin ComputeShot gives
+	// (as PlayerController.Simulate does, without its random scatter) and bounces at the target.
+	[Fact]
+	public void ShotsPlannedFromTheTableLandWhereTheyWereAimed()
+	{
+		BallCurvesTests.WithPlanningPlayer((player, ball) =>
+		{
 			// Start x, y, height; target x, y; power (km/h), lift, curve: a serve into the service box,
 			// a sliced serve, a topspin drive, a slice, a slow flat ball from mid-court, a drop from low.
 			int[][] shots = new int[][]
@@ -89,12 +104,7 @@ public class BallCurvesTests
 				FixedVector miss = new FixedVector(Fixed.Subtract(ball.BounceStates[0].x, targetX), Fixed.Subtract(ball.BounceStates[0].y, targetY), Fixed.FromInt(0));
 				Assert.InRange(miss.crh().ToDouble(), 0.0, 30.0);
 			}
-		}
-		finally
-		{
-			PlayerController.Court = savedCourt;
-			Environment.SetEnvironmentVariable("GAME_USER_FOLDER", null);
-		}
+		});
 	}
 
 	// A let (PlayerController.Serve's net cord) is planned as the ball aimed at the tape
@@ -103,14 +113,8 @@ public class BallCurvesTests
 	[Fact]
 	public void ALetServeIsPlannedIntoTheTape()
 	{
-		CCourt savedCourt = PlayerController.Court;
-		try
+		BallCurvesTests.WithPlanningPlayer((player, ball) =>
 		{
-			CCourt court = new CCourt();
-			BallPhysics ball = LoadShippedTable(court, out string user);
-			PlayerController.Court = court;
-			PlayerController player = court.Players[1];
-			player.Modifiers[PlayerController.FrictionDamp] = Fixed.FromInt(1);
 			// Start x, target x, y; power, lift, curve: flat serves to the T and to the box's middle, a kick, a slice.
 			int[][] serves = new int[][]
 			{
@@ -138,11 +142,6 @@ public class BallCurvesTests
 				}
 				Assert.True(Clearance(0) < 0.0 && Clearance(175) >= 0.0, string.Join(" ", s));
 			}
-		}
-		finally
-		{
-			PlayerController.Court = savedCourt;
-			Environment.SetEnvironmentVariable("GAME_USER_FOLDER", null);
-		}
+		});
 	}
 }
