@@ -121,7 +121,10 @@ internal class CAnim3D
 			}
 			// The caller's name is replaced by the loaded clip's name, so later lookups use the
 			// real asset name.
-			name = animInfo.m_Strike.name;
+			if (animationClip != null)
+			{
+				name = animInfo.m_Strike.name;
+			}
 			if (IsFlagged)
 			{
 				for (int j = 0; j < 2; j++)
