@@ -376,10 +376,9 @@ internal partial class CCourt
                 inputs.Inputs[inputIndex].GetVector(out player.CarryPower, out player.Cooldown);
                 player.ActionCost = inputs.Inputs[inputIndex].Button;
               }
-              // On the first confirmed input after a stretch of guesses, the run lengths are
-              // recomputed from the replay court's own schedule, and the frame where confirmation
-              // arrived is stored in CurrentValue.
-              if (player.eiq == 0)
+              // On every confirmed input, also the first after a stretch of guesses, the run
+              // lengths are recomputed from the replay court's own schedule, the frame where
+              // confirmation arrived is stored in CurrentValue, and the guess counter restarts.
               {
                 zone.MaxValue = 1;
                 zone.MinValue = zone.MaxValue;
@@ -401,8 +400,7 @@ internal partial class CCourt
                 }
                 zone.CurrentValue = frame + 1;
               }
-              else
-                ++player.eiq;
+              player.eiq = 0;
             }
             // Airborne and Fast flag frames that fall within the player's Delay, counted from the
             // confirmation frame and from the start of the window respectively.
