@@ -704,7 +704,7 @@ internal partial class CCourt
 		}
 		// The checkpoint block is written only when a point was scored and no resync was recorded
 		// in this frame.
-		if ((Flags2 & CourtOptions.ob) == 0 && Seed != 0)
+		if ((options & CourtOptions.ob) == 0 && Seed != 0)
 		{
 			for (int v = 0; v < 7; v++)
 			{
