@@ -693,7 +693,7 @@ internal partial class CCourt
                 gCamera.CameraEulerRadians.y = (((i != 0) ^ swap) ? 3.14159274f : 0f);
                 if (gCamera.CameraOffset.z > 0f)
                 {
-                    gCamera.CameraEulerRadians.y += 3.14159274f;
+                    gCamera.CameraEulerRadians.y = 3.14159274f;
                 }
                 if (gCamera.IsOverridingProjection)
                 {
@@ -787,7 +787,7 @@ internal partial class CCourt
                 }
                 FileUtil.ehg(CourtBundle, !CGameTe.fn().m_UseBundle);
             }
-            if (CourtTexture == null || selectedCourtName != LoadedCourtName || (attrition != 0f && !Mathf.Approximately(attrition, AttritionAmount)))
+            if (attrition != 0f && (CourtTexture == null || selectedCourtName != LoadedCourtName || !Mathf.Approximately(attrition, AttritionAmount)))
             {
                 usedName = selectedCourtName + "_used";
                 usedTexture = FileUtil.ehc(usedName, ref usedOwned, false, fullAttrition, false, false);
