@@ -756,6 +756,7 @@ internal class CGameTe : CGame
 		{
 			return;
 		}
+		bool wasPaused = GameSettings.m_Pause;
 		// A plain menu that does not run the game only flips the flag and skips the base pause
 		// handling.
 		if (GameSettings.m_Menu == MenuState.Menu && (Localizer.CurrentMenu == null || (Localizer.CurrentMenu.Flags & MenuFlag.RunsGame) == 0))
@@ -769,7 +770,7 @@ internal class CGameTe : CGame
 		ConfigStore.Config.SetNumber("Intern", "IG_Message", (double)(a ? 0 : -1));
 		// The random generator is paused and resumed only on a real state change, so repeated
 		// calls do not unbalance it.
-		if (a != GameSettings.m_Pause)
+		if (a != wasPaused)
 		{
 			// Any b other than -1 is treated as 1. In effect, -1 means "apply locally without
 			// notifying the peer".
@@ -3633,14 +3634,13 @@ internal class CGameTe : CGame
 		while (num2 < c)
 		{
 			Vector3 vector = a.transform.position + a.transform.forward * d - a.transform.right * e * (float)(num - 1) * 0.5f + a.transform.up * e * 0.2f * (float)(num3 - 3);
-			for (int i = 0; i < num && num2 < c; i++, num2++)
+			for (int i = 0; i < num && num2 < c; i++)
 			{
 				Vector3 vector2 = a.WorldToViewportPoint(vector);
 				if (vector2.x >= 0f && vector2.x <= 1f)
 				{
 					array[num2] = UnityEngine.Object.Instantiate<GameObject>(b, vector, Quaternion.identity);
-					// The index also advances inside the loop header, so each placed object skips
-					// one slot and leaves a null entry. Destroy on those entries is a no-op.
+					// The index advances only when an object is placed, so every slot is filled.
 					num2++;
 				}
 				vector += a.transform.right * e;
