@@ -1906,11 +1906,11 @@ public class CPlayerDesc : MonoBehaviour
 						Debug.LogFormat("{0}#{1}: {2} more polys\n", outfit.m_Go.name, step, nbPoly);
 						m_VertexVisibilityFlag = flags;
 					}
-					else
+					else if (step == nbStep - 1)
 					{
 						for (int v = 0; v < vertices.Length; ++v)
 						{
-							// After each pass-0 step, side-only visibility is cleared wherever the
+							// After the last pass-0 step, side-only visibility is cleared wherever the
 							// grown direct set does not reach. A vertex seen only from a glancing
 							// angle stays visible only within 2 rings of a vertex seen head-on.
 							if ((m_VertexVisibilityFlag[v] & bit) != 0 && (flags[v] & bit) == 0)
@@ -1973,7 +1973,7 @@ public class CPlayerDesc : MonoBehaviour
 				toDouble.m_BaseMesh = toDouble.m_SkinRenderer.sharedMesh;
 
 			var coll = go.GetComponent<MeshCollider>();
-			var collMesh = coll.sharedMesh;
+			var collMesh = coll != null ? coll.sharedMesh : null;
 			if (collMesh == null)
 			{
 				Debug.LogErrorFormat("No collider assigned to '{0}' ! Need to bake colliders ?\n", go.name);
@@ -2331,7 +2331,7 @@ public class CPlayerDesc : MonoBehaviour
 								// The XOR keeps a vertex inside the range when min < max and
 								// outside it when min > max. An axis whose min equals max imposes
 								// no limit.
-								if ((coord > m_ExpandMin[axis] && coord < m_ExpandMax[axis]) ^ (m_ExpandMin[axis] < m_ExpandMax[axis]))
+								if ((coord > Mathf.Min(m_ExpandMin[axis], m_ExpandMax[axis]) && coord < Mathf.Max(m_ExpandMin[axis], m_ExpandMax[axis])) ^ (m_ExpandMin[axis] < m_ExpandMax[axis]))
 									break;
 							}
 							if (axis < 3)
