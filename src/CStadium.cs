@@ -291,7 +291,9 @@ internal class CStadium {
 					Debug.LogWarningFormat("Can't find Prop Prefab '{0}' (from '{1}')", propsName, court.CourtSettings.hai);
 				}
 			}
-			ShadowingLight.transform.localRotation = Quaternion.Euler(court.CourtSettings.ene("Data", "LightRotX", 50f), court.CourtSettings.ene("Data", "LightRotY", -30f), 0f);
+			if (ShadowingLight != null) {
+				ShadowingLight.transform.localRotation = Quaternion.Euler(court.CourtSettings.ene("Data", "LightRotX", 50f), court.CourtSettings.ene("Data", "LightRotY", -30f), 0f);
+			}
 			LineJudgePosition.x = court.CourtSettings.ene("Data", "LineJudgeX", -845f);
 			LineJudgePosition.y = court.CourtSettings.ene("Data", "LineJudgeY", 1850f);
 			CGameTe.MainCamera.Update(1f, false);
