@@ -699,7 +699,7 @@ internal partial class TournamentScheduler
 					}
 					if(pass == 0)
 					{
-						position *= this.Table.hur / (float)this.Table.dii();
+						position *= total;
 					}
 				}
 			}
@@ -1224,7 +1224,7 @@ internal class Sign2
 
 	public override bool Equals(object other)
 	{
-		return this == (other as Sign2);
+		return (other is Sign2) && this == (Sign2)other;
 	}
 
 	public override int GetHashCode()
