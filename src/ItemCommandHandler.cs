@@ -449,10 +449,8 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 return false;
             case (CommandId)122:
                 string sheetName = call.hso.dmw(-1);
-                // Only the low end is limited: a negative parameter still gives a negative
-                // remainder. The Players index below clamps it to 0, but SelectedSlot keeps the
-                // negative value.
-                SelectedSlot = call.hso.dmp(0) % 4;
+                // Negative slots become 0, then the value wraps into 0..3 with modulo 4.
+                SelectedSlot = Mathf.Max(0, call.hso.dmp(0)) % 4;
                 PlayerController curCharInfo = CGameTe.MainCourt.Players[Mathf.Max(0, SelectedSlot)];
                 curCharInfo.configName = sheetName;
                 curCharInfo.LoadTalent(curCharInfo.configName);
@@ -697,7 +695,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 int index = (int)call.hso.dmo(0);
                 // Casting to uint turns a negative index into a huge value, so the same bounds
                 // check also rejects it.
-                uint listIndex2 = (uint)(index / DemoBlockSize);
+                uint listIndex2 = (uint)index / DemoBlockSize;
                 if (listIndex2 >= DemoBlockCount)
                 {
                     Debug.LogWarningFormat("Warning: GetDmoName requests n°{0:D} => Out of Range ! (Max = {1:D})\n", index, DemoBlockSize * DemoBlockCount);
@@ -705,9 +703,9 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                     return false;
                 }
                 index %= DemoBlockSize;
-                // A block that was never allocated would be null here. Indices inside an allocated
-                // block that is only partly filled return OutOfRange.
-                if (DemoNameCache[(int)listIndex2][index] == null)
+                // A block that was never allocated, or an index inside an allocated block that is
+                // only partly filled, returns OutOfRange.
+                if (DemoNameCache[(int)listIndex2] == null || DemoNameCache[(int)listIndex2][index] == null)
                 {
                     Debug.LogWarningFormat("Warning: GetDmoName requests n°{0:D} => Out of Range ! (Max = {1:D})\n", index, DemoBlockSize * DemoBlockCount);
                     call.hso.dmx("OutOfRange", -1, false);
