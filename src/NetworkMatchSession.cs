@@ -1697,7 +1697,7 @@ internal class NetworkMatchSession : MatchState2
 				// Bits 1-10 hold a 10-bit signed offset: shifting left by 5 puts bit 10 at bit 15
 				// and the arithmetic shift right by 6 sign-extends it. For example, 0x7FE (all ten
 				// bits set) reads back as -1.
-				return (this.Data & 2046) << 5 >> 6;
+				return (short)((this.Data & 2046) << 5) >> 6;
 			}
 			set
 			{
@@ -1866,7 +1866,7 @@ internal class NetworkMatchSession : MatchState2
 			int count = 0;
 			for (int i = 0; i < 2; i++)
 			{
-				if (court.Players[court.FirstPairIndices[i]].Profile.Soul == PlayerRole.fdp)
+				if (court.Players[court.PlayerAces[i]].Profile.Soul == PlayerRole.fdp)
 				{
 					this.Inputs[count].Data = reader.dpl();
 					this.Inputs[count + NetworkMatchSession.ReceivedPlayerCount].Data = reader.dpl();
