@@ -122,7 +122,7 @@ internal partial class PlayerController : SkinMeshRig
 			{
 				trend = Fixed.dei(Fixed.ddf(FixedMath.dbs(Fixed.ddp(Fixed.ddf(trend), neutralValue))), 80);
 			}
-			score = Fixed.ddi(score, Fixed.ddo(trend, FixedMath.Max(FixedFactory.hin, Fixed.ddn(zones[16], 1))));
+			score = Fixed.ddi(score, Fixed.ddo(trend, FixedMath.Min(FixedFactory.hin, Fixed.ddn(zones[16], 1))));
 		}
 		score = Fixed.ddo(score, styleOffsets[(int)this.Bank.Style]);
 		score = Fixed.ddj(score, Fixed.dem(ForceScales[(int)this.Bank.Style], Fixed.deh(ForceOffsets[(int)this.Bank.Style], CGameTe.RandomHb())));
