@@ -62,7 +62,7 @@ internal partial class PlayerController : SkinMeshRig
                     // errorBonus, which raises the fault chance in ComputeStrikeTiming.
                     if (PlayerController.Court.BounceFrame != 0)
                     {
-                        this.Cost = Fixed.Subtract(this.Cost, FixedFactory.Percent(PlayerController.HalfRange));
+                        this.Cost = Fixed.Add(this.Cost, FixedFactory.Percent(PlayerController.HalfRange));
                         this.ApplyShotEffectValue(EffectKind.Effort, FixedFactory.Percent(PlayerController.HalfRange));
                         errorBonus = FixedFactory.Percent(4);
                     }
