@@ -32,7 +32,7 @@ internal partial class PlayerController : SkinMeshRig {
         internal void Advance(Fixed target, Fixed previous) {
             // The target is replaced by previous plus half the difference, which is the midpoint
             // of the two. For example, target 10 with previous 4 becomes 7.
-            target = Fixed.ddi(target, Fixed.dek(Fixed.ddj(target, previous), 2));
+            target = Fixed.ddi(previous, Fixed.dek(Fixed.ddj(target, previous), 2));
             this.Wear = Fixed.ddp(Fixed.ddj(target, this.Slip), this.Time);
             this.Grip = Fixed.dek(Fixed.deh(100, this.Wear), 6);
             this.Stride = Fixed.dek(Fixed.deh(100, this.Slip), 2);
@@ -95,7 +95,7 @@ internal partial class PlayerController : SkinMeshRig {
                 if (Fixed.deg(discriminant, 0)) {
                     discriminant = FixedMath.dbs(discriminant);
                     Fixed first = Fixed.ddp(Fixed.ddi(Fixed.ddf(this.Resistance), discriminant), this.Slip);
-                    Fixed second = Fixed.ddp(Fixed.ddi(Fixed.ddf(this.Resistance), discriminant), this.Slip);
+                    Fixed second = Fixed.ddp(Fixed.ddj(Fixed.ddf(this.Resistance), discriminant), this.Slip);
                     if (Fixed.ded(first, 0)) {
                         if (!Fixed.ded(second, 0)) {
                             return second;
