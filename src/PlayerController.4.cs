@@ -886,7 +886,7 @@ internal partial class PlayerController : SkinMeshRig
 			amount = Fixed.Mul(amount, Fixed.SubFrom(1, Fixed.Mul(FixedFactory.Percent(HalfRange), FixedMath.Clamp(Fixed.Div(Stamina, StaminaMax), FixedFactory.Zero, FixedFactory.One))));
 			UpdateBallControl(ServeKind.Recovery, amount);
 		}
-		else if (Fixed.Above(Stamina, StaminaMax))
+		else if (Fixed.Above(StaminaMax, Stamina))
 		{
 			LockOffset = FixedMath.Max(FixedFactory.Zero, Fixed.SubFrom(1, Fixed.Div(Stamina, StaminaMax)));
 			if (Fixed.GreaterThan(LockOffset, 1))
