@@ -600,9 +600,9 @@ internal partial class PlayerController : SkinMeshRig {
                 Action = PhaseKind.dou;
                 offset = GetLimbOffset(SkillKind.fse, false);
                 state.Technique = global::Fixed.ddi(global::Fixed.ddo(offset, global::FixedFactory.dey(75)), global::Fixed.ddo(state.Technique, global::FixedFactory.dey(AnimOffset)));
-                // Stamina is rebuilt from offset and from Technique as updated on the line above.
-                // This differs from the similar block at the start of the first mode 3 branch.
-                state.Stamina = global::Fixed.ddi(global::Fixed.ddo(offset, global::FixedFactory.dey(HalfRange)), global::Fixed.ddo(state.Technique, global::FixedFactory.dey(HalfRange)));
+                // Stamina is rebuilt from offset and from the incoming Stamina.
+                // This matches the similar block at the start of the first mode 3 branch.
+                state.Stamina = global::Fixed.ddi(global::Fixed.ddo(offset, global::FixedFactory.dey(HalfRange)), global::Fixed.ddo(state.Stamina, global::FixedFactory.dey(HalfRange)));
                 state.Precision = global::FixedMath.dbr(global::Fixed.dda(2), global::Fixed.ddl(global::Fixed.ddp(global::Fixed.ddj(global::Fixed.ddo(global::Fixed.ddi(state.Vision, offset), global::FixedFactory.dey(HalfRange)), state.Stamina), global::FixedFactory.dey(20)), 1));
                 state.Precision = global::Fixed.ddo(state.Precision, state.Agility);
                 state.Experience = 20;
