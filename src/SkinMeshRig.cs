@@ -138,7 +138,7 @@ internal class SkinMeshRig : CInterpolableObject3D
 
 		/// <summary>
 		/// Only materials read from a Renderer are destroyed in DestroyMaterials. With
-		/// MaterialMode.Shared these are shared assets and still get destroyed.
+		/// MaterialMode.Shared these are shared assets and are left alone.
 		/// </summary>
 		internal bool ownsMaterials;
 
@@ -162,7 +162,7 @@ internal class SkinMeshRig : CInterpolableObject3D
 				if (component != null)
 				{
 					materials = ((materialMode == CObject3D.MaterialMode.Instance) ? component.materials : component.sharedMaterials);
-					ownsMaterials = true;
+					ownsMaterials = materialMode == CObject3D.MaterialMode.Instance;
 				}
 				if (materials != null)
 				{
