@@ -181,16 +181,18 @@ public class StadiumCourtSwitch : CStadiumDesc
         {
             var eController = m_Equipment[i];
             bool eEnabled = court.HasSkill(eController.m_Type);
-            // This uses m_On without a null check, unlike Start and ApplyEquipmentState, so every
-            // entry needs an On object here.
-            Vector3 screen = RectUtil.cvw( eController.m_On.transform.position, m_CamCenter );
             // Keys come from the numeric skill value, for example Equipment3, Equipment3_x,
             // Equipment3_y and Equipment3_Req.
             string eTag = "Equipment" + ((int)eController.m_Type).ToString();
 
             a.emi(eTag, eEnabled, ConfigStore.Config);
-            a.emh(eTag + "_x", screen.x, ConfigStore.Config);
-            a.emh(eTag + "_y", screen.y, ConfigStore.Config);
+            // Entries without an On object have no screen position, so only _x and _y are skipped.
+            if (eController.m_On != null)
+            {
+                Vector3 screen = RectUtil.cvw( eController.m_On.transform.position, m_CamCenter );
+                a.emh(eTag + "_x", screen.x, ConfigStore.Config);
+                a.emh(eTag + "_y", screen.y, ConfigStore.Config);
+            }
             a.emh(eTag + "_Req", (int)eController.m_Require, ConfigStore.Config);
         }
     }
