@@ -156,9 +156,9 @@ internal partial class TournamentScheduler
 					break;
 				}
 				Fixture qualifying = Brackets2[fixture.SeedIndex][kind];
-				// The loop stops as soon as the qualifying count falls below the draw size.
-				// Qualifying is filled only while that count is at or above Draw.
-				if (RankCounts[kind][0][fixture.SeedIndex] < qualifying.Draw)
+				// The loop stops as soon as the qualifying count reaches the draw size.
+				// Qualifying is filled only while that count is below Draw.
+				if (RankCounts[kind][0][fixture.SeedIndex] >= qualifying.Draw)
 				{
 					break;
 				}
