@@ -289,7 +289,7 @@ internal partial class TournamentScheduler
                 string prefix = "EquipmentB" + ((int)(equipment + 1)) + "_";
                 int row = (int)(equipment - 14);
                 CoachState.SkillWeights[row][0] = section.eme(prefix + "1", 0f, true);
-                CoachState.SkillWeights[row][1] = section.eme(prefix + "1", 0f, true);
+                CoachState.SkillWeights[row][1] = section.eme(prefix + "2", 0f, true);
             }
             WildcardCount = ConfigStore.Config.enb("WT_Static", "XpBaseRound", 16, true);
             LossBonus = ConfigStore.Config.enb("WT_Static", "XpForLoss", 20, true);
