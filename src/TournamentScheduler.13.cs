@@ -600,6 +600,9 @@ internal partial class TournamentScheduler {
                         key = Countries[k].FirstName;
                         break;
                 }
+                if(key == null) {
+                    continue;
+                }
                 key = key.ToLowerInvariant();
                 if(!CountryLookups[j].ContainsKey(key)) {
                     CountryLookups[j].Add(key, k);
