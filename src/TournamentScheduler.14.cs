@@ -677,14 +677,14 @@ internal partial class TournamentScheduler
 					else if (text == "Hs")
 					{
 						// The head sizes run to the next ';' or the end of the text. With no
-						// numbers, all three become Vector3.one.
+						// numbers, all three become 100.
 						int end = (i >= 0) ? code.IndexOf(';', i) : -1;
 						if (end < 0)
 						{
 							end = code.Length;
 						}
 						string sizes = (i >= 0) ? code.Substring(i, end - i).Trim() : string.Empty;
-						Vector3 vector = (sizes.Length > 0) ? ConfigStore.ParseVector3(sizes) : Vector3.one;
+						Vector3 vector = (sizes.Length > 0) ? ConfigStore.ParseVector3(sizes) : new Vector3(100f, 100f, 100f);
 						player.Talent[35] = vector.x;
 						player.Talent[36] = vector.y;
 						player.Talent[37] = vector.z;
