@@ -758,6 +758,8 @@ internal partial class TournamentScheduler
 						path,
 						100
 					});
+					section = ((ListNode)section).Link as IniFile.CSection;
+					continue;
 				}
 				TournamentScheduler.CategoryInfo category = this.Categories[categoryIndex];
 				if (category.Rules != null)
