@@ -1102,8 +1102,8 @@ internal partial class TournamentScheduler
                         {
                             // Spreads num7 slots evenly over weeks 4 to 46. For example, with num7
                             // = 16, slot 0 is week 4 and slot 15 is week 42 * 15 / 15 + 4 = 46. If
-                            // num7 is 1, this divides by zero.
-                            MatchState fe = player.Gear[fx][42 * num8 / (num7 - 1) + 4];
+                            // num7 is 1, the single slot is week 4.
+                            MatchState fe = player.Gear[fx][42 * num8 / Mathf.Max(1, num7 - 1) + 4];
                             fe.Seed = 0;
                             fe.LostRound = 0;
                             if (num8 == num7 - 1)
