@@ -28,7 +28,7 @@ internal partial class TournamentScheduler {
         if ((object)tournament == null) {
             allJunior = true;
             idx = 0;
-            for (; idx < compet * 2; idx++) {
+            for (; idx < compet * 2 + 2; idx++) {
                 if (!GetPlayerBank(SeatPlayers[idx]).IsJunior()) {
                     allJunior = false;
                     break;
@@ -107,7 +107,7 @@ internal partial class TournamentScheduler {
             // The upset talent counts only in singles. It needs a player rated more than 10% above
             // the opponent who is still ranked more than 10 places worse.
             if (compet == 0 && PlayerStates[idx].GroupBonuses[0] > PlayerStates[idx ^ 1].GroupBonuses[0] * 1.1f) {
-                if (rankGap > 10 && idx != 0 || rankGap < -10 && idx == 0) {
+                if (rankGap > 10 && idx == 0 || rankGap < -10 && idx != 0) {
                     upsetTalent = PlayerStates[idx].Player2.Talent[8];
                 }
             }
