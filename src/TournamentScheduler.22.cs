@@ -167,13 +167,13 @@ internal partial class TournamentScheduler
       // here.
       if (compet == 1 && rankKind == 1)
       {
-        if (index == this.ActiveCount)
+        if (index == limit)
           position = -1;
       }
       else
       {
-        CAssert.Check(index < this.ActiveCount, "");
-        if (index == this.ActiveCount)
+        CAssert.Check(index < limit, "");
+        if (index == limit)
           position = -1;
       }
     }
