@@ -177,6 +177,7 @@ internal partial class TournamentScheduler
 	/// </summary>
 	internal void SortRankedPlayers(int sortMode, int rankIndex, int deadlineIndex)
 	{
+		bool playerSort = false;
 		// Modes 3 and 4 sort by wins or losses for one deadline. Without a deadline they fall back
 		// to mode 0.
 		if (sortMode == 3 || sortMode == 4)
@@ -185,11 +186,12 @@ internal partial class TournamentScheduler
 			{
 				// The same win/loss sort for the same player is already in place, so it is not
 				// redone.
-				if (sortMode == this.DeckOrder && this.Deadlines[deadlineIndex].Player == this.SortPlayer)
+				if (sortMode == this.DeckOrder && this.Deadlines[deadlineIndex].Player == this.SortPlayer && rankIndex == this.DealIndex)
 				{
 					return;
 				}
 				this.SortPlayer = this.Deadlines[deadlineIndex].Player;
+				playerSort = true;
 			}
 			else
 			{
@@ -201,7 +203,7 @@ internal partial class TournamentScheduler
 		{
 			this.SortPlayer = -1;
 		}
-		if (sortMode == this.DeckOrder && rankIndex == this.DealIndex)
+		if (!playerSort && sortMode == this.DeckOrder && rankIndex == this.DealIndex)
 		{
 			return;
 		}
