@@ -765,7 +765,7 @@ internal partial class TournamentScheduler
 														this.RecordH2hMatch(pathSlot, draw, match, -1, i, false);
 													}
 												}
-												else if ((int)match.Player[(int)match.Winner] == player)
+												else if (match.Winner >= 0 && (int)match.Player[(int)match.Winner] == player)
 												{
 													if (match.Player[(int)(match.Winner ^ 1)] >= 0)
 													{
@@ -783,7 +783,7 @@ internal partial class TournamentScheduler
 														beaten.Streak++;
 													}
 												}
-												else if (match.Player[(int)match.Winner] >= 0)
+												else if (match.Winner >= 0 && match.Player[(int)match.Winner] >= 0)
 												{
 													TournamentScheduler.PlayerRecord winner = this.PlayerRecords[deadline][(int)match.Player[(int)match.Winner]];
 													winner.Loss += 1;
