@@ -640,6 +640,7 @@ internal partial class TournamentScheduler
 			for (int tournament = 0; tournament < this.TournamentCount; tournament++)
 			{
 				TournamentInfo info = this.SetCurrentEntry(tournament);
+				bool drawn = false;
 				CategoryInfo category = this.Categories[(int)info.Category];
 				for (int side = 0; side < 2; side++)
 				{
@@ -656,6 +657,7 @@ internal partial class TournamentScheduler
 					{
 						continue;
 					}
+					drawn = true;
 					int year = this.Calendar.StartOffset;
 					int startWeek = info.Week + ((phase != 0 && category.LevelInfo != CategoryKind.CountryCup) ? -1 : (info.DrawSeeds[phase] - 1));
 					if (startWeek >= this.Calendar.Week)
@@ -834,7 +836,7 @@ internal partial class TournamentScheduler
 				// earlier, with weekIndex + 52. Week indices of 52 or more skip every Gear write
 				// and the forced-rank block, so that pass only feeds the earlier-week carry in
 				// AwardPoints.
-				if (weekIndex <= 1 && phase != 0)
+				if (drawn && weekIndex <= 1 && phase != 0)
 				{
 					tournament--;
 					carriedWeek = 52 + weekIndex;
