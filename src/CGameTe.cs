@@ -1042,7 +1042,7 @@ internal class CGameTe : CGame
 				int num15 = Mathf.FloorToInt(CGame.WorldTour.ModifierState.NbTrainingHour * 60f + 0.5f) % 60;
 				if (CGame.WorldTour.ModifierState.Notes.Length > 0)
 				{
-					CGame.WorldTour.ModifierState.Notes = string.Format("{0:D}:{1:D2}", (int)(CGame.WorldTour.ModifierState.NbTrainingHour + 0.05f), num15);
+					CGame.WorldTour.ModifierState.Notes = string.Format("{0:D}:{1:D2}", Mathf.FloorToInt(CGame.WorldTour.ModifierState.NbTrainingHour * 60f + 0.5f) / 60, num15);
 					ConfigStore.Config.SetString("WT_Intern", "NbTrainingHour", CGame.WorldTour.ModifierState.Notes);
 				}
 				else
