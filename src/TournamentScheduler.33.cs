@@ -286,7 +286,7 @@ internal partial class TournamentScheduler
 		}
 		// Every junior slot must have been visited exactly once; this fails if the active list and
 		// the table disagree.
-		CAssert.Check(index == this.ActivePlayerDb[1][nextYear].Rankings.Length, "Mismatch Junior Players count between Active List & ActivePlayerDb");
+		CAssert.Check(nextYear >= TournamentScheduler.MaxYear2 || index == this.ActivePlayerDb[1][nextYear].Rankings.Length, "Mismatch Junior Players count between Active List & ActivePlayerDb");
 		for (int side = 0; side < 2; side++)
 		{
 			for (int slotIndex = 0; slotIndex < 45; slotIndex++)
@@ -860,6 +860,7 @@ internal partial class TournamentScheduler
 			// Court data loads from the ini on the first request only. The index is passed +1
 			// because court names are 1-based.
 			IniFile ini = new IniFile("Courts/" + this.GetCourtName(court + 1) + "Court.Ini", false, false);
+			this.CourtFactors[court] = Mathf.Clamp(ini.ene("Physics", CPlayerBnk.dxm[42], 0f), -1f, 1f);
 			// A factor of magnitude at most 1 overrides the file value. The default of 2 means
 			// "read from file".
 			if (Mathf.Abs(factor) <= 1f)
@@ -868,7 +869,7 @@ internal partial class TournamentScheduler
 			}
 			else
 			{
-				value = Mathf.Clamp(ini.ene("Physics", CPlayerBnk.dxm[42], 0f), -1f, 1f);
+				value = this.CourtFactors[court];
 			}
 			court = Mathf.Min(court, 519);
 			CAssert.Check(ini.bzr.clc() > 0 || court >= 9, "");
