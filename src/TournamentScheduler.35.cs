@@ -88,6 +88,8 @@ internal partial class TournamentScheduler
                         if(Tour.BnkNum == -1)
                         {
                             CAssert.Check(Tour.BnkNum != -1, "");
+                            Id0 = Id1;
+                            Qualif = 1;
                             continue;
                         }
 
@@ -232,7 +234,7 @@ internal partial class TournamentScheduler
                         var tol = AltSlots[k][Role ^ 1];
                         if(tol.BnkNum != -1 && !tol.Qualif)
                         {
-                            int e = IndexOfPlayer(WeekA, p.TourNum, true);
+                            int e = IndexOfPlayer(tol, p.TourNum, true);
                             if(e == -1 && Role == 0 && p.Partner[1] != -1)
                                 e = IndexOfPlayer(tol, p.Partner[1], true);
                             if(e != -1)
