@@ -147,6 +147,7 @@ internal partial class TournamentScheduler
           {
             num2 = index2;
             --index4;
+            index2 = -1;
           }
           if (index4 >= 0 && tournament.IsActiveYear(index4 + (int) this.Calendar.StartYear))
           {
@@ -535,6 +536,7 @@ internal partial class TournamentScheduler
       FileUtil.eim(path);
       ConfigStore.Config.eni("WT_Intern", "SavEnoughSpace", 0.0);
       ThreadLocks.dyr(LockKind.Save);
+      return false;
     }
     // Only the default current-save file clears the corruption flag.
     if (fileName == "WT_Current.Sav")
