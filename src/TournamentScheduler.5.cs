@@ -1230,7 +1230,7 @@ internal partial class TournamentScheduler
                 }
                 // A zero CRC for the last year is tolerated only in saves whose Flags is below
                 // this value. Any other difference rejects the file.
-                if (expected != this.TournamentCrcs[i] && (b.Flags >= 20190610u || this.TournamentCrcs[i] != 0UL || i < years - 1))
+                if (expected != this.TournamentCrcs[i] && (b.Flags >= 201906100u || this.TournamentCrcs[i] != 0UL || i < years - 1))
                 {
                     Debug.LogWarningFormat("Warning: Savefile '{0}' has different TournamentDbCRC for Year {1:D} (because of changes in the Tour.ini ?)({2} != {3})\n", new object[]
                     {
