@@ -711,7 +711,7 @@ internal partial class TournamentScheduler
 		{
 			// Food costs at least 1% of this week's spending, but never more than the cash on
 			// hand.
-			cost = Mathf.Min(state.Cash, Mathf.Max(cost, (int)(state.Counters[0, 12] * 0.01f)));
+			cost = Mathf.Min(state.Cash, Mathf.Max(cost, (int)(-state.Counters[0, 12] * 0.01f)));
 		}
 		this.ChargeCash(state, ActionType.Food, cost);
 		// Week counters add into the season row and the StartOffset row, are copied to last week,
