@@ -707,7 +707,7 @@ internal partial class TournamentScheduler
 						home.IsSeeded = false;
 					}
 					fixture.Ground[m >> 1] = home.Ground;
-					fixture.Stadium[m >> 1] = home.Stadium;
+					fixture.Stadium[m >> 1] = (home.IsSeeded ? home.Stadium : away.Stadium);
 				}
 				bracket.Points4[discipline][m] = (short)matchIndex;
 				bracket.Points4[discipline][m + 1] = (short)matchIndex;
