@@ -647,7 +647,10 @@ internal partial class TournamentScheduler
 			if (!bank.Junior || (int)(bank.GetAge(false) + (short)i) >= 18)
 			{
 				state.MaxTournamentThisYear[i] = 0;
-				ConfigStore.Config.eni(section, "MaxTournamentThisYear", (double)state.MaxTournamentThisYear[i]);
+				if (i == 0)
+				{
+					ConfigStore.Config.eni(section, "MaxTournamentThisYear", (double)state.MaxTournamentThisYear[i]);
+				}
 			}
 			else
 			{
