@@ -44,6 +44,17 @@ public class CareerTests
 		Assert.True(screen.IndexOf("DoRound: week 1") < screen.IndexOf("[Simulate the match]"));
 	}
 
+	// A start rank asked for, with one best tournament counted for the ranking: the new career
+	// starts (the points made for the rank go to week 4).
+	[Fact]
+	public void ANewCareerStartsAtItsRankWithOneBestTournamentCounted()
+	{
+		string ini = File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Tennis.Ini")) + "\n[WT_Intern]\nStartRank = 50\n\n[RankingATP]\nNbBestTrnS = 1\nNbBestTrnD = 1\n\n[RankingWTA]\nNbBestTrnS = 1\nNbBestTrnD = 1\n";
+		string screen = ProgramRun.Run("wait 5\nclick Career\nclick Tour and saves\nclick Set up a new career\nclick Start the new career\nwait 5\nquit\n", out string user, ini, true);
+		Assert.Contains("Rank = 50)", screen);
+		Assert.DoesNotContain("Exception", screen);
+	}
+
 	[Fact]
 	public void WeeksGoByWithTheOtherPlayersMatchesAndTheRankingsChange()
 	{
