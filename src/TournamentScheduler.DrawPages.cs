@@ -502,12 +502,12 @@ internal partial class TournamentScheduler
 			if (this.Brackets[0].Round == -1 && this.Calendar.StartOffset != 0)
 			{
 				this.BracketState.Settings.emh("TrnWeek", 52.0, ConfigStore.Config);
-				this.BracketState.Settings.emh("TrnYear", (double)(this.Calendar.EndWeek - 1), ConfigStore.Config);
+				this.BracketState.Settings.emh("TrnYear", (double)(this.Calendar.ShownYear - 1), ConfigStore.Config);
 			}
 			else
 			{
-				this.BracketState.Settings.emh("TrnWeek", (double)this.Calendar.StartWeek, ConfigStore.Config);
-				this.BracketState.Settings.emh("TrnYear", (double)this.Calendar.EndWeek, ConfigStore.Config);
+				this.BracketState.Settings.emh("TrnWeek", (double)this.Calendar.ShownWeek, ConfigStore.Config);
+				this.BracketState.Settings.emh("TrnYear", (double)this.Calendar.ShownYear, ConfigStore.Config);
 			}
 			this.BracketState.Settings.emh("Group", 0.0, ConfigStore.Config);
 			this.BracketState.Settings.emh("Ground", -1.0, ConfigStore.Config);

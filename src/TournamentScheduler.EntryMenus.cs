@@ -91,7 +91,7 @@ internal partial class TournamentScheduler
 
             // Check planning
             int tournamentWeek = bnk.Week;
-            int currentWeek    = this.Calendar.StartWeek;
+            int currentWeek    = this.Calendar.ShownWeek;
             bool planReset     = false;
 
             // Near the end of the year the four-week planning window wraps into next year, so an
@@ -547,7 +547,7 @@ internal partial class TournamentScheduler
         }
         
         // Process time
-        int week = this.Calendar.StartWeek - bnk.Week - bnk.DrawSeeds[idx];
+        int week = this.Calendar.ShownWeek - bnk.Week - bnk.DrawSeeds[idx];
 
         // The wrap only happens when the calendar has a start offset.
         if ( ( week < 0 ) && ( Calendar.StartOffset > 0 ) )

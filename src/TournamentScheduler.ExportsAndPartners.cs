@@ -15,7 +15,7 @@ partial class TournamentScheduler {
         string[] typeNames = new string[] { "Singles", "Doubles" };
         string[] levelNames = new string[] { "Pro", "Junior" };
 
-        string line = string.Format("{0}{1}_{2}Ranking{3}{4}{5}_{6:D4}-{7:D2}.csv", GameSettings.m_DataFolder, "TE4", levelNames[(int)level], typeNames[doubles], raceNames[race], sortNames[sort], Calendar.EndWeek, Calendar.StartWeek);
+        string line = string.Format("{0}{1}_{2}Ranking{3}{4}{5}_{6:D4}-{7:D2}.csv", GameSettings.m_DataFolder, "TE4", levelNames[(int)level], typeNames[doubles], raceNames[race], sortNames[sort], Calendar.ShownYear, Calendar.ShownWeek);
 
         CsvHandle file = FileUtil.eie(line, true);
         if (file == null) {
@@ -75,7 +75,7 @@ partial class TournamentScheduler {
         Competitor player = GetPlayer(playerIndex);
 
         string fileName = FileUtil.ehu(bank.Name);
-        string line = string.Format("{0}{1}_Player # {2} # {3:D4}-{4:D2}.csv", GameSettings.m_DataFolder, "TE4", fileName, this.Calendar.EndWeek, this.Calendar.StartWeek);
+        string line = string.Format("{0}{1}_Player # {2} # {3:D4}-{4:D2}.csv", GameSettings.m_DataFolder, "TE4", fileName, this.Calendar.ShownYear, this.Calendar.ShownWeek);
         CsvHandle file = FileUtil.eie(line, true);
         if (file == null) {
             Debug.LogWarningFormat("Warning: can't create CSV file '{0}'\n", line);
@@ -84,7 +84,7 @@ partial class TournamentScheduler {
 
         string styleKey = string.Format("PlayStyle{0:D2}", (byte)bank.Style + 1);
         bool junior = bank.Junior && !bank.IsLastJuniorYear;
-        line = string.Format("{0}; {1}\r\n{2}; {3};\r\n{4}; {5}\r\n{6}; {7:D}\r\n{8}; {9:D}\r\n{10}; {11:D}\r\n{12}; {13:D}\r\n{14}; {15:D}\r\n{16}; {17:D}\r\n", Localizer2.dns("Name", true, 0x0), bank.Name, Localizer2.dns(styleKey, true, 0x0), bank.Talent[30] == -1.0f ? Localizer2.dns("CharHandLeft", true, 0x0) : Localizer2.dns("CharHandRight", true, 0x0), bank.Talent[32] != 0.0f ? Localizer2.dns("ForehandHand02", true, 0x0) : Localizer2.dns("ForehandHand01", true, 0x0), bank.Talent[31] != 0.0f ? Localizer2.dns("BackhandHand02", true, 0x0) : Localizer2.dns("BackhandHand01", true, 0x0), Localizer2.dns("Age", true, 0x0), bank.GetAge(true), Localizer2.dns("Height", true, 0x0), (int)bank.Talent[33], Localizer2.dns("Year", true, 0x0), this.Calendar.EndWeek, Localizer2.dns("Week", true, 0x0), this.Calendar.StartWeek, Localizer2.dns("TitleB06", true, 0x0), player.Compet[0].Rank[junior ? 1 : 0][0].Pos + 0x1, Localizer2.dns("TitleB07", true, 0x0), player.Compet[1].Rank[junior ? 1 : 0][0].Pos + 0x1);
+        line = string.Format("{0}; {1}\r\n{2}; {3};\r\n{4}; {5}\r\n{6}; {7:D}\r\n{8}; {9:D}\r\n{10}; {11:D}\r\n{12}; {13:D}\r\n{14}; {15:D}\r\n{16}; {17:D}\r\n", Localizer2.dns("Name", true, 0x0), bank.Name, Localizer2.dns(styleKey, true, 0x0), bank.Talent[30] == -1.0f ? Localizer2.dns("CharHandLeft", true, 0x0) : Localizer2.dns("CharHandRight", true, 0x0), bank.Talent[32] != 0.0f ? Localizer2.dns("ForehandHand02", true, 0x0) : Localizer2.dns("ForehandHand01", true, 0x0), bank.Talent[31] != 0.0f ? Localizer2.dns("BackhandHand02", true, 0x0) : Localizer2.dns("BackhandHand01", true, 0x0), Localizer2.dns("Age", true, 0x0), bank.GetAge(true), Localizer2.dns("Height", true, 0x0), (int)bank.Talent[33], Localizer2.dns("Year", true, 0x0), this.Calendar.ShownYear, Localizer2.dns("Week", true, 0x0), this.Calendar.ShownWeek, Localizer2.dns("TitleB06", true, 0x0), player.Compet[0].Rank[junior ? 1 : 0][0].Pos + 0x1, Localizer2.dns("TitleB07", true, 0x0), player.Compet[1].Rank[junior ? 1 : 0][0].Pos + 0x1);
         ((FileUtil)file).ekr(line);
 
         for (int group = 0x0; group < SkillGroups.Length; ++group) {

@@ -1573,9 +1573,9 @@ internal partial class TournamentScheduler
 
 		internal uint RandomSeed;
 
-		internal ushort StartWeek;
+		internal ushort ShownWeek;
 
-		internal ushort EndWeek;
+		internal ushort ShownYear;
 
 		internal byte Phase;
 
@@ -1593,8 +1593,8 @@ internal partial class TournamentScheduler
 			file.ekk(this.IsLeap);
 			file.ekk(this.IsHoliday);
 			file.ekj(this.RandomSeed);
-			file.ekh(this.StartWeek);
-			file.ekh(this.EndWeek);
+			file.ekh(this.ShownWeek);
+			file.ekh(this.ShownYear);
 			file.eko(this.Phase);
 			return 0;
 		}
@@ -1613,8 +1613,8 @@ internal partial class TournamentScheduler
 			this.IsLeap = file.ejt();
 			this.IsHoliday = file.ejt();
 			this.RandomSeed = file.ejs();
-			this.StartWeek = file.ejq();
-			this.EndWeek = file.ejq();
+			this.ShownWeek = file.ejq();
+			this.ShownYear = file.ejq();
 			this.Phase = file.ejx();
 		}
 
@@ -1632,10 +1632,10 @@ internal partial class TournamentScheduler
 			return num;
 		}
 
-		internal void ResetStartWeek()
+		internal void ResetShownWeek()
 		{
 			// Week 0 after the first season maps to 52, the end of the previous year.
-			this.StartWeek = (ushort)((this.Week != 0 || this.StartOffset == 0) ? this.Week : 52);
+			this.ShownWeek = (ushort)((this.Week != 0 || this.StartOffset == 0) ? this.Week : 52);
 		}
 	}
 

@@ -20,7 +20,7 @@ internal partial class TournamentScheduler
         PlayerCount3 = FirstNewPlayerIndex;
         Calendar.StartOffset = 0;
         Calendar.Week = 0;
-        Calendar.StartWeek = 52;
+        Calendar.ShownWeek = 52;
         // Any mode other than Neutral forces a single human. Otherwise the count is clamped to 1
         // to 9, which matches the 9-entry arrays below.
         PlayerCount2 = ((int)NewGameMode != 0)
@@ -1010,8 +1010,8 @@ internal partial class TournamentScheduler
         this.Calendar.DayOfWeek = 7;
         this.Calendar.Week = 0;
         this.Calendar.Wind = 0;
-        this.Calendar.StartWeek = 52;
-        this.Calendar.EndWeek = (ushort)(this.Calendar.StartYear - 1);
+        this.Calendar.ShownWeek = 52;
+        this.Calendar.ShownYear = (ushort)(this.Calendar.StartYear - 1);
         for (int num4 = 0; num4 < 2; num4++)
         {
             this.Brackets[num4].Round = -1;

@@ -466,7 +466,7 @@ internal partial class TournamentScheduler
     // calendar start.
     int firstYear = Mathf.Max(Mathf.Min((int) bank.BirthAndCareerDates[2] + 14, (int) bank.BirthAndCareerDates[4]), (int) this.Calendar.StartYear);
     // The last year is the retirement year, limited by the calendar end.
-    int lastYear = Mathf.Min((int) bank.BirthAndCareerDates[4] + (int) bank.BirthAndCareerDates[5], (int) this.Calendar.EndWeek);
+    int lastYear = Mathf.Min((int) bank.BirthAndCareerDates[4] + (int) bank.BirthAndCareerDates[5], (int) this.Calendar.ShownYear);
     call.Args.GetOutput(1).Set((float) firstYear);
     call.Args.GetOutput(2).Set((float) lastYear);
   }

@@ -517,7 +517,7 @@ internal partial class TournamentScheduler
                         {
                             TournamentScheduler.TournamentInfo info = this.Tournaments[l];
                             TournamentScheduler.CategoryInfo category = this.Categories[(int)info.Category];
-                            if ((int)category.Tour == tourIndex && info.Draw[kind] != 0 && info.Week + info.DrawSeeds[0] > this.Calendar.Week + 1 && category.ForcedRank && category.LevelInfo != TournamentScheduler.CategoryKind.Walkover && info.IsActiveYear(this.Calendar.EndWeek))
+                            if ((int)category.Tour == tourIndex && info.Draw[kind] != 0 && info.Week + info.DrawSeeds[0] > this.Calendar.Week + 1 && category.ForcedRank && category.LevelInfo != TournamentScheduler.CategoryKind.Walkover && info.IsActiveYear(this.Calendar.ShownYear))
                             {
                                 reserved++;
                             }
@@ -885,7 +885,7 @@ internal partial class TournamentScheduler
     {
         return string.Format(" ; Year = {0}; Week = {1} ; DayOfWeek = {2} ; LastTrnBnk = Ini.{3}/{4}-{5}/{6} (may not be the crashing one)", new object[]
         {
-            this.Calendar.EndWeek,
+            this.Calendar.ShownYear,
             this.Calendar.Week,
             this.Calendar.DayOfWeek,
             (this.currentBank != null) ? this.currentBank.VictoryCupId : -1,

@@ -314,7 +314,7 @@ internal partial class TournamentScheduler
             for (i = 0; i < this.ContractCount; i++)
             {
                 Contract contract = this.Teams2[i];
-                if ((filter == 0 || (int)contract.PrimaryLink == filter || (int)contract.SecondaryLink == filter) && contract.FromYear <= this.Calendar.EndWeek)
+                if ((filter == 0 || (int)contract.PrimaryLink == filter || (int)contract.SecondaryLink == filter) && contract.FromYear <= this.Calendar.ShownYear)
                 {
                     count++;
                 }
@@ -350,7 +350,7 @@ internal partial class TournamentScheduler
             for (i = 0; i < this.ContractCount; i++)
             {
                 Contract contract = this.Teams2[i];
-                if ((filter == 0 || (int)contract.PrimaryLink == filter || (int)contract.SecondaryLink == filter) && contract.FromYear <= this.Calendar.EndWeek)
+                if ((filter == 0 || (int)contract.PrimaryLink == filter || (int)contract.SecondaryLink == filter) && contract.FromYear <= this.Calendar.ShownYear)
                 {
                     if (index <= 0)
                     {

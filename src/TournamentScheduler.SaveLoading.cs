@@ -623,9 +623,9 @@ internal partial class TournamentScheduler
         this.Brackets[0].NbRound = menRounds;
         this.Brackets[1].NbRound = womenRounds;
         this.Calendar.Difficulty = Mathf.Clamp(ConfigStore.Config.enb("WT_Sav", "Diff", this.Calendar.Difficulty, true), 0, 5);
-        this.Calendar.ResetStartWeek();
-        // EndWeek is taken from StartYear plus StartOffset, minus one while the week is still 0.
-        this.Calendar.EndWeek = (ushort)(this.Calendar.StartYear + this.Calendar.StartOffset - ((this.Calendar.Week != 0) ? 0 : 1));
+        this.Calendar.ResetShownWeek();
+        // ShownYear is taken from StartYear plus StartOffset, minus one while the week is still 0.
+        this.Calendar.ShownYear = (ushort)(this.Calendar.StartYear + this.Calendar.StartOffset - ((this.Calendar.Week != 0) ? 0 : 1));
         this.GetBankAt(0, -1).UpdateFatigue(false);
         this.Teams[0].ApplyCoachProfile();
         // The game is over once StartOffset reaches MaxYear2, or in the last allowed year once

@@ -469,8 +469,8 @@ internal partial class TournamentScheduler
     this.CurrentSave.Category3 = cplayerBnk.cls;
     this.CurrentSave.Subcategory = cplayerBnk.clt;
     this.CurrentSave.Time = DateTime.Now;
-    this.CurrentSave.LastYear = (short) this.Calendar.EndWeek;
-    this.CurrentSave.Week = (sbyte) this.Calendar.StartWeek;
+    this.CurrentSave.LastYear = (short) this.Calendar.ShownYear;
+    this.CurrentSave.Week = (sbyte) this.Calendar.ShownWeek;
     // Days 8 and above are stored as day 1.
     this.CurrentSave.Day = this.Calendar.DayOfWeek >= (sbyte) 8 ? (sbyte) 1 : (sbyte) this.Calendar.DayOfWeek;
     this.CurrentSave.Sets = (sbyte) 1;

@@ -559,8 +559,8 @@ internal partial class TournamentScheduler
 		}
 		this.ProgressIndex = 0;
 		this.PhaseIndex = -1;
-		this.Calendar.ResetStartWeek();
-		this.Calendar.EndWeek = (ushort)(this.Calendar.StartYear + this.Calendar.StartOffset);
+		this.Calendar.ResetShownWeek();
+		this.Calendar.ShownYear = (ushort)(this.Calendar.StartYear + this.Calendar.StartOffset);
 		// Wind is an absolute week counter, equal to year offset * 52 + week. Zero means no week
 		// has been recorded, which is why the rebook step uses Wind-1.
 		this.Calendar.Wind = (ushort)((int)this.Calendar.StartOffset * 52 + (int)this.Calendar.Week);
@@ -573,9 +573,9 @@ internal partial class TournamentScheduler
 			for (int i = 0; i < this.ContractCount; i++)
 			{
 				Contract contract = this.Teams2[i];
-				if ((int)contract.FromYear <= (int)this.Calendar.EndWeek)
+				if ((int)contract.FromYear <= (int)this.Calendar.ShownYear)
 				{
-					if ((int)contract.FromYear == (int)this.Calendar.EndWeek && !CGame.TeEnabled)
+					if ((int)contract.FromYear == (int)this.Calendar.ShownYear && !CGame.TeEnabled)
 					{
 						this.OpenMenu(MessageKind.Skill43, -1, -1, -1, (float)contractIndex, 0f, false);
 					}

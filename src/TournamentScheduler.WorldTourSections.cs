@@ -584,9 +584,9 @@ internal partial class TournamentScheduler
 		int monthDay;
 		int year = this.WeekToDate(this.Calendar.StartYear + this.Calendar.StartOffset, this.Calendar.Week, dayOfWeek, out month, out monthDay);
 		int shownWeek;
-		if (year <= this.Calendar.EndWeek)
+		if (year <= this.Calendar.ShownYear)
 		{
-			shownWeek = this.Calendar.StartWeek;
+			shownWeek = this.Calendar.ShownWeek;
 		}
 		else
 		{
@@ -626,9 +626,9 @@ internal partial class TournamentScheduler
 		ConfigStore.Config.eni("WT_Intern", "NbPlayersTotal", (double)this.PlayerCount3);
 		ConfigStore.Config.eni("WT_Intern", "GameMode", (double)((int)this.GameMode3));
 		ConfigStore.Config.eni("WT_Intern", "YearStart", (double)this.Calendar.StartYear);
-		ConfigStore.Config.enh("WT_Intern", "Week", (ulong)((long)this.Calendar.StartWeek));
+		ConfigStore.Config.enh("WT_Intern", "Week", (ulong)((long)this.Calendar.ShownWeek));
 		ConfigStore.Config.eni("WT_Intern", "Year", (double)this.Calendar.StartOffset);
-		ConfigStore.Config.enh("WT_Intern", "YearDate", (ulong)this.Calendar.EndWeek);
+		ConfigStore.Config.enh("WT_Intern", "YearDate", (ulong)this.Calendar.ShownYear);
 		// In the first year this counts the weeks remaining out of 52; later years write 0.
 		ConfigStore.Config.eni("WT_Intern", "FirstWeek", (double)((this.Calendar.StartOffset != 0) ? 0 : (52 - this.Calendar.Week)));
 	}
