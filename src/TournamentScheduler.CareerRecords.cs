@@ -609,13 +609,13 @@ internal partial class TournamentScheduler
 				// Entries are split at rank 100; outside flips which side is kept, and a player
 				// counts as outside only when both the current and the previous position are 100
 				// or more.
-				if ((k >= 100 && k + pairing.Wins >= 100) ^ outside)
+				if ((k >= 100 && k + pairing.Delta >= 100) ^ outside)
 				{
 					continue;
 				}
-				if (pairing.StartRank != -1)
+				if (pairing.FirstPlayer != -1)
 				{
-					change = pairing.Wins;
+					change = pairing.Delta;
 				}
 			}
 			else
@@ -628,11 +628,11 @@ internal partial class TournamentScheduler
 						continue;
 					}
 				}
-				else if ((k >= 100 && k + player.Compet[mode].Rank[(int)tour][kind].Wins >= 100) ^ outside)
+				else if ((k >= 100 && k + player.Compet[mode].Rank[(int)tour][kind].Delta >= 100) ^ outside)
 				{
 					continue;
 				}
-				change = player.Compet[mode].Rank[(int)tour][kind].Wins;
+				change = player.Compet[mode].Rank[(int)tour][kind].Delta;
 			}
 			// 9999 marks a change that is not shown.
 			if (change == 0 || change == 9999)

@@ -537,7 +537,7 @@ internal partial class TournamentScheduler
 					OpenMenu(MessageKind.Skill22, -1, discipline, human.TourNum, fixture.BnkNum, 0f, false);
 				}
 			}
-			if (selected == 2 && GetPlayer(team.Player[discipline * 2]).Compet[discipline].Rank[(sbyte)level][0].Losses < GetPlayer(team.Player[1 + discipline * 2]).Compet[discipline].Rank[(sbyte)level][0].Losses)
+			if (selected == 2 && GetPlayer(team.Player[discipline * 2]).Compet[discipline].Rank[(sbyte)level][0].Order < GetPlayer(team.Player[1 + discipline * 2]).Compet[discipline].Rank[(sbyte)level][0].Order)
 			{
 				ConfigStore.Swap(ref team.Player[discipline * 2], ref team.Player[1 + discipline * 2]);
 			}
@@ -612,7 +612,7 @@ internal partial class TournamentScheduler
 			CAssert.Check(selected >= 2 && selected <= 2 + humans, "");
 			if (discipline == 0 && selected >= 2)
 			{
-				if (GetPlayer(team.Player[0]).Compet[discipline].Rank[(sbyte)level][0].Losses > GetPlayer(team.Player[1]).Compet[discipline].Rank[(sbyte)level][0].Losses)
+				if (GetPlayer(team.Player[0]).Compet[discipline].Rank[(sbyte)level][0].Order > GetPlayer(team.Player[1]).Compet[discipline].Rank[(sbyte)level][0].Order)
 				{
 					ConfigStore.Swap(ref team.Player[0], ref team.Player[1]);
 				}

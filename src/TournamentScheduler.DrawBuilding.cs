@@ -294,18 +294,18 @@ internal partial class TournamentScheduler
 	}
 
 	/// <summary>
-	/// Places the player and tracks in Points3 the entrant with the highest Losses value, ignoring
+	/// Places the player and tracks in Points3 the entrant with the highest Order value, ignoring
 	/// wildcards. An empty Points3 gives a threshold of -1, so the first non-wildcard entrant
 	/// always takes it.
 	/// </summary>
 	internal void AddToDraw(Fixture fixture, int index, int playerId, int kind)
 	{
 		CategoryInfo category = fixture.GetTypeInfo();
-		int best = ((fixture.Points3 != -1) ? GetPlayer(fixture.Points3).Compet[kind].Rank[(int)category.Tour][0].Losses : (-1));
+		int best = ((fixture.Points3 != -1) ? GetPlayer(fixture.Points3).Compet[kind].Rank[(int)category.Tour][0].Order : (-1));
 		int threshold = best;
 		fixture.SetPlayer(index, playerId);
 		Competition competition = GetPlayer(playerId).Compet[kind];
-		if (!competition.Wildcard && competition.Rank[(int)category.Tour][0].Losses > threshold)
+		if (!competition.Wildcard && competition.Rank[(int)category.Tour][0].Order > threshold)
 		{
 			fixture.Points3 = (short)playerId;
 		}
@@ -325,7 +325,7 @@ internal partial class TournamentScheduler
 			{
 				int id = entries[i];
 				int partner = GetPlayer(id).Partner[0];
-				if (pairing.StartRank == id || pairing.StartRank == partner || pairing.EndRank == id || pairing.EndRank == partner)
+				if (pairing.FirstPlayer == id || pairing.FirstPlayer == partner || pairing.SecondPlayer == id || pairing.SecondPlayer == partner)
 				{
 					return true;
 				}
@@ -547,7 +547,7 @@ internal partial class TournamentScheduler
 						continue;
 					}
 					// For the last place of a top-level event, the best eligible player from a
-					// Loss3 category on the same tour (lowest Losses value, at least 7) replaces
+					// Loss3 category on the same tour (lowest Order value, at least 7) replaces
 					// the ranked candidate.
 					if (pos == info.Draw[kind] - 1 && best == 0 && tryQualifier)
 					{
@@ -571,8 +571,8 @@ internal partial class TournamentScheduler
 									Competitor candidate = GetPlayer(id);
 									if (kind == 0)
 									{
-										int losses = candidate.Compet[kind].Rank[(int)other.Tour][1].Losses;
-										if (losses >= 7 && !candidate.Retired && !HasScheduledConflict(id, true, false) && candidate.Rating != fixture.BnkNum && (chosen == -1 || GetPlayer(chosen).Compet[kind].Rank[(int)other.Tour][1].Losses > losses))
+										int order = candidate.Compet[kind].Rank[(int)other.Tour][1].Order;
+										if (order >= 7 && !candidate.Retired && !HasScheduledConflict(id, true, false) && candidate.Rating != fixture.BnkNum && (chosen == -1 || GetPlayer(chosen).Compet[kind].Rank[(int)other.Tour][1].Order > order))
 										{
 											chosen = id;
 										}
@@ -615,8 +615,8 @@ internal partial class TournamentScheduler
 						{
 							continue;
 						}
-						int firstId = Pairings[(int)category.Tour][value].StartRank;
-						int secondId = Pairings[(int)category.Tour][value].EndRank;
+						int firstId = Pairings[(int)category.Tour][value].FirstPlayer;
+						int secondId = Pairings[(int)category.Tour][value].SecondPlayer;
 						Competitor firstPlayer = GetPlayer(firstId);
 						Competitor secondPlayer = GetPlayer(secondId);
 						if (firstPlayer.Retired || secondPlayer.Retired || HasScheduledConflict(firstId, true, false) || HasScheduledConflict(secondId, true, false))
@@ -647,8 +647,8 @@ internal partial class TournamentScheduler
 						{
 							OpenMenu(MessageKind.Skill5, slot, kind, firstId, 0f, 0f, false);
 						}
-						// The pair is represented by the player with the lower Losses value.
-						value = ((firstPlayer.Compet[1].Rank[(int)category.Tour][0].Losses >= secondPlayer.Compet[1].Rank[(int)category.Tour][0].Losses) ? secondId : firstId);
+						// The pair is represented by the player with the lower Order value.
+						value = ((firstPlayer.Compet[1].Rank[(int)category.Tour][0].Order >= secondPlayer.Compet[1].Rank[(int)category.Tour][0].Order) ? secondId : firstId);
 					}
 					Competitor entrant = GetPlayer(value);
 					if (kind != 1)
@@ -983,7 +983,7 @@ internal partial class TournamentScheduler
 		for (int i = 0; i < 2; i++)
 		{
 			Competition competition = competitor.Compet[i];
-			int rank = (fromBank ? GetPlayerBank(playerId).Gear[i][0].Pos[(int)category.Tour][0] : competition.Rank[(int)category.Tour][0].Losses);
+			int rank = (fromBank ? GetPlayerBank(playerId).Gear[i][0].Pos[(int)category.Tour][0] : competition.Rank[(int)category.Tour][0].Order);
 			int previousRank = -1;
 			int previousId = -1;
 			if (onlyKind != -1)
@@ -1012,7 +1012,7 @@ internal partial class TournamentScheduler
 						{
 							if (alt.Points3 != -1)
 							{
-								threshold = GetPlayer(alt.Points3).Compet[0].Rank[(int)category.Tour][0].Losses;
+								threshold = GetPlayer(alt.Points3).Compet[0].Rank[(int)category.Tour][0].Order;
 							}
 							for (int k = 0; k < info.SeedRanks[0]; k++)
 							{
@@ -1028,21 +1028,21 @@ internal partial class TournamentScheduler
 					if (!found && competitor.Partner[partnerSlot ? 1 : 0] != -1)
 					{
 						ResolveCompetitor(competitor.Partner[partnerSlot ? 1 : 0], CategoryKind.None, 0, -1, true, -1, -1);
-						int losses = partner.Compet[0].Rank[(int)category.Tour][0].Losses;
+						int order = partner.Compet[0].Rank[(int)category.Tour][0].Order;
 						// The partner is entered into singles first when within 10% of the Points3
 						// threshold. The partner becomes a wildcard if strictly above it.
-						if (threshold != -1 && (float)losses <= (float)threshold * 1.1f)
+						if (threshold != -1 && (float)order <= (float)threshold * 1.1f)
 						{
-							FindBankSlot(competitor.Partner[partnerSlot ? 1 : 0], bankNum, false, partnerSlot, 0, losses > threshold);
+							FindBankSlot(competitor.Partner[partnerSlot ? 1 : 0], bankNum, false, partnerSlot, 0, order > threshold);
 						}
 					}
 				}
-				if (competitor.Partner[partnerSlot ? 1 : 0] != -1 && partner.Compet[i].Rank[(int)category.Tour][0].Losses < rank)
+				if (competitor.Partner[partnerSlot ? 1 : 0] != -1 && partner.Compet[i].Rank[(int)category.Tour][0].Order < rank)
 				{
 					previousRank = rank;
 					previousId = playerId;
 					playerId = competitor.Partner[partnerSlot ? 1 : 0];
-					rank = ((!fromBank) ? partner.Compet[i].Rank[(int)category.Tour][0].Losses : GetPlayerBank(playerId).Gear[i][0].Pos[(int)category.Tour][0]);
+					rank = ((!fromBank) ? partner.Compet[i].Rank[(int)category.Tour][0].Order : GetPlayerBank(playerId).Gear[i][0].Pos[(int)category.Tour][0]);
 				}
 			}
 			for (int l = 0; l < MaxSlots; l++)
@@ -1060,7 +1060,7 @@ internal partial class TournamentScheduler
 						break;
 					}
 					CategoryInfo altCategory = Categories[Tournaments[alt.BnkNum].Category];
-					int best = GetPlayer(alt.Points3).Compet[i].Rank[(int)altCategory.Tour][0].Losses;
+					int best = GetPlayer(alt.Points3).Compet[i].Rank[(int)altCategory.Tour][0].Order;
 					// The alternate slot is only used when the player ranks above the current
 					// Points3 holder and the category has a qualifying draw.
 					if (rank <= best || altCategory.Qualif[i].Draw == 0)
@@ -1080,7 +1080,7 @@ internal partial class TournamentScheduler
 					continue;
 				}
 				CAssert.Check(fixture.NbRound == fixture.Round, "");
-				int bestLosses = 0;
+				int bestOrder = 0;
 				int replaced = -1;
 				int lastFree = -1;
 				int seed = -1;
@@ -1102,22 +1102,22 @@ internal partial class TournamentScheduler
 					{
 						continue;
 					}
-					int occupantLosses = GetPlayer(occupant).Compet[i].Rank[(int)category.Tour][0].Losses;
+					int occupantOrder = GetPlayer(occupant).Compet[i].Rank[(int)category.Tour][0].Order;
 					// A seeded occupant ranked worse than the newcomer is displaced first,
 					// choosing the best such occupant and inheriting its seed. Failing that, a
 					// free slot is used; failing that, the worst non-Points3 occupant.
-					if (!partnerSlot && occupantLosses > rank && fixture.Seed[m] >= 0 && (seed == -1 || occupantLosses < bestLosses))
+					if (!partnerSlot && occupantOrder > rank && fixture.Seed[m] >= 0 && (seed == -1 || occupantOrder < bestOrder))
 					{
 						replaced = occupant;
-						bestLosses = occupantLosses;
+						bestOrder = occupantOrder;
 						result = m;
 						seed = fixture.Seed[m];
 						continue;
 					}
-					if (seed == -1 && lastFree == -1 && (replaced == -1 || occupantLosses > bestLosses) && occupant != fixture.Points3)
+					if (seed == -1 && lastFree == -1 && (replaced == -1 || occupantOrder > bestOrder) && occupant != fixture.Points3)
 					{
 						replaced = occupant;
-						bestLosses = occupantLosses;
+						bestOrder = occupantOrder;
 						result = m;
 					}
 				}

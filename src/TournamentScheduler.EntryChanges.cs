@@ -253,10 +253,10 @@ internal partial class TournamentScheduler
 					{
 						// BestRanks holds the better of the two partners' rank values for each
 						// tour, so a pair is judged by its stronger player.
-						TournamentScheduler.BestRanks[j] = (int)entrant.Compet[kind].Rank[j][0].Losses;
+						TournamentScheduler.BestRanks[j] = (int)entrant.Compet[kind].Rank[j][0].Order;
 						if (kind == 1 && player.Partner[0] != -1)
 						{
-							TournamentScheduler.BestRanks[j] = Mathf.Min(TournamentScheduler.BestRanks[j], (int)this.GetPlayer(player.Partner[0]).Compet[kind].Rank[j][0].Losses);
+							TournamentScheduler.BestRanks[j] = Mathf.Min(TournamentScheduler.BestRanks[j], (int)this.GetPlayer(player.Partner[0]).Compet[kind].Rank[j][0].Order);
 						}
 					}
 					for (int index = 0; index < 45; index++)
@@ -284,7 +284,7 @@ internal partial class TournamentScheduler
 								{
 									if (mainFixture.Points3 != -1)
 									{
-										int rank = (int)this.GetPlayer(mainFixture.Points3).Compet[kind].Rank[(int)qualifCategory.Tour][0].Losses;
+										int rank = (int)this.GetPlayer(mainFixture.Points3).Compet[kind].Rank[(int)qualifCategory.Tour][0].Order;
 										// An event is "outranked" when the entrant's best rank is
 										// lower than that of the entrant stored in Points3 of the
 										// matching main draw.
@@ -300,7 +300,7 @@ internal partial class TournamentScheduler
 									outranked = (this.RankCounts[kind][1][mainIndex] < seedRank);
 									if (!outranked && mainFixture.Points3 != -1)
 									{
-										int rank2 = (int)this.GetPlayer(mainFixture.Points3).Compet[kind].Rank[(int)qualifCategory.Tour][0].Losses;
+										int rank2 = (int)this.GetPlayer(mainFixture.Points3).Compet[kind].Rank[(int)qualifCategory.Tour][0].Order;
 										if (TournamentScheduler.BestRanks[(int)qualifCategory.Tour] < rank2)
 										{
 											outranked = true;
@@ -333,7 +333,7 @@ internal partial class TournamentScheduler
 										// (negative) or held by a lower-ranked computer player. A
 										// seat marked -4 is a wildcard, and wildcards are never
 										// taken.
-										if (!this.IsHumanSeat(occupant) && (occupant < 0 || ((int)this.GetPlayer(occupant).Compet[kind].Rank[(int)qualifCategory.Tour][0].Losses > TournamentScheduler.BestRanks[(int)qualifCategory.Tour] && (int)qualifFixture.Seed[l] != -4)))
+										if (!this.IsHumanSeat(occupant) && (occupant < 0 || ((int)this.GetPlayer(occupant).Compet[kind].Rank[(int)qualifCategory.Tour][0].Order > TournamentScheduler.BestRanks[(int)qualifCategory.Tour] && (int)qualifFixture.Seed[l] != -4)))
 										{
 											TournamentScheduler.ScratchFlags[kind] = true;
 											break;

@@ -229,7 +229,7 @@ internal partial class TournamentScheduler
 						// Limit example: best player 10, SeedRanks[1] 8, TopPresence 2 gives 10 +
 						// 8*2*0.75 = 22.
 						int otherLimit = (int)(other.GetBestPlayer() + other.SeedRanks[1] * 2 * (0.5f + 0.5f / other.TopPresence));
-						if (competitor.Compet[1].Rank[(int)(sbyte)otherCategory.Tour][0].Losses <= otherLimit || partner.Compet[1].Rank[(int)(sbyte)otherCategory.Tour][0].Losses <= otherLimit)
+						if (competitor.Compet[1].Rank[(int)(sbyte)otherCategory.Tour][0].Order <= otherLimit || partner.Compet[1].Rank[(int)(sbyte)otherCategory.Tour][0].Order <= otherLimit)
 						{
 							continue;
 						}
@@ -238,7 +238,7 @@ internal partial class TournamentScheduler
 					{
 						CategoryInfo category = this.Categories[(int)info.Category];
 						int limit = (int)(info.GetBestPlayer() + info.SeedRanks[1] * 2 * (0.5f + 0.5f / info.TopPresence));
-						if (competitor.Compet[1].Rank[(int)(sbyte)category.Tour][0].Losses <= limit || partner.Compet[1].Rank[(int)(sbyte)category.Tour][0].Losses <= limit)
+						if (competitor.Compet[1].Rank[(int)(sbyte)category.Tour][0].Order <= limit || partner.Compet[1].Rank[(int)(sbyte)category.Tour][0].Order <= limit)
 						{
 							continue;
 						}
@@ -342,7 +342,7 @@ internal partial class TournamentScheduler
 						}
 						for (int m = 0; m < 2; m++)
 						{
-							TournamentScheduler.CutFlags[m] = (competitor.Compet[m].Rank[(int)(sbyte)category.Tour][0].Losses < info.SeedRanks[m]);
+							TournamentScheduler.CutFlags[m] = (competitor.Compet[m].Rank[(int)(sbyte)category.Tour][0].Order < info.SeedRanks[m]);
 						}
 						if (TournamentScheduler.CutFlags[0] || TournamentScheduler.CutFlags[1])
 						{
@@ -366,11 +366,11 @@ internal partial class TournamentScheduler
 									if (current != fixture.BnkNum)
 									{
 										this.ApplyTournamentChoice(player, m, info.Week, -(fixture.BnkNum + 1), 0, TourLevel.Any, -1, -1);
-										int pendingRank = (TournamentScheduler.PendingIds[m] != -1) ? this.GetPlayer(TournamentScheduler.PendingIds[m]).Compet[m].Rank[(int)(sbyte)category.Tour][0].Losses : -1;
+										int pendingRank = (TournamentScheduler.PendingIds[m] != -1) ? this.GetPlayer(TournamentScheduler.PendingIds[m]).Compet[m].Rank[(int)(sbyte)category.Tour][0].Order : -1;
 										// Auto entry goes ahead when the player made the cut, or
 										// the pending player is absent or ranks worse than the
 										// player or, in doubles, the partner.
-										if (autoEnter && (TournamentScheduler.CutFlags[m] || (category.LevelInfo != TournamentScheduler.CategoryKind.Walkover && (TournamentScheduler.PendingIds[m] == -1 || pendingRank > competitor.Compet[m].Rank[(int)(sbyte)category.Tour][0].Losses || (m == 1 && competitor.Partner[1] != -1 && pendingRank > this.GetPlayer((int)competitor.Partner[1]).Compet[m].Rank[(int)(sbyte)category.Tour][0].Losses)))))
+										if (autoEnter && (TournamentScheduler.CutFlags[m] || (category.LevelInfo != TournamentScheduler.CategoryKind.Walkover && (TournamentScheduler.PendingIds[m] == -1 || pendingRank > competitor.Compet[m].Rank[(int)(sbyte)category.Tour][0].Order || (m == 1 && competitor.Partner[1] != -1 && pendingRank > this.GetPlayer((int)competitor.Partner[1]).Compet[m].Rank[(int)(sbyte)category.Tour][0].Order)))))
 										{
 											this.FindBankSlot(competitor.TourNum, fixture.BnkNum, false, true, m, false, false);
 											entered = true;
@@ -439,7 +439,7 @@ internal partial class TournamentScheduler
 				CategoryInfo category = this.Categories[(int)info.Category];
 				if (!(category.Tour == TourLevel.Junior ^ junior))
 				{
-					if (category.ForcedRank && (competitor.Compet[drawType].Rank[(int)(sbyte)category.Tour][0].Losses < info.SeedRanks[drawType] || competitor.Compet[drawType ^ 1].Rank[(int)(sbyte)category.Tour][0].Losses < info.SeedRanks[drawType ^ 1]))
+					if (category.ForcedRank && (competitor.Compet[drawType].Rank[(int)(sbyte)category.Tour][0].Order < info.SeedRanks[drawType] || competitor.Compet[drawType ^ 1].Rank[(int)(sbyte)category.Tour][0].Order < info.SeedRanks[drawType ^ 1]))
 					{
 						return i;
 					}
@@ -454,7 +454,7 @@ internal partial class TournamentScheduler
 					{
 						int bestPlayer = info.GetBestPlayer();
 						int limit = (TournamentScheduler.TypeRankLimits[(int)(sbyte)category.TypeRank] >= 0) ? TournamentScheduler.TypeRankLimits[(int)(sbyte)category.TypeRank] : bestPlayer;
-						if (competitor.Compet[drawType].Rank[(int)(sbyte)category.Tour][0].Losses >= bestPlayer && (sbyte)category.TypeRank <= (sbyte)bestRank)
+						if (competitor.Compet[drawType].Rank[(int)(sbyte)category.Tour][0].Order >= bestPlayer && (sbyte)category.TypeRank <= (sbyte)bestRank)
 						{
 							bestRank = (TournamentScheduler.TypeRankKind)Mathf.Min((int)bestRank, (int)category.TypeRank);
 							int prize = info.GetFinalPrize();
@@ -484,7 +484,7 @@ internal partial class TournamentScheduler
 									bestGap = gap;
 									result = i;
 									bestPrize = prize;
-									qualified = (competitor.Compet[drawType].Rank[(int)(sbyte)category.Tour][0].Losses >= limit);
+									qualified = (competitor.Compet[drawType].Rank[(int)(sbyte)category.Tour][0].Order >= limit);
 									home = (info.Country == bank.Country);
 								}
 							}
@@ -495,7 +495,7 @@ internal partial class TournamentScheduler
 		}
 		// A poor surface match is refused unless it is a home event and the player ranks 20 or
 		// worse.
-		if (result != -1 && bestGap > TournamentScheduler.BaseScale2 && (!home || competitor.Compet[drawType].Rank[junior ? 1 : 0][0].Losses >= 20))
+		if (result != -1 && bestGap > TournamentScheduler.BaseScale2 && (!home || competitor.Compet[drawType].Rank[junior ? 1 : 0][0].Order >= 20))
 		{
 			result = -1;
 		}

@@ -47,10 +47,10 @@ partial class TournamentScheduler {
                 }
 
                 TournamentScheduler.Pairing pairing = Pairings[(int)level][index];
-                if (pairing.StartRank != -1) {
-                    CPlayerBnk first = GetPlayerBank(pairing.StartRank);
-                    CPlayerBnk second = GetPlayerBank(pairing.EndRank);
-                    line = string.Format("{0:D}; {1} / {2}; {3:D}; {4:D}; {5:D}\r\n", pairing.Pos + 0x1, first.Name, second.Name, pairing.TotalPoint, pairing.Wins, pairing.Group4);
+                if (pairing.FirstPlayer != -1) {
+                    CPlayerBnk first = GetPlayerBank(pairing.FirstPlayer);
+                    CPlayerBnk second = GetPlayerBank(pairing.SecondPlayer);
+                    line = string.Format("{0:D}; {1} / {2}; {3:D}; {4:D}; {5:D}\r\n", pairing.Pos + 0x1, first.Name, second.Name, pairing.TotalPoint, pairing.Delta, pairing.Group4);
                     ((FileUtil)file).ekr(line);
                 }
             }
@@ -62,7 +62,7 @@ partial class TournamentScheduler {
                 Competitor player = GetPlayer(index);
                 CPlayerBnk bank = GetPlayerBank(index);
                 TournamentScheduler.RankEntry rank = player.Compet[doubles].Rank[(int)level][race];
-                line = string.Format("{0:D}; {1}; {2}; {3:D}; {4:D}; {5:D}\r\n", rank.Pos + 0x1, bank.Name, Countries[(int)bank.Country].Country2, rank.TotalPoint, rank.Wins, rank.Group3);
+                line = string.Format("{0:D}; {1}; {2}; {3:D}; {4:D}; {5:D}\r\n", rank.Pos + 0x1, bank.Name, Countries[(int)bank.Country].Country2, rank.TotalPoint, rank.Delta, rank.Group3);
                 ((FileUtil)file).ekr(line);
             }
         }
@@ -485,9 +485,9 @@ partial class TournamentScheduler {
             // the team's row index once.
             if (doubles == 0x1 && race == 0x1 && index != -0x1 && !ranked) {
                 TournamentScheduler.Pairing pairing = this.Pairings[(int)level][index];
-                if (pairing.StartRank != -0x1) {
-                    current = pairing.StartRank;
-                    partner = pairing.EndRank;
+                if (pairing.FirstPlayer != -0x1) {
+                    current = pairing.FirstPlayer;
+                    partner = pairing.SecondPlayer;
                 }
             }
             for (int member = 0x0; member < 0x2; ++member) {
@@ -552,8 +552,8 @@ partial class TournamentScheduler {
                 return true;
             }
         }
-        int playerRank = player.Compet[0x1].Rank[(int)level][0x0].Losses;
-        int partnerRank = partner.Compet[0x1].Rank[(int)level][0x0].Losses;
+        int playerRank = player.Compet[0x1].Rank[(int)level][0x0].Order;
+        int partnerRank = partner.Compet[0x1].Rank[(int)level][0x0].Order;
         // Equal doubles ranks: the junior keeps the pair; otherwise lower index breaks the tie.
         if (partnerRank == playerRank) {
             CPlayerBnk playerBank = GetPlayerBank(player.TourNum);
@@ -636,13 +636,13 @@ partial class TournamentScheduler {
             }
         }
 
-        bool lowRanked = player.Compet[0x0].Rank[(int)level][0x0].Losses > 0x1E;
-        bool highRanked = player.Compet[0x0].Rank[(int)level][0x0].Losses < 0xF;
+        bool lowRanked = player.Compet[0x0].Rank[(int)level][0x0].Order > 0x1E;
+        bool highRanked = player.Compet[0x0].Rank[(int)level][0x0].Order < 0xF;
         // Seniors ranked worse than 30 or better than 15 in singles skip candidates from the
         // opposite extreme; juniors are never restricted.
         bool restricted = bank.Junior ? false : (lowRanked || highRanked);
 
-        int rank = player.Compet[0x1].Rank[(int)level][0x0].Losses;
+        int rank = player.Compet[0x1].Rank[(int)level][0x0].Order;
         float style = bank.GetSingleDouble(-0x2);
         bool first = true;
 
@@ -660,7 +660,7 @@ partial class TournamentScheduler {
                 first = false;
                 // The region player is tried first if ranked no better than this player; pos is
                 // stepped back so the ranked list still starts at rank + 1.
-                if (bank.Region != -0x1 && GetPlayer(bank.Region).Compet[0x1].Rank[(int)level][0x0].Losses >= rank && !HasScheduledConflict(bank.Region, false, false)) {
+                if (bank.Region != -0x1 && GetPlayer(bank.Region).Compet[0x1].Rank[(int)level][0x0].Order >= rank && !HasScheduledConflict(bank.Region, false, false)) {
                     candidateIndex = bank.Region;
                     --pos;
                 }
@@ -671,7 +671,7 @@ partial class TournamentScheduler {
                 continue;
             }
             if (restricted) {
-                int singlesRank = candidate.Compet[0x0].Rank[(int)level][0x0].Losses;
+                int singlesRank = candidate.Compet[0x0].Rank[(int)level][0x0].Order;
                 if ((lowRanked && singlesRank < 0xF) || (highRanked && singlesRank > 0x1E)) {
                     continue;
                 }
@@ -684,7 +684,7 @@ partial class TournamentScheduler {
             if (candidateStyle <= -1.0f && style > -1.0f) {
                 continue;
             }
-            int candidateRank = candidate.Compet[0x1].Rank[(int)level][0x0].Losses;
+            int candidateRank = candidate.Compet[0x1].Rank[(int)level][0x0].Order;
             CAssert.Check(candidateRank >= rank);
             if (HasScheduledConflict(candidate.TourNum, false, false)) {
                 continue;

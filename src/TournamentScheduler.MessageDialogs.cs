@@ -368,8 +368,8 @@ internal partial class TournamentScheduler
 					ConfigStore.Config.SetNumber(sectionName, "RacePoints", (double)state.Points[(int)((sbyte)stateCategory.Tour)][1]);
 					ConfigStore.Config.SetNumber(sectionName, "EntryPos", (double)((int)(state.Pos[(int)((sbyte)stateCategory.Tour)][0] + 1)));
 					ConfigStore.Config.SetNumber(sectionName, "RacePos", (double)((int)(state.Pos[(int)((sbyte)stateCategory.Tour)][1] + 1)));
-					ConfigStore.Config.SetNumber(sectionName, "EntryDelta", (double)player.Compet[cellY].Rank[(int)((sbyte)stateCategory.Tour)][0].Wins);
-					ConfigStore.Config.SetNumber(sectionName, "RaceDelta", (double)player.Compet[cellY].Rank[(int)((sbyte)stateCategory.Tour)][1].Wins);
+					ConfigStore.Config.SetNumber(sectionName, "EntryDelta", (double)player.Compet[cellY].Rank[(int)((sbyte)stateCategory.Tour)][0].Delta);
+					ConfigStore.Config.SetNumber(sectionName, "RaceDelta", (double)player.Compet[cellY].Rank[(int)((sbyte)stateCategory.Tour)][1].Delta);
 					ConfigStore.Config.SetString(sectionName, "PrizeF", ConfigStore.FormatMoney((float)state.Gain, " $"));
 					ConfigStore.Config.SetString(sectionName, "TotalPrizeF", ConfigStore.FormatMoney((float)player.Compet[cellY].Stats[(int)((sbyte)stateCategory.Tour)][1].Gain, " $"));
 					// Tax is rounded up by adding 0.99 before truncation: a 1000 gain at 12.5%
@@ -528,13 +528,13 @@ internal partial class TournamentScheduler
 			{
 				if (player.Discipline == 2 || player.Discipline == 0)
 				{
-					if (player.Compet[(int)goal.GoalCompet].Rank[(int)((sbyte)goal.GoalTour)][0].Losses <= goal.GoalRank)
+					if (player.Compet[(int)goal.GoalCompet].Rank[(int)((sbyte)goal.GoalTour)][0].Order <= goal.GoalRank)
 					{
 						goal.GoalDone = true;
 					}
 					// In doubles, a goal missed by one rank still counts when the partner reached
 					// the goal rank exactly.
-					if (goal.GoalCompet == 1 && partner != -1 && player.Compet[(int)goal.GoalCompet].Rank[(int)((sbyte)goal.GoalTour)][0].Losses == goal.GoalRank + 1 && this.GetPlayer(partner).Compet[1].Rank[(int)((sbyte)goal.GoalTour)][0].Losses == goal.GoalRank)
+					if (goal.GoalCompet == 1 && partner != -1 && player.Compet[(int)goal.GoalCompet].Rank[(int)((sbyte)goal.GoalTour)][0].Order == goal.GoalRank + 1 && this.GetPlayer(partner).Compet[1].Rank[(int)((sbyte)goal.GoalTour)][0].Order == goal.GoalRank)
 					{
 						goal.GoalDone = true;
 					}

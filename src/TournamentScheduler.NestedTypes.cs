@@ -955,9 +955,9 @@ internal partial class TournamentScheduler
 
 		internal short Pos;
 
-		internal short Wins;
+		internal short Delta;
 
-		internal short Losses;
+		internal short Order;
 
 		internal ushort TotalPoint;
 
@@ -967,8 +967,8 @@ internal partial class TournamentScheduler
 		{
 			file.eko(this.Group3);
 			file.ekg(this.Pos);
-			file.ekg(this.Wins);
-			file.ekg(this.Losses);
+			file.ekg(this.Delta);
+			file.ekg(this.Order);
 			file.ekh(this.TotalPoint);
 			file.ekh(this.TotalBonus);
 			return 0;
@@ -978,8 +978,8 @@ internal partial class TournamentScheduler
 		{
 			this.Group3 = file.ejx();
 			this.Pos = file.ejp();
-			this.Wins = file.ejp();
-			this.Losses = file.ejp();
+			this.Delta = file.ejp();
+			this.Order = file.ejp();
 			this.TotalPoint = file.ejq();
 			this.TotalBonus = file.ejq();
 		}
@@ -1457,13 +1457,13 @@ internal partial class TournamentScheduler
 	{
 		internal sbyte Group4;
 
-		internal short StartRank;
+		internal short FirstPlayer;
 
-		internal short EndRank;
+		internal short SecondPlayer;
 
 		internal short Pos;
 
-		internal short Wins;
+		internal short Delta;
 
 		internal ushort TotalPoint;
 
@@ -1472,10 +1472,10 @@ internal partial class TournamentScheduler
 		internal int Serialize(FileUtil file)
 		{
 			file.ekp(this.Group4);
-			file.ekg(this.StartRank);
-			file.ekg(this.EndRank);
+			file.ekg(this.FirstPlayer);
+			file.ekg(this.SecondPlayer);
 			file.ekg(this.Pos);
-			file.ekg(this.Wins);
+			file.ekg(this.Delta);
 			file.ekh(this.TotalPoint);
 			file.ekh(this.TotalBonus);
 			return 0;
@@ -1484,26 +1484,26 @@ internal partial class TournamentScheduler
 		internal void Load(FileUtil file, int version)
 		{
 			this.Group4 = file.ejy();
-			this.StartRank = file.ejp();
-			this.EndRank = file.ejp();
+			this.FirstPlayer = file.ejp();
+			this.SecondPlayer = file.ejp();
 			this.Pos = file.ejp();
-			this.Wins = file.ejp();
+			this.Delta = file.ejp();
 			this.TotalPoint = file.ejq();
 			this.TotalBonus = file.ejq();
 		}
 
 		internal void Reset()
 		{
-			this.EndRank = (this.StartRank = -1);
+			this.SecondPlayer = (this.FirstPlayer = -1);
 		}
 
 		internal void CopyFrom(TournamentScheduler.Pairing other)
 		{
 			this.Group4 = other.Group4;
-			this.StartRank = other.StartRank;
-			this.EndRank = other.EndRank;
+			this.FirstPlayer = other.FirstPlayer;
+			this.SecondPlayer = other.SecondPlayer;
 			this.Pos = other.Pos;
-			this.Wins = other.Wins;
+			this.Delta = other.Delta;
 			this.TotalPoint = other.TotalPoint;
 			this.TotalBonus = other.TotalBonus;
 		}

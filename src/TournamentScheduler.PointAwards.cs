@@ -276,16 +276,16 @@ internal partial class TournamentScheduler
 			this.SortSeeds(TourLevel.Seeded, 0, 0, null);
 			for (index = 0; index < this.ActiveCount; index++)
 			{
-				// After sorting, Losses takes the sorted position and Pos the zero-based best
+				// After sorting, Order takes the sorted position and Pos the zero-based best
 				// rank.
 				int playerIndex = this.RankTables[0][index].Counts[0][0][0];
 				Competitor competitor = this.GetPlayer(playerIndex);
 				CPlayerBnk bank = this.GetPlayerBank(playerIndex);
 				RankEntry entry = competitor.Compet[0].Rank[0][0];
-				entry.Losses = (short)index;
+				entry.Order = (short)index;
 				entry.Pos = (short)(bank.BestRank - 1);
 				entry.TotalPoint = (ushort)(bank.GetJuniorYears() + bank.BirthAndCareerDates[4]);
-				entry.Wins = (short)(entry.TotalPoint + bank.BirthAndCareerDates[5] - 1);
+				entry.Delta = (short)(entry.TotalPoint + bank.BirthAndCareerDates[5] - 1);
 				entry.Group3 = (byte)(this.FirstYears[this.TourIndex] - (bank.BirthAndCareerDates[2] + 14));
 			}
 			ConfigStore.Config.eni("WT_Intern", "NbPlayersActive", (double)this.ActiveCount);

@@ -73,17 +73,17 @@ internal partial class TournamentScheduler
             order = bank2.GetAge(true) - bank1.GetAge(true);
             break;
           case TournamentScheduler.ScheduleSlot.Slot7:
-            order = (int) rank2.Wins - (int) rank1.Wins;
+            order = (int) rank2.Delta - (int) rank1.Delta;
             break;
           case TournamentScheduler.ScheduleSlot.Slot8:
             order = (int) rank2.Group3 - (int) rank1.Group3;
             break;
         }
-        // The shared fallback is ascending Losses, then name. Mode 1 stops at Losses and never
+        // The shared fallback is ascending Order, then name. Mode 1 stops at Order and never
         // compares names.
         if (order == 0)
         {
-          order = (int) rank1.Losses - (int) rank2.Losses;
+          order = (int) rank1.Order - (int) rank2.Order;
           if (order == 0 && sortMode != 1)
             order = string.Compare(bank1.Name, bank2.Name, true);
         }
@@ -204,10 +204,10 @@ internal partial class TournamentScheduler
     // and the partner.
     if (compet == 1 && rankKind == 1 && placing != TournamentScheduler.Placing.Sixth)
     {
-      if (position != -1 && pairing.StartRank != -1)
+      if (position != -1 && pairing.FirstPlayer != -1)
       {
-        position = (int) pairing.StartRank;
-        partnerNum = (int) pairing.EndRank;
+        position = (int) pairing.FirstPlayer;
+        partnerNum = (int) pairing.SecondPlayer;
       }
     }
     else if (partner != -1)
@@ -222,7 +222,7 @@ internal partial class TournamentScheduler
       section.SetNumber("Rank", (double) ((int) pairing.Pos + 1), ConfigStore.Config);
       section.SetNumber("Points", (double) pairing.TotalPoint, ConfigStore.Config);
       section.SetNumber("TrnPlayed", (double) pairing.Group4, ConfigStore.Config);
-      posMoved = (int) pairing.Wins;
+      posMoved = (int) pairing.Delta;
     }
     else if (position == -1)
     {
@@ -254,7 +254,7 @@ internal partial class TournamentScheduler
           section.SetNumber("Rank", (double) ((int) rank.Pos + 1), ConfigStore.Config);
           section.SetNumber("Points", (double) rank.TotalPoint, ConfigStore.Config);
           section.SetNumber("TrnPlayed", (double) rank.Group3, ConfigStore.Config);
-          posMoved = (int) rank.Wins;
+          posMoved = (int) rank.Delta;
         }
         else
         {
@@ -372,8 +372,8 @@ internal partial class TournamentScheduler
     junior = tour == TourLevel.Junior;
     compet = (int) this.ClassifyCareerStage(bank);
     target = 0;
-    // Losses is used here as the current position, so lower is better.
-    int baseRank = (int) competitor.Compet[compet].Rank[(int) tour][0].Losses;
+    // Order is used here as the current position, so lower is better.
+    int baseRank = (int) competitor.Compet[compet].Rank[(int) tour][0].Order;
     if (junior)
     {
       switch ((PlayerTier) competitor.Discipline)
@@ -681,12 +681,12 @@ internal partial class TournamentScheduler
           break;
         }
         TournamentScheduler.Pairing pairing = this.Pairings[(int) tour][this.RankTables[0][index].Counts[(int) tour][compet][rankKind]];
-        if (pairing.StartRank == -1 || pairing.EndRank == -1)
+        if (pairing.FirstPlayer == -1 || pairing.SecondPlayer == -1)
         {
           index = 200;
           break;
         }
-        if (this.IsHumanSeat((int) pairing.StartRank) || this.IsHumanSeat((int) pairing.EndRank))
+        if (this.IsHumanSeat((int) pairing.FirstPlayer) || this.IsHumanSeat((int) pairing.SecondPlayer))
         {
           int pageSize = call.Args.GetInt(2);
           // The position is rounded down to the start of its page. For example, index 27 with page
@@ -826,7 +826,7 @@ internal partial class TournamentScheduler
               if ((int) this.RankTables[0][0].Counts[(int) tour][compet][rankKind] != -1)
               {
                 TournamentScheduler.Pairing pairing = this.Pairings[(int) tour][this.RankTables[0][0].Counts[(int) tour][compet][rankKind]];
-                found = Mathf.Min((int) pairing.StartRank, (int) pairing.EndRank);
+                found = Mathf.Min((int) pairing.FirstPlayer, (int) pairing.SecondPlayer);
               }
               else
               {
@@ -889,8 +889,8 @@ internal partial class TournamentScheduler
       }
       else
       {
-        // Losses holds the table position of the player.
-        current = (int) this.GetPlayer(current).Compet[compet].Rank[(int) tour][rankKind].Losses;
+        // Order holds the table position of the player.
+        current = (int) this.GetPlayer(current).Compet[compet].Rank[(int) tour][rankKind].Order;
         if (current == -1)
         {
           CAssert.Check(false, "");

@@ -47,12 +47,12 @@ internal partial class TournamentScheduler
             {
                 // A pairing whose either member is no longer active is freed. Its slot can then be
                 // reused when a new pairing is inserted.
-                if (this.Pairings[(int)tour][k].StartRank != -1)
+                if (this.Pairings[(int)tour][k].FirstPlayer != -1)
                 {
-                    CAssert.Check(this.Pairings[(int)tour][k].EndRank != -1, "");
-                    if (!this.GetPlayer((int)this.Pairings[(int)tour][k].StartRank).Active || !this.GetPlayer((int)this.Pairings[(int)tour][k].EndRank).Active)
+                    CAssert.Check(this.Pairings[(int)tour][k].SecondPlayer != -1, "");
+                    if (!this.GetPlayer((int)this.Pairings[(int)tour][k].FirstPlayer).Active || !this.GetPlayer((int)this.Pairings[(int)tour][k].SecondPlayer).Active)
                     {
-                        this.Pairings[(int)tour][k].StartRank = (this.Pairings[(int)tour][k].EndRank = -1);
+                        this.Pairings[(int)tour][k].FirstPlayer = (this.Pairings[(int)tour][k].SecondPlayer = -1);
                     }
                 }
             }
@@ -87,7 +87,7 @@ internal partial class TournamentScheduler
                     int slot = this.RankTables[0][row].Counts[(int)tour][1][1];
                     if (slot != -1)
                     {
-                        if (this.Pairings[(int)tour][slot].StartRank == (short)playerId || this.Pairings[(int)tour][slot].EndRank == (short)playerId)
+                        if (this.Pairings[(int)tour][slot].FirstPlayer == (short)playerId || this.Pairings[(int)tour][slot].SecondPlayer == (short)playerId)
                         {
                             pairingIndex = slot;
                             break;
@@ -102,16 +102,16 @@ internal partial class TournamentScheduler
                     continue;
                 }
                 TournamentScheduler.Pairing found = this.Pairings[(int)tour][pairingIndex];
-                partner = (int)((found.StartRank == (short)playerId) ? found.EndRank : found.StartRank);
-                CAssert.Check(found.StartRank == (short)playerId || found.EndRank == (short)playerId, "");
+                partner = (int)((found.FirstPlayer == (short)playerId) ? found.SecondPlayer : found.FirstPlayer);
+                CAssert.Check(found.FirstPlayer == (short)playerId || found.SecondPlayer == (short)playerId, "");
             }
             else
             {
                 if (phase != TournamentScheduler.RankPhase.Shown)
                 {
-                    // Outside the shown phase, the previous position is saved in Wins before Pos
+                    // Outside the shown phase, the previous position is saved in Delta before Pos
                     // is cleared. It later becomes a position delta.
-                    compet.Rank[(int)tour][1].Wins = compet.Rank[(int)tour][1].Pos;
+                    compet.Rank[(int)tour][1].Delta = compet.Rank[(int)tour][1].Pos;
                 }
                 compet.Rank[(int)tour][1].Pos = -1;
             }
@@ -138,12 +138,12 @@ internal partial class TournamentScheduler
                 TournamentScheduler.Pairing pairing = (slotIndex != -1) ? this.Pairings[(int)tour][slotIndex] : TournamentScheduler.NullPairing;
                 // If the pair has no stored slot, it is built in a scratch pairing. It only enters
                 // the table later if it beats the weakest stored pairing.
-                if (slotIndex == -1 || pairing.StartRank == -1)
+                if (slotIndex == -1 || pairing.FirstPlayer == -1)
                 {
                     CAssert.Check(!refreshOnly, "");
                     pairing.Reset();
-                    pairing.StartRank = (short)playerId;
-                    pairing.EndRank = (short)gear[entryWeek].Partner;
+                    pairing.FirstPlayer = (short)playerId;
+                    pairing.SecondPlayer = (short)gear[entryWeek].Partner;
                 }
                 else
                 {
@@ -158,9 +158,9 @@ internal partial class TournamentScheduler
                         TournamentScheduler.weekSlots[slotIndex] = (sbyte)weekCount;
                         if (phase != TournamentScheduler.RankPhase.Shown)
                         {
-                            // Outside the shown phase, the previous Pos is kept in Wins. The
+                            // Outside the shown phase, the previous Pos is kept in Delta. The
                             // ranking loop below then turns it into a movement value.
-                            pairing.Wins = pairing.Pos;
+                            pairing.Delta = pairing.Pos;
                         }
                         pairing.Pos = (short)((ushort)slotIndex);
                     }
@@ -321,7 +321,7 @@ internal partial class TournamentScheduler
                     {
                         if ((int)this.Pairings[(int)tour][row].TotalPoint < lowestPoints)
                         {
-                            CAssert.Check(this.Pairings[(int)tour][row].StartRank != -1, "");
+                            CAssert.Check(this.Pairings[(int)tour][row].FirstPlayer != -1, "");
                             lowestPoints = (int)this.Pairings[(int)tour][row].TotalPoint;
                             lowestIndex = row;
                         }
@@ -355,7 +355,7 @@ internal partial class TournamentScheduler
                 {
                     if (this.RankTables[0][last].Counts[(int)tour][1][1] != -1)
                     {
-                        CAssert.Check(this.Pairings[(int)tour][(int)this.RankTables[0][last].Counts[(int)tour][1][1]].StartRank != -1, "");
+                        CAssert.Check(this.Pairings[(int)tour][(int)this.RankTables[0][last].Counts[(int)tour][1][1]].FirstPlayer != -1, "");
                         ConfigStore.Swap<int>(ref this.RankTables[0][j].Counts[(int)tour][1][1], ref this.RankTables[0][last].Counts[(int)tour][1][1]);
                         last--;
                         break;
@@ -392,18 +392,18 @@ internal partial class TournamentScheduler
                     current.Pos = previous.Pos;
                 }
             }
-            // In the shown phase, Wins becomes the old position minus the new one. A pair
+            // In the shown phase, Delta becomes the old position minus the new one. A pair
             // with no earlier position keeps -1. Other phases use 9999 to mean "new".
-            if (phase == TournamentScheduler.RankPhase.Shown && (int)current.Wins != -1)
+            if (phase == TournamentScheduler.RankPhase.Shown && (int)current.Delta != -1)
             {
-                current.Wins -= (short)current.Pos;
+                current.Delta -= (short)current.Pos;
             }
             else if (phase != TournamentScheduler.RankPhase.Shown)
             {
-                current.Wins = 9999;
+                current.Delta = 9999;
             }
-            Competitor first = this.GetPlayer((int)current.StartRank);
-            Competitor second = this.GetPlayer((int)current.EndRank);
+            Competitor first = this.GetPlayer((int)current.FirstPlayer);
+            Competitor second = this.GetPlayer((int)current.SecondPlayer);
             CAssert.Check(first != null && first.Compet != null && second != null && second.Compet != null, "");
             TournamentScheduler.Competition firstCompet = first.Compet[1];
             TournamentScheduler.Competition secondCompet = second.Compet[1];
@@ -426,17 +426,17 @@ internal partial class TournamentScheduler
                 firstCompet.Rank[(int)tour][1].TotalPoint = current.TotalPoint;
                 if (firstCompet.IsJunior)
                 {
-                    this.GetPlayerBank((int)current.StartRank).Gear[1][1].Pos[(int)tour][1] = (short)firstPos;
+                    this.GetPlayerBank((int)current.FirstPlayer).Gear[1][1].Pos[(int)tour][1] = (short)firstPos;
                 }
                 if (phase != TournamentScheduler.RankPhase.Shown)
                 {
-                    if (firstCompet.Rank[(int)tour][1].Wins == -1)
+                    if (firstCompet.Rank[(int)tour][1].Delta == -1)
                     {
-                        firstCompet.Rank[(int)tour][1].Wins = 9999;
+                        firstCompet.Rank[(int)tour][1].Delta = 9999;
                     }
                     else
                     {
-                        firstCompet.Rank[(int)tour][1].Wins -= (short)firstPos;
+                        firstCompet.Rank[(int)tour][1].Delta -= (short)firstPos;
                     }
                 }
             }
@@ -447,17 +447,17 @@ internal partial class TournamentScheduler
                 secondCompet.Rank[(int)tour][1].TotalPoint = current.TotalPoint;
                 if (secondCompet.IsJunior)
                 {
-                    this.GetPlayerBank((int)current.EndRank).Gear[1][1].Pos[(int)tour][1] = (short)secondPos;
+                    this.GetPlayerBank((int)current.SecondPlayer).Gear[1][1].Pos[(int)tour][1] = (short)secondPos;
                 }
                 if (phase != TournamentScheduler.RankPhase.Shown)
                 {
-                    if (secondCompet.Rank[(int)tour][1].Wins == -1)
+                    if (secondCompet.Rank[(int)tour][1].Delta == -1)
                     {
-                        secondCompet.Rank[(int)tour][1].Wins = 9999;
+                        secondCompet.Rank[(int)tour][1].Delta = 9999;
                     }
                     else
                     {
-                        secondCompet.Rank[(int)tour][1].Wins -= (short)secondPos;
+                        secondCompet.Rank[(int)tour][1].Delta -= (short)secondPos;
                     }
                 }
             }
@@ -745,7 +745,7 @@ internal partial class TournamentScheduler
                                 }
                                 if (phase != TournamentScheduler.RankPhase.Shown)
                                 {
-                                    rank.Wins = rank.Pos;
+                                    rank.Delta = rank.Pos;
                                 }
                                 // Pos is set temporarily to the player's insertion row. The real
                                 // position is written after sorting.
@@ -768,7 +768,7 @@ internal partial class TournamentScheduler
                             Competitor ranked = this.GetPlayer(rankedId);
                             TournamentScheduler.RankEntry entry = ranked.Compet[kind].Rank[(int)tour][race];
                             entry.Pos = (short)n;
-                            entry.Losses = (short)n;
+                            entry.Order = (short)n;
                             if (n != 0)
                             {
                                 TournamentScheduler.RankEntry previous = this.GetPlayer((int)this.RankTables[0][n - 1].Counts[(int)tour][kind][race]).Compet[kind].Rank[(int)tour][race];
@@ -782,19 +782,19 @@ internal partial class TournamentScheduler
                             }
                             if (phase != TournamentScheduler.RankPhase.Shown)
                             {
-                                // Wins holds the earlier position and becomes a position delta. In
+                                // Delta holds the earlier position and becomes a position delta. In
                                 // the Unknown phase it is reset to zero.
                                 if (phase == TournamentScheduler.RankPhase.Unknown)
                                 {
-                                    entry.Wins = 0;
+                                    entry.Delta = 0;
                                 }
-                                else if (entry.Wins == -1)
+                                else if (entry.Delta == -1)
                                 {
-                                    entry.Wins = 0;
+                                    entry.Delta = 0;
                                 }
                                 else
                                 {
-                                    entry.Wins -= entry.Pos;
+                                    entry.Delta -= entry.Pos;
                                 }
                             }
                             CPlayerBnk rankedBank = this.GetPlayerBank((int)ranked.TourNum);
@@ -848,7 +848,7 @@ internal partial class TournamentScheduler
                 {
                     break;
                 }
-                CAssert.Check(this.Pairings[(int)tour][slot].StartRank != -1, "");
+                CAssert.Check(this.Pairings[(int)tour][slot].FirstPlayer != -1, "");
             }
             count = i;
         }

@@ -1098,7 +1098,7 @@ internal partial class TournamentScheduler
                     Competitor leader = this.GetPlayer(candidate.Points3);
                     // The entry is allowed only if the candidate's Points3 player has fewer losses
                     // than the player's best position.
-                    if (leader.Compet[b].Rank[(int)((sbyte)category.Tour)][0].Losses < bestPos)
+                    if (leader.Compet[b].Rank[(int)((sbyte)category.Tour)][0].Order < bestPos)
                     {
                         // A move from a Primary tour to a Secondary one is never offered.
                         if (candidateCategory.Tour != TourLevel.Secondary || category.Tour != TourLevel.Primary)

@@ -277,7 +277,7 @@ internal partial class TournamentScheduler
 							RankingEntry ranking = snapshot.Groups[week][n][k];
 							ranking.Pos = bank.Gear[n][1].Pos[m][k];
 							ranking.Points = bank.Gear[n][1].Points[m][k];
-							ranking.Rating = player.Compet[n].Rank[m][k].Wins;
+							ranking.Rating = player.Compet[n].Rank[m][k].Delta;
 							ranking.Seed4 = (sbyte)player.Compet[n].Rank[m][k].Group3;
 						}
 					}
@@ -360,14 +360,14 @@ internal partial class TournamentScheduler
 				}
 				float rankRoot = Mathf.Sqrt((float)(competition.Rank[0][0].Pos + 2) * 0.5f);
 				int divisor = competition.Rank[0][0].Pos + (int)this.ReputationWeights[2];
-				if (competition.Rank[0][0].Wins > 0)
+				if (competition.Rank[0][0].Delta > 0)
 				{
-					divisor += competition.Rank[0][0].Wins;
+					divisor += competition.Rank[0][0].Delta;
 				}
 				// This is an exponential decay by weights[0], plus a term falling with the average
 				// of current and best rank, plus a wins term damped by sqrt((pos+2)/2) and by
 				// pos+weights[2]+wins.
-				competition.Reputation = competition.Reputation * this.ReputationWeights[0] + (this.ReputationWeights[1] / ((float)(competition.Rank[0][0].Pos + (int)competition.BestRank) * 0.5f + this.ReputationWeights[2]) + (float)competition.Rank[0][0].Wins * this.ReputationWeights[3] / (rankRoot * (float)divisor)) * scale;
+				competition.Reputation = competition.Reputation * this.ReputationWeights[0] + (this.ReputationWeights[1] / ((float)(competition.Rank[0][0].Pos + (int)competition.BestRank) * 0.5f + this.ReputationWeights[2]) + (float)competition.Rank[0][0].Delta * this.ReputationWeights[3] / (rankRoot * (float)divisor)) * scale;
 				competition.Reputation = Mathf.Max(competition.Reputation, minReputation);
 			}
 		}

@@ -571,12 +571,12 @@ internal partial class TournamentScheduler {
                         ArchiveRanks[type][j] = fixture.BnkNum;
                         if (type == 1 && competitor.Partner[1] != -1) {
                           ArchiveRanks[1][competitor.Partner[1]] = fixture.BnkNum;
-                          int ownLosses = competitor.Compet[1].Rank[(int) category.Tour][0].Losses;
-                          short partnerLosses = GetPlayer(competitor.Partner[1]).Compet[1].Rank[(int) category.Tour][0].Losses;
-                          // The pair is entered under the partner with the lower losses value. The
+                          int ownOrder = competitor.Compet[1].Rank[(int) category.Tour][0].Order;
+                          short partnerOrder = GetPlayer(competitor.Partner[1]).Compet[1].Rank[(int) category.Tour][0].Order;
+                          // The pair is entered under the partner with the lower ranking order. The
                           // assert expects that to be the human.
-                          CAssert.Check(partnerLosses > ownLosses, "");
-                          if (partnerLosses < ownLosses) {
+                          CAssert.Check(partnerOrder > ownOrder, "");
+                          if (partnerOrder < ownOrder) {
                             j = competitor.Partner[1];
                           }
                         }
@@ -822,7 +822,7 @@ internal partial class TournamentScheduler {
                                   // Qualifying entrants must rank below the main draw's weakest
                                   // direct entrant (Points3), except on junior, Retired3 or
                                   // rotated entries.
-                                  CAssert.Check(fixture.Points3 == -1 || category.Tour == TourLevel.Junior || category.LevelInfo == CategoryKind.Retired3 || i >= GetPlayer(fixture.Points3).Compet[type].Rank[(int) category.Tour][0].Losses || i >= rotateFrom, "");
+                                  CAssert.Check(fixture.Points3 == -1 || category.Tour == TourLevel.Junior || category.LevelInfo == CategoryKind.Retired3 || i >= GetPlayer(fixture.Points3).Compet[type].Rank[(int) category.Tour][0].Order || i >= rotateFrom, "");
                                   if (type == 1 && !partnerHuman && FindNewPartner(j, fixture.BnkNum + QualifOffset) == -1) {
                                     continue;
                                   }
@@ -915,19 +915,19 @@ internal partial class TournamentScheduler {
                   // juniors.
                   int minRank = (int) (info.GetBestPlayer() * 0.5f);
                   if (stage == Handedness.Right) {
-                    int topLosses;
+                    int topOrder;
                     if (fixture.Points3 != -1) {
-                      topLosses = GetPlayer(fixture.Points3).Compet[type].Rank[(int) category.Tour][0].Losses;
+                      topOrder = GetPlayer(fixture.Points3).Compet[type].Rank[(int) category.Tour][0].Order;
                     } else {
-                      topLosses = 0;
+                      topOrder = 0;
                     }
                     if (type == 1) {
-                      topLosses >>= 1;
+                      topOrder >>= 1;
                     }
                     if (category.Tour == TourLevel.Junior) {
-                      topLosses >>= 1;
+                      topOrder >>= 1;
                     }
-                    minRank = Mathf.Max(minRank, topLosses);
+                    minRank = Mathf.Max(minRank, topOrder);
                   }
                   CAssert.Check(minRank >= 0, "");
                   if (minRank < 0) {
@@ -958,7 +958,7 @@ internal partial class TournamentScheduler {
                                 if (type != 0 || CheckPartnerConflict(competitor, draw.BnkNum, refWeek)) {
                                   if (competitor.Rating == -1 || competitor.Rating == draw.BnkNum || stage == Handedness.Left3 && !HasLaterRound(j, week + 1)) {
                                     if (type == 1) {
-                                      if (category.Tour == TourLevel.Senior && (bank.GetSingleDouble(-2) == -1f || competitor.Compet[0].Rank[0][0].Losses < minRank * BaseScale2)) {
+                                      if (category.Tour == TourLevel.Senior && (bank.GetSingleDouble(-2) == -1f || competitor.Compet[0].Rank[0][0].Order < minRank * BaseScale2)) {
                                         continue;
                                       }
                                       if (CanTakePartner(bank.Junior ? TourLevel.Junior : TourLevel.Senior, j, true, true)) {
@@ -999,8 +999,8 @@ internal partial class TournamentScheduler {
                                           // the entrant ranks below the weakest seed.
                                           draw.Seed[freeSlot] = -4;
                                         } else if (draw.Points3 != -1) {
-                                          int seedLosses = GetPlayer(draw.Points3).Compet[type].Rank[(int) category.Tour][0].Losses;
-                                          if (rankPos > seedLosses) {
+                                          int seedOrder = GetPlayer(draw.Points3).Compet[type].Rank[(int) category.Tour][0].Order;
+                                          if (rankPos > seedOrder) {
                                             draw.Seed[freeSlot] = -4;
                                           }
                                         }
@@ -1029,12 +1029,12 @@ internal partial class TournamentScheduler {
                                         }
                                       }
                                       if (stage != Handedness.Left3 && fixture.Points3 != -1) {
-                                        int seedLosses = GetPlayer(fixture.Points3).Compet[type].Rank[(int) category.Tour][0].Losses;
+                                        int seedOrder = GetPlayer(fixture.Points3).Compet[type].Rank[(int) category.Tour][0].Order;
                                         // A qualifying entrant who outranks a direct entrant swaps
                                         // places: the weakest eligible direct entrant, or Points3
                                         // itself, moves down to qualifying.
-                                        if (rankPos < seedLosses) {
-                                          int bestLosses = 30000;
+                                        if (rankPos < seedOrder) {
+                                          int bestOrder = 30000;
                                           int swapSlot = -2;
                                           int swapPlayer = -1;
                                           for (int k = -1; k < RankCounts[type][1][i]; k++) {
@@ -1056,9 +1056,9 @@ internal partial class TournamentScheduler {
                                                     continue;
                                                   }
                                                 }
-                                                int losses = other.Compet[type].Rank[(int) category.Tour][0].Losses;
-                                                if (losses > rankPos) {
-                                                  if (swapSlot == -2 || losses > bestLosses) {
+                                                int order = other.Compet[type].Rank[(int) category.Tour][0].Order;
+                                                if (order > rankPos) {
+                                                  if (swapSlot == -2 || order > bestOrder) {
                                                     if (k == -1) {
                                                       for (int m = 0; m < RankCounts[type][1][i]; m++) {
                                                         if (fixture.Match[m >> 1].Player[m & 1] == fixture.Points3) {
@@ -1068,10 +1068,10 @@ internal partial class TournamentScheduler {
                                                       }
                                                       CAssert.Check(swapSlot != -2, "");
                                                       swapPlayer = fixture.Points3;
-                                                      bestLosses = seedLosses;
+                                                      bestOrder = seedOrder;
                                                       break;
                                                     }
-                                                    bestLosses = losses;
+                                                    bestOrder = order;
                                                     swapSlot = k;
                                                     swapPlayer = candidate;
                                                   }
@@ -1145,16 +1145,16 @@ internal partial class TournamentScheduler {
                                             AddToDraw(fixture, swapSlot, j, type);
                                             // When the weakest direct entrant moved out, Points3
                                             // is recomputed as the main-draw entrant with the
-                                            // highest losses value.
+                                            // highest ranking order.
                                             if (swapPlayer == fixture.Points3) {
-                                              bestLosses = 30000;
+                                              bestOrder = 30000;
                                               swapPlayer = -1;
                                               for (int n = 0; n < RankCounts[type][1][i]; n++) {
                                                 int entrant = fixture.Match[n >> 1].Player[n & 1];
-                                                int losses = GetPlayer(entrant).Compet[type].Rank[(int) category.Tour][0].Losses;
-                                                if (swapPlayer == -1 || losses > bestLosses) {
+                                                int order = GetPlayer(entrant).Compet[type].Rank[(int) category.Tour][0].Order;
+                                                if (swapPlayer == -1 || order > bestOrder) {
                                                   swapPlayer = entrant;
-                                                  bestLosses = losses;
+                                                  bestOrder = order;
                                                 }
                                               }
                                               fixture.Points3 = (short) swapPlayer;

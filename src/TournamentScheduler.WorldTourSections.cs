@@ -466,7 +466,7 @@ internal partial class TournamentScheduler
 					{
 						goalCompet = (int)state.GoalCompet;
 					}
-					goalSection.emh(goalKey, (double)compet[goalCompet].Rank[(int)state.GoalTour][0].Losses, ConfigStore.Config);
+					goalSection.emh(goalKey, (double)compet[goalCompet].Rank[(int)state.GoalTour][0].Order, ConfigStore.Config);
 					iniSection.emh("GoalTour", (double)((sbyte)state.GoalTour), ConfigStore.Config);
 					iniSection.emi("CancelContractWarning", this.GetCompetitionReputation(competitor) < state.Value || state.Cash < 0, ConfigStore.Config);
 					if ((int)state.Forfeit == 0)

@@ -1168,8 +1168,8 @@ internal partial class TournamentScheduler
 	}
 
 	/// <summary>
-	/// Returns the slot that holds this rank pair in either order, or else the first free slot
-	/// (StartRank -1) among the 200. It returns -1 when the pair is absent and the table is full.
+	/// Returns the slot that holds this pair of players in either order, or else the first free slot
+	/// (FirstPlayer -1) among the 200. It returns -1 when the pair is absent and the table is full.
 	/// </summary>
 	internal int FindPairingSlot(TourLevel level, int first, int second)
 	{
@@ -1180,11 +1180,11 @@ internal partial class TournamentScheduler
 		}
 		for (int i = 0; i < 200; i++)
 		{
-			if (first == this.Pairings[(int)level][i].StartRank && second == this.Pairings[(int)level][i].EndRank)
+			if (first == this.Pairings[(int)level][i].FirstPlayer && second == this.Pairings[(int)level][i].SecondPlayer)
 			{
 				return i;
 			}
-			if (result == -1 && this.Pairings[(int)level][i].StartRank == -1)
+			if (result == -1 && this.Pairings[(int)level][i].FirstPlayer == -1)
 			{
 				result = i;
 			}

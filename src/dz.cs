@@ -796,7 +796,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
             int _nb = 0;
 
             for (int i = 0; i < CGame.WorldTour.Pairings[(int)_fetType].Length; ++i) {
-                int _item = CGame.WorldTour.Pairings[(int)_fetType][i].StartRank;
+                int _item = CGame.WorldTour.Pairings[(int)_fetType][i].FirstPlayer;
 
                 // -1 marks an empty pairing slot and is never counted.
                 if (_item != -1) {

@@ -134,7 +134,7 @@ public class CareerTests
 			{
 				foreach (TournamentScheduler.RankEntry rank in competition.Rank.SelectMany(ranks => ranks))
 				{
-					rankings.Add(player.TourNum + ": " + rank.Pos + " " + rank.Losses + " " + rank.TotalPoint + " " + rank.TotalBonus + " " + rank.Group3);
+					rankings.Add(player.TourNum + ": " + rank.Pos + " " + rank.Order + " " + rank.TotalPoint + " " + rank.TotalBonus + " " + rank.Group3);
 				}
 			}
 		}
