@@ -934,8 +934,8 @@ internal partial class TournamentScheduler
 			this.LoadMatchFile("LastLoaded.match", true);
 		}
 		ConfigStore.Config.eni(this.SaveKeyPrefix, "NbSet", (double)((court.FadeFrames != 0) ? court.FadeFrames : count));
-		// The previous slot map is kept as the input map before the seat map is rebuilt from
-		// identity.
+		// The input map is the slot map itself (one array, as CGameTe's online start has it), so
+		// the seat map rebuilt below from identity is the map that the input reads.
 		CGameTe.PlayerInputMap = CGameTe.PlayerSlotMap;
 		int[] previousSlots = new int[9];
 		int[] targetSlots = new int[9];
