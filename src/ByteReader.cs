@@ -12,7 +12,7 @@ internal class ByteReader
 	private int m_Position;
 
 	// When the packet arrived (ms, ConfigStore.dzg).
-	internal double igj;
+	internal double ReceivedAt;
 
 	internal ByteReader(byte[] data, int length)
 	{
@@ -47,24 +47,24 @@ internal class ByteReader
 		return at;
 	}
 
-	internal byte dpm()
+	internal byte ReadByte()
 	{
 		return this.m_Data[this.Take(1)];
 	}
 
 	internal byte dpq()
 	{
-		return this.dpm();
+		return this.ReadByte();
 	}
 
 	internal sbyte dpn()
 	{
-		return (sbyte)this.dpm();
+		return (sbyte)this.ReadByte();
 	}
 
 	internal bool dpo()
 	{
-		return this.dpm() != 0;
+		return this.ReadByte() != 0;
 	}
 
 	internal ushort dpl()
@@ -72,7 +72,7 @@ internal class ByteReader
 		return BitConverter.ToUInt16(this.m_Data, this.Take(2));
 	}
 
-	internal short dpk()
+	internal short ReadShort()
 	{
 		return BitConverter.ToInt16(this.m_Data, this.Take(2));
 	}

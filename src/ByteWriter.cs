@@ -5,7 +5,7 @@ using System.Text;
 // The finished packet goes out through the network layer's Sender.
 internal class ByteWriter
 {
-	// The network layer's way out: the packet, its channel (hx), its header (a MatchState2.s, or null
+	// The network layer's way out: the packet, its channel (PacketChannel), its header (a MatchState2.s, or null
 	// when the header was written in), the state to pass on, and whether to send at once.
 	internal static Action<ByteWriter, object, object, object, bool> Sender;
 
@@ -44,48 +44,48 @@ internal class ByteWriter
 		this.m_Length += bytes.Length;
 	}
 
-	internal void dpy(byte value)
+	internal void WriteByte(byte value)
 	{
 		this.Put(new byte[] { value });
 	}
 
-	internal void dpx(sbyte value)
+	internal void WriteSByte(sbyte value)
 	{
-		this.dpy((byte)value);
+		this.WriteByte((byte)value);
 	}
 
-	internal void dpw(bool value)
+	internal void WriteBool(bool value)
 	{
-		this.dpy(value ? (byte)1 : (byte)0);
+		this.WriteByte(value ? (byte)1 : (byte)0);
 	}
 
-	internal void dqa(ushort value)
-	{
-		this.Put(BitConverter.GetBytes(value));
-	}
-
-	internal void dpz(short value)
+	internal void WriteUShort(ushort value)
 	{
 		this.Put(BitConverter.GetBytes(value));
 	}
 
-	internal void dqb(int value)
+	internal void WriteShort(short value)
 	{
 		this.Put(BitConverter.GetBytes(value));
 	}
 
-	internal void dqd(long value)
+	internal void WriteInt(int value)
 	{
 		this.Put(BitConverter.GetBytes(value));
 	}
 
-	internal void dqe(string value)
+	internal void WriteLong(long value)
+	{
+		this.Put(BitConverter.GetBytes(value));
+	}
+
+	internal void WriteString(string value)
 	{
 		this.Put(Encoding.UTF8.GetBytes(value ?? string.Empty));
-		this.dpy(0);
+		this.WriteByte(0);
 	}
 
-	internal void dpu(object channel, object header, object state, bool flush)
+	internal void SendWithHeader(object channel, object header, object state, bool flush)
 	{
 		if (ByteWriter.Sender != null)
 		{
@@ -93,8 +93,8 @@ internal class ByteWriter
 		}
 	}
 
-	internal void dpt(object channel, object state, bool flush)
+	internal void Send(object channel, object state, bool flush)
 	{
-		this.dpu(channel, null, state, flush);
+		this.SendWithHeader(channel, null, state, flush);
 	}
 }

@@ -262,8 +262,8 @@ internal partial class CCourt
       bool flag = CGameTe.ReplaySystem.IsRecording || this.Phase != default (MatchPhase) && ((int) this.Phase < 4 || this.CallIndex == 0);
       if (mode >= CourtPhase.btg)
       {
-        br zoomStart = (br) CGameTe.ZoomStartEntry.cmc();
-        if (zoomStart == br.bto || zoomStart == br.btn && this.Phase == default (MatchPhase) && (int) this.ActionMode >= 3)
+        ZoomStartMode zoomStart = (ZoomStartMode) CGameTe.ZoomStartEntry.cmc();
+        if (zoomStart == ZoomStartMode.bto || zoomStart == ZoomStartMode.btn && this.Phase == default (MatchPhase) && (int) this.ActionMode >= 3)
           flag = true;
       }
       int index4 = -1;
@@ -715,7 +715,7 @@ internal partial class CCourt
             CCourt.FarView.ivr += 250f * zoom;
             CCourt.FarView.ivq -= 125f * zoom;
             CCourt.FarView.ivs += 62.5f * zoom;
-            CCourt.FarView.eea(CCourt.CourtRect);
+            CCourt.FarView.ClipTo(CCourt.CourtRect);
             if (this.Ball2.IsSecondBounce())
               smoothY = 0.985f;
           }

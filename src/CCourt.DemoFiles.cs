@@ -57,24 +57,24 @@ internal partial class CCourt
 		{
 			if (ActiveSideCount != 0)
 			{
-				if (ReturnBlock[LastHitPlayer & 1] == FadeFrames - 1 && HasFlag(global::bn.bsl))
+				if (ReturnBlock[LastHitPlayer & 1] == FadeFrames - 1 && HasFlag(global::ReplayStopFlags.bsl))
 				{
 					return true;
 				}
-				if (HasFlag(global::bn.bsj))
+				if (HasFlag(global::ReplayStopFlags.bsj))
 				{
 					return true;
 				}
 			}
-			if (BallTrail == AnnouncementType.bpp && HasFlag(global::bn.bsl))
+			if (BallTrail == AnnouncementType.bpp && HasFlag(global::ReplayStopFlags.bsl))
 			{
 				return true;
 			}
-			if (BallTrail == AnnouncementType.bpo && HasFlag(global::bn.bsj))
+			if (BallTrail == AnnouncementType.bpo && HasFlag(global::ReplayStopFlags.bsj))
 			{
 				return true;
 			}
-			if (HasFlag(global::bn.bsi))
+			if (HasFlag(global::ReplayStopFlags.bsi))
 			{
 				return true;
 			}
@@ -83,40 +83,40 @@ internal partial class CCourt
 		{
 			if (ActiveSideCount != 0)
 			{
-				if (ReturnBlock[LastBounceSide & 1] == FadeFrames - 1 && HasFlag(global::bn.bsl))
+				if (ReturnBlock[LastBounceSide & 1] == FadeFrames - 1 && HasFlag(global::ReplayStopFlags.bsl))
 				{
 					return true;
 				}
-				if (HasFlag(global::bn.bsj))
+				if (HasFlag(global::ReplayStopFlags.bsj))
 				{
 					return true;
 				}
 			}
-			if (BallTrail == AnnouncementType.bpk && HasFlag(global::bn.bsl))
+			if (BallTrail == AnnouncementType.bpk && HasFlag(global::ReplayStopFlags.bsl))
 			{
 				return true;
 			}
-			if (BallTrail == AnnouncementType.bpb && HasFlag(global::bn.bsj))
+			if (BallTrail == AnnouncementType.bpb && HasFlag(global::ReplayStopFlags.bsj))
 			{
 				return true;
 			}
-			if (HasFlag(global::bn.bsh))
+			if (HasFlag(global::ReplayStopFlags.bsh))
 			{
 				return true;
 			}
 		}
-		if (IsServeReady() && HasFlag(global::bn.bsk))
+		if (IsServeReady() && HasFlag(global::ReplayStopFlags.bsk))
 		{
 			return true;
 		}
 		if (ActiveSideCount != 0)
 		{
-			if (HasFlag(global::bn.bsm))
+			if (HasFlag(global::ReplayStopFlags.bsm))
 			{
 				return true;
 			}
 		}
-		else if (FaultCounts[0] == 3 && FaultCounts[1] == 3 && HasFlag(global::bn.bsn))
+		else if (FaultCounts[0] == 3 && FaultCounts[1] == 3 && HasFlag(global::ReplayStopFlags.bsn))
 		{
 			return true;
 		}

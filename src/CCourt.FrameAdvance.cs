@@ -252,9 +252,9 @@ internal partial class CCourt
       replay.IsPaused = true;
       replay.IsPlaybackPaused = false;
       this.IsChallengeOpen = true;
-      // Random state is pushed before re-simulation and popped afterwards (eff), so predicted
+      // Random state is pushed before re-simulation and popped afterwards (PopState), so predicted
       // frames do not consume the live court's random sequence.
-      GameSettings.m_Random.efg();
+      GameSettings.m_Random.PushState();
       // The shared match timer is advanced once per re-simulated frame below, so it is saved here
       // and restored after the loop; without the restore the live court would jump ahead by
       // LobCount frames.
@@ -418,7 +418,7 @@ internal partial class CCourt
       }
       PlayerController.Court = this;
       this.IsChallengeOpen = false;
-      GameSettings.m_Random.eff();
+      GameSettings.m_Random.PopState();
       CGameTe.MatchTimer = savedTime;
     }
     else if (this.IsCameraSmoothed)

@@ -159,7 +159,7 @@ Transform judge = CrowdObjects[i].Transform;
 bool active = FlagsPerPlayer[ConfigStore.dzm(i >= 0x5)];
 // Each group of five judges is split by i % 5, where values 0 to 2 are baseline slots and 3 and 4
 // are side-line slots.
-bb line = (bb)(i % 0x5);
+LineJudgePost line = (LineJudgePost)(i % 0x5);
 Vector3 euler = Vector3.zero;
 if ((int)line < 0x3)
 {
@@ -170,7 +170,7 @@ position.y = Stadium.GetLineJudgeY(i >= 0x5);
 else
 {
 position.x = Stadium.GetLineJudgeX();
-position.y = line == bb.boh ? 0x4a5 : 0x280;
+position.y = line == LineJudgePost.boh ? 0x4a5 : 0x280;
 euler.y = position.x < 0f ? -90f : 90f;
 }
 // Judges from index 5 on stand at the far end, so y is mirrored and baseline judges are turned to

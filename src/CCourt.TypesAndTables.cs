@@ -1006,8 +1006,8 @@ internal partial class CCourt
 		if (inPixels)
 		{
 			Vector3 vector = camera.ViewCamera.WorldToScreenPoint(worldPoint);
-			screenX = RectUtil.cua(vector.x);
-			screenY = RectUtil.cuc(vector.y);
+			screenX = RectUtil.ScreenToMenuX(vector.x);
+			screenY = RectUtil.ScreenToMenuY(vector.y);
 			return vector.z;
 		}
 		Vector3 vector2 = camera.ViewCamera.WorldToViewportPoint(worldPoint);

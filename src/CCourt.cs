@@ -172,7 +172,7 @@ internal partial class CCourt
 
     internal CourtFlags2 CurrentOverlay;
 
-    internal bn CourtFlags;
+    internal ReplayStopFlags CourtFlags;
 
     internal float ElapsedSeconds;
 
@@ -491,7 +491,7 @@ internal partial class CCourt
         return Phase != MatchPhase.bjv;
     }
 
-    internal bool HasFlag(bn flag)
+    internal bool HasFlag(ReplayStopFlags flag)
     {
         return (CourtFlags & flag) != 0;
     }

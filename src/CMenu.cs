@@ -214,7 +214,7 @@ internal class CMenu : ListNode
 			case "item":
 				if (item != null)
 				{
-					y = (int)item.Layout.jo.y + LayoutBox.Step;
+					y = (int)item.Layout.Position.y + LayoutBox.Step;
 				}
 				// A full column goes on in the next one.
 				if (y > (int)RectUtil.Height - LayoutBox.Step)
@@ -226,7 +226,7 @@ internal class CMenu : ListNode
 				item.Menu = this;
 				item.Text = rest;
 				item.Layout.lu = rest;
-				item.Layout.jo = new Vector2((float)x, (float)y);
+				item.Layout.Position = new Vector2((float)x, (float)y);
 				this.hla = data.Items.Length;
 				Array.Resize(ref data.Items, data.Items.Length + 1);
 				data.Items[this.hla] = item;
@@ -237,13 +237,13 @@ internal class CMenu : ListNode
 					Debug.LogWarningFormat("Warning: '{0}' before the first item of menu '{1}'\n", line, this.Name);
 					break;
 				}
-				int ix = (int)item.Layout.jo.x;
-				int iy = (int)item.Layout.jo.y;
+				int ix = (int)item.Layout.Position.x;
+				int iy = (int)item.Layout.Position.y;
 				bool button = item.IsButton;
 				string flag = word.ToLowerInvariant();
 				if (Localizer.Manager.TranslateFlagCommand(item, ref flag, line, ref pos, this, ref ix, ref iy, ref button))
 				{
-					item.Layout.jo = new Vector2((float)ix, (float)iy);
+					item.Layout.Position = new Vector2((float)ix, (float)iy);
 					item.IsButton = button;
 				}
 				else
@@ -414,7 +414,7 @@ internal class CMenu : ListNode
 			string value = item.Params.Entry.GetText() + ((item == Localizer.Typing) ? "_" : string.Empty);
 			if (value.Length > 0)
 			{
-				RectUtil.Label(new Rect(offset.x + box.jo.x + box.Area.width + 20f, offset.y + box.jo.y, (float)(LayoutBox.Column - 440), box.Area.height), value);
+				RectUtil.Label(new Rect(offset.x + box.Position.x + box.Area.width + 20f, offset.y + box.Position.y, (float)(LayoutBox.Column - 440), box.Area.height), value);
 			}
 			if (chosen)
 			{

@@ -581,15 +581,15 @@ internal class CPlayerBnk {
 					// Category 2 skills are scored nonlinearly and category 0 skills are added
 					// raw. Category 1 skills count only when the flag is on and the bank is not
 					// the human's.
-					fi skGroup = (fi)SkillCategories[i];
+					SkillCountMode skGroup = (SkillCountMode)SkillCategories[i];
                 	switch (skGroup) {
-					case fi.fza:
+					case SkillCountMode.fza:
 						skSum += SkillToScore(value);
                 		break;
-					case fi.dtq:
+					case SkillCountMode.dtq:
 						skSum += value;
                 		break;
-					case fi.fyz:
+					case SkillCountMode.fyz:
 						if (CGame.TeEnabled && !isMatch) {
 							skSum += value;
 						}

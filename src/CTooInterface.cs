@@ -17,12 +17,12 @@ internal class CTooInterface
 	internal float[] Axes;
 
 	// The state of each input after the last poll.
-	internal ButtonState[] bzw;
+	internal ButtonState[] InputStates;
 
-	// Dead zone of the analog axes (hcs) and the aim spread of the interface (bzg).
-	internal float hcs;
+	// The dead zone of the analog axes (DeadZone) and the aim spread of the interface (AimSpread).
+	internal float DeadZone;
 
-	internal float bzg;
+	internal float AimSpread;
 
 	private int m_Polls;
 
@@ -31,11 +31,11 @@ internal class CTooInterface
 		this.Name = name;
 		this.Buttons = new bool[count];
 		this.Axes = new float[count];
-		this.bzw = ArrayUtil.CreateArray<ButtonState>(count, true);
+		this.InputStates = ArrayUtil.CreateArray<ButtonState>(count, true);
 		if (bindings != null)
 		{
-			this.hcs = bindings.GetFloat("DeadZone", keyboard ? 0f : 0.25f, false);
-			this.bzg = bindings.GetFloat("Spread", 0f, false);
+			this.DeadZone = bindings.GetFloat("DeadZone", keyboard ? 0f : 0.25f, false);
+			this.AimSpread = bindings.GetFloat("Spread", 0f, false);
 			if (keyboard)
 			{
 				this.Device = new CTooInterface.InputDevice(this, bindings);
@@ -55,15 +55,15 @@ internal class CTooInterface
 			this.Device.Update();
 		}
 		this.m_Polls++;
-		for (int i = 0; i < this.bzw.Length; i++)
+		for (int i = 0; i < this.InputStates.Length; i++)
 		{
-			this.bzw[i].Update(this.Buttons[i], this.m_Polls);
+			this.InputStates[i].Update(this.Buttons[i], this.m_Polls);
 		}
 	}
 
 	internal ButtonState.Phase GetButtonState(int a)
 	{
-		return this.bzw[a].State;
+		return this.InputStates[a].State;
 	}
 
 	internal ButtonState.b cyh(int a)
@@ -72,13 +72,13 @@ internal class CTooInterface
 	}
 
 	// 1 while the input is down; with b, also at the poll it was released, so a short tap counts.
-	internal int cyf(int a, bool b)
+	internal int GetDown(int a, bool b)
 	{
-		return (this.bzw[a].IsDown || (b && this.bzw[a].State == ButtonState.Phase.Released)) ? 1 : 0;
+		return (this.InputStates[a].IsDown || (b && this.InputStates[a].State == ButtonState.Phase.Released)) ? 1 : 0;
 	}
 
 	// The input's axis value, 0 to 1.
-	internal float cyg(int a)
+	internal float GetAxis(int a)
 	{
 		return this.Axes[a];
 	}

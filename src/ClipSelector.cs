@@ -6,7 +6,7 @@ internal class ClipSelector
 
 	// Sets the matrix to the rotation about the unit vector axis whose sine and cosine are given
 	// (Rodrigues' formula: cos I + sin [axis]x + (1 - cos) axis axis^T).
-	internal void crq(FixedVector axis, Fixed sin, Fixed cos)
+	internal void SetRotation(FixedVector axis, Fixed sin, Fixed cos)
 	{
 		Fixed rest = Fixed.Subtract(1, cos);
 		Fixed[] a = new Fixed[] { axis.x, axis.y, axis.d };
@@ -32,7 +32,7 @@ internal class ClipSelector
 	}
 
 	// The matrix times the vector.
-	internal static FixedVector cru(ClipSelector g, FixedVector v)
+	internal static FixedVector Rotate(ClipSelector g, FixedVector v)
 	{
 		Fixed[] m = g.m;
 		return new FixedVector(

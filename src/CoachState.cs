@@ -1270,20 +1270,20 @@ internal class CoachState
 
 			internal void SaveProfile(ByteWriter a)
 			{
-				a.dpy((byte)this.Soul);
-				a.dpx(this.Level);
-				a.dpy(this.SubLevel);
-				a.dpw(this.Female);
-				a.dpy((byte)this.AutoPos);
+				a.WriteByte((byte)this.Soul);
+				a.WriteSByte(this.Level);
+				a.WriteByte(this.SubLevel);
+				a.WriteBool(this.Female);
+				a.WriteByte((byte)this.AutoPos);
 			}
 
 			internal void LoadProfile(ByteReader a)
 			{
-				this.Soul = (PlayerRole)a.dpm();
+				this.Soul = (PlayerRole)a.ReadByte();
 				this.Level = a.dpn();
-				this.SubLevel = a.dpm();
+				this.SubLevel = a.ReadByte();
 				this.Female = a.dpo();
-				this.AutoPos = (AutoPosition)a.dpm();
+				this.AutoPos = (AutoPosition)a.ReadByte();
 			}
 
 			internal PlayerRole Soul;

@@ -1,2 +1,2 @@
-// CourtFlagKind is the other name the code uses for bn.
-global using CourtFlagKind = bn;
+// CourtFlagKind is the other name the code uses for ReplayStopFlags.
+global using CourtFlagKind = ReplayStopFlags;

@@ -549,7 +549,7 @@ internal class FileUtil
 
 	internal static void ehf(AssetNode.AssetBundleRef bundle, bool diskFirst)
 	{
-		FileUtil.ehg((bundle != null) ? bundle.dvp : null, diskFirst);
+		FileUtil.ehg((bundle != null) ? bundle.Bundle : null, diskFirst);
 	}
 
 	internal static void ehh()

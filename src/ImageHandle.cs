@@ -6,7 +6,7 @@ using UnityEngine;
 internal struct ImageHandle
 {
 	// A texture is set.
-	internal bool itv;
+	internal bool IsSet;
 
 	internal int Width;
 
@@ -19,8 +19,8 @@ internal struct ImageHandle
 
 	internal void Set(Texture2D texture, int mip)
 	{
-		this.itv = texture != null;
-		if (!this.itv)
+		this.IsSet = texture != null;
+		if (!this.IsSet)
 		{
 			this.Width = this.Height = this.PixelSize = 0;
 			return;
@@ -36,7 +36,7 @@ internal struct ImageHandle
 	internal void Set(Texture2D texture, NativeArray<byte> data, int mip)
 	{
 		this.Set(texture, mip);
-		this.itv &= data.IsCreated;
+		this.IsSet &= data.IsCreated;
 	}
 
 	// Index of pixel (x, y) in the rows of the image.
@@ -45,7 +45,7 @@ internal struct ImageHandle
 		return y * this.Width + x;
 	}
 
-	internal void dyq()
+	internal void Clear()
 	{
 		this = default(ImageHandle);
 	}

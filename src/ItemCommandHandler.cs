@@ -283,7 +283,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
             PlayerController player = players[SelectedSlot];
 
             Rect rect = host.htd.gqw;
-            rect.position += offset + host.htd.jo;
+            rect.position += offset + host.htd.Position;
 
             Camera camera = GameSettings.m_pCurrent.m_CameraMenu3D;
             bool isModelMode = host.htf.dmr(0);
@@ -320,7 +320,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                     // The rect's y is flipped so it measures from the bottom, because
                     // Camera.pixelRect uses screen coordinates that start at the bottom left. The
                     // rect is then grown by scale around its centre.
-                    rect = RectUtil.cui(rect);
+                    rect = RectUtil.ToScreenRect(rect);
                     rect.y = Screen.height - rect.yMax;
                     rect.position = rect.center - rect.size * scale * 0.5f;
                     rect.size *= scale;
@@ -370,7 +370,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
     {
         if ((object)artSet != null)
         {
-            ((gr)artSet).cwr();
+            ((TextureGroup)artSet).cwr();
             artSet = null;
         }
         ClearArtCache();
@@ -714,12 +714,12 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                     call.hso.dmx(DemoNameCache[(int)listIndex2][index], -1, false);
                 return false;
             case CommandId.DemoSkip:
-                bn demoFilters = bn.bsg;
+                ReplayStopFlags demoFilters = ReplayStopFlags.bsg;
                 // Parameters 4 to 10 set filter bits 0 to 6.
                 for (int i = 0; i < 7; ++i)
                 {
                     if (call.hso.dmr(4 + i))
-                        demoFilters |= (bn)(1 << i);
+                        demoFilters |= (ReplayStopFlags)(1 << i);
                 }
                 CGameTe.StartReplayMode((Effect)call.hso.dmp(0), call.hso.dmr(1), call.hso.dmr(2), call.hso.dmr(3), demoFilters);
                 return false;
@@ -755,9 +755,9 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 call.hso.dmx((CGameTe.RunGpuBenchmark(out benchmarkScore) * 0.001f).ToString("0.0"), -1, false);
                 if (call.hso.idd > 0)
                 {
-                    ht.FilterSink sink = call.hso.dml(0).ici as ht.FilterSink;
+                    ValueReference.FilterSink sink = call.hso.dml(0).ici as ValueReference.FilterSink;
                     if ((object)sink != null)
-                        sink.ifp.dmu((double)benchmarkScore, -1);
+                        sink.ItemParams.dmu((double)benchmarkScore, -1);
                 }
                 return false;
             case CommandId.UpdateUmpire:
@@ -835,7 +835,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
             {
                 path = "Players/Textures/" + path;
                 PlayerController.InitTextureBundle();
-                string[] names = PlayerController.TextureBundle.egl(path, "*.*", false, true, true, !CGameTe.fn().m_UseBundle);
+                string[] names = PlayerController.TextureBundle.ListFiles(path, "*.*", false, true, true, !CGameTe.fn().m_UseBundle);
                 if (names == null || names.Length == 0)
                     Debug.LogWarningFormat("Warning: didn't find any Built-in files for the List '{0}'\n", listKey);
                 else

@@ -1,8 +1,8 @@
 using System;
 using UnityEngine;
 
-// The box of a menu item on the 1280x720 menu screen: its position (jo) plus an offset (gqh), its
-// area relative to that (Area, also gqw), its art (gqu) and the text it prints.
+// The box of a menu item on the 1280x720 menu screen: its Position plus an Offset, its
+// area relative to that (Area, also gqw), its Art and the text it prints.
 internal class LayoutBox
 {
 	// Where items go when the menu file does not place them: a column from (Left, Top), Step apart.
@@ -33,13 +33,13 @@ internal class LayoutBox
 
 	internal string Text = string.Empty;
 
-	internal Vector2 jo;
+	internal Vector2 Position;
 
-	internal Vector2 gqh;
+	internal Vector2 Offset;
 
 	internal Rect Area = new Rect(0f, 0f, 400f, 32f);
 
-	internal MenuArtSet gqu;
+	internal MenuArtSet Art;
 
 	internal ref Rect gqw
 	{
@@ -50,10 +50,10 @@ internal class LayoutBox
 	internal bool Draw(CMenu menu, Vector2 origin, LayoutBox.LayoutFlags flags)
 	{
 		Rect rect = this.Area;
-		rect.position += origin + this.jo + this.gqh;
-		if (this.gqu != null)
+		rect.position += origin + this.Position + this.Offset;
+		if (this.Art != null)
 		{
-			this.gqu.Draw(rect, false);
+			this.Art.Draw(rect, false);
 		}
 		if (this.Text.Length == 0)
 		{

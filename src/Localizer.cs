@@ -561,7 +561,7 @@ internal class Localizer
 
 	// A message box (by its number of buttons) about kind, unless one is up already: true while a box
 	// waits for the player's answer.
-	internal static bool diu(CMenu parent, hd kind, int buttons, ScriptHost.d style, string text, int value)
+	internal static bool diu(CMenu parent, MessageBoxKind kind, int buttons, ScriptHost.d style, string text, int value)
 	{
 		if (Localizer.hyj == null)
 		{
@@ -1088,7 +1088,7 @@ internal class Localizer
 				GameFlags.icz = false;
 				break;
 			}
-			a.Layout.gqu = new MenuArtSet(art);
+			a.Layout.Art = new MenuArtSet(art);
 			break;
 		}
 		case "wrap":

@@ -8,7 +8,7 @@ using UnityEngine;
 // The online session under NetworkMatchSession: its status and the peer's state, the packets'
 // header, the room this copy hosts and the rooms the game's server lists, joining one, chat, and
 // what is posted to the server (the room, the match's score, the result, the chat log).
-// Two copies link through ic/hz (UDP on 127.0.0.1); the server's answers are lines of
+// Two copies link through NetSocket/NetSender (UDP on 127.0.0.1); the server's answers are lines of
 // Key=Value&Key=Value fields (see stubs/GameServer).
 internal class MatchState2
 {
@@ -401,7 +401,7 @@ internal class MatchState2
 	// The linked copies.
 	internal static NetClient[] igh
 	{
-		get { return ic.Peers; }
+		get { return NetSocket.Peers; }
 	}
 
 	// ---- the session's handlers (NetworkMatchSession overrides them)
@@ -433,7 +433,7 @@ internal class MatchState2
 			break;
 		case MatchState2.b.State:
 			// The host's Play starts the match on its joined client.
-			if ((MatchState2.PeerState)reader.dpm() == MatchState2.PeerState.Play && !MatchState2.IsHost && MatchState2.Status == MatchState2.EStatus.Joined)
+			if ((MatchState2.PeerState)reader.ReadByte() == MatchState2.PeerState.Play && !MatchState2.IsHost && MatchState2.Status == MatchState2.EStatus.Joined)
 			{
 				MatchState2.Status = MatchState2.EStatus.Playing;
 			}
@@ -462,7 +462,7 @@ internal class MatchState2
 	internal void drx()
 	{
 		MatchState2.Current = this;
-		ByteWriter.Sender = hz.Send;
+		ByteWriter.Sender = NetSender.Send;
 		MatchState2.EmailCode = MatchState2.CodeOf(GameSettings.m_UserEmail);
 		if (MatchState2.Status == MatchState2.EStatus.Disabled)
 		{
@@ -477,16 +477,16 @@ internal class MatchState2
 	{
 		if (wait)
 		{
-			ic.WaitForEvent(20);
+			NetSocket.WaitForEvent(20);
 		}
-		foreach (ic.Event e in ic.Take(MatchState2.Status == MatchState2.EStatus.Hosting))
+		foreach (NetSocket.Event e in NetSocket.Take(MatchState2.Status == MatchState2.EStatus.Hosting))
 		{
 			switch (e.Kind)
 			{
-			case ic.EventKind.Packet:
+			case NetSocket.EventKind.Packet:
 				this.OnPacketReceived(e.Reader);
 				break;
-			case ic.EventKind.Acked:
+			case NetSocket.EventKind.Acked:
 				this.OnConnectionCompleted(e.Tracker);
 				break;
 			default:
@@ -526,8 +526,8 @@ internal class MatchState2
 			lock (MatchState2.ion)
 			{
 				id.Start(MatchState2.ion, MatchState2.b.State, -1);
-				MatchState2.ion.dpy((byte)MatchState2.PeerState.Quit);
-				MatchState2.ion.dpt(hx.Ordered, null, true);
+				MatchState2.ion.WriteByte((byte)MatchState2.PeerState.Quit);
+				MatchState2.ion.Send(PacketChannel.Ordered, null, true);
 			}
 		}
 		MatchState2.PostChatLog();
@@ -556,7 +556,7 @@ internal class MatchState2
 	internal static void Shutdown(bool wait)
 	{
 		MatchState2.CloseSession();
-		ic.Close(wait);
+		NetSocket.Close(wait);
 		MatchState2.Current = null;
 	}
 
@@ -599,7 +599,7 @@ internal class MatchState2
 
 	private static void OpenRoom()
 	{
-		ic.Open();
+		NetSocket.Open();
 		MatchState2.IsHost = true;
 		MatchState2.FrameDelay = MatchState2.DefaultFrameDelay;
 		MatchState2.PendingStart = 0;
@@ -611,7 +611,7 @@ internal class MatchState2
 	// most every 5 s. form adds fields, done hears of the answer.
 	internal static void Send(bool now, WWWForm form, MatchState2.r done)
 	{
-		if (!MatchState2.IsHost || !ic.IsOpen || MatchState2.Protocol != MatchState2.ServerKind.Http || (MatchState2.s_RoomId == 0 && MatchState2.s_RoomPosting))
+		if (!MatchState2.IsHost || !NetSocket.IsOpen || MatchState2.Protocol != MatchState2.ServerKind.Http || (MatchState2.s_RoomId == 0 && MatchState2.s_RoomPosting))
 		{
 			return;
 		}
@@ -626,7 +626,7 @@ internal class MatchState2
 		form.AddField("Action", "Update");
 		form.AddField("Id", MatchState2.s_RoomId.ToString());
 		form.AddField("Host", MatchState2.LocalName());
-		form.AddField("Port", ic.Port.ToString());
+		form.AddField("Port", NetSocket.Port.ToString());
 		// An open room carries no match title or score.
 		bool open = MatchState2.Status == MatchState2.EStatus.Hosting;
 		form.AddField("Open", open ? "1" : "0");
@@ -839,7 +839,7 @@ internal class MatchState2
 			lock (MatchState2.ion)
 			{
 				id.Start(MatchState2.ion, MatchState2.b.Chat, message);
-				MatchState2.ion.dpt(hx.Ordered, null, false);
+				MatchState2.ion.Send(PacketChannel.Ordered, null, false);
 			}
 			MatchState2.AddChat(MatchState2.ChatText(message), 0, true, true, true);
 		}

@@ -5,7 +5,7 @@ using UnityEngine;
 // the 1280x720 screen. An art file (Menu/<Name>.Art) has a slot a line, '#' starting a comment:
 //   TEXTURE X Y WIDTH HEIGHT [0xAARRGGBB]     TEXTURE "-" for the colour alone
 // A slot without a size fills the area it is drawn in.
-internal class MenuArtSet : gr
+internal class MenuArtSet : TextureGroup
 {
 	// The shader properties of the materials the game sets textures on.
 	internal static readonly int gzo = Shader.PropertyToID("_MainTex");

@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using System.Net;
 
 // Another copy of the program linked to this one (the host's client, or the host seen from its
-// client): its address and name, and the state of the channels towards it (see hz).
+// client): its address and name, and the state of the channels towards it (see NetSender).
 internal class NetClient
 {
 	internal NetClient(IPEndPoint address)
 	{
-		this.ikl = address;
+		this.Address = address;
 		this.LastHeard = ConfigStore.dzg();
 	}
 
@@ -15,11 +15,11 @@ internal class NetClient
 	// by leaving the Hosting status).
 	internal static int PendingClients
 	{
-		get { return (MatchState2.Status == MatchState2.EStatus.Hosting) ? ic.Peers.Length : 0; }
+		get { return (MatchState2.Status == MatchState2.EStatus.Hosting) ? NetSocket.Peers.Length : 0; }
 	}
 
 	// The peer's address (127.0.0.1 and its port).
-	internal IPEndPoint ikl;
+	internal IPEndPoint Address;
 
 	internal string Name = string.Empty;
 
@@ -72,7 +72,7 @@ internal class NetClient
 
 	internal class Pending
 	{
-		internal Pending(hx channel, int seq, byte[] datagram, MatchState2.s tracker)
+		internal Pending(PacketChannel channel, int seq, byte[] datagram, MatchState2.s tracker)
 		{
 			this.Channel = channel;
 			this.Seq = seq;
@@ -80,7 +80,7 @@ internal class NetClient
 			this.Tracker = tracker;
 		}
 
-		internal hx Channel;
+		internal PacketChannel Channel;
 
 		internal int Seq;
 

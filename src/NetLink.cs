@@ -7,37 +7,37 @@ internal static class NetLink
 {
 	internal static bool IsConnected()
 	{
-		return ic.Peers.Length > 0;
+		return NetSocket.Peers.Length > 0;
 	}
 
 	// The name the (first) linked client gave in its Hello.
 	internal static string GetClientName()
 	{
-		NetClient[] peers = ic.Peers;
+		NetClient[] peers = NetSocket.Peers;
 		return (peers.Length > 0) ? peers[0].Name : string.Empty;
 	}
 
 	// Says Bye to every linked copy and drops them.
 	internal static void Disconnect()
 	{
-		hz.dqj();
-		foreach (NetClient peer in ic.Peers)
+		NetSender.Flush();
+		foreach (NetClient peer in NetSocket.Peers)
 		{
 			for (int i = 0; i < 3; i++)
 			{
-				hz.SendControl(peer.ikl, ic.Kind.Bye, null);
+				NetSender.SendControl(peer.Address, NetSocket.Kind.Bye, null);
 			}
 		}
-		lock (ic.Lock)
+		lock (NetSocket.Lock)
 		{
-			ic.Peers = new NetClient[0];
+			NetSocket.Peers = new NetClient[0];
 		}
 	}
 
 	// A client's side: says Hello to the host until it answers; done hears of the answer.
 	internal static void Connect(IPEndPoint host, string name, MatchState2.r done, object state)
 	{
-		ic.Open();
+		NetSocket.Open();
 		NetLink.Disconnect();
 		NetClient peer = new NetClient(host)
 		{
@@ -47,38 +47,38 @@ internal static class NetLink
 			JoinState = state,
 			JoinStarted = ConfigStore.dzg()
 		};
-		ic.AddPeer(peer);
+		NetSocket.AddPeer(peer);
 	}
 
 	// The link's events, on the main thread.
-	internal static void Handle(MatchState2 session, ic.Event e)
+	internal static void Handle(MatchState2 session, NetSocket.Event e)
 	{
 		NetClient peer = e.Peer;
 		switch (e.Kind)
 		{
-		case ic.EventKind.Hello:
+		case NetSocket.EventKind.Hello:
 		{
-			NetClient known = ic.Find(e.From);
+			NetClient known = NetSocket.Find(e.From);
 			if (known != null)
 			{
 				// A repeated Hello: the Welcome was lost.
 				if (known.Linked)
 				{
-					hz.SendControl(known.ikl, ic.Kind.Welcome, MatchState2.LocalName());
+					NetSender.SendControl(known.Address, NetSocket.Kind.Welcome, MatchState2.LocalName());
 				}
 			}
-			else if (MatchState2.Status == MatchState2.EStatus.Hosting && ic.Peers.Length < ic.ihi - 1 && e.Key == ic.ihk)
+			else if (MatchState2.Status == MatchState2.EStatus.Hosting && NetSocket.Peers.Length < NetSocket.SessionSize - 1 && e.Key == NetSocket.GameKey)
 			{
-				ic.AddPeer(new NetClient(e.From) { Name = e.Name, Linked = true });
-				hz.SendControl(e.From, ic.Kind.Welcome, MatchState2.LocalName());
+				NetSocket.AddPeer(new NetClient(e.From) { Name = e.Name, Linked = true });
+				NetSender.SendControl(e.From, NetSocket.Kind.Welcome, MatchState2.LocalName());
 			}
 			else
 			{
-				hz.SendControl(e.From, ic.Kind.Refuse, null);
+				NetSender.SendControl(e.From, NetSocket.Kind.Refuse, null);
 			}
 			break;
 		}
-		case ic.EventKind.Welcome:
+		case NetSocket.EventKind.Welcome:
 			peer.Name = e.Name;
 			peer.Linked = true;
 			peer.LastSent = peer.LastHeard = ConfigStore.dzg();
@@ -86,23 +86,23 @@ internal static class NetLink
 			{
 				MatchState2.Status = MatchState2.EStatus.Connected;
 			}
-			Debug.LogFormat("\tLinked with host '{0}' at {1}\n", new object[] { peer.Name, peer.ikl });
+			Debug.LogFormat("\tLinked with host '{0}' at {1}\n", new object[] { peer.Name, peer.Address });
 			peer.JoinDone(MatchState2.Status == MatchState2.EStatus.Connected, peer, peer.JoinState);
 			break;
-		case ic.EventKind.Refused:
-		case ic.EventKind.JoinFailed:
-			ic.RemovePeer(peer);
+		case NetSocket.EventKind.Refused:
+		case NetSocket.EventKind.JoinFailed:
+			NetSocket.RemovePeer(peer);
 			if (MatchState2.Status == MatchState2.EStatus.Listening)
 			{
 				MatchState2.Status = MatchState2.EStatus.Offline;
 			}
-			Debug.LogFormat("\tThe host at {0} {1}\n", new object[] { peer.ikl, (e.Kind == ic.EventKind.Refused) ? "refused the link" : "did not answer" });
+			Debug.LogFormat("\tThe host at {0} {1}\n", new object[] { peer.Address, (e.Kind == NetSocket.EventKind.Refused) ? "refused the link" : "did not answer" });
 			peer.JoinDone(false, null, peer.JoinState);
 			break;
-		case ic.EventKind.Left:
-			if (System.Array.IndexOf(ic.Peers, peer) >= 0)
+		case NetSocket.EventKind.Left:
+			if (System.Array.IndexOf(NetSocket.Peers, peer) >= 0)
 			{
-				ic.RemovePeer(peer);
+				NetSocket.RemovePeer(peer);
 				session.OnPlayerEvent("PeerLeft", peer);
 			}
 			break;

@@ -63,7 +63,7 @@ internal class NetworkMatchSession : MatchState2
 			break;
 		case MatchState2.b.State:
 		{
-			MatchState2.PeerState state = (MatchState2.PeerState)reader.dpm();
+			MatchState2.PeerState state = (MatchState2.PeerState)reader.ReadByte();
 			switch (state)
 			{
 			case MatchState2.PeerState.Quit:
@@ -113,14 +113,14 @@ internal class NetworkMatchSession : MatchState2
 			{
 				if (header.dqx() == 0)
 				{
-					MatchState2.inu = reader.igj;
+					MatchState2.inu = reader.ReceivedAt;
 					MatchState2.imh = true;
 				}
 				else
 				{
 					// Half the ping's round trip is rounded to whole milliseconds before being
 					// stored.
-					ConfigStore.Config.eni("NW_Intern", "InPing", (double)((int)(reader.igj - MatchState2.inu + 0.5)));
+					ConfigStore.Config.eni("NW_Intern", "InPing", (double)((int)(reader.ReceivedAt - MatchState2.inu + 0.5)));
 					MatchState2.imh = false;
 				}
 			}
@@ -274,8 +274,8 @@ internal class NetworkMatchSession : MatchState2
 			break;
 		case MatchState2.b.Resend:
 		{
-			int firstFrame = reader.dpk();
-			int lastFrame = reader.dpk();
+			int firstFrame = reader.ReadShort();
+			int lastFrame = reader.ReadShort();
 			for (;;)
 			{
 				int step = 3;
@@ -310,7 +310,7 @@ internal class NetworkMatchSession : MatchState2
 					{
 						MatchState2.ioo.Start();
 						slot.WriteTo(MatchState2.ioo);
-						MatchState2.ioo.dpt(hx.Reliable, null, false);
+						MatchState2.ioo.Send(PacketChannel.Reliable, null, false);
 						NetworkMatchSession.ResendDoneCount++;
 					}
 				}
@@ -326,7 +326,7 @@ internal class NetworkMatchSession : MatchState2
 		case MatchState2.b.Ping:
 			if (MatchState2.ieg == MatchState2.EStatus.Playing)
 			{
-				reader.igj = ConfigStore.dzg();
+				reader.ReceivedAt = ConfigStore.dzg();
 				// The ping is echoed back twice (hops 0→1→2) so that both sides can time the round
 				// trip.
 				if (header.dqx() < 2)
@@ -334,7 +334,7 @@ internal class NetworkMatchSession : MatchState2
 					lock (MatchState2.ioo)
 					{
 						id.Start(MatchState2.ioo, MatchState2.b.Ping, header.dqx() + 1);
-						MatchState2.ioo.dpt(hx.Unreliable, null, true);
+						MatchState2.ioo.Send(PacketChannel.Unreliable, null, true);
 					}
 				}
 			}
@@ -649,12 +649,12 @@ internal class NetworkMatchSession : MatchState2
 		elo = UnityEngine.Mathf.Clamp(elo, 300, 30000);
 		nbGame = Mathf.Min(30000, nbGame);
 		ConfigStore.Config.eni("OnlineRanking", "Level", (double)NetworkMatchSession.ComputeLevel(elo, nbGame));
-		writer.dpw(GameSettings.m_Trial);
-		writer.dqa((ushort)elo);
-		writer.dqa((ushort)nbGame);
-		writer.dqa((ushort)nbGiveUp);
-		writer.dpy((byte)court.CounterBalance.dcm());
-		writer.dqb(MatchState2.imn);
+		writer.WriteBool(GameSettings.m_Trial);
+		writer.WriteUShort((ushort)elo);
+		writer.WriteUShort((ushort)nbGame);
+		writer.WriteUShort((ushort)nbGiveUp);
+		writer.WriteByte((byte)court.CounterBalance.dcm());
+		writer.WriteInt(MatchState2.imn);
 		int playerCfg = ConfigStore.Config.enb("NW_Intern", "PlayerCfg", 0, true);
 		int first;
 		int end;
@@ -708,24 +708,24 @@ internal class NetworkMatchSession : MatchState2
 				}
 				player.Profile.SaveProfile(writer);
 				CPlayerBnk bank = player.Bank;
-				writer.dqe(bank.Name);
-				writer.dqe(bank.Grunt);
-				writer.dpy(bank.GruntFrequency);
-				writer.dpy((byte)bank.Style);
+				writer.WriteString(bank.Name);
+				writer.WriteString(bank.Grunt);
+				writer.WriteByte(bank.GruntFrequency);
+				writer.WriteByte((byte)bank.Style);
 				for (int k = 0; k < bank.AnimationNames.Length; k++)
 				{
-					writer.dqe(bank.AnimationNames[k]);
+					writer.WriteString(bank.AnimationNames[k]);
 				}
-				writer.dpw(player.ReloadRequested);
+				writer.WriteBool(player.ReloadRequested);
 				for (int l = 0; l < 42; l++)
 				{
 					byte value = (byte)Fixed.ddb(Fixed.ddi(Fixed.dei(player.Attributes[l], 2), FixedFactory.hiq));
-					writer.dpy(value);
+					writer.WriteByte(value);
 				}
 				for (int m = 0; m < 38; m++)
 				{
 					byte value2 = (byte)Fixed.ddb(Fixed.dem(player.Modifiers[m].dcm(), FixedFactory.hio));
-					writer.dpy(value2);
+					writer.WriteByte(value2);
 				}
 				int outfitCount;
 				for (outfitCount = 0; outfitCount < bank.Outfit.Length; outfitCount++)
@@ -735,14 +735,14 @@ internal class NetworkMatchSession : MatchState2
 						break;
 					}
 				}
-				writer.dpy((byte)outfitCount);
+				writer.WriteByte((byte)outfitCount);
 				for (int n = 0; n < outfitCount; n++)
 				{
 					bank.Outfit[n].Write(writer);
 				}
 				for (int f = 0; f < bank.FaceFeatures.Length; f++)
 				{
-					writer.dpx(bank.FaceFeatures[f]);
+					writer.WriteSByte(bank.FaceFeatures[f]);
 				}
 			}
 		}
@@ -768,8 +768,8 @@ internal class NetworkMatchSession : MatchState2
 		// There must be exactly two remote (ace) and two local slots, or the input arrays get
 		// misaligned.
 		CAssert.Check(aceCount == 2 && firstPairCount == 2, "");
-		writer.dpy(NetworkMatchSession.ConnectionEndMarker);
-		writer.dpu(hx.Reliable, new MatchState2.s(MatchState2.b.Connect), state, false);
+		writer.WriteByte(NetworkMatchSession.ConnectionEndMarker);
+		writer.SendWithHeader(PacketChannel.Reliable, new MatchState2.s(MatchState2.b.Connect), state, false);
 		return true;
 	}
 
@@ -781,7 +781,7 @@ internal class NetworkMatchSession : MatchState2
 		int nbGame = reader.dpl();
 		int nbGiveUp = reader.dpl();
 		CCourt court = CGameTe.MainCourt;
-		court.CounterBalance = Fixed.dda((int)reader.dpm());
+		court.CounterBalance = Fixed.dda((int)reader.ReadByte());
 		MatchState2.imt = reader.dpi();
 		if (MatchState2.imt == 0)
 		{
@@ -791,7 +791,7 @@ internal class NetworkMatchSession : MatchState2
 		{
 			MatchState2.ima,
 			MatchState2.ieg,
-			ic.ihj
+			NetSocket.PeerCount
 		});
 		PlayerController[] players = court.Players;
 		int playerCfg = ConfigStore.Config.enb("NW_Intern", "PlayerCfg", 0, true);
@@ -850,8 +850,8 @@ internal class NetworkMatchSession : MatchState2
 				CPlayerBnk bank = player.Bank;
 				bank.Name = reader.dpp();
 				bank.Grunt = reader.dpp();
-				bank.GruntFrequency = reader.dpm();
-				bank.Style = (PlayStyle)reader.dpm();
+				bank.GruntFrequency = reader.ReadByte();
+				bank.Style = (PlayStyle)reader.ReadByte();
 				for (int j = 0; j < bank.AnimationNames.Length; j++)
 				{
 					bank.AnimationNames[j] = reader.dpp();
@@ -859,18 +859,18 @@ internal class NetworkMatchSession : MatchState2
 				player.ReloadRequested = reader.dpo();
 				for (int k = 0; k < 42; k++)
 				{
-					player.Attributes[k] = Fixed.ddn(FixedFactory.dew((int)reader.dpm()), 1);
+					player.Attributes[k] = Fixed.ddn(FixedFactory.dew((int)reader.ReadByte()), 1);
 				}
 				for (int l = 0; l < 38; l++)
 				{
-					byte value = reader.dpm();
+					byte value = reader.ReadByte();
 					// 255 encodes -1, matching how the sender writes unset modifiers.
 					player.Modifiers[l] = Fixed.dda((value != byte.MaxValue) ? value : -1);
 				}
 				// The outfit count is clamped so that a larger peer value cannot overflow the
 				// local array. The extra entries are left unread, which would break the end marker
 				// check.
-				int outfitCount = Math.Min((int)reader.dpm(), bank.Outfit.Length);
+				int outfitCount = Math.Min((int)reader.ReadByte(), bank.Outfit.Length);
 				for (int m = 0; m < outfitCount; m++)
 				{
 					bank.Outfit[m].Read(reader);
@@ -889,7 +889,7 @@ internal class NetworkMatchSession : MatchState2
 				player.SaveBaseline();
 			}
 		}
-		CAssert.Check(reader.dpm() == NetworkMatchSession.ConnectionEndMarker, "es_ConnectingCheck failed !");
+		CAssert.Check(reader.ReadByte() == NetworkMatchSession.ConnectionEndMarker, "es_ConnectingCheck failed !");
 		NetworkMatchSession.NbGameEloText = string.Format("{0:0} -{1:0}%", nbGame, (nbGame != 0) ? ((nbGiveUp * 100 + (nbGame >> 1)) / nbGame) : 0);
 		ConfigStore.Config.enf("NW_Intern", "Other", players[first].Bank.Name);
 		ConfigStore.Config.eni("NW_Intern", "OtherELO", (double)MatchState2.imu);
@@ -935,14 +935,14 @@ internal class NetworkMatchSession : MatchState2
 				firstFrame = (short)(NetworkMatchSession.LastReceivedFrame + 1 & 8191);
 				lastFrame = (short)(frame - 3 & 8191);
 			}
-			MatchState2.ioo.dpz(firstFrame);
-			MatchState2.ioo.dpz(lastFrame);
-			MatchState2.ioo.dpt(hx.Reliable, null, false);
+			MatchState2.ioo.WriteShort(firstFrame);
+			MatchState2.ioo.WriteShort(lastFrame);
+			MatchState2.ioo.Send(PacketChannel.Reliable, null, false);
 			NetworkMatchSession.ResendAskedCount++;
 		}
 		if (flush)
 		{
-			hz.dqj();
+			NetSender.Flush();
 		}
 	}
 
@@ -960,12 +960,12 @@ internal class NetworkMatchSession : MatchState2
 		lock (MatchState2.ion)
 		{
 			id.Start(MatchState2.ion, MatchState2.b.State, -1);
-			MatchState2.ion.dpy((byte)state);
+			MatchState2.ion.WriteByte((byte)state);
 			if (onlyWhilePlaying)
 			{
 				NetworkMatchSession.PendingPeerState = state;
 			}
-			MatchState2.ion.dpt(hx.Ordered, null, false);
+			MatchState2.ion.Send(PacketChannel.Ordered, null, false);
 		}
 	}
 
@@ -997,13 +997,13 @@ internal class NetworkMatchSession : MatchState2
 		{
 			return;
 		}
-		ic.ihi = 2;
+		NetSocket.SessionSize = 2;
 		MatchState2.ios = NetworkMatchSession.LocalSettings;
 		NetworkMatchSession.PacketLossRate = ConfigStore.Config.ene("Network", "PacketLoss", 0f);
 		NetworkMatchSession.CheckSynchro = ConfigStore.Config.ena("Network", "CheckSynchro", false);
 		MatchState2.inb = 24;
 		NetworkMatchSession.ResyncFrame = -1;
-		ic.ihk = "TE4";
+		NetSocket.GameKey = "TE4";
 		base.drx();
 		int pointsLeft = 0;
 		int baseLevel = 80;
@@ -1043,7 +1043,7 @@ internal class NetworkMatchSession : MatchState2
 			ThreadLocks.Log("Crashed in InterfaceUpdated()", ex, ScriptHost.dgw() + CGame.WorldTour.DescribeState());
 			ThreadLocks.dys(LockKind.Interface, ex);
 		}
-		hz.dqj();
+		NetSender.Flush();
 		// The busy flag and the UI dimming are updated only when readiness changes.
 		if (ready == NetworkMatchSession.IsBusy)
 		{
@@ -1073,7 +1073,7 @@ internal class NetworkMatchSession : MatchState2
 		if (MatchState2.ima && now >= MatchState2.inu + 1000.0 + 4000.0 * (double)ConfigStore.dzl(MatchState2.imh))
 		{
 			id.Start(MatchState2.ion, MatchState2.b.Ping, 0);
-			MatchState2.ion.dpt(hx.Unreliable, null, false);
+			MatchState2.ion.Send(PacketChannel.Unreliable, null, false);
 			MatchState2.imh = true;
 			MatchState2.inu = now;
 		}
@@ -1168,9 +1168,9 @@ internal class NetworkMatchSession : MatchState2
 					// Over a connection with quality level 2 or more, only odd frames and the
 					// resync frame are sent. Each packet carries three frames, so nothing is
 					// skipped.
-					if (MatchState2.igh[n].drm() && (hz.dqo(MatchState2.igh[n].ikl) < 2 || (NetworkMatchSession.OutputCounter & 1) != 0 || NetworkMatchSession.OutputCounter == NetworkMatchSession.ResyncFrame))
+					if (MatchState2.igh[n].drm() && (NetSender.LinkQuality(MatchState2.igh[n].Address) < 2 || (NetworkMatchSession.OutputCounter & 1) != 0 || NetworkMatchSession.OutputCounter == NetworkMatchSession.ResyncFrame))
 					{
-						MatchState2.ion.dpt(hx.Unreliable, MatchState2.igh[n].ikl, false);
+						MatchState2.ion.Send(PacketChannel.Unreliable, MatchState2.igh[n].Address, false);
 					}
 				}
 				NetworkMatchSession.OutputCounter++;
@@ -1204,7 +1204,7 @@ internal class NetworkMatchSession : MatchState2
 				}
 				return false;
 			}
-			hz.dqj();
+			NetSender.Flush();
 			double waitStart = ConfigStore.dzg();
 			// Spins for at most 70% of a frame, pumping the network every millisecond, so a late
 			// packet can still make this frame.
@@ -1392,7 +1392,7 @@ internal class NetworkMatchSession : MatchState2
 				{
 					id.Start(MatchState2.ion, MatchState2.b.Synchro, -1);
 					oldSnapshot.WriteTo(MatchState2.ion);
-					MatchState2.ion.dpt(hx.Ordered, null, false);
+					MatchState2.ion.Send(PacketChannel.Ordered, null, false);
 				}
 			}
 		}
@@ -1553,19 +1553,19 @@ internal class NetworkMatchSession : MatchState2
 		public override void un(ByteWriter writer)
 		{
 			base.un(writer);
-			writer.dpx(this.PlayerCfg);
-			writer.dpx(this.Court);
-			writer.dpx(this.Stadium);
-			writer.dpx(this.NbSet);
-			writer.dpx(this.GamesPerSet);
-			writer.dpx(this.TieInLastSet);
-			writer.dpx(this.SkillMode);
-			writer.dpx(this.NbGameRatio);
-			writer.dpx(this.Arcade);
-			writer.dpx(this.Preview);
-			writer.dpx(this.Tiredness);
-			writer.dqa(this.NbGame);
-			writer.dqa(this.Elo);
+			writer.WriteSByte(this.PlayerCfg);
+			writer.WriteSByte(this.Court);
+			writer.WriteSByte(this.Stadium);
+			writer.WriteSByte(this.NbSet);
+			writer.WriteSByte(this.GamesPerSet);
+			writer.WriteSByte(this.TieInLastSet);
+			writer.WriteSByte(this.SkillMode);
+			writer.WriteSByte(this.NbGameRatio);
+			writer.WriteSByte(this.Arcade);
+			writer.WriteSByte(this.Preview);
+			writer.WriteSByte(this.Tiredness);
+			writer.WriteUShort(this.NbGame);
+			writer.WriteUShort(this.Elo);
 		}
 
 		public override void uo(ByteReader reader)
@@ -1839,23 +1839,23 @@ internal class NetworkMatchSession : MatchState2
 		internal void WriteTo(ByteWriter writer)
 		{
 			CCourt court = CGameTe.MainCourt;
-			writer.dqa(MatchState2.d.dra(this.Header));
+			writer.WriteUShort(MatchState2.d.dra(this.Header));
 			int count = 0;
 			for (int i = 0; i < 2; i++)
 			{
 				if (court.Players[court.FirstPairIndices[i]].Profile.Soul == PlayerRole.fdp)
 				{
-					writer.dqa(this.Inputs[count].Data);
+					writer.WriteUShort(this.Inputs[count].Data);
 					// Layout is the current frames for every active player first, then the
 					// previous frames, then the older ones. ActivePlayerCount sets the stride.
-					writer.dqa(this.Inputs[count + NetworkMatchSession.ActivePlayerCount].Data);
-					writer.dqa(this.Inputs[count + NetworkMatchSession.ActivePlayerCount * 2].Data);
+					writer.WriteUShort(this.Inputs[count + NetworkMatchSession.ActivePlayerCount].Data);
+					writer.WriteUShort(this.Inputs[count + NetworkMatchSession.ActivePlayerCount * 2].Data);
 					count++;
 				}
 			}
 			for (int j = 0; j < this.ExtraLength; j++)
 			{
-				writer.dqd(this.Extra[j]);
+				writer.WriteLong(this.Extra[j]);
 			}
 		}
 
@@ -1937,13 +1937,13 @@ internal class NetworkMatchSession : MatchState2
 		{
 			for (int i = 0; i < this.Values.Length; i++)
 			{
-				writer.dqb(this.Values[i]);
+				writer.WriteInt(this.Values[i]);
 			}
 			// The loop runs over Values.Length (4) and not Positions.Length, so only the first
 			// four positions go on the wire; ReadFrom matches this.
 			for (int j = 0; j < this.Values.Length; j++)
 			{
-				writer.dqd(this.Positions[j].bbv);
+				writer.WriteLong(this.Positions[j].bbv);
 			}
 		}
 

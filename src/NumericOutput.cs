@@ -12,7 +12,7 @@ internal class NumericOutput
 
 	internal string Text = string.Empty;
 
-	internal ht ici;
+	internal ValueReference ici;
 
 	internal NumericOutput()
 	{
@@ -39,7 +39,7 @@ internal class NumericOutput
 		}
 		else if (token.Length > 1 && token[0] == '@' && menu != null)
 		{
-			value.ici = new ht.FilterSink(menu, token.Substring(1));
+			value.ici = new ValueReference.FilterSink(menu, token.Substring(1));
 		}
 		else
 		{
@@ -85,10 +85,10 @@ internal class NumericOutput
 
 	internal string GetText()
 	{
-		ht.FilterSink sink = this.ici as ht.FilterSink;
+		ValueReference.FilterSink sink = this.ici as ValueReference.FilterSink;
 		if (sink != null)
 		{
-			return sink.ifp.GetString(-1);
+			return sink.ItemParams.GetString(-1);
 		}
 		if (this.SectionName != null)
 		{
@@ -150,10 +150,10 @@ internal class NumericOutput
 	internal void SetText(string text)
 	{
 		text = text ?? string.Empty;
-		ht.FilterSink sink = this.ici as ht.FilterSink;
+		ValueReference.FilterSink sink = this.ici as ValueReference.FilterSink;
 		if (sink != null)
 		{
-			sink.ifp.GetOutput(-1).SetText(text);
+			sink.ItemParams.GetOutput(-1).SetText(text);
 		}
 		else if (this.SectionName != null)
 		{

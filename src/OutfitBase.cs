@@ -38,15 +38,15 @@ internal class OutfitBase
 	/// </summary>
 	public void Write(ByteWriter writer)
 	{
-		writer.dqe(Title);
-		writer.dqe(Key);
-		writer.dqa(Level);
-		writer.dpx(Grade);
-		writer.dpy(Quality);
-		writer.dpy(Durability);
-		writer.dpy(Wear);
-		writer.dpy(Tint);
-		writer.dpw(IsSpecial);
+		writer.WriteString(Title);
+		writer.WriteString(Key);
+		writer.WriteUShort(Level);
+		writer.WriteSByte(Grade);
+		writer.WriteByte(Quality);
+		writer.WriteByte(Durability);
+		writer.WriteByte(Wear);
+		writer.WriteByte(Tint);
+		writer.WriteBool(IsSpecial);
 	}
 
 	public void Read(ByteReader reader)
@@ -55,10 +55,10 @@ internal class OutfitBase
 		Key = reader.dpp();
 		Level = reader.dpl();
 		Grade = reader.dpn();
-		Quality = reader.dpm();
-		Durability = reader.dpm();
-		Wear = reader.dpm();
-		Tint = reader.dpm();
+		Quality = reader.ReadByte();
+		Durability = reader.ReadByte();
+		Wear = reader.ReadByte();
+		Tint = reader.ReadByte();
 		IsSpecial = reader.dpo();
 	}
 

@@ -598,7 +598,7 @@ internal partial class PlayerController : SkinMeshRig
                         {
                             // Without a bundle chain there is exactly one source, the game's own
                             // Resources.
-                            int bundleCount = (node != null) ? ((node.ixd[0] != null) ? node.ixd[0].Length : 0) : 1;
+                            int bundleCount = (node != null) ? ((node.Bundles[0] != null) ? node.Bundles[0].Length : 0) : 1;
                             for (int l = 0; l < bundleCount; l++)
                             {
                                 string prefabPath = null;
@@ -606,7 +606,7 @@ internal partial class PlayerController : SkinMeshRig
                                 GameObject prefab;
                                 if (node != null)
                                 {
-                                    bundle = node.ixd[0][l];
+                                    bundle = node.Bundles[0][l];
                                     prefabPath = string.Concat(new string[]
                                     {
                                             "Assets/Animation/",
@@ -618,15 +618,15 @@ internal partial class PlayerController : SkinMeshRig
                                     // Tries three paths in each bundle: the bundle's own folder,
                                     // then the shared asset path, then the MyAnimMod folder. The
                                     // first one found wins.
-                                    prefab = (bundle.dvp.LoadAsset(prefabPath, typeof(GameObject)) as GameObject);
+                                    prefab = (bundle.Bundle.LoadAsset(prefabPath, typeof(GameObject)) as GameObject);
                                     if (prefab == null)
                                     {
                                         prefabPath = assetPath;
-                                        prefab = (bundle.dvp.LoadAsset(assetPath, typeof(GameObject)) as GameObject);
+                                        prefab = (bundle.Bundle.LoadAsset(assetPath, typeof(GameObject)) as GameObject);
                                         if (prefab == null)
                                         {
                                             prefabPath = "Assets/Animation/MyAnimMod/" + AnimNames[index] + "/!List.prefab";
-                                            prefab = (bundle.dvp.LoadAsset(prefabPath, typeof(GameObject)) as GameObject);
+                                            prefab = (bundle.Bundle.LoadAsset(prefabPath, typeof(GameObject)) as GameObject);
                                         }
                                     }
                                 }
@@ -644,7 +644,7 @@ internal partial class PlayerController : SkinMeshRig
                                             PlayerController.AnimLists[index][count] = list;
                                             if (node != null)
                                             {
-                                                list.m_AssetBundle = bundle.dvp;
+                                                list.m_AssetBundle = bundle.Bundle;
                                             }
                                             for (int m = 0; m < list.m_List.Length; m++)
                                             {

@@ -408,7 +408,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		// The hand value is stored last, so the checks above compare against the previous call's
 		// hand.
-		LoadJob = (fa)Modifiers[FrictionDamp].dcm();
+		LoadJob = (PlayingHand)Modifiers[FrictionDamp].dcm();
 		return modelChanged;
 	}
 

@@ -244,7 +244,7 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			// Packs three buttons into one action value: bit 0, bit 1, and button 14 weighted by
 			// three.
-			ActionCost = pbInput.cyf(12, false) | pbInput.cyf(BodyRadius, false) << 1 | pbInput.cyf(14, false) * 3;
+			ActionCost = pbInput.GetDown(12, false) | pbInput.GetDown(BodyRadius, false) << 1 | pbInput.GetDown(14, false) * 3;
 			if (!global::CGameTe.MouseAimEntry.cmf())
 			{
 				float num2 = GameSettings.m_MouseSens * 5f * (float)num;
@@ -252,8 +252,8 @@ internal partial class PlayerController : SkinMeshRig
 				// effect fades over a few frames.
 				BlendWeight *= 0.5f;
 				BlendSpeed *= 0.5f;
-				BlendWeight += (pbInput.cyg(3) - pbInput.cyg(2)) * num2;
-				BlendSpeed += (pbInput.cyg(0) - pbInput.cyg(1)) * num2;
+				BlendWeight += (pbInput.GetAxis(3) - pbInput.GetAxis(2)) * num2;
+				BlendSpeed += (pbInput.GetAxis(0) - pbInput.GetAxis(1)) * num2;
 				// Vertical mouse motion under 2.5 is treated as jitter and dropped.
 				if (UnityEngine.Mathf.Abs(BlendSpeed) < 2.5f)
 				{
@@ -289,8 +289,8 @@ internal partial class PlayerController : SkinMeshRig
 		else
 		{
 			ActionCost = 0;
-			CarryPower = Fixed.dcu((pbInput.cyg(3) - pbInput.cyg(2)) * (float)num);
-			Cooldown = Fixed.dcu((pbInput.cyg(1) - pbInput.cyg(0)) * (float)num);
+			CarryPower = Fixed.dcu((pbInput.GetAxis(3) - pbInput.GetAxis(2)) * (float)num);
+			Cooldown = Fixed.dcu((pbInput.GetAxis(1) - pbInput.GetAxis(0)) * (float)num);
 			bool flag = Court.ActiveSeat != -1 && ((Court.ActionMode == global::ActionKind.bkv && (Court.Phase == global::MatchPhase.bjw || (Court.CallIndex != 0 && Court.Ball2.ShotMode == global::GameMode2.Hazard))) || Court.Phase == global::MatchPhase.bju);
 			if (flag)
 			{
@@ -298,7 +298,7 @@ internal partial class PlayerController : SkinMeshRig
 				// Physics and forces action 4.
 				for (int i = 0; i < 4; i++)
 				{
-					if (pbInput.cyf(8 + i, false) > 0)
+					if (pbInput.GetDown(8 + i, false) > 0)
 					{
 						ActionCost = 4;
 						Cooldown = Fixed.dda(0);
@@ -337,9 +337,9 @@ internal partial class PlayerController : SkinMeshRig
 					int num8 = (flag2 ? 23 : 12);
 					for (int k = 0; k < num7; k++)
 					{
-						if (pbInput.cyf(num8 + k, true) > 0)
+						if (pbInput.GetDown(num8 + k, true) > 0)
 						{
-							global::ButtonState button = pbInput.bzw[num8 + k];
+							global::ButtonState button = pbInput.InputStates[num8 + k];
 							// A press without hbl wins at once; otherwise the press with the
 							// lowest hbi is kept.
 							if (!button.hbl)
@@ -359,7 +359,7 @@ internal partial class PlayerController : SkinMeshRig
 						global::ControlInput cf = ShotInputs[num5];
 						if (flag2)
 						{
-							Cooldown = Fixed.dei(Fixed.dcu(pbInput.cyg(22) - pbInput.cyg(21)), num);
+							Cooldown = Fixed.dei(Fixed.dcu(pbInput.GetAxis(22) - pbInput.GetAxis(21)), num);
 							ActionCost = num5 + 1;
 						}
 						else
@@ -380,7 +380,7 @@ internal partial class PlayerController : SkinMeshRig
 				{
 					for (int l = 0; l < 4; l++)
 					{
-						if (pbInput.cyf(8 + l, false) > 0)
+						if (pbInput.GetDown(8 + l, false) > 0)
 						{
 							ActionCost = 1;
 						}
@@ -393,11 +393,11 @@ internal partial class PlayerController : SkinMeshRig
 		{
 			// With an action chosen, axis values under the input's dead zone are zeroed and no
 			// spread is applied.
-			if (FixedMath.dbi(CarryPower).dde() < pbInput.hcs)
+			if (FixedMath.dbi(CarryPower).dde() < pbInput.DeadZone)
 			{
 				CarryPower = Fixed.dda(0);
 			}
-			if (FixedMath.dbi(Cooldown).dde() < pbInput.hcs)
+			if (FixedMath.dbi(Cooldown).dde() < pbInput.DeadZone)
 			{
 				Cooldown = Fixed.dda(0);
 			}
@@ -407,7 +407,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		else
 		{
-			spread = pbInput.bzg;
+			spread = pbInput.AimSpread;
 			LastStepX = CarryPower.dde();
 			LastStepY = Cooldown.dde();
 		}
@@ -473,7 +473,7 @@ internal partial class PlayerController : SkinMeshRig
 
 	internal void ApplyAimInput(global::CTooInterface pbInput, Fixed rVisualSpeed, ObjectSet visualMouse)
 	{
-		AimMode mode = (GameSettings.m_Menu != 0) ? AimMode.dpl : ((ActionCost != 0 || pbInput.cyf(12, false) != 0 || pbInput.cyf(BlendMedium, false) != 0) ? AimMode.dpo : AimMode.dpp);
+		AimMode mode = (GameSettings.m_Menu != 0) ? AimMode.dpl : ((ActionCost != 0 || pbInput.GetDown(12, false) != 0 || pbInput.GetDown(BlendMedium, false) != 0) ? AimMode.dpo : AimMode.dpp);
 		if (mode != visualMouse.Aiming)
 		{
 			if (mode == AimMode.dpl)
@@ -511,8 +511,8 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		float num = GameSettings.m_MouseSens * 5f;
 		// Horizontal mouse aim is clamped to ±900.
-		visualMouse.Position.x = FixedMath.dbj(Fixed.ddi(visualMouse.Position.x, Fixed.ddo(Fixed.dcu((pbInput.cyg(3) - pbInput.cyg(2)) * num), rVisualSpeed)), Fixed.dda(-900), Fixed.dda(900));
-		Fixed val = Fixed.ddf(Fixed.dcu((pbInput.cyg(0) - pbInput.cyg(1)) * num));
+		visualMouse.Position.x = FixedMath.dbj(Fixed.ddi(visualMouse.Position.x, Fixed.ddo(Fixed.dcu((pbInput.GetAxis(3) - pbInput.GetAxis(2)) * num), rVisualSpeed)), Fixed.dda(-900), Fixed.dda(900));
+		Fixed val = Fixed.ddf(Fixed.dcu((pbInput.GetAxis(0) - pbInput.GetAxis(1)) * num));
 		if (mode == AimMode.dpo)
 		{
 			global::OverviewCamera aay = global::CGameTe.MainCamera;
@@ -723,7 +723,7 @@ internal partial class PlayerController : SkinMeshRig
 	internal static void RenderAtPosition(ClipSelector g, ref FixedVector position, Fixed rvYaw)
 	{
 		// The negated yaw is passed so the rendered orientation matches the court's angle sign.
-		g.crq(position, FixedMath.dca(Fixed.ddf(rvYaw)), FixedMath.dcb(Fixed.ddf(rvYaw)));
+		g.SetRotation(position, FixedMath.dca(Fixed.ddf(rvYaw)), FixedMath.dcb(Fixed.ddf(rvYaw)));
 	}
 
 	internal void QueueZoneChange(global::AnimId nPlayer)

@@ -498,7 +498,7 @@ internal partial class PlayerController : SkinMeshRig
 							tilt = Fixed.ddo(tilt, FixedFactory.dey(175));
 						}
 						RenderAtPosition(workMatrix, ref side, tilt);
-						target = ClipSelector.cru(workMatrix, target);
+						target = ClipSelector.Rotate(workMatrix, target);
 						target = FixedVector.crd(target, FixedMath.dbw(FixedFactory.dey(90), FixedFactory.hin, jitter));
 						break;
 					}
@@ -557,9 +557,9 @@ internal partial class PlayerController : SkinMeshRig
 			target = FixedVector.crd(target, Fixed.del(1, Fixed.ddo(FixedFactory.dey(AnimOffset), FixedMath.dbs(Fixed.dek(FixedMath.Max(FixedFactory.hin, Fixed.ddl(FixedMath.dbi(liftTotal), 11)), 512)))));
 		}
 		RenderAtPosition(workMatrix, ref side, yawTotal);
-		target = ClipSelector.cru(workMatrix, target);
+		target = ClipSelector.Rotate(workMatrix, target);
 		RenderAtPosition(workMatrix, ref up, liftTotal);
-		target = ClipSelector.cru(workMatrix, target);
+		target = ClipSelector.Rotate(workMatrix, target);
 		if (state.Hand == DataMode.dmg)
 		{
 			LastStepX = yawTotal.dde();

@@ -712,7 +712,7 @@ struct OutfitPaintJob : IJobParallelFor {
                 if (pixel >= end)
                     return;
                 Color color = ConfigStore.eaj(BaseTexture, (Unity.Collections.NativeSlice<byte>)BaseAlpha, j, i, 0);
-                if (ShadowTexture.itv)
+                if (ShadowTexture.IsSet)
                     color.a = ConfigStore.eaj(ShadowTexture, (Unity.Collections.NativeSlice<byte>)ShadowAlpha, j, i, 0)[Channel];
                 var write = true;
                 // Pixels that are almost fully transparent in blend mode skip recolouring and go
@@ -731,13 +731,13 @@ struct OutfitPaintJob : IJobParallelFor {
                     }
                     if (ReplaceOutput)
                         ConfigStore.eam(ShadowSource, ShadowOutput, OffsetX + j, OffsetY + i, Tint);
-                    else if (NormalTexture.itv) {
+                    else if (NormalTexture.IsSet) {
                         var normal = ConfigStore.eak(NormalTexture, NormalAlpha, j, i, 0);
                         if (BlendAlpha)
                             normal = Color32.Lerp(ConfigStore.eal(ShadowSource, ShadowOutput, OffsetX + j, OffsetY + i), normal, color.a);
                         ConfigStore.eam(ShadowSource, ShadowOutput, OffsetX + j, OffsetY + i, normal);
                     }
-                    if (MaskTexture.itv) {
+                    if (MaskTexture.IsSet) {
                         var mask = ConfigStore.eak(MaskTexture, MaskAlpha, j, i, 0);
                         if (BlendAlpha)
                             mask = Color32.Lerp(ConfigStore.eal(NormalSource, NormalOutput, OffsetX + j, OffsetY + i), mask, color.a);
@@ -764,13 +764,13 @@ struct OutfitPaintJob : IJobParallelFor {
         }
     }
     public void DisposeTextures() {
-        BaseSource.dyq();
-        ShadowSource.dyq();
-        NormalSource.dyq();
-        BaseTexture.dyq();
-        ShadowTexture.dyq();
-        NormalTexture.dyq();
-        MaskTexture.dyq();
+        BaseSource.Clear();
+        ShadowSource.Clear();
+        NormalSource.Clear();
+        BaseTexture.Clear();
+        ShadowTexture.Clear();
+        NormalTexture.Clear();
+        MaskTexture.Clear();
     }
 }
 

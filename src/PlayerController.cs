@@ -761,7 +761,7 @@ internal partial class PlayerController : SkinMeshRig {
 
     internal double LoadTime;
 
-    internal fa LoadJob;
+    internal PlayingHand LoadJob;
 
     internal bool IsLoaded;
 

@@ -95,13 +95,13 @@ internal class RandomSource
 		this.m_Start = (uint[])other.m_Start.Clone();
 	}
 
-	// efg keeps the state and eff brings it back, so the draws in between leave no trace.
-	internal void efg()
+	// PushState keeps the state and PopState brings it back, so the draws in between leave no trace.
+	internal void PushState()
 	{
 		this.m_Pushed = this.State();
 	}
 
-	internal void eff()
+	internal void PopState()
 	{
 		if (this.m_Pushed != null)
 		{

@@ -27,7 +27,7 @@ internal class Rect2
 	}
 
 	// Clips this rectangle to a.
-	internal void eea(Rect2 a)
+	internal void ClipTo(Rect2 a)
 	{
 		this.X = System.Math.Max(this.X, a.X);
 		this.Y = System.Math.Max(this.Y, a.Y);

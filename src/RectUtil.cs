@@ -17,7 +17,7 @@ internal static class RectUtil
 		Far = 2,
 	}
 
-	// Markup put around a text by csw ({style}text{}), left out when the text is drawn.
+	// Markup put around a text by WithStyle ({style}text{}), left out when the text is drawn.
 	private static readonly Regex Markup = new Regex(@"\{[^{}]*\}");
 
 	// Print keeps this much room free at the left and right of the screen.
@@ -53,33 +53,33 @@ internal static class RectUtil
 		return new Vector2(point.x * RectUtil.Scale + RectUtil.OffsetX, point.y * RectUtil.Scale);
 	}
 
-	internal static Rect cui(Rect rect)
+	internal static Rect ToScreenRect(Rect rect)
 	{
 		Vector2 position = RectUtil.ToScreen(rect.position);
 		return new Rect(position.x, position.y, rect.width * RectUtil.Scale, rect.height * RectUtil.Scale);
 	}
 
 	// A window x in pixels, on the menu screen.
-	internal static float cua(float x)
+	internal static float ScreenToMenuX(float x)
 	{
 		return (x - RectUtil.OffsetX) / RectUtil.Scale;
 	}
 
 	// A window y in pixels from the bottom (as cameras give it), on the menu screen.
-	internal static float cuc(float y)
+	internal static float ScreenToMenuY(float y)
 	{
 		return ((float)Screen.height - y) / RectUtil.Scale;
 	}
 
 	// Where a world point shows on the menu screen through camera (z: its depth).
-	internal static Vector3 cvw(Vector3 world, Camera camera)
+	internal static Vector3 WorldToMenu(Vector3 world, Camera camera)
 	{
 		Vector3 point = camera.WorldToScreenPoint(world);
-		return new Vector3(RectUtil.cua(point.x), RectUtil.cuc(point.y), point.z);
+		return new Vector3(RectUtil.ScreenToMenuX(point.x), RectUtil.ScreenToMenuY(point.y), point.z);
 	}
 
 	// The text with a style markup around it.
-	internal static string csw(string text, string style)
+	internal static string WithStyle(string text, string style)
 	{
 		return "{" + style + "}" + text + "{}";
 	}
@@ -108,19 +108,19 @@ internal static class RectUtil
 		{
 			GUI.color = new Color(color.r, color.g, color.b, 1f);
 		}
-		GUI.DrawTextureWithTexCoords(RectUtil.cui(rect), texture, new Rect(0f, 0f, 1f, 1f));
+		GUI.DrawTextureWithTexCoords(RectUtil.ToScreenRect(rect), texture, new Rect(0f, 0f, 1f, 1f));
 		GUI.color = color;
 	}
 
 	internal static void Label(Rect rect, string text)
 	{
-		GUI.Label(RectUtil.cui(rect), RectUtil.Markup.Replace(text, string.Empty));
+		GUI.Label(RectUtil.ToScreenRect(rect), RectUtil.Markup.Replace(text, string.Empty));
 	}
 
 	// Draws a button; true when it was clicked.
 	internal static bool Button(Rect rect, string text)
 	{
-		return GUI.Button(RectUtil.cui(rect), RectUtil.Markup.Replace(text, string.Empty));
+		return GUI.Button(RectUtil.ToScreenRect(rect), RectUtil.Markup.Replace(text, string.Empty));
 	}
 
 	internal static void SetFont(MenuFont font)

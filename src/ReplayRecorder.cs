@@ -294,7 +294,7 @@ internal class ReplayRecorder
 		CGameTe.SetReplayMode(Effect.bsa);
 
 		// object recording processing
-		SavedObjects = jg.egi(CGameTe.MainCourt, null);
+		SavedObjects = jg.SaveOrRestore(CGameTe.MainCourt, null);
 
 		// initialize
 		RecordSnapshot(true);
@@ -348,11 +348,11 @@ internal class ReplayRecorder
 
 			//------------------------------
 			// calc diff
-			float diff = input.cyg(3) - input.cyg(2);
+			float diff = input.GetAxis(3) - input.GetAxis(2);
 
 			//------------------------------
 			// speed get
-			if (Mathf.Abs(diff) > input.bzg)
+			if (Mathf.Abs(diff) > input.AimSpread)
 			{
 				// At normal speed the trigger range is doubled so a full trigger pull reaches
 				// twice the speed.
@@ -411,7 +411,7 @@ internal class ReplayRecorder
 
 			//------------------------------
 			// exit game
-			if (input.cyh(7) == ButtonState.b.den && Localizer.hyj != null && Localizer.hyj.hku[3] != null && false == Localizer.diu(null, hd.brp, 1, ScriptHost.d.buz, null, 0))
+			if (input.cyh(7) == ButtonState.b.den && Localizer.hyj != null && Localizer.hyj.hku[3] != null && false == Localizer.diu(null, MessageBoxKind.brp, 1, ScriptHost.d.buz, null, 0))
 			{
 				GameSettings.m_Menu = MenuState.Boot;
 				return;
@@ -420,22 +420,22 @@ internal class ReplayRecorder
 
 		//------------------------------
 		// button check
-		if (gy.cyp())
+		if (ReplayConsole.AnyButtonDown())
 		{
 			Localizer.dlh();
 			// play
-			for (gx aa = gx.pressPAUSE; aa < gx.CONSOLE_INPUT_MAX; aa++)
+			for (ConsoleButton aa = ConsoleButton.pressPAUSE; aa < ConsoleButton.CONSOLE_INPUT_MAX; aa++)
 			{
-				if (gy.czc(aa))
-					PlaybackSpeed = SpeedSteps[(int)aa - (int)gx.pressPAUSE];
+				if (ReplayConsole.GetButtonDown(aa))
+					PlaybackSpeed = SpeedSteps[(int)aa - (int)ConsoleButton.pressPAUSE];
 			}
 
-			if (gy.czc(gx.pressForward))
+			if (ReplayConsole.GetButtonDown(ConsoleButton.pressForward))
 			{
 				CGameTe.ReplayPosEntry.cmh(0);
 				NeedsRefresh = true;
 			}
-			else if (gy.czc(gx.pressBackward) && !HasSkippedPoint)
+			else if (ReplayConsole.GetButtonDown(ConsoleButton.pressBackward) && !HasSkippedPoint)
 			{
 				CGameTe.ReplayPosEntry.cmh(1);
 				NeedsRefresh = true;
@@ -589,7 +589,7 @@ internal class ReplayRecorder
 		if (LastSpeed < 0) SetAnimatorSpeed(true);
 
 		// state restore
-		jg.egi(CGameTe.MainCourt, SavedObjects);
+		jg.SaveOrRestore(CGameTe.MainCourt, SavedObjects);
 	}
 
 	internal void Reset()

@@ -163,7 +163,7 @@ internal class Schedule2
 			// markup so they stand out as unusable.
 			if (!CGame.WorldTour.CheckReputationFloor(level, entry2.Mode, entry2.Num))
 			{
-				text = RectUtil.csw(text, "f11");
+				text = RectUtil.WithStyle(text, "f11");
 			}
 			Schedule2.Summary += text;
 			// Once the text passes 1000 characters, an ellipsis line is added and the remaining

@@ -50,13 +50,13 @@ public class StadiumCourtSwitch : CStadiumDesc
         // about 0.866.
         m_OrthoAt1 = 0.5f / Mathf.Tan(m_CamCenter.fieldOfView * 0.5f * Mathf.Deg2Rad);
         #region auto populate
-        // The fm component is added disabled on every equipment object that has an On object.
+        // The EquipmentMarker component is added disabled on every equipment object that has an On object.
         for (int i = 0; i < m_Equipment.Length; i++)
         {
             var eController = m_Equipment[i];
             if (eController.m_On != null)
             {
-                ((Behaviour)eController.m_On.AddComponent<fm>()).enabled = false;
+                ((Behaviour)eController.m_On.AddComponent<EquipmentMarker>()).enabled = false;
             }
         }
         #endregion auto populate
@@ -189,7 +189,7 @@ public class StadiumCourtSwitch : CStadiumDesc
             // Entries without an On object have no screen position, so only _x and _y are skipped.
             if (eController.m_On != null)
             {
-                Vector3 screen = RectUtil.cvw( eController.m_On.transform.position, m_CamCenter );
+                Vector3 screen = RectUtil.WorldToMenu( eController.m_On.transform.position, m_CamCenter );
                 a.emh(eTag + "_x", screen.x, ConfigStore.Config);
                 a.emh(eTag + "_y", screen.y, ConfigStore.Config);
             }

@@ -574,7 +574,7 @@ internal partial class TournamentScheduler
 					{
 						if (info.DavisRound == 0 && this.BracketState.SubDraw != 0)
 						{
-							ht.FilterSink sink = call.hso.dml(0).ici as ht.FilterSink;
+							ValueReference.FilterSink sink = call.hso.dml(0).ici as ValueReference.FilterSink;
 							if (sink != null)
 							{
 								// IsLoaded and LastTrnNum hold the previous call's result. They
@@ -591,7 +591,7 @@ internal partial class TournamentScheduler
 								{
 									this.BracketState.TrnNum -= (int)this.BracketState.SubDraw;
 								}
-								sink.ifp.dmu((double)this.BracketState.TrnNum, -1);
+								sink.ItemParams.dmu((double)this.BracketState.TrnNum, -1);
 								this.BuildPageState(call);
 								return;
 							}
@@ -613,7 +613,7 @@ internal partial class TournamentScheduler
 						int subDrawCount = 1 << (int)(bracket.NbRound - (int)info.DavisRound - 1);
 						if ((int)this.BracketState.SubDraw >= subDrawCount)
 						{
-							ht.FilterSink sink2 = call.hso.dml(0).ici as ht.FilterSink;
+							ValueReference.FilterSink sink2 = call.hso.dml(0).ici as ValueReference.FilterSink;
 							if (sink2 != null)
 							{
 								if (!this.IsLoaded && this.BracketState.TrnNum >= this.LastTrnNum)
@@ -631,7 +631,7 @@ internal partial class TournamentScheduler
 								{
 									this.BracketState.TrnNum -= (int)this.BracketState.SubDraw - subDrawCount + 1;
 								}
-								sink2.ifp.dmu((double)this.BracketState.TrnNum, -1);
+								sink2.ItemParams.dmu((double)this.BracketState.TrnNum, -1);
 								this.BuildPageState(call);
 								return;
 							}
@@ -782,7 +782,7 @@ internal partial class TournamentScheduler
 		}
 		if (autoScroll)
 		{
-			ht.FilterSink sink3 = call.hso.dml(3).ici as ht.FilterSink;
+			ValueReference.FilterSink sink3 = call.hso.dml(3).ici as ValueReference.FilterSink;
 			if (sink3 != null)
 			{
 				if (skippedRounds != -1)
@@ -804,7 +804,7 @@ internal partial class TournamentScheduler
 				{
 					this.BracketState.Depth = UnityEngine.Mathf.Max(0, roundCount - this.BracketState.NbRound);
 				}
-				sink3.ifp.dmu((double)this.BracketState.Depth, -1);
+				sink3.ItemParams.dmu((double)this.BracketState.Depth, -1);
 			}
 		}
 		this.BracketState.Settings.emh("NbTotalRound", (double)this.BracketState.Margin, ConfigStore.Config);

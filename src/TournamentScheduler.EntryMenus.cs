@@ -866,7 +866,7 @@ internal partial class TournamentScheduler
         }
 
 
-        ht.FilterSink button = stPlayButton.ici as ht.FilterSink;
+        ValueReference.FilterSink button = stPlayButton.ici as ValueReference.FilterSink;
 
         if ( button != null )
         {
@@ -874,19 +874,19 @@ internal partial class TournamentScheduler
             // the player's own.
             if ( maxPartner != 0 )
             {
-                int init = button.ifp.dmp( -1 );
+                int init = button.ItemParams.dmp( -1 );
 
                 if ( num >= 0 && init >= 0 )
                 {
                     if ( Mathf.Abs( GetPlayerBank( init ).ComputeForces( -1, -1, null ) - ratio ) > Mathf.Abs( GetPlayerBank( num ).ComputeForces( -1, -1, null ) - ratio ) )
                     {
-                        button.ifp.dmu( num, -1 );
+                        button.ItemParams.dmu( num, -1 );
                     }
                 }
             }
             else
             {
-                button.ifp.dmu( num, -1 );
+                button.ItemParams.dmu( num, -1 );
             }
         }
 

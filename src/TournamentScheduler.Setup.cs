@@ -388,7 +388,7 @@ internal partial class TournamentScheduler
         // The random generator is seeded before ClearLoadedData and any name drawing, so a given
         // seed from ConfigStore.gg gives the same sequence.
         EvolutionTable.efe(ConfigStore.gg, 613566701u, 858993401u);
-        EvolutionTable.efg();
+        EvolutionTable.PushState();
         IsLoaded2 = false;
         ClearLoadedData();
         // At least one country must exist, because name quota loops and Countries[0] are used

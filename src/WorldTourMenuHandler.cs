@@ -595,9 +595,9 @@ public override bool DrawMenuArt(ScriptHost a, Vector2 b, ref LayoutBox.LayoutFl
 
             CGame.CountryEntry.cmj(nationality.Country2);
 
-            if (a.htd.gqu != null) {
+            if (a.htd.Art != null) {
                 float _scale = 1.0f;
-                MenuArtSet.ArtSlot imageLine = a.htd.gqu.gzv[0];
+                MenuArtSet.ArtSlot imageLine = a.htd.Art.gzv[0];
 
                 if (imageLine.dc != null) {
                     // The cached texture is reused only if its name still ends with this country's
@@ -655,8 +655,8 @@ public override bool DrawMenuArt(ScriptHost a, Vector2 b, ref LayoutBox.LayoutFl
 
                     // The box offset is folded into its position and cleared so the size below is
                     // measured from the new origin.
-                    a.htd.jo += a.htd.gqh;
-                    a.htd.gqh = Vector2.zero;
+                    a.htd.Position += a.htd.Offset;
+                    a.htd.Offset = Vector2.zero;
                     a.htd.gqw.size -= a.htd.gqw.position;
 
                     // The box width is converted to a pixels-per-texel factor and the box is
@@ -1095,21 +1095,21 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
             NumericOutput _first = a.htm[b].hso.dml(1);
             NumericOutput _second = a.htm[b].hso.dml(2);
             // Each output is written only when its sink is a FilterSink.
-            ht.FilterSink _sink = _first.ici as ht.FilterSink;
+            ValueReference.FilterSink _sink = _first.ici as ValueReference.FilterSink;
 
             if (_sink != null) {
                 // Mode 0 means full weight 1; any other mode reads column mode - 1 of the table,
                 // so mode must not exceed the table width. The second output shows the complement.
                 // Example: weight 0.75 gives 75 and 25.
                 float _weight = _mode != 0 ? TournamentScheduler.MatchWeightTable[1, _mode - 1] : 1f;
-                _sink.ifp.dmu(Mathf.Floor(_weight * 100f + 0.5f), -1);
+                _sink.ItemParams.dmu(Mathf.Floor(_weight * 100f + 0.5f), -1);
             }
 
-            _sink = _second.ici as ht.FilterSink;
+            _sink = _second.ici as ValueReference.FilterSink;
 
             if (_sink != null) {
                 float _weight = _mode != 0 ? TournamentScheduler.MatchWeightTable[0, _mode - 1] : 1f;
-                _sink.ifp.dmu(Mathf.Floor((1f - _weight) * 100f + 0.5f), -1);
+                _sink.ItemParams.dmu(Mathf.Floor((1f - _weight) * 100f + 0.5f), -1);
             }
         }
         break;

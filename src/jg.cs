@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Reflection;
 
-// Keeps an object's state over a replay: egi(o, null) records the values of o's own fields (a
-// shallow copy: referenced objects are not copied) and gives them; egi(o, values) puts them back.
+// Keeps an object's state over a replay: SaveOrRestore(o, null) records the values of o's own fields (a
+// shallow copy: referenced objects are not copied) and gives them; SaveOrRestore(o, values) puts them back.
 internal static class jg
 {
-	internal static List<object> egi(object target, List<object> saved)
+	internal static List<object> SaveOrRestore(object target, List<object> saved)
 	{
 		FieldInfo[] fields = target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		if (saved == null)

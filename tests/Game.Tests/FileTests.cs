@@ -161,11 +161,11 @@ public class RandomSourceTests
 		table.Load(save, 1);
 		Assert.Equal(first, new[] { table.eez(), table.eez(), table.eez() });
 
-		// The same seed gives the same numbers; a pushed state (efg/eff) and a pause leave no trace.
+		// The same seed gives the same numbers; a pushed state (PushState/PopState) and a pause leave no trace.
 		RandomSource random = new RandomSource(0x12345678u);
-		random.efg();
+		random.PushState();
 		random.NextRaw();
-		random.eff();
+		random.PopState();
 		random.Pause();
 		random.NextInt(10);
 		random.Resume();

@@ -46,19 +46,19 @@ public class OnlineTests
 		MatchState2.EStatus status = MatchState2.Status;
 		MatchState2.Current = new MatchState2();
 		MatchState2.Status = MatchState2.EStatus.Connected;
-		ByteWriter.Sender = hz.Send;
-		ic.Open();
+		ByteWriter.Sender = NetSender.Send;
+		NetSocket.Open();
 		using (UdpClient other = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
 		{
 			try
 			{
 				other.Client.ReceiveTimeout = 2000;
-				IPEndPoint link = new IPEndPoint(IPAddress.Loopback, ic.Port);
-				ic.AddPeer(new NetClient((IPEndPoint)other.Client.LocalEndPoint) { Linked = true });
-				ic.Take(false);
+				IPEndPoint link = new IPEndPoint(IPAddress.Loopback, NetSocket.Port);
+				NetSocket.AddPeer(new NetClient((IPEndPoint)other.Client.LocalEndPoint) { Linked = true });
+				NetSocket.Take(false);
 				// Ordered 1 before 0, 0 twice, reliable 7 twice: each is acknowledged, 0, 1 and 7 come
 				// out once each and 0 before 1.
-				foreach (byte[] datagram in new[] { Data(hx.Ordered, 1, 11), Data(hx.Ordered, 0, 10), Data(hx.Ordered, 0, 10), Data(hx.Reliable, 7, 17), Data(hx.Reliable, 7, 17) })
+				foreach (byte[] datagram in new[] { Data(PacketChannel.Ordered, 1, 11), Data(PacketChannel.Ordered, 0, 10), Data(PacketChannel.Ordered, 0, 10), Data(PacketChannel.Reliable, 7, 17), Data(PacketChannel.Reliable, 7, 17) })
 				{
 					other.Send(datagram, datagram.Length, link);
 				}
@@ -66,8 +66,8 @@ public class OnlineTests
 				Stopwatch clock = Stopwatch.StartNew();
 				while (clock.ElapsedMilliseconds < 1000)
 				{
-					ic.WaitForEvent(20);
-					foreach (ic.Event e in ic.Take(false).FindAll(e => e.Kind == ic.EventKind.Packet))
+					NetSocket.WaitForEvent(20);
+					foreach (NetSocket.Event e in NetSocket.Take(false).FindAll(e => e.Kind == NetSocket.EventKind.Packet))
 					{
 						handed.Add(new MatchState2.d(e.Reader.dpl()).dqx());
 					}
@@ -75,25 +75,25 @@ public class OnlineTests
 				Assert.True(handed.IndexOf(10) < handed.IndexOf(11));
 				handed.Sort();
 				Assert.Equal(new[] { 10, 11, 17 }, handed);
-				Assert.Equal(5, Receive(other, ic.Kind.Ack, 5).Count);
+				Assert.Equal(5, Receive(other, NetSocket.Kind.Ack, 5).Count);
 				// A reliable chat packet: lost the first time (no ack), sent again with the same
 				// number; once acknowledged it is not sent again.
 				ByteWriter writer = new ByteWriter(16);
 				id.Start(writer, MatchState2.b.Chat, 3);
-				writer.dpt(hx.Reliable, null, true);
-				List<byte[]> sent = Receive(other, ic.Kind.Data, 2);
+				writer.Send(PacketChannel.Reliable, null, true);
+				List<byte[]> sent = Receive(other, NetSocket.Kind.Data, 2);
 				Assert.Equal(2, sent.Count);
 				Assert.Equal(sent[0], sent[1]);
 				byte[] ack = new byte[6];
-				ack[0] = (byte)ic.Kind.Ack;
+				ack[0] = (byte)NetSocket.Kind.Ack;
 				Buffer.BlockCopy(sent[0], 1, ack, 1, 5);
 				other.Send(ack, ack.Length, link);
 				System.Threading.Thread.Sleep(100);
-				Assert.Empty(Receive(other, ic.Kind.Data, 1, 600));
+				Assert.Empty(Receive(other, NetSocket.Kind.Data, 1, 600));
 			}
 			finally
 			{
-				ic.Close(true);
+				NetSocket.Close(true);
 				ByteWriter.Sender = null;
 				MatchState2.Current = null;
 				MatchState2.Status = status;
@@ -107,7 +107,7 @@ public class OnlineTests
 	public void PacketHeaderKeepsItsKindAndNumber()
 	{
 		ByteWriter writer = new ByteWriter(8);
-		writer.dpy(99);
+		writer.WriteByte(99);
 		id.Start(writer, MatchState2.b.Input, 8192 + 5);
 		Assert.Equal(2, writer.Length);
 		MatchState2.d header = new MatchState2.d(new ByteReader(writer.Data, writer.Length).dpl());
@@ -175,10 +175,10 @@ public class OnlineTests
 	}
 
 	// A link datagram: its kind (Data), channel, number and a game packet (a chat header).
-	private static byte[] Data(hx channel, int seq, int message)
+	private static byte[] Data(PacketChannel channel, int seq, int message)
 	{
 		byte[] datagram = new byte[8];
-		datagram[0] = (byte)ic.Kind.Data;
+		datagram[0] = (byte)NetSocket.Kind.Data;
 		datagram[1] = (byte)channel;
 		BitConverter.GetBytes(seq).CopyTo(datagram, 2);
 		BitConverter.GetBytes(MatchState2.d.dra(new MatchState2.d(MatchState2.b.Chat, message))).CopyTo(datagram, 6);
@@ -186,7 +186,7 @@ public class OnlineTests
 	}
 
 	// Up to count datagrams of that kind that come within the time (the link's Alive ones aside).
-	private static List<byte[]> Receive(UdpClient socket, ic.Kind kind, int count, int milliseconds = 2000)
+	private static List<byte[]> Receive(UdpClient socket, NetSocket.Kind kind, int count, int milliseconds = 2000)
 	{
 		List<byte[]> received = new List<byte[]>();
 		Stopwatch clock = Stopwatch.StartNew();

@@ -1,5 +1,5 @@
 // Message box kind passed to Localizer.diu when the replay is left.
-internal enum hd
+internal enum MessageBoxKind
 {
 	brp,
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 // The replay console on the keyboard (the pads are read through their interfaces): Home and End
 // jump to the start and the end, the digit keys 1..9 and 0 pick the ten playback speeds.
-internal static class gy
+internal static class ReplayConsole
 {
 	private static readonly KeyCode[] Keys = new KeyCode[]
 	{
@@ -21,11 +21,11 @@ internal static class gy
 	};
 
 	// Whether any console button went down this frame.
-	internal static bool cyp()
+	internal static bool AnyButtonDown()
 	{
-		for (gx button = gx.pressForward; button < gx.CONSOLE_INPUT_MAX; button++)
+		for (ConsoleButton button = ConsoleButton.pressForward; button < ConsoleButton.CONSOLE_INPUT_MAX; button++)
 		{
-			if (gy.czc(button))
+			if (ReplayConsole.GetButtonDown(button))
 			{
 				return true;
 			}
@@ -33,8 +33,8 @@ internal static class gy
 		return false;
 	}
 
-	internal static bool czc(gx button)
+	internal static bool GetButtonDown(ConsoleButton button)
 	{
-		return Input.GetKeyDown(gy.Keys[(int)button]);
+		return Input.GetKeyDown(ReplayConsole.Keys[(int)button]);
 	}
 }

@@ -1,7 +1,7 @@
 // Stop conditions of a replay skip (CCourt.CourtFlags): the menu sets bits 0-6 from the arguments
 // 4-10 of the replay command. The code also calls this type CourtFlagKind.
 [System.Flags]
-internal enum bn
+internal enum ReplayStopFlags
 {
 	bsg = 0,
 	Default = bsg,

@@ -1,9 +1,9 @@
 // What a script value may refer to besides Config and a text of its own (NumericOutput.ici).
-internal abstract class ht
+internal abstract class ValueReference
 {
-	// Another item of the same menu (@Item): ifp is that item's value list, so that a command writes
-	// the value the item shows (ifp.dmu(x, -1)).
-	internal sealed class FilterSink : ht
+	// Another item of the same menu (@Item): ItemParams is that item's value list, so that a command writes
+	// the value the item shows (ItemParams.dmu(x, -1)).
+	internal sealed class FilterSink : ValueReference
 	{
 		private readonly CMenu m_Menu;
 
@@ -18,7 +18,7 @@ internal abstract class ht
 			this.m_Item = item;
 		}
 
-		internal ScriptHost.ArgList ifp
+		internal ScriptHost.ArgList ItemParams
 		{
 			get
 			{

@@ -1,5 +1,5 @@
 // When the match camera starts zooming (setting ZoomStartEntry).
-internal enum br
+internal enum ZoomStartMode
 {
 	btn,
 	bto,

@@ -1,5 +1,5 @@
 // Textures loaded together and let go together (MenuArtSet); cwr is Release.
-internal abstract class gr
+internal abstract class TextureGroup
 {
 	internal abstract void Release();
 

@@ -1,5 +1,5 @@
-// The channel a packet takes between two linked copies of the program (see hz).
-internal enum hx
+// The channel a packet takes between two linked copies of the program (see NetSender).
+internal enum PacketChannel
 {
 	// Sent once: it may be lost, or overtaken by a later one.
 	Unreliable,

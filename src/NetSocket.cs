@@ -8,13 +8,13 @@ using UnityEngine;
 // The link's socket: one UDP socket on this machine's loopback address, the copies linked to this
 // one, and the thread that receives their datagrams and hands what they carry to the session, as
 // events that MatchState2.dsg takes on the main thread.
-internal static class ic
+internal static class NetSocket
 {
 	// Copies of the program in a session, this one included.
-	internal static int ihi = 2;
+	internal static int SessionSize = 2;
 
 	// The game's key: a Hello with another key is refused.
-	internal static string ihk = string.Empty;
+	internal static string GameKey = string.Empty;
 
 	// The linked copies. The array is replaced, never changed, and only on the main thread.
 	internal static NetClient[] Peers = new NetClient[0];
@@ -29,67 +29,67 @@ internal static class ic
 
 	private static volatile bool s_Running;
 
-	private static readonly List<ic.Event> s_Events = new List<ic.Event>();
+	private static readonly List<NetSocket.Event> s_Events = new List<NetSocket.Event>();
 
-	internal static int ihj
+	internal static int PeerCount
 	{
-		get { return ic.Peers.Length; }
+		get { return NetSocket.Peers.Length; }
 	}
 
 	internal static bool IsOpen
 	{
-		get { return ic.s_Socket != null; }
+		get { return NetSocket.s_Socket != null; }
 	}
 
 	// Binds the socket to 127.0.0.1 on a free port and starts the receiving thread.
 	internal static void Open()
 	{
-		if (ic.s_Socket != null)
+		if (NetSocket.s_Socket != null)
 		{
 			return;
 		}
 		Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 		socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-		ic.Port = ((IPEndPoint)socket.LocalEndPoint).Port;
-		ic.s_Socket = socket;
-		ic.s_Running = true;
-		ic.s_Thread = new Thread(ic.Run);
-		ic.s_Thread.IsBackground = true;
-		ic.s_Thread.Name = "NetLink";
-		ic.s_Thread.Start();
+		NetSocket.Port = ((IPEndPoint)socket.LocalEndPoint).Port;
+		NetSocket.s_Socket = socket;
+		NetSocket.s_Running = true;
+		NetSocket.s_Thread = new Thread(NetSocket.Run);
+		NetSocket.s_Thread.IsBackground = true;
+		NetSocket.s_Thread.Name = "NetLink";
+		NetSocket.s_Thread.Start();
 	}
 
 	internal static void Close(bool wait)
 	{
-		if (ic.s_Socket == null)
+		if (NetSocket.s_Socket == null)
 		{
 			return;
 		}
-		ic.s_Running = false;
+		NetSocket.s_Running = false;
 		if (wait)
 		{
-			ic.s_Thread.Join(500);
+			NetSocket.s_Thread.Join(500);
 		}
-		ic.s_Socket.Close();
-		ic.s_Socket = null;
-		ic.Peers = new NetClient[0];
+		NetSocket.s_Socket.Close();
+		NetSocket.s_Socket = null;
+		NetSocket.Peers = new NetClient[0];
 	}
 
 	internal static void AddPeer(NetClient peer)
 	{
-		lock (ic.Lock)
+		lock (NetSocket.Lock)
 		{
-			List<NetClient> peers = new List<NetClient>(ic.Peers);
+			List<NetClient> peers = new List<NetClient>(NetSocket.Peers);
 			peers.Add(peer);
-			ic.Peers = peers.ToArray();
+			NetSocket.Peers = peers.ToArray();
 		}
 	}
 
 	internal static void RemovePeer(NetClient peer)
 	{
-		lock (ic.Lock)
+		lock (NetSocket.Lock)
 		{
-			ic.Peers = Array.FindAll(ic.Peers, other => other != peer);
+			NetSocket.Peers = Array.FindAll(NetSocket.Peers, other => other != peer);
 		}
 	}
 
@@ -102,12 +102,12 @@ internal static class ic
 			return peer;
 		}
 		IPEndPoint address = target as IPEndPoint;
-		return (address == null) ? null : Array.Find(ic.Peers, other => other.ikl.Equals(address));
+		return (address == null) ? null : Array.Find(NetSocket.Peers, other => other.Address.Equals(address));
 	}
 
 	internal static void SendTo(IPEndPoint address, byte[] datagram, int length)
 	{
-		Socket socket = ic.s_Socket;
+		Socket socket = NetSocket.s_Socket;
 		if (socket == null)
 		{
 			return;
@@ -122,33 +122,33 @@ internal static class ic
 		}
 	}
 
-	internal static void Post(ic.Event e)
+	internal static void Post(NetSocket.Event e)
 	{
-		lock (ic.s_Events)
+		lock (NetSocket.s_Events)
 		{
-			ic.s_Events.Add(e);
-			Monitor.PulseAll(ic.s_Events);
+			NetSocket.s_Events.Add(e);
+			Monitor.PulseAll(NetSocket.s_Events);
 		}
 	}
 
 	// The events to handle now, in their order; with holdPackets, the received packets stay queued.
-	internal static List<ic.Event> Take(bool holdPackets)
+	internal static List<NetSocket.Event> Take(bool holdPackets)
 	{
-		lock (ic.s_Events)
+		lock (NetSocket.s_Events)
 		{
-			List<ic.Event> taken = ic.s_Events.FindAll(e => !holdPackets || e.Kind != ic.EventKind.Packet);
-			ic.s_Events.RemoveAll(e => !holdPackets || e.Kind != ic.EventKind.Packet);
+			List<NetSocket.Event> taken = NetSocket.s_Events.FindAll(e => !holdPackets || e.Kind != NetSocket.EventKind.Packet);
+			NetSocket.s_Events.RemoveAll(e => !holdPackets || e.Kind != NetSocket.EventKind.Packet);
 			return taken;
 		}
 	}
 
 	internal static void WaitForEvent(int milliseconds)
 	{
-		lock (ic.s_Events)
+		lock (NetSocket.s_Events)
 		{
-			if (ic.s_Events.Count == 0)
+			if (NetSocket.s_Events.Count == 0)
 			{
-				Monitor.Wait(ic.s_Events, milliseconds);
+				Monitor.Wait(NetSocket.s_Events, milliseconds);
 			}
 		}
 	}
@@ -156,8 +156,8 @@ internal static class ic
 	private static void Run()
 	{
 		byte[] buffer = new byte[65536];
-		Socket socket = ic.s_Socket;
-		while (ic.s_Running)
+		Socket socket = NetSocket.s_Socket;
+		while (NetSocket.s_Running)
 		{
 			try
 			{
@@ -167,10 +167,10 @@ internal static class ic
 					{
 						EndPoint from = new IPEndPoint(IPAddress.Loopback, 0);
 						int length = socket.ReceiveFrom(buffer, ref from);
-						ic.Receive(buffer, length, (IPEndPoint)from);
+						NetSocket.Receive(buffer, length, (IPEndPoint)from);
 					}
 				}
-				hz.Tick();
+				NetSender.Tick();
 			}
 			catch (ObjectDisposedException)
 			{
@@ -191,13 +191,13 @@ internal static class ic
 			return;
 		}
 		ByteReader reader = new ByteReader(data, length);
-		ic.Kind kind = (ic.Kind)reader.dpm();
-		if (kind == ic.Kind.Hello)
+		NetSocket.Kind kind = (NetSocket.Kind)reader.ReadByte();
+		if (kind == NetSocket.Kind.Hello)
 		{
-			ic.Post(new ic.Event(ic.EventKind.Hello, null) { From = from, Key = reader.dpp(), Name = reader.dpp() });
+			NetSocket.Post(new NetSocket.Event(NetSocket.EventKind.Hello, null) { From = from, Key = reader.dpp(), Name = reader.dpp() });
 			return;
 		}
-		NetClient peer = ic.Find(from);
+		NetClient peer = NetSocket.Find(from);
 		if (peer == null)
 		{
 			return;
@@ -205,46 +205,46 @@ internal static class ic
 		peer.LastHeard = ConfigStore.dzg();
 		switch (kind)
 		{
-		case ic.Kind.Welcome:
+		case NetSocket.Kind.Welcome:
 			if (peer.Joining)
 			{
 				peer.Joining = false;
-				ic.Post(new ic.Event(ic.EventKind.Welcome, peer) { Name = reader.dpp() });
+				NetSocket.Post(new NetSocket.Event(NetSocket.EventKind.Welcome, peer) { Name = reader.dpp() });
 			}
 			break;
-		case ic.Kind.Refuse:
+		case NetSocket.Kind.Refuse:
 			if (peer.Joining)
 			{
 				peer.Joining = false;
-				ic.Post(new ic.Event(ic.EventKind.Refused, peer));
+				NetSocket.Post(new NetSocket.Event(NetSocket.EventKind.Refused, peer));
 			}
 			break;
-		case ic.Kind.Bye:
+		case NetSocket.Kind.Bye:
 			if (!peer.Leaving)
 			{
 				peer.Leaving = true;
-				ic.Post(new ic.Event(ic.EventKind.Left, peer));
+				NetSocket.Post(new NetSocket.Event(NetSocket.EventKind.Left, peer));
 			}
 			break;
-		case ic.Kind.Ack:
+		case NetSocket.Kind.Ack:
 		{
-			hx channel = (hx)reader.dpm();
-			hz.OnAck(peer, channel, reader.dpi());
+			PacketChannel channel = (PacketChannel)reader.ReadByte();
+			NetSender.OnAck(peer, channel, reader.dpi());
 			break;
 		}
-		case ic.Kind.Data:
+		case NetSocket.Kind.Data:
 		{
-			hx channel = (hx)reader.dpm();
+			PacketChannel channel = (PacketChannel)reader.ReadByte();
 			int seq = reader.dpi();
 			byte[] payload = new byte[reader.dpg()];
 			Buffer.BlockCopy(data, reader.dpe(), payload, 0, payload.Length);
-			if (channel != hx.Unreliable)
+			if (channel != PacketChannel.Unreliable)
 			{
-				hz.SendAck(peer, channel, seq);
+				NetSender.SendAck(peer, channel, seq);
 			}
-			foreach (byte[] packet in hz.Accept(peer, channel, seq, payload))
+			foreach (byte[] packet in NetSender.Accept(peer, channel, seq, payload))
 			{
-				ic.Deliver(peer, packet);
+				NetSocket.Deliver(peer, packet);
 			}
 			break;
 		}
@@ -257,7 +257,7 @@ internal static class ic
 	{
 		MatchState2 session = MatchState2.Current;
 		ByteReader reader = new ByteReader(packet, packet.Length);
-		reader.igj = ConfigStore.dzg();
+		reader.ReceivedAt = ConfigStore.dzg();
 		if (session == null || !session.IsPacketAccepted(reader))
 		{
 			return;
@@ -266,7 +266,7 @@ internal static class ic
 		if (session.OnPacketSending(reader))
 		{
 			reader.dpf(0);
-			ic.Post(new ic.Event(ic.EventKind.Packet, peer) { Reader = reader });
+			NetSocket.Post(new NetSocket.Event(NetSocket.EventKind.Packet, peer) { Reader = reader });
 		}
 	}
 
@@ -295,13 +295,13 @@ internal static class ic
 
 	internal class Event
 	{
-		internal Event(ic.EventKind kind, NetClient peer)
+		internal Event(NetSocket.EventKind kind, NetClient peer)
 		{
 			this.Kind = kind;
 			this.Peer = peer;
 		}
 
-		internal ic.EventKind Kind;
+		internal NetSocket.EventKind Kind;
 
 		internal NetClient Peer;
 

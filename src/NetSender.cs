@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 
-// The link's sending side and its channels (hx): numbers the reliable and ordered packets, resends
+// The link's sending side and its channels (PacketChannel): numbers the reliable and ordered packets, resends
 // them until the peer acknowledges them, orders what arrives on the ordered channel, says Hello
 // until a host answers, keeps idle links alive and ends silent ones.
-internal static class hz
+internal static class NetSender
 {
 	private const int ResendMs = 150;
 
@@ -21,24 +21,24 @@ internal static class hz
 	// null for every linked copy); tracker (a MatchState2.s, or null) is told when it arrives.
 	internal static void Send(ByteWriter writer, object channel, object tracker, object target, bool flush)
 	{
-		hx kind = (hx)channel;
-		lock (ic.Lock)
+		PacketChannel kind = (PacketChannel)channel;
+		lock (NetSocket.Lock)
 		{
-			foreach (NetClient peer in ic.Peers)
+			foreach (NetClient peer in NetSocket.Peers)
 			{
-				if (!peer.Linked || (target != null && ic.Find(target) != peer))
+				if (!peer.Linked || (target != null && NetSocket.Find(target) != peer))
 				{
 					continue;
 				}
-				int seq = (kind == hx.Unreliable) ? 0 : peer.NextSeq[(int)kind]++;
+				int seq = (kind == PacketChannel.Unreliable) ? 0 : peer.NextSeq[(int)kind]++;
 				byte[] datagram = new byte[6 + writer.Length];
-				datagram[0] = (byte)ic.Kind.Data;
+				datagram[0] = (byte)NetSocket.Kind.Data;
 				datagram[1] = (byte)kind;
 				BitConverter.GetBytes(seq).CopyTo(datagram, 2);
 				Buffer.BlockCopy(writer.Data, 0, datagram, 6, writer.Length);
 				NetClient.Pending pending = new NetClient.Pending(kind, seq, datagram, tracker as MatchState2.s);
 				peer.Queue.Add(pending);
-				if (kind != hx.Unreliable)
+				if (kind != PacketChannel.Unreliable)
 				{
 					peer.Unacked.Add(pending);
 				}
@@ -46,21 +46,21 @@ internal static class hz
 		}
 		if (flush)
 		{
-			hz.dqj();
+			NetSender.Flush();
 		}
 	}
 
 	// Sends what is queued.
-	internal static void dqj()
+	internal static void Flush()
 	{
-		lock (ic.Lock)
+		lock (NetSocket.Lock)
 		{
 			long now = ConfigStore.dzg();
-			foreach (NetClient peer in ic.Peers)
+			foreach (NetClient peer in NetSocket.Peers)
 			{
 				foreach (NetClient.Pending pending in peer.Queue)
 				{
-					hz.Transmit(peer, pending, now);
+					NetSender.Transmit(peer, pending, now);
 				}
 				peer.Queue.Clear();
 			}
@@ -69,35 +69,35 @@ internal static class hz
 
 	// The link's quality towards a peer: 0 under 100 ms round trip, one level more per 100 ms, at
 	// most 3.
-	internal static int dqo(object target)
+	internal static int LinkQuality(object target)
 	{
-		NetClient peer = ic.Find(target);
+		NetClient peer = NetSocket.Find(target);
 		return (peer == null) ? 0 : Math.Min(3, (int)(peer.Rtt / 100.0));
 	}
 
 	// Runs on the link's thread between receives.
 	internal static void Tick()
 	{
-		hz.dqj();
-		lock (ic.Lock)
+		NetSender.Flush();
+		lock (NetSocket.Lock)
 		{
 			long now = ConfigStore.dzg();
-			foreach (NetClient peer in ic.Peers)
+			foreach (NetClient peer in NetSocket.Peers)
 			{
 				if (peer.Joining)
 				{
-					if (now - peer.JoinStarted >= hz.JoinTimeoutMs)
+					if (now - peer.JoinStarted >= NetSender.JoinTimeoutMs)
 					{
 						peer.Joining = false;
-						ic.Post(new ic.Event(ic.EventKind.JoinFailed, peer));
+						NetSocket.Post(new NetSocket.Event(NetSocket.EventKind.JoinFailed, peer));
 					}
-					else if (now - peer.LastHello >= hz.HelloMs)
+					else if (now - peer.LastHello >= NetSender.HelloMs)
 					{
 						ByteWriter hello = new ByteWriter(64);
-						hello.dpy((byte)ic.Kind.Hello);
-						hello.dqe(ic.ihk);
-						hello.dqe(peer.LocalName);
-						ic.SendTo(peer.ikl, hello.Data, hello.Length);
+						hello.WriteByte((byte)NetSocket.Kind.Hello);
+						hello.WriteString(NetSocket.GameKey);
+						hello.WriteString(peer.LocalName);
+						NetSocket.SendTo(peer.Address, hello.Data, hello.Length);
 						peer.LastHello = now;
 					}
 				}
@@ -107,28 +107,28 @@ internal static class hz
 				}
 				foreach (NetClient.Pending pending in peer.Unacked)
 				{
-					if (pending.SentAt != 0 && now - pending.SentAt >= hz.ResendMs)
+					if (pending.SentAt != 0 && now - pending.SentAt >= NetSender.ResendMs)
 					{
-						hz.Transmit(peer, pending, now);
+						NetSender.Transmit(peer, pending, now);
 					}
 				}
-				if (now - peer.LastSent >= hz.AliveMs)
+				if (now - peer.LastSent >= NetSender.AliveMs)
 				{
-					hz.SendControl(peer.ikl, ic.Kind.Alive, null);
+					NetSender.SendControl(peer.Address, NetSocket.Kind.Alive, null);
 					peer.LastSent = now;
 				}
-				if (now - peer.LastHeard >= hz.SilenceTimeoutMs)
+				if (now - peer.LastHeard >= NetSender.SilenceTimeoutMs)
 				{
 					peer.Leaving = true;
-					ic.Post(new ic.Event(ic.EventKind.Left, peer));
+					NetSocket.Post(new NetSocket.Event(NetSocket.EventKind.Left, peer));
 				}
 			}
 		}
 	}
 
-	internal static void OnAck(NetClient peer, hx channel, int seq)
+	internal static void OnAck(NetClient peer, PacketChannel channel, int seq)
 	{
-		lock (ic.Lock)
+		lock (NetSocket.Lock)
 		{
 			NetClient.Pending pending = peer.Unacked.Find(p => p.Channel == channel && p.Seq == seq);
 			if (pending == null)
@@ -144,39 +144,39 @@ internal static class hz
 			{
 				tracker.SentAt = pending.SentAt;
 				tracker.AckedAt = Math.Max(now, pending.SentAt + 1);
-				ic.Post(new ic.Event(ic.EventKind.Acked, peer) { Tracker = tracker });
+				NetSocket.Post(new NetSocket.Event(NetSocket.EventKind.Acked, peer) { Tracker = tracker });
 			}
 		}
 	}
 
-	internal static void SendAck(NetClient peer, hx channel, int seq)
+	internal static void SendAck(NetClient peer, PacketChannel channel, int seq)
 	{
 		byte[] ack = new byte[6];
-		ack[0] = (byte)ic.Kind.Ack;
+		ack[0] = (byte)NetSocket.Kind.Ack;
 		ack[1] = (byte)channel;
 		BitConverter.GetBytes(seq).CopyTo(ack, 2);
-		ic.SendTo(peer.ikl, ack, ack.Length);
+		NetSocket.SendTo(peer.Address, ack, ack.Length);
 	}
 
 	// What a received data packet makes ready to hand on: itself, nothing (a repeat, or an ordered
 	// packet ahead of a missing one), or the ordered packets it completes.
-	internal static List<byte[]> Accept(NetClient peer, hx channel, int seq, byte[] payload)
+	internal static List<byte[]> Accept(NetClient peer, PacketChannel channel, int seq, byte[] payload)
 	{
 		List<byte[]> ready = new List<byte[]>();
-		lock (ic.Lock)
+		lock (NetSocket.Lock)
 		{
 			switch (channel)
 			{
-			case hx.Unreliable:
+			case PacketChannel.Unreliable:
 				ready.Add(payload);
 				break;
-			case hx.Reliable:
+			case PacketChannel.Reliable:
 				if (peer.Received.Add(seq))
 				{
 					ready.Add(payload);
 				}
 				break;
-			case hx.Ordered:
+			case PacketChannel.Ordered:
 				if (seq >= peer.NextOrdered)
 				{
 					peer.Held[seq] = payload;
@@ -194,20 +194,20 @@ internal static class hz
 	}
 
 	// A link datagram (Welcome, Refuse, Bye, Alive) with an optional name.
-	internal static void SendControl(IPEndPoint address, ic.Kind kind, string name)
+	internal static void SendControl(IPEndPoint address, NetSocket.Kind kind, string name)
 	{
 		ByteWriter writer = new ByteWriter(64);
-		writer.dpy((byte)kind);
+		writer.WriteByte((byte)kind);
 		if (name != null)
 		{
-			writer.dqe(name);
+			writer.WriteString(name);
 		}
-		ic.SendTo(address, writer.Data, writer.Length);
+		NetSocket.SendTo(address, writer.Data, writer.Length);
 	}
 
 	private static void Transmit(NetClient peer, NetClient.Pending pending, long now)
 	{
-		ic.SendTo(peer.ikl, pending.Datagram, pending.Datagram.Length);
+		NetSocket.SendTo(peer.Address, pending.Datagram, pending.Datagram.Length);
 		pending.SentAt = now;
 		peer.LastSent = now;
 	}

@@ -1,6 +1,6 @@
 // Replay console buttons: forward and backward, then one button per playback speed from
 // pressPAUSE (ReplayRecorder.SpeedSteps has ten speeds).
-internal enum gx
+internal enum ConsoleButton
 {
 	pressForward,
 	pressBackward,
