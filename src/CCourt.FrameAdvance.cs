@@ -336,7 +336,7 @@ internal partial class CCourt
             CCourt.Zone zone = CCourt.PlayerRallyStates[playerIndex];
             // A header value of 0 means no confirmed input for this frame, so the player's last
             // input is extrapolated and damped. Otherwise the received input replaces it.
-            if (inputs.Header.dqv() == 0)
+            if (inputs.Header.GetKind() == 0)
             {
               if (player.ActionCost != 0)
               {

@@ -860,10 +860,10 @@ internal partial class CCourt
 			return;
 		}
 		MatchState2.ijz = this.Players[0].Bank.cls + " vs " + this.Players[1].Bank.cls;
-		MatchState2.vi = string.Empty;
+		MatchState2.MatchScore = string.Empty;
 		for (int i = 0; i <= this.CurrentPlayer; i++)
 		{
-			MatchState2.vi += string.Format("{0}{1:D}/{2:D}", (i != 0) ? " " : string.Empty, this.PointHistory[i][0], this.PointHistory[i][1]);
+			MatchState2.MatchScore += string.Format("{0}{1:D}/{2:D}", (i != 0) ? " " : string.Empty, this.PointHistory[i][0], this.PointHistory[i][1]);
 		}
 		if (this.Phase != MatchPhase.bju && this.Phase != MatchPhase.bjv)
 		{
@@ -889,9 +889,9 @@ internal partial class CCourt
 			{
 				right += "•";
 			}
-			MatchState2.vi = MatchState2.vi + " -- " + left + ":" + right;
+			MatchState2.MatchScore = MatchState2.MatchScore + " -- " + left + ":" + right;
 		}
-		MatchState2.dsy(true, null, new StatsEntry[]
+		MatchState2.PostScore(true, null, new StatsEntry[]
 		{
 			new StatsEntry
 			{

@@ -268,7 +268,7 @@ internal abstract class CGame : MonoBehaviour
 	// changes made since (the game's list, in its override).
 	public virtual bool LoadSubBuildIni(IniFile a)
 	{
-		bool older = GameSettings.cnu((uint)a.GetDouble("Intern", "SubBuild", 0.0, false)) < BuildInfo.BuildFlags;
+		bool older = GameSettings.ComparableBuild((uint)a.GetDouble("Intern", "SubBuild", 0.0, false)) < BuildInfo.BuildFlags;
 		a.SetULong("Intern", "SubBuild", BuildInfo.BuildFlags);
 		return older;
 	}

@@ -138,7 +138,7 @@ internal class CMenu : ListNode
 	internal readonly CMenu.FadeIn Fade = new CMenu.FadeIn();
 
 	// The item being read while the file loads, then the item last chosen.
-	internal int hla;
+	internal int ItemIndex;
 
 	internal CMenu(string name)
 	{
@@ -187,7 +187,7 @@ internal class CMenu : ListNode
 		ScriptHost item = null;
 		int x = LayoutBox.Left;
 		int y = LayoutBox.Top;
-		this.hla = -1;
+		this.ItemIndex = -1;
 		foreach (string line in lines)
 		{
 			int pos = 0;
@@ -227,9 +227,9 @@ internal class CMenu : ListNode
 				item.Text = rest;
 				item.Layout.lu = rest;
 				item.Layout.Position = new Vector2((float)x, (float)y);
-				this.hla = data.Items.Length;
+				this.ItemIndex = data.Items.Length;
 				Array.Resize(ref data.Items, data.Items.Length + 1);
-				data.Items[this.hla] = item;
+				data.Items[this.ItemIndex] = item;
 				break;
 			default:
 				if (item == null)
@@ -248,12 +248,12 @@ internal class CMenu : ListNode
 				}
 				else
 				{
-					Debug.LogWarningFormat("Warning: unknown word '{0}' in Item '{1}/{2:D}/{3}'\n", word, this.Name, this.hla + 1, item.Layout.lu);
+					Debug.LogWarningFormat("Warning: unknown word '{0}' in Item '{1}/{2:D}/{3}'\n", word, this.Name, this.ItemIndex + 1, item.Layout.lu);
 				}
 				break;
 			}
 		}
-		this.hla = 0;
+		this.ItemIndex = 0;
 		return true;
 	}
 
@@ -338,7 +338,7 @@ internal class CMenu : ListNode
 		}
 		if (!again)
 		{
-			this.hla = 0;
+			this.ItemIndex = 0;
 		}
 		this.Data.Enter.Run(0, null);
 	}
@@ -399,13 +399,13 @@ internal class CMenu : ListNode
 		{
 			ScriptHost item = data.Items[i];
 			LayoutBox box = item.Layout;
-			LayoutBox.LayoutFlags flags = (i == this.hla && focused) ? LayoutBox.LayoutFlags.Selected : LayoutBox.LayoutFlags.None;
+			LayoutBox.LayoutFlags flags = (i == this.ItemIndex && focused) ? LayoutBox.LayoutFlags.Selected : LayoutBox.LayoutFlags.None;
 			if (focused && item.IsButton && !background)
 			{
 				flags |= LayoutBox.LayoutFlags.Button;
 			}
 			RectUtil.ResetColor(background, alpha);
-			if (Localizer.Manager.DrawMenuArt(item, offset, ref flags, i == this.hla, this))
+			if (Localizer.Manager.DrawMenuArt(item, offset, ref flags, i == this.ItemIndex, this))
 			{
 				continue;
 			}
@@ -418,7 +418,7 @@ internal class CMenu : ListNode
 			}
 			if (chosen)
 			{
-				this.hla = i;
+				this.ItemIndex = i;
 				Localizer.Choose(item);
 				return;
 			}

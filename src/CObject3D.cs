@@ -48,7 +48,7 @@ internal class CObject3D
 			{
 				Dispose();
 			}
-			Instance = GameSettings.cor(name);
+			Instance = GameSettings.SpawnPrefab(name);
 			Instance.name = name;
 			Transform = Instance.transform;
 			if (mode == MaterialMode.None)

@@ -167,7 +167,7 @@ internal class CStadium {
 			if (ground != null) {
 				MeshRenderer renderer = ground.GetComponent<MeshRenderer>();
 				if (renderer != null) {
-					renderer.material.SetTexture(MenuArtSet.gzo, Texture2D.whiteTexture);
+					renderer.material.SetTexture(MenuArtSet.TextureMain, Texture2D.whiteTexture);
 				}
 			}
 		}
@@ -262,7 +262,7 @@ internal class CStadium {
 				GameObject boardsPrefab = GameSettings.coq(boardsName, GameSettings.SpawnFlag.bya, false);
 				if (boardsPrefab != null) {
 					GameObject boards = UnityEngine.Object.Instantiate(boardsPrefab);
-					GameObject boardsRoot = GameSettings.cor("BoardsAuto", GameSettings.SpawnFlag.bya);
+					GameObject boardsRoot = GameSettings.SpawnPrefab("BoardsAuto", GameSettings.SpawnFlag.bya);
 					boardsRoot.name = boardsName;
 					BoardsDesc = boardsRoot.GetComponent<CStadiumDesc>();
 					BoardsDesc.m_Type = CStadiumDesc.AreaKind.BoardsOnly;

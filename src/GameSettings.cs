@@ -44,10 +44,10 @@ internal static class GameSettings
 	}
 
 	// One entry of the settings (ConfigStore.Config) kept at hand: the menus show and edit the same
-	// entry, so a value set here is seen there at once. gjx is its section's name, gjz the entry.
+	// entry, so a value set here is seen there at once. SectionName is its section's name, gjz the entry.
 	internal class CIniEntry
 	{
-		internal string gjx;
+		internal string SectionName;
 
 		internal IniFile.CEntry gjz;
 
@@ -60,7 +60,7 @@ internal static class GameSettings
 		internal CIniEntry(string section, string key, float defaultValue)
 		{
 			IniFile.CSection found = ConfigStore.Config.FindSection(section, true, false);
-			this.gjx = found.Name;
+			this.SectionName = found.Name;
 			this.gjz = found.FindEntry(key, false);
 			if (this.gjz == null)
 			{
@@ -394,11 +394,11 @@ internal static class GameSettings
 	// game, d: the key of [Intern] that keeps the last sub-build applied). True when a value changed.
 	internal static bool ApplySubBuildSettings(IniFile a, GameSettings.SubBuildEntry[] b, uint c, string d)
 	{
-		uint applied = GameSettings.cnu((uint)a.GetDouble("Intern", d, 0.0, false));
+		uint applied = GameSettings.ComparableBuild((uint)a.GetDouble("Intern", d, 0.0, false));
 		bool changed = false;
 		for (int i = 0; i < b.Length; i++)
 		{
-			uint build = GameSettings.cnu(b[i].Build);
+			uint build = GameSettings.ComparableBuild(b[i].Build);
 			if (build > applied && build <= c)
 			{
 				IniFile.CSection section = a.FindSection(b[i].Section, true, false);
@@ -424,7 +424,7 @@ internal static class GameSettings
 
 	// A sub-build as a comparable number: the short dates (yyyymmdd) are given the trailing digit
 	// of the long ones.
-	internal static uint cnu(uint a)
+	internal static uint ComparableBuild(uint a)
 	{
 		return (a < 29990101U) ? (a * 10U) : a;
 	}
@@ -540,7 +540,7 @@ internal static class GameSettings
 	}
 
 	// A new copy of the prefab in the scene.
-	internal static GameObject cor(string a, GameSettings.SpawnFlag b = GameSettings.SpawnFlag.None)
+	internal static GameObject SpawnPrefab(string a, GameSettings.SpawnFlag b = GameSettings.SpawnFlag.None)
 	{
 		GameObject prefab = GameSettings.LoadPrefab(a, b, true);
 		return (prefab != null) ? UnityEngine.Object.Instantiate<GameObject>(prefab) : new GameObject(a);

@@ -42,122 +42,122 @@ internal class ItemCommandHandler : WorldTourMenuHandler
         // warning.
         GameFlags.icz = true;
         if (command == "updatestats")
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateStats;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateStats;
         else if (command == "replay" || command == "startreplay")
-            call.hsn = (ScriptHost.CommandCode)CommandId.Replay;
+            call.Command = (ScriptHost.CommandCode)CommandId.Replay;
         else if (command == "stopreplay")
-            call.hsn = (ScriptHost.CommandCode)CommandId.StopReplay;
+            call.Command = (ScriptHost.CommandCode)CommandId.StopReplay;
         else if (command == "updatecharsheet")
         {
             // This code is matched in ExecuteAction as case 122. The constant must change together
             // with that case.
-            call.hsn = (ScriptHost.CommandCode)122;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 1, 0);
+            call.Command = (ScriptHost.CommandCode)122;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 1, 0);
         }
         else if (command == "traincfg")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.TrainConfig;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)29, 2, 1);
+            call.Command = (ScriptHost.CommandCode)CommandId.TrainConfig;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)29, 2, 1);
         }
         else if (command == "autoretrain")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.AutoRetrain;
+            call.Command = (ScriptHost.CommandCode)CommandId.AutoRetrain;
             paramCount = 2;
         }
         else if (command == "resetstat")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.ResetStat;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 0, 0);
+            call.Command = (ScriptHost.CommandCode)CommandId.ResetStat;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 0, 0);
         }
         else if (command == "deleteplayer")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.DeletePlayer;
+            call.Command = (ScriptHost.CommandCode)CommandId.DeletePlayer;
             paramCount = 1;
         }
         else if (command == "rejectclient")
-            call.hsn = (ScriptHost.CommandCode)CommandId.RejectClient;
+            call.Command = (ScriptHost.CommandCode)CommandId.RejectClient;
         else if (command == "rematch")
-            call.hsn = (ScriptHost.CommandCode)CommandId.Rematch;
+            call.Command = (ScriptHost.CommandCode)CommandId.Rematch;
         else if (command == "getnbgameelo")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.GetNbGameElo;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 0, 0);
+            call.Command = (ScriptHost.CommandCode)CommandId.GetNbGameElo;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 0, 0);
         }
         else if (command == "updatehelper")
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateHelper;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateHelper;
         else if (command == "updatesimpleskill")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateSimpleSkill;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateSimpleSkill;
             paramCount = 2;
         }
         else if (command == "setoutfitcfg")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.SetOutfitCfg;
+            call.Command = (ScriptHost.CommandCode)CommandId.SetOutfitCfg;
             paramCount = 2;
         }
         else if (command == "getoutfitcfg")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.GetOutfitCfg;
+            call.Command = (ScriptHost.CommandCode)CommandId.GetOutfitCfg;
             paramCount = 1;
         }
         else if (command == "copycoachstrategytoclipboard")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.CopyCoachStrategyToClipboard;
+            call.Command = (ScriptHost.CommandCode)CommandId.CopyCoachStrategyToClipboard;
             paramCount = 2;
             optionalCount = 1;
         }
         else if (command == "setcoachstrategy")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.SetCoachStrategy;
+            call.Command = (ScriptHost.CommandCode)CommandId.SetCoachStrategy;
             paramCount = 2;
         }
         else if (command == "cancelelopenalty")
-            call.hsn = (ScriptHost.CommandCode)CommandId.CancelEloPenalty;
+            call.Command = (ScriptHost.CommandCode)CommandId.CancelEloPenalty;
         else if (command == "playanim")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.PlayAnim;
+            call.Command = (ScriptHost.CommandCode)CommandId.PlayAnim;
             paramCount = 1;
         }
         else if (command == "updatecamera3d")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateCamera3D;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateCamera3D;
             paramCount = 2;
         }
         else if (command == "updatecrowddensity")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateCrowdDensity;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateCrowdDensity;
             paramCount = 0;
         }
         else if (command == "getmatchlogname")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.GetMatchLogName;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 1, 0);
+            call.Command = (ScriptHost.CommandCode)CommandId.GetMatchLogName;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 1, 0);
         }
         else if (command == "formatteamname")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.FormatTeamName;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 2, 0);
+            call.Command = (ScriptHost.CommandCode)CommandId.FormatTeamName;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 2, 0);
         }
         else if (command == "setintcmatch")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.SetIntcMatch;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 0, 0);
+            call.Command = (ScriptHost.CommandCode)CommandId.SetIntcMatch;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 0, 0);
         }
         else if (command == "deletetcmatch")
-            call.hsn = (ScriptHost.CommandCode)CommandId.DeleteTcMatch;
+            call.Command = (ScriptHost.CommandCode)CommandId.DeleteTcMatch;
         else if (command == "loaddmoinfo")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.LoadDmoInfo;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 2, 0);
+            call.Command = (ScriptHost.CommandCode)CommandId.LoadDmoInfo;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 2, 0);
         }
         else if (command == "getdmoname")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.GetDmoName;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 1, 0);
+            call.Command = (ScriptHost.CommandCode)CommandId.GetDmoName;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 1, 0);
         }
         else if (command == "demoskip")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.DemoSkip;
+            call.Command = (ScriptHost.CommandCode)CommandId.DemoSkip;
             // The first parameter is required and the other ten are optional: the effect, three
             // switches, then seven filter switches read by DemoSkip.
             paramCount = 11;
@@ -165,46 +165,46 @@ internal class ItemCommandHandler : WorldTourMenuHandler
         }
         else if (command == "getcrashloguploadprogress")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.GetCrashLogUploadProgress;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 0, 0);
+            call.Command = (ScriptHost.CommandCode)CommandId.GetCrashLogUploadProgress;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 0, 0);
         }
         else if (command == "sendcrashreport")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.SendCrashReport;
+            call.Command = (ScriptHost.CommandCode)CommandId.SendCrashReport;
             paramCount = 2;
             optionalCount = 1;
         }
         else if (command == "updatecourtlod")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateCourtLod;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateCourtLod;
             paramCount = 1;
         }
         else if (command == "updateshadowcasting")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateShadowCasting;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateShadowCasting;
             paramCount = 1;
         }
         else if (command == "updatecomments")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateComments;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateComments;
         }
         else if (command == "benchmarkgpu")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.BenchmarkGpu;
-            pos = host.dhl(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 1, 1);
+            call.Command = (ScriptHost.CommandCode)CommandId.BenchmarkGpu;
+            pos = host.ParseCallArgs(call, command, line, pos, menu, (ScriptHost.CommandCode)0, 1, 1);
         }
         else if (command == "updateumpire")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateUmpire;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateUmpire;
         }
         else if (command == "updatedangerzone")
         {
-            call.hsn = (ScriptHost.CommandCode)CommandId.UpdateDangerZone;
+            call.Command = (ScriptHost.CommandCode)CommandId.UpdateDangerZone;
         }
         else
             handled = false;
 
-        // Commands that set paramCount parse their parameters here. Commands that used host.dhl
+        // Commands that set paramCount parse their parameters here. Commands that used host.ParseCallArgs
         // have already parsed theirs.
         if (paramCount != 0)
         {
@@ -214,7 +214,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
             {
                 // Stops at the first parameter that fails to parse, so i holds the number of
                 // parameters read.
-                pos = call.hso.dnd(line, pos, host, menu, -2, false);
+                pos = call.hso.ParseNext(line, pos, host, menu, -2, false);
                 if (!GameFlags.icz)
                     break;
             }
@@ -225,7 +225,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
         }
 
         if (!GameFlags.icz)
-            Debug.LogWarningFormat("Warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", command, menu.lu, menu.hla + 1, host.htd.lu);
+            Debug.LogWarningFormat("Warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", command, menu.lu, menu.ItemIndex + 1, host.htd.lu);
 
         // Returns true when this class handled the command. Otherwise the base handler gets the
         // same command and position.
@@ -242,8 +242,8 @@ internal class ItemCommandHandler : WorldTourMenuHandler
         bool handled = true;
         if (command.Equals("imagecharsheet"))
         {
-            host.htc = (ScriptHost.ScreenMode)2;
-            host.htf.dnb(3);
+            host.ArtMode = (ScriptHost.ScreenMode)2;
+            host.htf.EnsureSlots(3);
             string token = ConfigStore.ebd(line, ref pos, true, false);
             if (token.Length > 0)
             {
@@ -254,13 +254,13 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                     host.htd.gqw.height = Localizer.hyi.dfy(token);
                     token = ConfigStore.ebd(line, ref pos, true, false);
                     if (token.Length > 0)
-                        host.htf.dnc(token, host, menu, 0);
+                        host.htf.PutToken(token, host, menu, 0);
                 }
                 else
-                    Debug.LogWarningFormat("Warning: not Height specified after '{0}' in Item '{1}/{2:D}/{3}'\n", command, menu.lu, menu.hla + 1, host.htd.lu);
+                    Debug.LogWarningFormat("Warning: not Height specified after '{0}' in Item '{1}/{2:D}/{3}'\n", command, menu.lu, menu.ItemIndex + 1, host.htd.lu);
             }
             else
-                Debug.LogWarningFormat("Warning: not Width specified after '{0}' in Item '{1}/{2:D}/{3}'\n", command, menu.lu, menu.hla + 1, host.htd.lu);
+                Debug.LogWarningFormat("Warning: not Width specified after '{0}' in Item '{1}/{2:D}/{3}'\n", command, menu.lu, menu.ItemIndex + 1, host.htd.lu);
 
             handled = true;
         }
@@ -276,7 +276,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
     /// </summary>
     public override bool DrawMenuArt(ScriptHost host, Vector2 offset, ref LayoutBox.LayoutFlags flags, bool selected, CMenu menu)
     {
-        ScriptHost.ScreenMode type = host.htc;
+        ScriptHost.ScreenMode type = host.ArtMode;
         if (type == (ScriptHost.ScreenMode)2)
         {
             PlayerController[] players = CGameTe.MainCourt.Players;
@@ -416,7 +416,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
     public override bool ExecuteAction(ScriptHost host, ref int pos, int delta, ref bool cond, ref int x, ScriptHost hook = null)
     {
         ScriptHost.ScriptCall call = host.htm[pos];
-        CommandId command = (CommandId)call.hsn;
+        CommandId command = (CommandId)call.Command;
         switch (command)
         {
             case (CommandId)91:
@@ -468,7 +468,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 CGameTe.ApplyTrainingToAll(call);
                 return false;
             case CommandId.ResetStat:
-                string stats = call.hso.gjz.els("", false);
+                string stats = call.hso.gjz.GetTextOrDefault("", false);
                 CGameTe.MainCourt.Players[0].SaveDefaultState(stats);
                 return false;
             case CommandId.DeletePlayer:
@@ -484,14 +484,14 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 NetworkMatchSession.HandleMenuCommand(host, ref pos, delta, ref cond, ref x, hook);
                 // After the network handler runs, the player setup is applied again for code 68,
                 // or for RejectClient when PlayerCfg is 4.
-                if (call.hsn == (ScriptHost.CommandCode)68 || (int)call.hsn == (int)CommandId.RejectClient && ConfigStore.Config.enb("NW_Intern", "PlayerCfg", 0, true) == 4)
+                if (call.Command == (ScriptHost.CommandCode)68 || (int)call.Command == (int)CommandId.RejectClient && ConfigStore.Config.enb("NW_Intern", "PlayerCfg", 0, true) == 4)
                     NetworkMatchSession.ApplyPlayerSetup(true);
                 return false;
             case (CommandId)86:
                 // The ELO result is forced only when the fault count differs from the stored value
                 // and the ELO change was positive.
                 bool force = CGameTe.MainCourt.FaultCount != ConfigStore.dzl(MatchState2.ima) && CGameTe.EloChangedPositive;
-                MatchState2.dtw(call.hso, call.hso.dmp(0), Mathf.RoundToInt((float)(ConfigStore.ive - CGameTe.StartTime)), force);
+                MatchState2.PostResult(call.hso, call.hso.dmp(0), Mathf.RoundToInt((float)(ConfigStore.ive - CGameTe.StartTime)), force);
                 return false;
             case CommandId.GetNbGameElo:
                 int ng = ConfigStore.Config.enb("OnlineRanking", "NbGame", 0, true);
@@ -755,7 +755,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 call.hso.dmx((CGameTe.RunGpuBenchmark(out benchmarkScore) * 0.001f).ToString("0.0"), -1, false);
                 if (call.hso.idd > 0)
                 {
-                    ValueReference.FilterSink sink = call.hso.dml(0).ici as ValueReference.FilterSink;
+                    ValueReference.FilterSink sink = call.hso.dml(0).Link as ValueReference.FilterSink;
                     if ((object)sink != null)
                         sink.ItemParams.dmu((double)benchmarkScore, -1);
                 }
@@ -824,7 +824,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                     }
                 }
                 else
-                    Debug.LogWarningFormat("Warning: unknown animation '{0}'{1}\n", listKey, host != null ? host.dgx() : string.Empty);
+                    Debug.LogWarningFormat("Warning: unknown animation '{0}'{1}\n", listKey, host != null ? host.Location() : string.Empty);
             }
         }
         else if (ConfigStore.ecd(listKey, "Outfit/", 0))
@@ -903,7 +903,7 @@ internal class ItemCommandHandler : WorldTourMenuHandler
                 }
             }
             else
-                Debug.LogWarningFormat("Warning: cannot find '/Outfit_Path/{0}' in GameSys.ini for the Outfit List '{1}'{2}\n", cat, listKey, host != null ? host.dgx() : string.Empty);
+                Debug.LogWarningFormat("Warning: cannot find '/Outfit_Path/{0}' in GameSys.ini for the Outfit List '{1}'{2}\n", cat, listKey, host != null ? host.Location() : string.Empty);
         }
         else if (ConfigStore.ecd(listKey, "Sounds/", 0))
         {

@@ -551,7 +551,7 @@ internal class Localizer
 		}
 		if ((state & CMenu.a.Selection) != 0)
 		{
-			menu.hla = 0;
+			menu.ItemIndex = 0;
 		}
 		if ((state & CMenu.a.Enter) != 0)
 		{
@@ -943,7 +943,7 @@ internal class Localizer
 		call.Args = ScriptHost.dgy(count);
 		for (int i = 0; i < count; i++)
 		{
-			pos = call.Args.dnd(line, pos, host, menu, -2, i >= count - optional);
+			pos = call.Args.ParseNext(line, pos, host, menu, -2, i >= count - optional);
 		}
 		return pos;
 	}
@@ -960,92 +960,92 @@ internal class Localizer
 		switch (c)
 		{
 		case "menu":
-			b.hsn = ScriptHost.CommandCode.Menu;
+			b.Command = ScriptHost.CommandCode.Menu;
 			e = Localizer.ParseArgs(a, b, d, e, f, 1 + CMenu.ParamCount, CMenu.ParamCount);
 			break;
 		case "back":
-			b.hsn = ScriptHost.CommandCode.Back;
+			b.Command = ScriptHost.CommandCode.Back;
 			break;
 		case "closeall":
-			b.hsn = ScriptHost.CommandCode.CloseAll;
+			b.Command = ScriptHost.CommandCode.CloseAll;
 			break;
 		case "quit":
-			b.hsn = ScriptHost.CommandCode.Quit;
+			b.Command = ScriptHost.CommandCode.Quit;
 			break;
 		case "menukey":
-			b.hsn = ScriptHost.CommandCode.Resume;
+			b.Command = ScriptHost.CommandCode.Resume;
 			break;
 		case "save":
-			b.hsn = ScriptHost.CommandCode.SaveConfig;
+			b.Command = ScriptHost.CommandCode.SaveConfig;
 			break;
 		case "random":
-			b.hsn = ScriptHost.CommandCode.Random;
+			b.Command = ScriptHost.CommandCode.Random;
 			break;
 		case "if":
-			b.hsn = ScriptHost.CommandCode.If;
+			b.Command = ScriptHost.CommandCode.If;
 			e = Localizer.ParseArgs(a, b, d, e, f, 2, 1);
 			break;
 		case "set":
-			b.hsn = ScriptHost.CommandCode.Set;
-			e = a.dhl(b, c, d, e, f, ScriptHost.CommandCode.None, 1, 0);
+			b.Command = ScriptHost.CommandCode.Set;
+			e = a.ParseCallArgs(b, c, d, e, f, ScriptHost.CommandCode.None, 1, 0);
 			break;
 		case "add":
-			b.hsn = ScriptHost.CommandCode.Add;
-			e = a.dhl(b, c, d, e, f, ScriptHost.CommandCode.None, 1, 0);
+			b.Command = ScriptHost.CommandCode.Add;
+			e = a.ParseCallArgs(b, c, d, e, f, ScriptHost.CommandCode.None, 1, 0);
 			break;
 		case "toggle":
-			b.hsn = ScriptHost.CommandCode.Toggle;
-			e = a.dhl(b, c, d, e, f, ScriptHost.CommandCode.None, 0, 0);
+			b.Command = ScriptHost.CommandCode.Toggle;
+			e = a.ParseCallArgs(b, c, d, e, f, ScriptHost.CommandCode.None, 0, 0);
 			break;
 		case "text":
-			b.hsn = ScriptHost.CommandCode.Text;
-			e = a.dhl(b, c, d, e, f, ScriptHost.CommandCode.None, 1, 0);
+			b.Command = ScriptHost.CommandCode.Text;
+			e = a.ParseCallArgs(b, c, d, e, f, ScriptHost.CommandCode.None, 1, 0);
 			break;
 		case "slide":
-			b.hsn = ScriptHost.CommandCode.Slide;
-			e = a.dhl(b, c, d, e, f, ScriptHost.CommandCode.Slide, 0, 0);
+			b.Command = ScriptHost.CommandCode.Slide;
+			e = a.ParseCallArgs(b, c, d, e, f, ScriptHost.CommandCode.Slide, 0, 0);
 			break;
 		case "message":
-			b.hsn = ScriptHost.CommandCode.Message;
+			b.Command = ScriptHost.CommandCode.Message;
 			e = Localizer.ParseArgs(a, b, d, e, f, 6, 5);
 			break;
 		case "startgame":
-			b.hsn = ScriptHost.CommandCode.StartGame;
+			b.Command = ScriptHost.CommandCode.StartGame;
 			e = Localizer.ParseArgs(a, b, d, e, f, 2, 2);
 			break;
 		case "setlanguage":
-			b.hsn = ScriptHost.CommandCode.SetLanguage;
+			b.Command = ScriptHost.CommandCode.SetLanguage;
 			e = Localizer.ParseArgs(a, b, d, e, f, 1, 0);
 			break;
 		case "updatesound":
-			b.hsn = ScriptHost.CommandCode.UpdateSound;
+			b.Command = ScriptHost.CommandCode.UpdateSound;
 			break;
 		case "applydisplay":
-			b.hsn = ScriptHost.CommandCode.ApplyDisplay;
+			b.Command = ScriptHost.CommandCode.ApplyDisplay;
 			break;
 		case "endmatch":
-			b.hsn = ScriptHost.CommandCode.EndMatch;
+			b.Command = ScriptHost.CommandCode.EndMatch;
 			break;
 		case "pause":
-			b.hsn = ScriptHost.CommandCode.Pause;
+			b.Command = ScriptHost.CommandCode.Pause;
 			break;
 		case "eloresult":
-			b.hsn = ScriptHost.CommandCode.EloResult;
+			b.Command = ScriptHost.CommandCode.EloResult;
 			e = Localizer.ParseArgs(a, b, d, e, f, 1, 0);
 			break;
 		case "netinit":
-			b.hsn = ScriptHost.CommandCode.NetInit;
+			b.Command = ScriptHost.CommandCode.NetInit;
 			break;
 		case "nethost":
-			b.hsn = ScriptHost.CommandCode.NetHost;
+			b.Command = ScriptHost.CommandCode.NetHost;
 			e = Localizer.ParseArgs(a, b, d, e, f, 6, 0);
 			break;
 		case "netjoin":
-			b.hsn = ScriptHost.CommandCode.NetJoin;
+			b.Command = ScriptHost.CommandCode.NetJoin;
 			e = Localizer.ParseArgs(a, b, d, e, f, 2, 0);
 			break;
 		case "netroominfo":
-			b.hsn = ScriptHost.CommandCode.NetRoomInfo;
+			b.Command = ScriptHost.CommandCode.NetRoomInfo;
 			e = Localizer.ParseArgs(a, b, d, e, f, 3, 0);
 			break;
 		default:
@@ -1053,7 +1053,7 @@ internal class Localizer
 		}
 		if (!GameFlags.icz)
 		{
-			Debug.LogWarningFormat("Warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", c, f.lu, f.hla + 1, a.htd.lu);
+			Debug.LogWarningFormat("Warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", c, f.lu, f.ItemIndex + 1, a.htd.lu);
 		}
 		return true;
 	}
@@ -1067,7 +1067,7 @@ internal class Localizer
 		switch (b)
 		{
 		case "value":
-			d = a.dhg(a.Params, c, d, e);
+			d = a.ParseResult(a.Params, c, d, e);
 			break;
 		case "label":
 			h = false;
@@ -1108,7 +1108,7 @@ internal class Localizer
 		}
 		if (!GameFlags.icz)
 		{
-			Debug.LogWarningFormat("Warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", b, e.lu, e.hla + 1, a.htd.lu);
+			Debug.LogWarningFormat("Warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", b, e.lu, e.ItemIndex + 1, a.htd.lu);
 		}
 		return true;
 	}
@@ -1136,14 +1136,14 @@ internal class Localizer
 	{
 		ScriptHost.ScriptCall call = host.Calls[pos];
 		ScriptHost.ArgList args = call.Args;
-		switch (call.hsn)
+		switch (call.Command)
 		{
 		case ScriptHost.CommandCode.Menu:
 		{
 			CMenu menu = Localizer.FindMenu(args.GetString(0));
 			if (menu == null)
 			{
-				Debug.LogWarningFormat("Warning: can't find menu '{0}'{1}\n", args.GetString(0), host.dgx());
+				Debug.LogWarningFormat("Warning: can't find menu '{0}'{1}\n", args.GetString(0), host.Location());
 				break;
 			}
 			for (int i = 1; i < args.Count; i++)
@@ -1247,7 +1247,7 @@ internal class Localizer
 	// The lists of the handlers; Localizer has none of its own, an unknown list is empty.
 	public virtual Localizer.AnimationTable BuildCommandList(string listKey, ScriptHost host = null)
 	{
-		Debug.LogWarningFormat("Warning: unknown List '{0}'{1}\n", listKey, (host != null) ? host.dgx() : string.Empty);
+		Debug.LogWarningFormat("Warning: unknown List '{0}'{1}\n", listKey, (host != null) ? host.Location() : string.Empty);
 		return new Localizer.AnimationTable(listKey);
 	}
 

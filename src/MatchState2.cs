@@ -118,48 +118,48 @@ internal class MatchState2
 
 		private ushort m_Value;
 
-		internal MatchState2.b dqv()
+		internal MatchState2.b GetKind()
 		{
 			return (MatchState2.b)(this.m_Value >> 13);
 		}
 
-		internal void dqw(MatchState2.b kind)
+		internal void SetKind(MatchState2.b kind)
 		{
 			this.m_Value = (ushort)((int)kind << 13 | (this.m_Value & 8191));
 		}
 
-		internal int dqx()
+		internal int GetNumber()
 		{
 			return this.m_Value & 8191;
 		}
 
-		internal static ushort dra(MatchState2.d header)
+		internal static ushort RawValue(MatchState2.d header)
 		{
 			return header.m_Value;
 		}
 
 		// The header's size in bytes.
-		internal static int dqz()
+		internal static int Size()
 		{
 			return 2;
 		}
 	}
 
-	// A sent packet whose arrival is reported (OnConnectionCompleted); drn is its round trip in ms.
+	// A sent packet whose arrival is reported (OnConnectionCompleted); RoundTrip is its round trip in ms.
 	internal class s
 	{
 		internal s(MatchState2.b kind)
 		{
-			this.ikp = kind;
+			this.Kind = kind;
 		}
 
-		internal MatchState2.b ikp;
+		internal MatchState2.b Kind;
 
 		internal long SentAt;
 
 		internal long AckedAt;
 
-		internal double drn()
+		internal double RoundTrip()
 		{
 			return (double)(this.AckedAt - this.SentAt);
 		}
@@ -188,7 +188,7 @@ internal class MatchState2
 		internal int NbGame;
 
 		// The host's give-up percentage.
-		internal int bxz;
+		internal int GiveUpPercent;
 
 		// Given by the server.
 		internal int Reputation;
@@ -202,7 +202,7 @@ internal class MatchState2
 			this.Changed = true;
 		}
 
-		internal int drh(MatchState2.h.a key)
+		internal int Get(MatchState2.h.a key)
 		{
 			return this.m_Values[(int)key];
 		}
@@ -234,11 +234,11 @@ internal class MatchState2
 
 		internal bool IsOpen;
 
-		internal MatchState2.h ikf = new MatchState2.h();
+		internal MatchState2.h RoomSettings = new MatchState2.h();
 
-		internal MatchState2.i ikc;
+		internal MatchState2.i MatchSettings;
 
-		internal bool drl()
+		internal bool HasName()
 		{
 			return !string.IsNullOrEmpty(this.Name);
 		}
@@ -264,7 +264,7 @@ internal class MatchState2
 
 	private const double ChatShowSeconds = 10.0;
 
-	// The session that the link's thread hands packets to (set by drx).
+	// The session that the link's thread hands packets to (set by Initialize).
 	internal static MatchState2 Current;
 
 	internal static MatchState2.EStatus Status = MatchState2.EStatus.Disabled;
@@ -284,24 +284,24 @@ internal class MatchState2
 	internal static int ResyncCount;
 
 	// The peer's email code (-1 without one).
-	internal static int imt;
+	internal static int PeerEmailCode;
 
 	// A ping is on its way, and when it left or arrived (ms).
-	internal static bool imh;
+	internal static bool PingPending;
 
-	internal static double inu;
+	internal static double PingTime;
 
 	// Preset chat messages (PresetChat01..).
-	internal static int inb;
+	internal static int PresetChatCount;
 
 	// The match and its score as the host's room shows them (set by CCourt.PublishMatchStatus).
 	internal static string ijz;
 
-	internal static string vi;
+	internal static string MatchScore;
 
-	internal static MatchState2.h iob = new MatchState2.h();
+	internal static MatchState2.h HostRoom = new MatchState2.h();
 
-	internal static MatchState2.i ios;
+	internal static MatchState2.i HostSettings;
 
 	// Packet buffers: ion for the main thread, ioo for the link's thread.
 	internal static ByteWriter ion = new ByteWriter(256);
@@ -309,9 +309,9 @@ internal class MatchState2
 	internal static ByteWriter ioo = new ByteWriter(256);
 
 	// All rooms of the last list, and the open ones (that a client may join).
-	internal static MatchState2.k[] iod = new MatchState2.k[0];
+	internal static MatchState2.k[] Rooms = new MatchState2.k[0];
 
-	internal static MatchState2.k[] ioc = new MatchState2.k[0];
+	internal static MatchState2.k[] OpenRooms = new MatchState2.k[0];
 
 	internal static string SessionAliveUrl;
 
@@ -326,7 +326,7 @@ internal class MatchState2
 	// Set when the peer's Connect (its players) has come in.
 	internal static int PendingStart;
 
-	// Set when the session is to end once the match is over (see dtw).
+	// Set when the session is to end once the match is over (see PostResult).
 	internal static int PendingDisconnect;
 
 	internal static int FrameIndex;
@@ -414,7 +414,7 @@ internal class MatchState2
 	// On the link's thread: whether a received packet is for the session at all.
 	public virtual bool IsPacketAccepted(ByteReader reader)
 	{
-		return reader.dpg() >= MatchState2.d.dqz() && MatchState2.Status > MatchState2.EStatus.Offline;
+		return reader.dpg() >= MatchState2.d.Size() && MatchState2.Status > MatchState2.EStatus.Offline;
 	}
 
 	// On the link's thread, before the packet is queued: false keeps it from OnPacketReceived.
@@ -426,7 +426,7 @@ internal class MatchState2
 	public virtual void OnPacketReceived(ByteReader reader)
 	{
 		MatchState2.d header = new MatchState2.d(reader.dpl());
-		switch (header.dqv())
+		switch (header.GetKind())
 		{
 		case MatchState2.b.Connect:
 			MatchState2.PendingStart = 1;
@@ -441,7 +441,7 @@ internal class MatchState2
 		case MatchState2.b.Chat:
 			if (!MatchState2.ChatBlocked)
 			{
-				MatchState2.AddChat(MatchState2.ChatText(header.dqx()), 1, true, true, true);
+				MatchState2.AddChat(MatchState2.ChatText(header.GetNumber()), 1, true, true, true);
 			}
 			break;
 		}
@@ -459,7 +459,7 @@ internal class MatchState2
 	// ---- start, pump and end
 
 	// Once, at the first NetInit: hooks the packets' way out and starts the server loop.
-	internal void drx()
+	internal void Initialize()
 	{
 		MatchState2.Current = this;
 		ByteWriter.Sender = NetSender.Send;
@@ -473,7 +473,7 @@ internal class MatchState2
 
 	// Handles what the link has received; with wait, waits up to 20 ms for something first. A
 	// room's client is linked before the session takes it: its packets wait while Hosting.
-	internal void dsg(bool wait)
+	internal void PumpEvents(bool wait)
 	{
 		if (wait)
 		{
@@ -507,7 +507,7 @@ internal class MatchState2
 
 	// The peer has left (NetworkMatchSession.ReturnToMenuState): a match on ends here, anything
 	// else ends the session (a host opens its room again).
-	internal static void dts()
+	internal static void OnPeerLeft()
 	{
 		if (MatchState2.Status == MatchState2.EStatus.Playing)
 		{
@@ -574,10 +574,10 @@ internal class MatchState2
 			}
 			if (MatchState2.Protocol == MatchState2.ServerKind.Http)
 			{
-				if (MatchState2.iob.Changed)
+				if (MatchState2.HostRoom.Changed)
 				{
 					// NetHost has set the room: it opens, or is published anew.
-					MatchState2.iob.Changed = false;
+					MatchState2.HostRoom.Changed = false;
 					if (MatchState2.Status == MatchState2.EStatus.Offline)
 					{
 						MatchState2.OpenRoom();
@@ -622,7 +622,7 @@ internal class MatchState2
 		MatchState2.s_NextPostTime = ConfigStore.Now + MatchState2.PostPeriod;
 		MatchState2.s_RoomPosting = true;
 		form = form ?? new WWWForm();
-		MatchState2.h room = MatchState2.iob;
+		MatchState2.h room = MatchState2.HostRoom;
 		form.AddField("Action", "Update");
 		form.AddField("Id", MatchState2.s_RoomId.ToString());
 		form.AddField("Host", MatchState2.LocalName());
@@ -631,19 +631,19 @@ internal class MatchState2
 		bool open = MatchState2.Status == MatchState2.EStatus.Hosting;
 		form.AddField("Open", open ? "1" : "0");
 		form.AddField("Title", open ? string.Empty : (MatchState2.ijz ?? string.Empty));
-		form.AddField("Score", open ? string.Empty : (MatchState2.vi ?? string.Empty));
+		form.AddField("Score", open ? string.Empty : (MatchState2.MatchScore ?? string.Empty));
 		form.AddField("Emc", MatchState2.EmailCode.ToString());
 		foreach (MatchState2.h.a key in Enum.GetValues(typeof(MatchState2.h.a)))
 		{
-			form.AddField(key.ToString(), room.drh(key).ToString());
+			form.AddField(key.ToString(), room.Get(key).ToString());
 		}
 		form.AddField("Elo", room.Elo.ToString());
 		form.AddField("NbGame", room.NbGame.ToString());
-		form.AddField("Ratio", room.bxz.ToString());
-		if (MatchState2.ios != null)
+		form.AddField("Ratio", room.GiveUpPercent.ToString());
+		if (MatchState2.HostSettings != null)
 		{
 			ByteWriter writer = new ByteWriter(64);
-			MatchState2.ios.un(writer);
+			MatchState2.HostSettings.un(writer);
 			form.AddField("Settings", BitConverter.ToString(writer.Data, 0, writer.Length).Replace("-", string.Empty));
 		}
 		WebRequests.Request(MatchState2.ServerUrl, form, delegate(bool success, object data, object state)
@@ -674,8 +674,8 @@ internal class MatchState2
 		MatchState2.s_RoomId = 0;
 	}
 
-	// Publishes the match's score (ijz, vi) and stats with the host's room.
-	internal static void dsy(bool now, MatchState2.r done, params StatsEntry[] stats)
+	// Publishes the match's score (ijz, MatchScore) and stats with the host's room.
+	internal static void PostScore(bool now, MatchState2.r done, params StatsEntry[] stats)
 	{
 		if (!MatchState2.IsHost)
 		{
@@ -691,13 +691,13 @@ internal class MatchState2
 
 	// Posts the match's result; args' result slot reads 1 once the server has it. The session goes
 	// to its lobby, or ends if the peer has left.
-	internal static void dtw(ScriptHost.ArgList args, int kind, int seconds, bool force)
+	internal static void PostResult(ScriptHost.ArgList args, int kind, int seconds, bool force)
 	{
 		WWWForm form = new WWWForm();
 		form.AddField("Action", "Result");
 		form.AddField("Id", MatchState2.s_RoomId.ToString());
 		form.AddField("Emc", MatchState2.EmailCode.ToString());
-		form.AddField("Opponent", MatchState2.imt.ToString());
+		form.AddField("Opponent", MatchState2.PeerEmailCode.ToString());
 		form.AddField("Kind", kind.ToString());
 		form.AddField("Seconds", seconds.ToString());
 		form.AddField("Force", force ? "1" : "0");
@@ -743,55 +743,55 @@ internal class MatchState2
 			room.Name = (title.Length == 0) ? room.ijz : (title + " " + MatchState2.Text(fields, "Score")).Trim();
 			foreach (MatchState2.h.a key in Enum.GetValues(typeof(MatchState2.h.a)))
 			{
-				room.ikf.Set(key, MatchState2.Number(fields, key.ToString()));
+				room.RoomSettings.Set(key, MatchState2.Number(fields, key.ToString()));
 			}
-			room.ikf.Elo = MatchState2.Number(fields, "Elo");
-			room.ikf.NbGame = MatchState2.Number(fields, "NbGame");
-			room.ikf.bxz = MatchState2.Number(fields, "Ratio");
-			room.ikf.Reputation = MatchState2.Number(fields, "Reputation");
+			room.RoomSettings.Elo = MatchState2.Number(fields, "Elo");
+			room.RoomSettings.NbGame = MatchState2.Number(fields, "NbGame");
+			room.RoomSettings.GiveUpPercent = MatchState2.Number(fields, "Ratio");
+			room.RoomSettings.Reputation = MatchState2.Number(fields, "Reputation");
 			string settings = MatchState2.Text(fields, "Settings");
 			if (settings.Length > 0 && MatchState2.Current != null)
 			{
 				try
 				{
 					byte[] bytes = Convert.FromHexString(settings);
-					room.ikc = MatchState2.Current.CreateSettings();
-					room.ikc.uo(new ByteReader(bytes, bytes.Length));
+					room.MatchSettings = MatchState2.Current.CreateSettings();
+					room.MatchSettings.uo(new ByteReader(bytes, bytes.Length));
 				}
 				catch (Exception ex)
 				{
 					Debug.LogWarningFormat("Room {0}: unreadable settings ({1})", new object[] { room.Id, ex.Message });
-					room.ikc = null;
+					room.MatchSettings = null;
 				}
 			}
 			rooms.Add(room);
 		}
-		MatchState2.iod = rooms.ToArray();
-		MatchState2.ioc = rooms.FindAll(room => room.IsOpen).ToArray();
-		ConfigStore.Config.SetNumber("NW_Intern", "NbRoom", (double)MatchState2.iod.Length);
-		ConfigStore.Config.SetNumber("NW_Intern", "NbOpenRoom", (double)MatchState2.ioc.Length);
+		MatchState2.Rooms = rooms.ToArray();
+		MatchState2.OpenRooms = rooms.FindAll(room => room.IsOpen).ToArray();
+		ConfigStore.Config.SetNumber("NW_Intern", "NbRoom", (double)MatchState2.Rooms.Length);
+		ConfigStore.Config.SetNumber("NW_Intern", "NbOpenRoom", (double)MatchState2.OpenRooms.Length);
 	}
 
-	// The index in iod of the row's room: of all rooms, or with openOnly of the open ones (ioc).
-	internal static int dth(int row, bool openOnly)
+	// The index in Rooms of the row's room: of all rooms, or with openOnly of the open ones (OpenRooms).
+	internal static int RoomIndex(int row, bool openOnly)
 	{
-		if (openOnly && MatchState2.ioc.Length > 0)
+		if (openOnly && MatchState2.OpenRooms.Length > 0)
 		{
-			return Array.IndexOf(MatchState2.iod, MatchState2.ioc[Mathf.Clamp(row, 0, MatchState2.ioc.Length - 1)]);
+			return Array.IndexOf(MatchState2.Rooms, MatchState2.OpenRooms[Mathf.Clamp(row, 0, MatchState2.OpenRooms.Length - 1)]);
 		}
-		return Mathf.Clamp(row, 0, MatchState2.iod.Length - 1);
+		return Mathf.Clamp(row, 0, MatchState2.Rooms.Length - 1);
 	}
 
-	// Joins the open room ioc[row]: the server gives the host's address, then the link is asked
+	// Joins the open room OpenRooms[row]: the server gives the host's address, then the link is asked
 	// for; done hears (success, the host's NetClient, state) once the host answers.
-	internal static void dtp(int row, MatchState2.r done, object state)
+	internal static void JoinRoom(int row, MatchState2.r done, object state)
 	{
 		if (!MatchState2.IsHost && MatchState2.Status >= MatchState2.EStatus.Listening && MatchState2.Status <= MatchState2.EStatus.Joined)
 		{
 			// A join is under way already.
 			return;
 		}
-		if (row < 0 || row >= MatchState2.ioc.Length)
+		if (row < 0 || row >= MatchState2.OpenRooms.Length)
 		{
 			done(false, null, state);
 			return;
@@ -806,7 +806,7 @@ internal class MatchState2
 		MatchState2.Status = MatchState2.EStatus.Listening;
 		WWWForm form = new WWWForm();
 		form.AddField("Action", "Join");
-		form.AddField("Id", MatchState2.ioc[row].Id.ToString());
+		form.AddField("Id", MatchState2.OpenRooms[row].Id.ToString());
 		WebRequests.Request(MatchState2.ServerUrl, form, delegate(bool success, object data, object unused)
 		{
 			IPEndPoint host = success ? MatchState2.JoinAddress(data as string) : null;
@@ -825,7 +825,7 @@ internal class MatchState2
 
 	// ---- chat
 
-	// message: a preset (0..inb-1) or 42 (a screenshot was taken) goes to the peer; -1 blocks or
+	// message: a preset (0..PresetChatCount-1) or 42 (a screenshot was taken) goes to the peer; -1 blocks or
 	// unblocks the peer's messages. close: the chat line closes.
 	internal static void SendChat(int message, bool close)
 	{
@@ -834,7 +834,7 @@ internal class MatchState2
 			MatchState2.BlockChat(!MatchState2.ChatBlocked);
 			MatchState2.AddChat(Localizer.Translate(MatchState2.ChatBlocked ? "ChatBlock" : "ChatUnblock", true, false), -1, true, false, false);
 		}
-		else if ((message >= 0 && message < MatchState2.inb) || message == 42)
+		else if ((message >= 0 && message < MatchState2.PresetChatCount) || message == 42)
 		{
 			lock (MatchState2.ion)
 			{

@@ -8,35 +8,35 @@ using UnityEngine;
 internal class MenuArtSet : TextureGroup
 {
 	// The shader properties of the materials the game sets textures on.
-	internal static readonly int gzo = Shader.PropertyToID("_MainTex");
+	internal static readonly int TextureMain = Shader.PropertyToID("_MainTex");
 
-	internal static readonly int gzp = Shader.PropertyToID("_MetallicGlossMap");
+	internal static readonly int TextureMetallicGloss = Shader.PropertyToID("_MetallicGlossMap");
 
 	internal static readonly int TextureAlpha = Shader.PropertyToID("_AlphaTex");
 
 	internal class ArtSlot
 	{
 		// The texture's name under Menu/Art/ ("-": none).
-		internal string gyy = "-";
+		internal string TextureName = "-";
 
-		internal Texture2D dc;
+		internal Texture2D Texture;
 
 		internal Rect Area;
 
 		internal Color Color = Color.white;
 
-		// The texture was looked for (and is missing when dc is still null).
+		// The texture was looked for (and is missing when Texture is still null).
 		internal bool Tried;
 	}
 
-	internal MenuArtSet.ArtSlot[] gzv = new MenuArtSet.ArtSlot[0];
+	internal MenuArtSet.ArtSlot[] Slots = new MenuArtSet.ArtSlot[0];
 
 	private readonly TextureLoader m_Loader = new TextureLoader(8);
 
 	// An art with one slot, the texture name, filling the area it is drawn in.
 	internal MenuArtSet(string texture)
 	{
-		this.gzv = new MenuArtSet.ArtSlot[] { new MenuArtSet.ArtSlot { gyy = texture } };
+		this.Slots = new MenuArtSet.ArtSlot[] { new MenuArtSet.ArtSlot { TextureName = texture } };
 	}
 
 	private MenuArtSet()
@@ -68,7 +68,7 @@ internal class MenuArtSet : TextureGroup
 				continue;
 			}
 			string[] words = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-			MenuArtSet.ArtSlot slot = new MenuArtSet.ArtSlot { gyy = words[0] };
+			MenuArtSet.ArtSlot slot = new MenuArtSet.ArtSlot { TextureName = words[0] };
 			if (words.Length >= 5)
 			{
 				slot.Area = new Rect((float)IniFile.ToDouble(words[1], 0.0), (float)IniFile.ToDouble(words[2], 0.0), (float)IniFile.ToDouble(words[3], 0.0), (float)IniFile.ToDouble(words[4], 0.0));
@@ -77,14 +77,14 @@ internal class MenuArtSet : TextureGroup
 			{
 				slot.Color = CMenu.ParseColor(words[5]);
 			}
-			Array.Resize(ref art.gzv, art.gzv.Length + 1);
-			art.gzv[art.gzv.Length - 1] = slot;
+			Array.Resize(ref art.Slots, art.Slots.Length + 1);
+			art.Slots[art.Slots.Length - 1] = slot;
 		}
 		return art;
 	}
 
 	// Whether textures of this format have an alpha channel.
-	internal static bool cxb(TextureFormat format)
+	internal static bool HasAlpha(TextureFormat format)
 	{
 		return format != TextureFormat.RGB24;
 	}
@@ -99,24 +99,24 @@ internal class MenuArtSet : TextureGroup
 			scaleX = scaleY = Mathf.Min(scaleX, scaleY);
 		}
 		Color color = GUI.color;
-		foreach (MenuArtSet.ArtSlot slot in this.gzv)
+		foreach (MenuArtSet.ArtSlot slot in this.Slots)
 		{
-			if (slot.dc == null && !slot.Tried && slot.gyy != "-")
+			if (slot.Texture == null && !slot.Tried && slot.TextureName != "-")
 			{
 				slot.Tried = true;
-				slot.dc = this.m_Loader.Load("Menu/Art/" + slot.gyy, true);
+				slot.Texture = this.m_Loader.Load("Menu/Art/" + slot.TextureName, true);
 			}
 			Rect rect = area;
 			if (slot.Area.width > 0f)
 			{
 				rect = new Rect(area.x + slot.Area.x * scaleX, area.y + slot.Area.y * scaleY, slot.Area.width * scaleX, slot.Area.height * scaleY);
 			}
-			if (slot.dc == null && slot.gyy != "-")
+			if (slot.Texture == null && slot.TextureName != "-")
 			{
 				continue;
 			}
 			GUI.color = color * slot.Color;
-			RectUtil.DrawTexture(rect, (slot.dc != null) ? slot.dc : Texture2D.whiteTexture);
+			RectUtil.DrawTexture(rect, (slot.Texture != null) ? slot.Texture : Texture2D.whiteTexture);
 		}
 		GUI.color = color;
 	}
@@ -124,9 +124,9 @@ internal class MenuArtSet : TextureGroup
 	internal override void Release()
 	{
 		this.m_Loader.cxr();
-		foreach (MenuArtSet.ArtSlot slot in this.gzv)
+		foreach (MenuArtSet.ArtSlot slot in this.Slots)
 		{
-			slot.dc = null;
+			slot.Texture = null;
 			slot.Tried = false;
 		}
 	}

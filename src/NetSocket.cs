@@ -7,7 +7,7 @@ using UnityEngine;
 
 // The link's socket: one UDP socket on this machine's loopback address, the copies linked to this
 // one, and the thread that receives their datagrams and hands what they carry to the session, as
-// events that MatchState2.dsg takes on the main thread.
+// events that MatchState2.PumpEvents takes on the main thread.
 internal static class NetSocket
 {
 	// Copies of the program in a session, this one included.

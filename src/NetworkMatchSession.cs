@@ -5,7 +5,7 @@ internal class NetworkMatchSession : MatchState2
 {
 	internal void PumpNetwork(bool wait)
 	{
-		base.dsg(wait);
+		base.PumpEvents(wait);
 	}
 
 	internal static void AddPendingScore(int scoringTeam)
@@ -31,14 +31,14 @@ internal class NetworkMatchSession : MatchState2
 
 	public override void OnConnectionCompleted(MatchState2.s connection)
 	{
-		if (connection.ikp != MatchState2.b.Connect)
+		if (connection.Kind != MatchState2.b.Connect)
 		{
 			base.OnConnectionCompleted(connection);
 			return;
 		}
 		Debug.LogFormat("\tConnection completed (ping = {0:0} ms ; SkillMode = {1})\n", new object[]
 		{
-			connection.drn(),
+			connection.RoundTrip(),
 			ConfigStore.Config.enb("NW_Intern", "SkillMode", -1, true)
 		});
 		MatchState2.ieg = MatchState2.EStatus.Connected;
@@ -48,7 +48,7 @@ internal class NetworkMatchSession : MatchState2
 	{
 		int position = reader.dpe();
 		MatchState2.d header = new MatchState2.d(reader.dpl());
-		MatchState2.b kind = header.dqv();
+		MatchState2.b kind = header.GetKind();
 		switch (kind)
 		{
 		case MatchState2.b.Connect:
@@ -111,17 +111,17 @@ internal class NetworkMatchSession : MatchState2
 		case MatchState2.b.Ping:
 			if (MatchState2.ieg == MatchState2.EStatus.Playing)
 			{
-				if (header.dqx() == 0)
+				if (header.GetNumber() == 0)
 				{
-					MatchState2.inu = reader.ReceivedAt;
-					MatchState2.imh = true;
+					MatchState2.PingTime = reader.ReceivedAt;
+					MatchState2.PingPending = true;
 				}
 				else
 				{
 					// Half the ping's round trip is rounded to whole milliseconds before being
 					// stored.
-					ConfigStore.Config.eni("NW_Intern", "InPing", (double)((int)(reader.ReceivedAt - MatchState2.inu + 0.5)));
-					MatchState2.imh = false;
+					ConfigStore.Config.eni("NW_Intern", "InPing", (double)((int)(reader.ReceivedAt - MatchState2.PingTime + 0.5)));
+					MatchState2.PingPending = false;
 				}
 			}
 			break;
@@ -154,7 +154,7 @@ internal class NetworkMatchSession : MatchState2
 		}
 		case MatchState2.b.Input:
 		{
-			int frame = header.dqx();
+			int frame = header.GetNumber();
 			int skipReason = 0;
 			// Inputs too old (within 67 frames before the last synced frame) or more than 61 ahead
 			// are rejected. This guards the 64-slot ring from wraparound.
@@ -169,15 +169,15 @@ internal class NetworkMatchSession : MatchState2
 			{
 				// Early in the match, frames below 0 (k > frame) do not exist unless the ring has
 				// already wrapped.
-				if (NetworkMatchSession.PendingFrameCount >= 0x3F || k <= header.dqx())
+				if (NetworkMatchSession.PendingFrameCount >= 0x3F || k <= header.GetNumber())
 				{
-					NetworkMatchSession.SyncSlot slot = NetworkMatchSession.InputSlots[header.dqx() - k & 63];
+					NetworkMatchSession.SyncSlot slot = NetworkMatchSession.InputSlots[header.GetNumber() - k & 63];
 					// Nothing is written at or before the frame that was last consumed.
 					if ((frame - k & 8191) == NetworkMatchSession.LastSyncFrame)
 					{
 						skipReason = 2;
 					}
-					if (slot.Header.dqv() == MatchState2.b.Ping && skipReason == 0)
+					if (slot.Header.GetKind() == MatchState2.b.Ping && skipReason == 0)
 					{
 						slot.Header = header;
 						ArrayUtil.ckh<long>(slot.Extra);
@@ -197,7 +197,7 @@ internal class NetworkMatchSession : MatchState2
 			{
 				for (int l = 0; l < 3; l++)
 				{
-					NetworkMatchSession.SyncSlot slot2 = NetworkMatchSession.InputSlots[header.dqx() - l & 63];
+					NetworkMatchSession.SyncSlot slot2 = NetworkMatchSession.InputSlots[header.GetNumber() - l & 63];
 					int written = 0;
 					int source = 0;
 					for (int m = 0; m < 2; m++)
@@ -232,16 +232,16 @@ internal class NetworkMatchSession : MatchState2
 		}
 		int position = reader.dpe();
 		MatchState2.d header = new MatchState2.d(reader.dpl());
-		switch (header.dqv())
+		switch (header.GetKind())
 		{
 		case MatchState2.b.Input:
 			lock (NetworkMatchSession.SyncLock)
 			{
 				// A frame that is 1 to 3 past the last received one is covered by the packet's
 				// redundancy. A larger gap means frames were lost.
-				if (NetworkMatchSession.LastReceivedFrame != (header.dqx() - 1 & 8191) && NetworkMatchSession.LastReceivedFrame != (header.dqx() - 2 & 8191) && NetworkMatchSession.LastReceivedFrame != (header.dqx() - 3 & 8191))
+				if (NetworkMatchSession.LastReceivedFrame != (header.GetNumber() - 1 & 8191) && NetworkMatchSession.LastReceivedFrame != (header.GetNumber() - 2 & 8191) && NetworkMatchSession.LastReceivedFrame != (header.GetNumber() - 3 & 8191))
 				{
-					int gap = header.dqx() - NetworkMatchSession.LastReceivedFrame;
+					int gap = header.GetNumber() - NetworkMatchSession.LastReceivedFrame;
 					if (gap < 0)
 					{
 						gap += 8192;
@@ -262,13 +262,13 @@ internal class NetworkMatchSession : MatchState2
 							NetworkMatchSession.DropTimeAccumulator = ConfigStore.ive;
 							ConfigStore.Config.eni("NW_Intern", "TimeDrop", NetworkMatchSession.DropTimeAccumulator);
 						}
-						NetworkMatchSession.SendResendRequest(header.dqx(), true);
-						NetworkMatchSession.LastReceivedFrame = header.dqx();
+						NetworkMatchSession.SendResendRequest(header.GetNumber(), true);
+						NetworkMatchSession.LastReceivedFrame = header.GetNumber();
 					}
 				}
 				else
 				{
-					NetworkMatchSession.LastReceivedFrame = header.dqx();
+					NetworkMatchSession.LastReceivedFrame = header.GetNumber();
 				}
 			}
 			break;
@@ -303,8 +303,8 @@ internal class NetworkMatchSession : MatchState2
 					}
 				}
 				NetworkMatchSession.SyncSlot slot = NetworkMatchSession.OutputSlots[firstFrame & 63];
-				CAssert.Check(slot.Header.dqv() != MatchState2.b.Ping, "");
-				if (slot.Header.dqv() != MatchState2.b.Ping)
+				CAssert.Check(slot.Header.GetKind() != MatchState2.b.Ping, "");
+				if (slot.Header.GetKind() != MatchState2.b.Ping)
 				{
 					lock (MatchState2.ioo)
 					{
@@ -329,11 +329,11 @@ internal class NetworkMatchSession : MatchState2
 				reader.ReceivedAt = ConfigStore.dzg();
 				// The ping is echoed back twice (hops 0→1→2) so that both sides can time the round
 				// trip.
-				if (header.dqx() < 2)
+				if (header.GetNumber() < 2)
 				{
 					lock (MatchState2.ioo)
 					{
-						id.Start(MatchState2.ioo, MatchState2.b.Ping, header.dqx() + 1);
+						id.Start(MatchState2.ioo, MatchState2.b.Ping, header.GetNumber() + 1);
 						MatchState2.ioo.Send(PacketChannel.Unreliable, null, true);
 					}
 				}
@@ -384,7 +384,7 @@ internal class NetworkMatchSession : MatchState2
 		{
 			string hostName = join.HostName;
 			int slotIndex = join.SlotIndex;
-			NetworkMatchSession.MatchSettings settings = MatchState2.ioc[slotIndex].ikc as NetworkMatchSession.MatchSettings;
+			NetworkMatchSession.MatchSettings settings = MatchState2.OpenRooms[slotIndex].MatchSettings as NetworkMatchSession.MatchSettings;
 			CAssert.Check(settings != null, "");
 			if (settings != null)
 			{
@@ -411,19 +411,19 @@ internal class NetworkMatchSession : MatchState2
 			}
 			Debug.LogFormat("\tConnection in progress with host '{0}' (pData = {1})\n", new object[]
 			{
-				MatchState2.ioc[slotIndex].ijz,
+				MatchState2.OpenRooms[slotIndex].ijz,
 				settings != null
 			});
 			NetworkMatchSession.SendHostState(data);
 		}
-		join.Request.hso.dms("JoinSession", -1);
+		join.Request.hso.BindKey("JoinSession", -1);
 		join.Request.hso.dmu(0.0, -1);
 	}
 
 	internal static void HandleMenuCommand(ScriptHost host, ref int index, int count, ref bool stop, ref int result, ScriptHost parent = null)
 	{
 		ScriptHost.ScriptCall call = host.htm[index];
-		switch (call.hsn)
+		switch (call.Command)
 		{
 		case ScriptHost.CommandCode.NetInit:
 			CGameTe.TourControl.InitializeSession();
@@ -431,7 +431,7 @@ internal class NetworkMatchSession : MatchState2
 		case ScriptHost.CommandCode.NetHost:
 		{
 			string section = call.hso.dmw(5);
-			MatchState2.h roomSettings = MatchState2.iob;
+			MatchState2.h roomSettings = MatchState2.HostRoom;
 			int court = ConfigStore.Config.enb(section, "Court", 1, true);
 			int stadium = ConfigStore.Config.enb(section, "Stadium", 1, true);
 			NetworkMatchSession.ResetSyncState();
@@ -468,14 +468,14 @@ internal class NetworkMatchSession : MatchState2
 			roomSettings.Set(MatchState2.h.a.Tiredness, (int)NetworkMatchSession.LocalSettings.Tiredness);
 			roomSettings.Elo = NetworkMatchSession.LocalSettings.Elo;
 			roomSettings.NbGame = NetworkMatchSession.LocalSettings.NbGame;
-			roomSettings.bxz = NetworkMatchSession.LocalSettings.NbGameRatio;
+			roomSettings.GiveUpPercent = NetworkMatchSession.LocalSettings.NbGameRatio;
 			break;
 		}
 		case ScriptHost.CommandCode.NetJoin:
 		{
 			string hostName = call.hso.dmw(1);
 			int slotIndex = (int)call.hso.dmo(0);
-			NetworkMatchSession.MatchSettings settings = MatchState2.ioc[slotIndex].ikc as NetworkMatchSession.MatchSettings;
+			NetworkMatchSession.MatchSettings settings = MatchState2.OpenRooms[slotIndex].MatchSettings as NetworkMatchSession.MatchSettings;
 			NetworkMatchSession.ResetSyncState();
 			if (MatchState2.ieg != MatchState2.EStatus.Connecting)
 			{
@@ -493,7 +493,7 @@ internal class NetworkMatchSession : MatchState2
 				HostName = hostName,
 				SlotIndex = slotIndex
 			};
-			MatchState2.dtp(call.hso.dmp(0), new MatchState2.r(NetworkMatchSession.OnJoinCompleted), join);
+			MatchState2.JoinRoom(call.hso.dmp(0), new MatchState2.r(NetworkMatchSession.OnJoinCompleted), join);
 			return;
 		}
 		case ScriptHost.CommandCode.NetRoomInfo:
@@ -502,16 +502,16 @@ internal class NetworkMatchSession : MatchState2
 			int room = (int)call.hso.dmo(0);
 			if (room >= 0)
 			{
-				room = MatchState2.dth(room, call.hso.dmo(2) != 0.0);
-				MatchState2.k roomEntry = MatchState2.iod[room];
-				MatchState2.h roomSettings = roomEntry.ikf;
-				csection.emh("SvTrial", (double)roomSettings.drh(MatchState2.h.a.Trial), ConfigStore.Config);
-				csection.emh("SvPlayerCfg", (double)roomSettings.drh(MatchState2.h.a.PlayerCfg), ConfigStore.Config);
-				csection.emh("SvNbSet", (double)roomSettings.drh(MatchState2.h.a.NbSet), ConfigStore.Config);
-				csection.emh("SvSkillMode", (double)roomSettings.drh(MatchState2.h.a.SkillMode), ConfigStore.Config);
-				csection.emh("SvGames", (double)roomSettings.drh(MatchState2.h.a.GamesPerSet), ConfigStore.Config);
+				room = MatchState2.RoomIndex(room, call.hso.dmo(2) != 0.0);
+				MatchState2.k roomEntry = MatchState2.Rooms[room];
+				MatchState2.h roomSettings = roomEntry.RoomSettings;
+				csection.emh("SvTrial", (double)roomSettings.Get(MatchState2.h.a.Trial), ConfigStore.Config);
+				csection.emh("SvPlayerCfg", (double)roomSettings.Get(MatchState2.h.a.PlayerCfg), ConfigStore.Config);
+				csection.emh("SvNbSet", (double)roomSettings.Get(MatchState2.h.a.NbSet), ConfigStore.Config);
+				csection.emh("SvSkillMode", (double)roomSettings.Get(MatchState2.h.a.SkillMode), ConfigStore.Config);
+				csection.emh("SvGames", (double)roomSettings.Get(MatchState2.h.a.GamesPerSet), ConfigStore.Config);
 				int autoCourtCount = ConfigStore.Config.enb("Intern", "AutoNbCourt", CGame.BaseCourtCount, true);
-				int roomCourt = roomSettings.drh(MatchState2.h.a.Court);
+				int roomCourt = roomSettings.Get(MatchState2.h.a.Court);
 				// Courts beyond the auto range are shown as the first non-base court.
 				if (roomCourt > autoCourtCount)
 				{
@@ -522,13 +522,13 @@ internal class NetworkMatchSession : MatchState2
 					csection.emh("SvCourt", (double)roomCourt, ConfigStore.Config);
 				}
 				csection.emh("SvELO", (double)roomSettings.Elo, ConfigStore.Config);
-				string value = string.Format("{0:D} -{1:D}%", roomSettings.NbGame, roomSettings.bxz);
+				string value = string.Format("{0:D} -{1:D}%", roomSettings.NbGame, roomSettings.GiveUpPercent);
 				csection.emg("SvNbGame", value, ConfigStore.Config);
-				csection.emh("SvArcade", (double)roomSettings.drh(MatchState2.h.a.Arcade), ConfigStore.Config);
-				csection.emh("SvPreview", (double)roomSettings.drh(MatchState2.h.a.Preview), ConfigStore.Config);
-				csection.emh("SvTiredness", (double)roomSettings.drh(MatchState2.h.a.Tiredness), ConfigStore.Config);
+				csection.emh("SvArcade", (double)roomSettings.Get(MatchState2.h.a.Arcade), ConfigStore.Config);
+				csection.emh("SvPreview", (double)roomSettings.Get(MatchState2.h.a.Preview), ConfigStore.Config);
+				csection.emh("SvTiredness", (double)roomSettings.Get(MatchState2.h.a.Tiredness), ConfigStore.Config);
 				csection.emh("SvReputation", (double)roomSettings.Reputation, ConfigStore.Config);
-				if (roomEntry.drl())
+				if (roomEntry.HasName())
 				{
 					csection.emg("SvName", roomEntry.Name, ConfigStore.Config);
 				}
@@ -616,7 +616,7 @@ internal class NetworkMatchSession : MatchState2
 		CGameTe.MainCourt.Phase = MatchPhase.bjv;
 		MatchState2.ieg = MatchState2.EStatus.Connecting;
 		NetworkMatchSession.SetPeerState(MatchState2.PeerState.Ready);
-		ByteWriter writer = new ByteWriter(MatchState2.d.dqz() + (NetworkMatchSession.PlayerDataSizing.GetPacketSize() + CoachState.PlayerState.PlayerProfile.GetProfileVersion()) * 3 + 12);
+		ByteWriter writer = new ByteWriter(MatchState2.d.Size() + (NetworkMatchSession.PlayerDataSizing.GetPacketSize() + CoachState.PlayerState.PlayerProfile.GetProfileVersion()) * 3 + 12);
 		id.Start(writer, MatchState2.b.Connect, -1);
 		int elo = ConfigStore.Config.enb("OnlineRanking", "Elo", 1000, true);
 		int nbGame = ConfigStore.Config.enb("OnlineRanking", "NbGame", 0, true);
@@ -782,10 +782,10 @@ internal class NetworkMatchSession : MatchState2
 		int nbGiveUp = reader.dpl();
 		CCourt court = CGameTe.MainCourt;
 		court.CounterBalance = Fixed.dda((int)reader.ReadByte());
-		MatchState2.imt = reader.dpi();
-		if (MatchState2.imt == 0)
+		MatchState2.PeerEmailCode = reader.dpi();
+		if (MatchState2.PeerEmailCode == 0)
 		{
-			MatchState2.imt = -1;
+			MatchState2.PeerEmailCode = -1;
 		}
 		Debug.LogFormat("ConnectingReceiving: Hosting = {0} ; Current Status = {1} ; NbPeer = {2}", new object[]
 		{
@@ -988,23 +988,23 @@ internal class NetworkMatchSession : MatchState2
 			}
 			CGameTe.ReplayCourt.IsPaused = false;
 		}
-		MatchState2.dts();
+		MatchState2.OnPeerLeft();
 	}
 
 	internal void InitializeSession()
 	{
-		if (MatchState2.ios != null)
+		if (MatchState2.HostSettings != null)
 		{
 			return;
 		}
 		NetSocket.SessionSize = 2;
-		MatchState2.ios = NetworkMatchSession.LocalSettings;
+		MatchState2.HostSettings = NetworkMatchSession.LocalSettings;
 		NetworkMatchSession.PacketLossRate = ConfigStore.Config.ene("Network", "PacketLoss", 0f);
 		NetworkMatchSession.CheckSynchro = ConfigStore.Config.ena("Network", "CheckSynchro", false);
-		MatchState2.inb = 24;
+		MatchState2.PresetChatCount = 24;
 		NetworkMatchSession.ResyncFrame = -1;
 		NetSocket.GameKey = "TE4";
-		base.drx();
+		base.Initialize();
 		int pointsLeft = 0;
 		int baseLevel = 80;
 		int baseCurve = CCourt.ComputeCurve(Fixed.dda(baseLevel)).dcm();
@@ -1059,7 +1059,7 @@ internal class NetworkMatchSession : MatchState2
 
 	internal static bool IsSlotReady(NetworkMatchSession.SyncSlot slot)
 	{
-		return slot.Header.dqv() != MatchState2.b.Ping;
+		return slot.Header.GetKind() != MatchState2.b.Ping;
 	}
 
 	internal bool ProcessFrame(bool noWait)
@@ -1068,14 +1068,14 @@ internal class NetworkMatchSession : MatchState2
 		// vt+1 behind is missing and the frame must not be simulated.
 		CCourt court = CGameTe.MainCourt;
 		double now = ConfigStore.dzg();
-		// The host pings every second. While a ping is unanswered (imh), it waits 5 seconds before
+		// The host pings every second. While a ping is unanswered (PingPending), it waits 5 seconds before
 		// sending another.
-		if (MatchState2.ima && now >= MatchState2.inu + 1000.0 + 4000.0 * (double)ConfigStore.dzl(MatchState2.imh))
+		if (MatchState2.ima && now >= MatchState2.PingTime + 1000.0 + 4000.0 * (double)ConfigStore.dzl(MatchState2.PingPending))
 		{
 			id.Start(MatchState2.ion, MatchState2.b.Ping, 0);
 			MatchState2.ion.Send(PacketChannel.Unreliable, null, false);
-			MatchState2.imh = true;
-			MatchState2.inu = now;
+			MatchState2.PingPending = true;
+			MatchState2.PingTime = now;
 		}
 		lock (NetworkMatchSession.SyncLock)
 		{
@@ -1254,8 +1254,8 @@ internal class NetworkMatchSession : MatchState2
 		NetworkMatchSession.SyncSlot local = NetworkMatchSession.OutputSlots[NetworkMatchSession.OutputCounter - MatchState2.vt - 1 & 63];
 		// Marks the consumed input slot as empty. The output slot 2(vt+1) frames back is freed,
 		// since the peer can no longer ask for it.
-		remote.Header.dqw(MatchState2.b.Ping);
-		NetworkMatchSession.OutputSlots[NetworkMatchSession.OutputCounter - MatchState2.vt * 2 - 2 & 63].Header.dqw(MatchState2.b.Ping);
+		remote.Header.SetKind(MatchState2.b.Ping);
+		NetworkMatchSession.OutputSlots[NetworkMatchSession.OutputCounter - MatchState2.vt * 2 - 2 & 63].Header.SetKind(MatchState2.b.Ping);
 		NetworkMatchSession.LastSyncFrame = NetworkMatchSession.OutputCounter - MatchState2.vt - 1 & 8191;
 		NetworkMatchSession.FrameSnapshot snapshot = NetworkMatchSession.FrameSnapshotBuffer[NetworkMatchSession.OutputCounter & 63];
 		snapshot.Header = new MatchState2.d(MatchState2.b.Synchro, NetworkMatchSession.OutputCounter);
@@ -1388,7 +1388,7 @@ internal class NetworkMatchSession : MatchState2
 				// The host sends the snapshot from vt+2 frames earlier, which the guest has also
 				// computed by then, so the two can be compared.
 				NetworkMatchSession.FrameSnapshot oldSnapshot = NetworkMatchSession.FrameSnapshotBuffer[NetworkMatchSession.OutputCounter - MatchState2.vt - 3 & 63];
-				if (NetworkMatchSession.OutputCounter - MatchState2.vt - 3 >= 0 && oldSnapshot.Header.dqv() == MatchState2.b.Synchro)
+				if (NetworkMatchSession.OutputCounter - MatchState2.vt - 3 >= 0 && oldSnapshot.Header.GetKind() == MatchState2.b.Synchro)
 				{
 					id.Start(MatchState2.ion, MatchState2.b.Synchro, -1);
 					oldSnapshot.WriteTo(MatchState2.ion);
@@ -1832,14 +1832,14 @@ internal class NetworkMatchSession : MatchState2
 			{
 				this.Inputs[i].Clear();
 			}
-			this.Header.dqw(MatchState2.b.Ping);
+			this.Header.SetKind(MatchState2.b.Ping);
 			this.ExtraLength = 0;
 		}
 
 		internal void WriteTo(ByteWriter writer)
 		{
 			CCourt court = CGameTe.MainCourt;
-			writer.WriteUShort(MatchState2.d.dra(this.Header));
+			writer.WriteUShort(MatchState2.d.RawValue(this.Header));
 			int count = 0;
 			for (int i = 0; i < 2; i++)
 			{

@@ -2,7 +2,7 @@ using UnityEngine;
 
 // A value of the menu scripts: an argument or the result of a call, a menu parameter ($1..$9) or the
 // value an item shows. It is bound to a Config entry ([Section]Key), whose text it reads and writes,
-// or names another item of its menu (@Item, ici), whose value it reads and writes, or else holds a
+// or names another item of its menu (@Item, Link), whose value it reads and writes, or else holds a
 // text of its own.
 internal class NumericOutput
 {
@@ -12,7 +12,7 @@ internal class NumericOutput
 
 	internal string Text = string.Empty;
 
-	internal ValueReference ici;
+	internal ValueReference Link;
 
 	internal NumericOutput()
 	{
@@ -39,7 +39,7 @@ internal class NumericOutput
 		}
 		else if (token.Length > 1 && token[0] == '@' && menu != null)
 		{
-			value.ici = new ValueReference.FilterSink(menu, token.Substring(1));
+			value.Link = new ValueReference.FilterSink(menu, token.Substring(1));
 		}
 		else
 		{
@@ -85,7 +85,7 @@ internal class NumericOutput
 
 	internal string GetText()
 	{
-		ValueReference.FilterSink sink = this.ici as ValueReference.FilterSink;
+		ValueReference.FilterSink sink = this.Link as ValueReference.FilterSink;
 		if (sink != null)
 		{
 			return sink.ItemParams.GetString(-1);
@@ -102,7 +102,7 @@ internal class NumericOutput
 		get { return this.GetText(); }
 	}
 
-	internal string els(string defaultValue, bool mustExist)
+	internal string GetTextOrDefault(string defaultValue, bool mustExist)
 	{
 		string text = this.GetText();
 		if (text.Length == 0 && mustExist)
@@ -134,7 +134,7 @@ internal class NumericOutput
 
 	internal int elp(bool mustExist)
 	{
-		return (int)IniFile.ToLong(this.els(string.Empty, mustExist), 0L);
+		return (int)IniFile.ToLong(this.GetTextOrDefault(string.Empty, mustExist), 0L);
 	}
 
 	internal int dmc()
@@ -150,7 +150,7 @@ internal class NumericOutput
 	internal void SetText(string text)
 	{
 		text = text ?? string.Empty;
-		ValueReference.FilterSink sink = this.ici as ValueReference.FilterSink;
+		ValueReference.FilterSink sink = this.Link as ValueReference.FilterSink;
 		if (sink != null)
 		{
 			sink.ItemParams.GetOutput(-1).SetText(text);

@@ -64,7 +64,7 @@ internal partial class PlayerController : SkinMeshRig
                     Material material = entry.materials[matIndex];
                     if (!global::ConfigStore.ecd(material.name, CustomPrefix, 0))
                     {
-                        Texture2D texture = material.GetTexture(global::MenuArtSet.gzo) as Texture2D;
+                        Texture2D texture = material.GetTexture(global::MenuArtSet.TextureMain) as Texture2D;
                         if (!(texture == null))
                         {
                             MaterialEntry slot;
@@ -92,7 +92,7 @@ internal partial class PlayerController : SkinMeshRig
                                         Settings = ini
                                     };
                                     slot.Diffuse.name = texture.name;
-                                    Texture2D metalMap = material.GetTexture(global::MenuArtSet.gzp) as Texture2D;
+                                    Texture2D metalMap = material.GetTexture(global::MenuArtSet.TextureMetallicGloss) as Texture2D;
                                     // A material whose metal map is named "metaldefault" gets a
                                     // fresh metal texture at the diffuse size. The default map
                                     // itself is not copied in, and HasBase marks the slot this way
@@ -222,10 +222,10 @@ internal partial class PlayerController : SkinMeshRig
                                     // The clone's name carries the emy prefix in front of the
                                     // original name.
                                     customMaterial.name = CustomPrefix + material.name;
-                                    customMaterial.SetTexture(global::MenuArtSet.gzo, slot.Diffuse);
+                                    customMaterial.SetTexture(global::MenuArtSet.TextureMain, slot.Diffuse);
                                     if (slot.Shadow != null)
                                     {
-                                        customMaterial.SetTexture(global::MenuArtSet.gzp, slot.Shadow);
+                                        customMaterial.SetTexture(global::MenuArtSet.TextureMetallicGloss, slot.Shadow);
                                     }
                                     if (slot.Normal != null)
                                     {
@@ -652,7 +652,7 @@ internal partial class PlayerController : SkinMeshRig
                                 {
                                     copyMode = AlphaCopyMode.None;
                                 }
-                                else if (global::MenuArtSet.cxb(baseTexture.format) || maskTexture != null)
+                                else if (global::MenuArtSet.HasAlpha(baseTexture.format) || maskTexture != null)
                                 {
                                     copyMode = AlphaCopyMode.Soft;
                                 }

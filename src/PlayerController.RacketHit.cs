@@ -468,7 +468,7 @@ internal partial class PlayerController : SkinMeshRig
 			float strikeSpeed = Mathf.Round(Court.CourtZone01.dde() * (CGameTe.MphEntry.cmf() ? 0.621f : 1f));
 			CGameTe.StrikeSpeedEntry.cmh((double)strikeSpeed);
 			Config.cmh((double)strikeSpeed);
-			IniFile.CSection section = ConfigStore.Config.emr(Config.gjx, true, true);
+			IniFile.CSection section = ConfigStore.Config.emr(Config.SectionName, true, true);
 			section.emh("StrikeSpin", (double)Fixed.ddb(Court.Ball2.ShotTarget.crh()), ConfigStore.Config);
 			if (GameSettings.m_pDevMode.cmf())
 			{

@@ -5,7 +5,7 @@ using UnityEngine;
 // A menu item: its box (Layout), the value it shows (Params, whose result slot is the value) and the
 // script it runs when chosen (Calls), one call a script line. A line is handed to the menu manager
 // (GameSettings.m_pMenuManager), whose MapCommandToAction turns its first word into a command code and
-// parses the words after it into the call's arguments, through dhl or ArgList.dnd.
+// parses the words after it into the call's arguments, through ParseCallArgs or ArgList.ParseNext.
 internal class ScriptHost
 {
 	// Command codes. Localizer's own commands are below 122; WorldTourMenuHandler's count up from 122
@@ -44,7 +44,7 @@ internal class ScriptHost
 		NetGiveUp = 244,
 	}
 
-	// How an item's art is drawn (htc); the handlers give their own modes a number of their own.
+	// How an item's art is drawn (ArtMode); the handlers give their own modes a number of their own.
 	internal enum ScreenMode
 	{
 		Text = 0,
@@ -59,7 +59,7 @@ internal class ScriptHost
 	// One script line: its command code and its arguments.
 	internal class ScriptCall
 	{
-		internal CommandCode hsn;
+		internal CommandCode Command;
 
 		internal ScriptHost.ArgList Args = new ScriptHost.ArgList(0);
 
@@ -205,7 +205,7 @@ internal class ScriptHost
 			this.SetValue(value, -1);
 		}
 
-		internal void dmv(bool value, int index)
+		internal void SetBool(bool value, int index)
 		{
 			this.SetValue(value ? 1.0 : 0.0, index);
 		}
@@ -228,14 +228,14 @@ internal class ScriptHost
 
 		// Points slot index at the entry key of the section it is bound to ([Intern] when it holds a
 		// text of its own).
-		internal void dms(string key, int index)
+		internal void BindKey(string key, int index)
 		{
 			NumericOutput slot = this.GetOutput(index);
 			slot.Bind(slot.SectionName ?? "Intern", key);
 		}
 
 		// Makes sure that slots 0..last exist (empty until set).
-		internal void dnb(int last)
+		internal void EnsureSlots(int last)
 		{
 			while (this.m_Items.Count <= last)
 			{
@@ -245,7 +245,7 @@ internal class ScriptHost
 
 		// Creates the Config entries the slots are bound to, so that they read as empty rather than
 		// missing.
-		internal void dmn()
+		internal void TouchAll()
 		{
 			this.Entry.Touch();
 			for (int i = 0; i < this.m_Items.Count; i++)
@@ -267,20 +267,20 @@ internal class ScriptHost
 			}
 			else
 			{
-				this.dnb(index);
+				this.EnsureSlots(index);
 				this.m_Items[index] = value;
 			}
 		}
 
 		// Reads the word token as a value into slot index (see Put).
-		internal void dnc(string token, ScriptHost host, CMenu menu, int index)
+		internal void PutToken(string token, ScriptHost host, CMenu menu, int index)
 		{
 			this.Put(index, NumericOutput.Parse(token, menu));
 		}
 
 		// Reads the next word of line from pos into slot index and returns the position after it. A
 		// missing word clears GameFlags.icz unless it is optional.
-		internal int dnd(string line, int pos, ScriptHost host, CMenu menu, int index, bool optional)
+		internal int ParseNext(string line, int pos, ScriptHost host, CMenu menu, int index, bool optional)
 		{
 			string token = ScriptHost.NextWord(line, ref pos);
 			if (token == null)
@@ -291,7 +291,7 @@ internal class ScriptHost
 				}
 				return pos;
 			}
-			this.dnc(token, host, menu, index);
+			this.PutToken(token, host, menu, index);
 			return pos;
 		}
 	}
@@ -307,7 +307,7 @@ internal class ScriptHost
 
 	internal ScriptHost.ScriptCall[] Calls = new ScriptHost.ScriptCall[0];
 
-	internal ScriptHost.ScreenMode htc;
+	internal ScriptHost.ScreenMode ArtMode;
 
 	internal int Flags;
 
@@ -369,32 +369,32 @@ internal class ScriptHost
 	// Parses the arguments of a command: its result slot first, then for a slide its range (min, max,
 	// step), then count arguments of which the last optional ones may be left out. Returns the
 	// position after them; GameFlags.icz is false when a required one is missing.
-	internal int dhl(ScriptHost.ScriptCall call, string command, string line, int pos, CMenu menu, ScriptHost.CommandCode kind, int count, int optional)
+	internal int ParseCallArgs(ScriptHost.ScriptCall call, string command, string line, int pos, CMenu menu, ScriptHost.CommandCode kind, int count, int optional)
 	{
 		call.Args = new ScriptHost.ArgList(count);
-		pos = this.dhg(call.Args, line, pos, menu);
+		pos = this.ParseResult(call.Args, line, pos, menu);
 		if (kind == ScriptHost.CommandCode.Slide)
 		{
 			for (int i = 0; i < 3; i++)
 			{
-				pos = call.Args.dnd(line, pos, this, menu, -2, false);
+				pos = call.Args.ParseNext(line, pos, this, menu, -2, false);
 			}
 		}
 		for (int i = 0; i < count; i++)
 		{
-			pos = call.Args.dnd(line, pos, this, menu, -2, i >= count - optional);
+			pos = call.Args.ParseNext(line, pos, this, menu, -2, i >= count - optional);
 		}
 		return pos;
 	}
 
 	// Parses the result slot of a command.
-	internal int dhg(ScriptHost.ArgList list, string line, int pos, CMenu menu)
+	internal int ParseResult(ScriptHost.ArgList list, string line, int pos, CMenu menu)
 	{
-		return list.dnd(line, pos, this, menu, -1, false);
+		return list.ParseNext(line, pos, this, menu, -1, false);
 	}
 
 	// Where this item is, for warnings.
-	internal string dgx()
+	internal string Location()
 	{
 		return string.Format(" in Item '{0}/{1}'", (this.Menu != null) ? this.Menu.Name : "?", this.Text);
 	}
@@ -413,7 +413,7 @@ internal class ScriptHost
 		call.Line = line;
 		if (!Localizer.Manager.MapCommandToAction(this, call, word.ToLowerInvariant(), line, ref pos, menu))
 		{
-			Debug.LogWarningFormat("Warning: unknown command '{0}'{1}\n", word, this.dgx());
+			Debug.LogWarningFormat("Warning: unknown command '{0}'{1}\n", word, this.Location());
 			return;
 		}
 		ScriptHost.ScriptCall[] calls = new ScriptHost.ScriptCall[this.Calls.Length + 1];
@@ -441,7 +441,7 @@ internal class ScriptHost
 				{
 					if (manager.ExecuteAction(this, ref pos, delta, ref stop, ref feedback, hook))
 					{
-						Debug.LogWarningFormat("Warning: command '{0}' was not run{1}\n", this.Calls[pos].Line, this.dgx());
+						Debug.LogWarningFormat("Warning: command '{0}' was not run{1}\n", this.Calls[pos].Line, this.Location());
 					}
 				}
 				finally

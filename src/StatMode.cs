@@ -1,4 +1,4 @@
-// Kind of a StatsEntry value sent with MatchState2.dsy.
+// Kind of a StatsEntry value sent with MatchState2.PostScore.
 internal enum StatMode
 {
 	d = 0,

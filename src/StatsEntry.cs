@@ -1,4 +1,4 @@
-// One named statistic handed to MatchState2.dsy: its key, its value and its kind.
+// One named statistic handed to MatchState2.PostScore: its key, its value and its kind.
 internal class StatsEntry
 {
 	internal string hft;

@@ -574,7 +574,7 @@ internal partial class TournamentScheduler
 					{
 						if (info.DavisRound == 0 && this.BracketState.SubDraw != 0)
 						{
-							ValueReference.FilterSink sink = call.hso.dml(0).ici as ValueReference.FilterSink;
+							ValueReference.FilterSink sink = call.hso.dml(0).Link as ValueReference.FilterSink;
 							if (sink != null)
 							{
 								// IsLoaded and LastTrnNum hold the previous call's result. They
@@ -613,7 +613,7 @@ internal partial class TournamentScheduler
 						int subDrawCount = 1 << (int)(bracket.NbRound - (int)info.DavisRound - 1);
 						if ((int)this.BracketState.SubDraw >= subDrawCount)
 						{
-							ValueReference.FilterSink sink2 = call.hso.dml(0).ici as ValueReference.FilterSink;
+							ValueReference.FilterSink sink2 = call.hso.dml(0).Link as ValueReference.FilterSink;
 							if (sink2 != null)
 							{
 								if (!this.IsLoaded && this.BracketState.TrnNum >= this.LastTrnNum)
@@ -782,7 +782,7 @@ internal partial class TournamentScheduler
 		}
 		if (autoScroll)
 		{
-			ValueReference.FilterSink sink3 = call.hso.dml(3).ici as ValueReference.FilterSink;
+			ValueReference.FilterSink sink3 = call.hso.dml(3).Link as ValueReference.FilterSink;
 			if (sink3 != null)
 			{
 				if (skippedRounds != -1)

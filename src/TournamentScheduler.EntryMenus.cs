@@ -866,7 +866,7 @@ internal partial class TournamentScheduler
         }
 
 
-        ValueReference.FilterSink button = stPlayButton.ici as ValueReference.FilterSink;
+        ValueReference.FilterSink button = stPlayButton.Link as ValueReference.FilterSink;
 
         if ( button != null )
         {

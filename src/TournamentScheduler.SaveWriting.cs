@@ -486,8 +486,8 @@ internal partial class TournamentScheduler
     this.CurrentSave.GameMode = this.GameMode3;
     this.CurrentSave.FirstYear = (short) this.Calendar.StartYear;
     this.CurrentSave.MaxYear = (short) TournamentScheduler.MaxYear2;
-    this.CurrentSave.Flags = GameSettings.cnu(GameSettings.m_GameSubBuild);
-    this.CurrentSave.SecondFlags = GameSettings.cnu(this.BuildNumber);
+    this.CurrentSave.Flags = GameSettings.ComparableBuild(GameSettings.m_GameSubBuild);
+    this.CurrentSave.SecondFlags = GameSettings.ComparableBuild(this.BuildNumber);
     this.CurrentSave.Revision = (short) this.FormatByTour[this.TourIndex];
     this.CurrentSave.YearSpan = (short) this.Calendar.StartOffset;
     // Later chunks (euc/eug) index Teams[0].PlayerStates by 0..PlayerCount2-1, so the coach must

@@ -1,4 +1,4 @@
-// What a script value may refer to besides Config and a text of its own (NumericOutput.ici).
+// What a script value may refer to besides Config and a text of its own (NumericOutput.Link).
 internal abstract class ValueReference
 {
 	// Another item of the same menu (@Item): ItemParams is that item's value list, so that a command writes

@@ -119,7 +119,7 @@ enum WorldTourAction {
     ReserveSlot,
 
     /// <summary>
-    /// These values share the enum with the command codes but are stored in ScriptHost.htc as
+    /// These values share the enum with the command codes but are stored in ScriptHost.ArtMode as
     /// screen modes, so they may overlap low numbers; DrawArtOne and DrawArtTwo restart at 1 and
     /// ProcessGameAction follows DrawArtSix as 7.
     /// </summary>
@@ -134,7 +134,7 @@ enum WorldTourAction {
 }
 
 /// <summary>
-/// Code passed to dhl for the two slide commands, which parse their parameters differently from
+/// Code passed to ParseCallArgs for the two slide commands, which parse their parameters differently from
 /// plain value commands.
 /// </summary>
 private const ScriptHost.CommandCode SlideCommand = (ScriptHost.CommandCode)29;
@@ -190,339 +190,339 @@ public override bool MapCommandToAction(ScriptHost a, ScriptHost.ScriptCall b, s
     GameFlags.icz = true;
 
     if (c == "updatecharsheet") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.UpdateCharSheet;
-        e = a.dhl(b, c, d, e, f, 0, 0, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.UpdateCharSheet;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 0, 0);
     } else if (c == "startnewworldtour") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.StartNewWorldTour;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.StartNewWorldTour;
     } else if (c == "loadplayered") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.LoadPlayerEd;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.LoadPlayerEd;
         i = 3;
     } else if (c == "getnbplayerfromcountry") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetNbPlayerFromCountry;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetNbPlayerFromCountry;
         b.hso = ScriptHost.dgy(0);
-        e = a.dhg(b.hso, d, e, f);
-        e = b.hso.dnd(d, e, a, f, -2, false);
-        e = b.hso.dnd(d, e, a, f, -2, false);
+        e = a.ParseResult(b.hso, d, e, f);
+        e = b.hso.ParseNext(d, e, a, f, -2, false);
+        e = b.hso.ParseNext(d, e, a, f, -2, false);
     } else if (c == "exportworldtour" || c == "importworldtour") {
         if (c == "exportworldtour") {
-            b.hsn = (ScriptHost.CommandCode)WorldTourAction.ExportWorldTour;
+            b.Command = (ScriptHost.CommandCode)WorldTourAction.ExportWorldTour;
         } else {
-            b.hsn = (ScriptHost.CommandCode)WorldTourAction.ImportWorldTour;
+            b.Command = (ScriptHost.CommandCode)WorldTourAction.ImportWorldTour;
         }
     } else if (c == "getplayerrankinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetPlayerRankInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetPlayerRankInfo;
         i = 10;
         fm = 5;
     } else if (c == "get1sthumanrankpage") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.Get1stHumanRankPage;
-        e = a.dhl(b, c, d, e, f, 0, 5, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.Get1stHumanRankPage;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 5, 0);
     } else if (c == "getplayeractivity") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetPlayerActivity;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetPlayerActivity;
         i = 7;
     } else if (c == "getplayerreview") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetPlayerReview;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetPlayerReview;
         i = 6;
     } else if (c == "playnextmatch") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.PlayNextMatch;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.PlayNextMatch;
     } else if (c == "sliderankedplayer") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SlideRankedPlayer;
-        e = a.dhl(b, c, d, e, f, SlideCommand, 8, 1);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SlideRankedPlayer;
+        e = a.ParseCallArgs(b, c, d, e, f, SlideCommand, 8, 1);
     } else if (c == "getnbteamracepage") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetNbTeamRacePage;
-        e = a.dhl(b, c, d, e, f, 0, 3, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetNbTeamRacePage;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 3, 0);
     } else if (c == "getnbtournament") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetNbTournament;
-        e = a.dhl(b, c, d, e, f, 0, 4, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetNbTournament;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 4, 0);
     } else if (c == "getdrawindex") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetDrawIndex;
-        e = a.dhl(b, c, d, e, f, 0, 7, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetDrawIndex;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 7, 0);
     } else if (c == "getnbretiredplayer") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetNbRetiredPlayer;
-        e = a.dhl(b, c, d, e, f, 0, 0, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetNbRetiredPlayer;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 0, 0);
     } else if (c == "getdrawinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetDrawInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetDrawInfo;
         i = 11;
     } else if (c == "getdrawslotinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetDrawSlotInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetDrawSlotInfo;
         i = 2;
     } else if (c == "getrallyforce") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetRallyForce;
-        e = a.dhl(b, c, d, e, f, 0, 9, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetRallyForce;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 9, 0);
     } else if (c == "getheadtohead") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetHeadToHead;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetHeadToHead;
         i = 6;
     } else if (c == "setdrawofplayer") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SetDrawOfPlayer;
-        e = a.dhl(b, c, d, e, f, 0, 7, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SetDrawOfPlayer;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 7, 0);
     } else if (c == "slidecountry") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SlideCountry;
-        e = a.dhl(b, c, d, e, f, SlideCommand, 0, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SlideCountry;
+        e = a.ParseCallArgs(b, c, d, e, f, SlideCommand, 0, 0);
     } else if (c == "gettournamentforweek") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetTournamentForWeek;
-        e = a.dhl(b, c, d, e, f, 0, 7, 3);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetTournamentForWeek;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 7, 3);
     } else if (c == "getweektournamentinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetWeekTournamentInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetWeekTournamentInfo;
         i = 3;
     } else if (c == "getweektournamentinfobyslot") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetWeekTournamentInfoBySlot;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetWeekTournamentInfoBySlot;
         i = 8;
         fm = 2;
     } else if (c == "getdoublepartner") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetDoublePartner;
-        e = a.dhl(b, c, d, e, f, 0, 4, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetDoublePartner;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 4, 0);
     } else if (c == "canentersingle") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.CanEnterSingle;
-        e = a.dhl(b, c, d, e, f, 0, 2, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.CanEnterSingle;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 2, 0);
     } else if (c == "gettoursavinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetTourSavInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetTourSavInfo;
         i = 3;
     } else if (c == "loadtour") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.LoadTour;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.LoadTour;
         i = 1;
     } else if (c == "savetour") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SaveTour;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SaveTour;
         i = 1;
     } else if (c == "deletetour") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.DeleteTour;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.DeleteTour;
         i = 2;
     } else if (c == "getskillname") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetSkillName;
-        e = a.dhl(b, c, d, e, f, 0, 1, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetSkillName;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 1, 0);
     } else if (c == "getcoachingvaluename") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.NoneAction;
-        e = a.dhl(b, c, d, e, f, 0, 1, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.NoneAction;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 1, 0);
     } else if (c == "trainskill") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.TrainSkill;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.TrainSkill;
         i = 3;
     } else if (c == "trainbody") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.TrainBody;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.TrainBody;
         i = 3;
     } else if (c == "trainmental") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.TrainMental;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.TrainMental;
         i = 3;
     } else if (c == "trainpractice") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.TrainPractice;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.TrainPractice;
         i = 3;
     } else if (c == "trainbundle") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.TrainBundle;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.TrainBundle;
         i = 3;
     } else if (c == "gettrainpartner") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetTrainPartner;
-        e = a.dhl(b, c, d, e, f, 0, 4, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetTrainPartner;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 4, 0);
     } else if (c == "getpotential") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetPotential;
-        e = a.dhl(b, c, d, e, f, 0, 4, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetPotential;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 4, 0);
     } else if (c == "toggleplanning") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.TogglePlanning;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.TogglePlanning;
         i = 8;
     } else if (c == "getsponsorinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetSponsorInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetSponsorInfo;
         i = 2;
     } else if (c == "signsponsor") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SignSponsor;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SignSponsor;
         i = 1;
     } else if (c == "getaccountinginfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetAccountingInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetAccountingInfo;
         i = 5;
     } else if (c == "gopro") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GoPro;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GoPro;
         i = 1;
     } else if (c == "getnbtrainer") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetNbTrainer;
-        e = a.dhl(b, c, d, e, f, 0, 1, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetNbTrainer;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 1, 0);
     } else if (c == "gettrainerinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetTrainerInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetTrainerInfo;
         i = 4;
         fm = 1;
     } else if (c == "hirefire") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.HireFire;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.HireFire;
         i = 2;
     } else if (c == "toogleteamwagetravel") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.ToggleTeamWageTravel;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.ToggleTeamWageTravel;
         i = 3;
     } else if (c == "gettrainingbonus") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetTrainingBonus;
-        e = a.dhl(b, c, d, e, f, 0, 2, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetTrainingBonus;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 2, 0);
     } else if (c == "getvolleystyletrainingbonus") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetVolleyStyleTrainingBonus;
-        e = a.dhl(b, c, d, e, f, 0, 1, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetVolleyStyleTrainingBonus;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 1, 0);
     } else if (c == "getteamcost") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetTeamCost;
-        e = a.dhl(b, c, d, e, f, 0, 1, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetTeamCost;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 1, 0);
     } else if (c == "gettacticmalus") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetTacticMalus;
-        e = a.dhl(b, c, d, e, f, 0, 2, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetTacticMalus;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 2, 0);
     } else if (c == "getenergymode") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetEnergyMode;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetEnergyMode;
         i = 3;
     } else if (c == "gethumantournum") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetHumanTourNum;
-        e = a.dhl(b, c, d, e, f, 0, 1, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetHumanTourNum;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 1, 0);
     } else if (c == "traineravailable") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.TrainerAvailable;
-        e = a.dhl(b, c, d, e, f, 0, 3, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.TrainerAvailable;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 3, 0);
     } else if (c == "getcoachinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetCoachInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetCoachInfo;
         i = 1;
     } else if (c == "getnbplayerlookingforcoach") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetNbPlayerLookingForCoach;
-        e = a.dhl(b, c, d, e, f, 0, 2, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetNbPlayerLookingForCoach;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 2, 0);
     } else if (c == "recruitplayer") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.RecruitPlayer;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.RecruitPlayer;
         i = 2;
     } else if (c == "releaseplayer") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.ReleasePlayer;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.ReleasePlayer;
         i = 2;
     } else if (c == "buyequipment") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.BuyEquipment;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.BuyEquipment;
         i = 2;
     } else if (c == "getendofgamerankings") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetEndOfGameRankings;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetEndOfGameRankings;
         i = 3;
     } else if (c == "getendofgameentry") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetEndOfGameEntry;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetEndOfGameEntry;
         i = 4;
     } else if (c == "getstreakstats") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetStreakStats;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetStreakStats;
         i = 5;
     } else if (c == "getplayertalent") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetPlayerTalent;
-        e = a.dhl(b, c, d, e, f, 0, 3, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetPlayerTalent;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 3, 0);
     } else if (c == "setcoachquality") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SetCoachQuality;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SetCoachQuality;
         i = 2;
     } else if (c == "setdatafornewgame") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SetDataForNewGame;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SetDataForNewGame;
         i = 0;
     } else if (c == "setplayertalent") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SetPlayerTalent;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SetPlayerTalent;
         i = 3;
     } else if (c == "setplayerstartage") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SetPlayerStartAge;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SetPlayerStartAge;
         i = 4;
         fm = 2;
     } else if (c == "setplayercountry") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SetPlayerCountry;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SetPlayerCountry;
         i = 2;
     } else if (c == "setplayername") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SetPlayerName;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SetPlayerName;
         i = 2;
     } else if (c == "getmaxdayinmonth") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetMaxDayInMonth;
-        e = a.dhl(b, c, d, e, f, 0, 1, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetMaxDayInMonth;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 1, 0);
     } else if (c == "exportranktocsv") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.ExportRankToCsv;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.ExportRankToCsv;
         i = 5;
         fm = 1;
     } else if (c == "exportcharsheettocsv") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.ExportCharSheetToCsv;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.ExportCharSheetToCsv;
         i = 1;
     } else if (c == "exportyearlystattocsv") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.ExportYearlyStatToCsv;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.ExportYearlyStatToCsv;
         i = 3;
     } else if (c == "getweeklystat") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetWeeklyStat;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetWeeklyStat;
         i = 5;
     } else if (c == "getplayeryearstat") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetPlayerYearStat;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetPlayerYearStat;
         i = 5;
     } else if (c == "getpalmares") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetPalmares;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetPalmares;
         i = 3;
     } else if (c == "viewallmatch") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.ViewAllMatch;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.ViewAllMatch;
     } else if (c == "viewnomatch") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.ViewNoMatch;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.ViewNoMatch;
     } else if (c == "viewtogglematch") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.ViewToggleMatch;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.ViewToggleMatch;
     } else if (c == "toggleviewmatch") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.ToggleViewMatch;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.ToggleViewMatch;
         i = 2;
     } else if (c == "entermatchscore") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.EnterMatchScore;
-        e = a.dhl(b, c, d, e, f, 0, 0, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.EnterMatchScore;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 0, 0);
     } else if (c == "getcacheheadtohead") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetCacheHeadToHead;
-        e = a.dhl(b, c, d, e, f, 0, 3, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetCacheHeadToHead;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 3, 0);
     } else if (c == "getnbfilteredplayer") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetNbFilteredPlayer;
-        e = a.dhl(b, c, d, e, f, 0, 7, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetNbFilteredPlayer;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 7, 0);
     } else if (c == "geth2hdetail") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetH2hDetail;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetH2hDetail;
         i = 4;
     } else if (c == "geth2hmatch") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetH2hMatch;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetH2hMatch;
         i = 3;
     } else if (c == "getcareeryears") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetCareerYears;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetCareerYears;
         i = 3;
     } else if (c == "getnboverallcontract") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetNbOverallContract;
-        e = a.dhl(b, c, d, e, f, 0, 0, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetNbOverallContract;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 0, 0);
     } else if (c == "getcontractinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetContractInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetContractInfo;
         i = 2;
     } else if (c == "swapplayerorder") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SwapPlayerOrder;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SwapPlayerOrder;
         i = 2;
     } else if (c == "getotherqualies") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetOtherQualies;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetOtherQualies;
         i = 3;
     } else if (c == "selecttournament") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SelectTournament;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SelectTournament;
         i = 3;
     } else if (c == "getnbpastchampions") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetNbPastChampions;
-        e = a.dhl(b, c, d, e, f, 0, 3, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetNbPastChampions;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 3, 0);
     } else if (c == "setactivepickplayer") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.SetActivePickPlayer;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.SetActivePickPlayer;
         i = 1;
     } else if (c == "getrankperyear") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetRankPerYear;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetRankPerYear;
         i = 7;
     } else if (c == "getseasonendinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetSeasonEndInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetSeasonEndInfo;
         i = 4;
     } else if (c == "unlock") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.Unlock;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.Unlock;
     } else if (c == "gettour1styear") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetTour1stYear;
-        e = a.dhl(b, c, d, e, f, 0, 1, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetTour1stYear;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 1, 0);
     } else if (c == "getsortedcountry") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetSortedCountry;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetSortedCountry;
         i = 2;
     } else if (c == "startschedulerecording") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.StartScheduleRecording;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.StartScheduleRecording;
         i = fm = 1;
     } else if (c == "gettrainingscheduleinfo") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetTrainingScheduleInfo;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetTrainingScheduleInfo;
         i = 3;
     } else if (c == "stopschedulerecording") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.StopScheduleRecording;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.StopScheduleRecording;
         i = 2;
         fm = 1;
     } else if (c == "renameschedulerecording") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.RenameScheduleRecording;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.RenameScheduleRecording;
         i = 2;
     } else if (c == "trainschedule") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.TrainSchedule;
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.TrainSchedule;
         i = 3;
         fm = 1;
     } else if (c == "getequipment3dobjectname") {
-        b.hsn = (ScriptHost.CommandCode)WorldTourAction.GetEquipment3dObjectName;
-        e = a.dhl(b, c, d, e, f, 0, 1, 0);
+        b.Command = (ScriptHost.CommandCode)WorldTourAction.GetEquipment3dObjectName;
+        e = a.ParseCallArgs(b, c, d, e, f, 0, 1, 0);
     } else {
         fn = false;
     }
 
     // Commands that set i read exactly i parameters into a fresh parameter list; commands that
-    // called dhl have already parsed their own and leave i at 0.
+    // called ParseCallArgs have already parsed their own and leave i at 0.
     if (i != 0) {
         b.hso = ScriptHost.dgy(0);
 
         int j = 0;
         for (; j < i; ++j) {
-            e = b.hso.dnd(d, e, a, f, -2, false);
+            e = b.hso.ParseNext(d, e, a, f, -2, false);
 
             // Parsing stops at the first parameter that clears GameFlags.icz, so later parameters
             // are never read once one is missing.
@@ -538,7 +538,7 @@ public override bool MapCommandToAction(ScriptHost a, ScriptHost.ScriptCall b, s
         }
     }
     if (!GameFlags.icz) {
-        Debug.LogWarningFormat("Warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", c, f.lu, f.hla + 1, a.htd.lu);
+        Debug.LogWarningFormat("Warning: not enough parameters specified after '{0}' in Item '{1}/{2:D}/{3}'\n", c, f.lu, f.ItemIndex + 1, a.htd.lu);
     }
     // An unmatched command falls through to the base class; fn is false only in the final else
     // branch.
@@ -554,13 +554,13 @@ public override bool TranslateFlagCommand(ScriptHost a, ref string b, string c, 
     bool i = true;
 
     if (b == "imageflag") {
-        a.htc = (ScriptHost.ScreenMode)WorldTourAction.DrawArtOne;
+        a.ArtMode = (ScriptHost.ScreenMode)WorldTourAction.DrawArtOne;
         b = "image";
         i = false;
     } else if (b == "drawlines") {
-        a.htc = (ScriptHost.ScreenMode)WorldTourAction.ProcessGameAction;
-        a.htf.dnb(3);
-        d = a.htf.dnd(c, d, a, e, 3, false);
+        a.ArtMode = (ScriptHost.ScreenMode)WorldTourAction.ProcessGameAction;
+        a.htf.EnsureSlots(3);
+        d = a.htf.ParseNext(c, d, a, e, 3, false);
     } else {
         i = false;
     }
@@ -573,9 +573,9 @@ public override bool TranslateFlagCommand(ScriptHost a, ref string b, string c, 
 #region draw methods
 
 public override bool DrawMenuArt(ScriptHost a, Vector2 b, ref LayoutBox.LayoutFlags c, bool d, CMenu e) {
-    switch ((WorldTourAction)a.htc) {
+    switch ((WorldTourAction)a.ArtMode) {
         case WorldTourAction.DrawArtOne: {     // imageFlag
-            a.htf.dmn();
+            a.htf.TouchAll();
 
             // The country index from the menu value is clamped into the country table, so an
             // out-of-range number shows the first or last country instead of throwing.
@@ -585,7 +585,7 @@ public override bool DrawMenuArt(ScriptHost a, Vector2 b, ref LayoutBox.LayoutFl
             // Index 0 may mean the value was a country code string rather than a number, so the
             // string is looked up; "0" and null keep index 0.
             if (_idx == 0) {
-                var _key = a.htf.gjz.els("", false);
+                var _key = a.htf.gjz.GetTextOrDefault("", false);
                 if (_key != null && _key != "0") {
                     _idx = CGame.WorldTour.FindCountryIndex(_key, TournamentScheduler.CountryCode.Medium, "unknown");
                 }
@@ -597,18 +597,18 @@ public override bool DrawMenuArt(ScriptHost a, Vector2 b, ref LayoutBox.LayoutFl
 
             if (a.htd.Art != null) {
                 float _scale = 1.0f;
-                MenuArtSet.ArtSlot imageLine = a.htd.Art.gzv[0];
+                MenuArtSet.ArtSlot imageLine = a.htd.Art.Slots[0];
 
-                if (imageLine.dc != null) {
+                if (imageLine.Texture != null) {
                     // The cached texture is reused only if its name still ends with this country's
                     // suffix and the layout box has not changed; otherwise its width is kept as
                     // the old scale and the texture is dropped.
-                    if (!imageLine.dc.name.EndsWith(nationality.FirstName, StringComparison.OrdinalIgnoreCase) || previousLayoutBox != null && previousLayoutBox != a.htd) {
+                    if (!imageLine.Texture.name.EndsWith(nationality.FirstName, StringComparison.OrdinalIgnoreCase) || previousLayoutBox != null && previousLayoutBox != a.htd) {
                         // Clamped to a tiny positive value so the divisions below never divide by
                         // zero.
-                        _scale = Mathf.Max(imageLine.dc.width, 1E-3f);
-                        if (imageLine.dc != null) {
-                            imageLine.dc = null;
+                        _scale = Mathf.Max(imageLine.Texture.width, 1E-3f);
+                        if (imageLine.Texture != null) {
+                            imageLine.Texture = null;
                         }
                     }
                 }
@@ -629,15 +629,15 @@ public override bool DrawMenuArt(ScriptHost a, Vector2 b, ref LayoutBox.LayoutFl
 
                         // A new box starts from scale 1 and always reloads its texture.
                         _scale = 1.0f;
-                        if (imageLine.dc != null) {
-                            imageLine.dc = null;
+                        if (imageLine.Texture != null) {
+                            imageLine.Texture = null;
                         }
                     }
 
                     previousLayoutBox = a.htd;
                 }
 
-                if (imageLine.dc == null) {
+                if (imageLine.Texture == null) {
                     if (textureLoader == null) {
                         textureLoader = new TextureLoader(6);
                     }
@@ -645,9 +645,9 @@ public override bool DrawMenuArt(ScriptHost a, Vector2 b, ref LayoutBox.LayoutFl
                     // The texture path is the art slot prefix followed by the country suffix; a
                     // failed load falls back to a white texture so drawing still has something to
                     // show.
-                    imageLine.dc = textureLoader.Load("Menu/Art/" + imageLine.gyy + nationality.FirstName, true);
-                    if (imageLine.dc == null) {
-                        imageLine.dc = Texture2D.whiteTexture;
+                    imageLine.Texture = textureLoader.Load("Menu/Art/" + imageLine.TextureName + nationality.FirstName, true);
+                    if (imageLine.Texture == null) {
+                        imageLine.Texture = Texture2D.whiteTexture;
                     }
                     if (a.htd.gqw.width == 0.0f) {
                         return true;
@@ -664,8 +664,8 @@ public override bool DrawMenuArt(ScriptHost a, Vector2 b, ref LayoutBox.LayoutFl
                     // texture gives 64x48.
                     _scale = a.htd.gqw.width / _scale;
 
-                    a.htd.gqw.width = imageLine.dc.width * _scale;
-                    a.htd.gqw.height = imageLine.dc.height * _scale;
+                    a.htd.gqw.width = imageLine.Texture.width * _scale;
+                    a.htd.gqw.height = imageLine.Texture.height * _scale;
 
                     // Flag bit 4 marks the layout as changed for the caller.
                     c = (LayoutBox.LayoutFlags)((int)c | 4);
@@ -716,7 +716,7 @@ internal Localizer.b SaveTourAndRestore(bool a = false) {
 }
 
 public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, ref int e, ScriptHost f = null) {
-    switch ((WorldTourAction)a.htm[b].hsn) {
+    switch ((WorldTourAction)a.htm[b].Command) {
         case WorldTourAction.StartNewWorldTour:
             CGame.WorldTour.SimulateTournamentToWorldTourGames(TournamentScheduler.Direction.Neutral);
             break;
@@ -927,7 +927,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
                 _fetIsValid = false;
             }
 
-            a.htm[b].hso.dmv(!_fetIsValid, -1);
+            a.htm[b].hso.SetBool(!_fetIsValid, -1);
         }
         break;
 
@@ -941,7 +941,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
             // Example: 3 gives "Tour03.sav".
             string _var = a.htm[b].hso.dmp(0) == -1 ? "WT_Current.Sav" : "Tour" + a.htm[b].hso.dmp(0).ToString("D2") + ".sav";
 
-            if ((WorldTourAction)a.htm[b].hsn == WorldTourAction.LoadTour) {
+            if ((WorldTourAction)a.htm[b].Command == WorldTourAction.LoadTour) {
                 CGame.WorldTour.Load(_var, false);
             } else {
                 CGame.WorldTour.SaveWorld(_var, TournamentScheduler.SaveKind.Zero);
@@ -989,7 +989,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
             int _idx = a.htm[b].hso.dmp(0);
             int _idxCompetition = a.htm[b].hso.dmp(1);
             int _option = a.htm[b].hso.dmp(2);
-            var _action = (WorldTourAction)a.htm[b].hsn;
+            var _action = (WorldTourAction)a.htm[b].Command;
 
             // The log mode is the offset from TrainSkill, so the five train commands must stay
             // consecutive and in this order.
@@ -1095,7 +1095,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
             NumericOutput _first = a.htm[b].hso.dml(1);
             NumericOutput _second = a.htm[b].hso.dml(2);
             // Each output is written only when its sink is a FilterSink.
-            ValueReference.FilterSink _sink = _first.ici as ValueReference.FilterSink;
+            ValueReference.FilterSink _sink = _first.Link as ValueReference.FilterSink;
 
             if (_sink != null) {
                 // Mode 0 means full weight 1; any other mode reads column mode - 1 of the table,
@@ -1105,7 +1105,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
                 _sink.ItemParams.dmu(Mathf.Floor(_weight * 100f + 0.5f), -1);
             }
 
-            _sink = _second.ici as ValueReference.FilterSink;
+            _sink = _second.Link as ValueReference.FilterSink;
 
             if (_sink != null) {
                 float _weight = _mode != 0 ? TournamentScheduler.MatchWeightTable[0, _mode - 1] : 1f;
@@ -1123,7 +1123,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
             int _sex = a.htm[b].hso.dmp(2);
             var _mode = (ActionMode)(byte)a.htm[b].hso.dmp(1);
 
-            a.htm[b].hso.dmv(CGame.WorldTour.CheckReputationFloor(_weeks, _mode, _sex), -1);
+            a.htm[b].hso.SetBool(CGame.WorldTour.CheckReputationFloor(_weeks, _mode, _sex), -1);
         }
         break;
 

@@ -5,6 +5,6 @@ internal static class id
 	internal static void Start(ByteWriter writer, MatchState2.b kind, int number)
 	{
 		writer.Start();
-		writer.WriteUShort(MatchState2.d.dra(new MatchState2.d(kind, number)));
+		writer.WriteUShort(MatchState2.d.RawValue(new MatchState2.d(kind, number)));
 	}
 }

@@ -69,7 +69,7 @@ public class OnlineTests
 					NetSocket.WaitForEvent(20);
 					foreach (NetSocket.Event e in NetSocket.Take(false).FindAll(e => e.Kind == NetSocket.EventKind.Packet))
 					{
-						handed.Add(new MatchState2.d(e.Reader.dpl()).dqx());
+						handed.Add(new MatchState2.d(e.Reader.dpl()).GetNumber());
 					}
 				}
 				Assert.True(handed.IndexOf(10) < handed.IndexOf(11));
@@ -111,15 +111,15 @@ public class OnlineTests
 		id.Start(writer, MatchState2.b.Input, 8192 + 5);
 		Assert.Equal(2, writer.Length);
 		MatchState2.d header = new MatchState2.d(new ByteReader(writer.Data, writer.Length).dpl());
-		Assert.Equal(MatchState2.b.Input, header.dqv());
-		Assert.Equal(5, header.dqx());
-		header.dqw(MatchState2.b.Resend);
-		Assert.Equal(MatchState2.b.Resend, header.dqv());
-		Assert.Equal(5, header.dqx());
+		Assert.Equal(MatchState2.b.Input, header.GetKind());
+		Assert.Equal(5, header.GetNumber());
+		header.SetKind(MatchState2.b.Resend);
+		Assert.Equal(MatchState2.b.Resend, header.GetKind());
+		Assert.Equal(5, header.GetNumber());
 		MatchState2.d none = new MatchState2.d(MatchState2.b.State, -1);
-		Assert.Equal(MatchState2.b.State, none.dqv());
-		Assert.Equal(8191, none.dqx());
-		Assert.Equal(MatchState2.b.Ping, default(MatchState2.d).dqv());
+		Assert.Equal(MatchState2.b.State, none.GetKind());
+		Assert.Equal(8191, none.GetNumber());
+		Assert.Equal(MatchState2.b.Ping, default(MatchState2.d).GetKind());
 	}
 
 	// What the server lists and answers, as the game reads it: every room and the open ones apart (a
@@ -143,29 +143,29 @@ public class OnlineTests
 			try
 			{
 				MatchState2.OnRoomList(true, list, null);
-				Assert.Equal(2, MatchState2.iod.Length);
-				MatchState2.k open = Assert.Single(MatchState2.ioc);
-				Assert.Same(MatchState2.iod[1], open);
-				Assert.Equal(1, MatchState2.dth(0, true));
+				Assert.Equal(2, MatchState2.Rooms.Length);
+				MatchState2.k open = Assert.Single(MatchState2.OpenRooms);
+				Assert.Same(MatchState2.Rooms[1], open);
+				Assert.Equal(1, MatchState2.RoomIndex(0, true));
 				Assert.Equal("Ann", open.Name);
-				Assert.Equal("Ann - Bob 6-4 2-1", MatchState2.iod[0].Name);
-				Assert.Equal("Bob & co", MatchState2.iod[0].ijz);
-				Assert.Equal(5, open.ikf.drh(MatchState2.h.a.Court));
-				Assert.Equal(1234, open.ikf.Elo);
-				NetworkMatchSession.MatchSettings read = Assert.IsType<NetworkMatchSession.MatchSettings>(open.ikc);
+				Assert.Equal("Ann - Bob 6-4 2-1", MatchState2.Rooms[0].Name);
+				Assert.Equal("Bob & co", MatchState2.Rooms[0].ijz);
+				Assert.Equal(5, open.RoomSettings.Get(MatchState2.h.a.Court));
+				Assert.Equal(1234, open.RoomSettings.Elo);
+				NetworkMatchSession.MatchSettings read = Assert.IsType<NetworkMatchSession.MatchSettings>(open.MatchSettings);
 				Assert.Equal(3, read.NbSet);
 				Assert.Equal(1234, read.Elo);
 				Assert.Equal(2, ConfigStore.Config.GetInt("NW_Intern", "NbRoom", 0, false));
 				Assert.Equal(1, ConfigStore.Config.GetInt("NW_Intern", "NbOpenRoom", 0, false));
 				// A server that does not answer leaves the list as it was.
 				MatchState2.OnRoomList(false, "error", null);
-				Assert.Equal(2, MatchState2.iod.Length);
+				Assert.Equal(2, MatchState2.Rooms.Length);
 			}
 			finally
 			{
 				MatchState2.Current = null;
 				ConfigStore.Config = config;
-				MatchState2.iod = MatchState2.ioc = new MatchState2.k[0];
+				MatchState2.Rooms = MatchState2.OpenRooms = new MatchState2.k[0];
 			}
 			Assert.Equal(new IPEndPoint(IPAddress.Loopback, 4002), MatchState2.JoinAddress(server.Post("Action=Join&Id=" + id)));
 		}
@@ -181,7 +181,7 @@ public class OnlineTests
 		datagram[0] = (byte)NetSocket.Kind.Data;
 		datagram[1] = (byte)channel;
 		BitConverter.GetBytes(seq).CopyTo(datagram, 2);
-		BitConverter.GetBytes(MatchState2.d.dra(new MatchState2.d(MatchState2.b.Chat, message))).CopyTo(datagram, 6);
+		BitConverter.GetBytes(MatchState2.d.RawValue(new MatchState2.d(MatchState2.b.Chat, message))).CopyTo(datagram, 6);
 		return datagram;
 	}
 
