@@ -64,7 +64,7 @@ internal static class AchievementTracker
 		AchievementTracker.AddStat(a, b, c);
 	}
 
-	internal static void dyg(EAchievementStat a, float b, bool c = true)
+	internal static void AddValue(EAchievementStat a, float b, bool c = true)
 	{
 		AchievementTracker.SetValue(a, AchievementTracker.GetValue(a) + b, c);
 	}

@@ -1210,7 +1210,7 @@ internal partial class CCourt
 							return HitResult.bhx;
 						}
 					}
-					else if (player.eiq != 0)
+					else if (player.GuessedFrames != 0)
 					{
 						return HitResult.bhx;
 					}

@@ -267,7 +267,7 @@ internal partial class CCourt
         {
           CCourt.Zone zone = CCourt.PlayerRallyStates[index];
           zone.Reset3();
-          source.eiq = 0;
+          source.GuessedFrames = 0;
           target.IsAirborne = target.Fast = true;
           target.BlendStart = source.BlendStart;
           target.BlendEnd = source.BlendEnd;
@@ -347,10 +347,10 @@ internal partial class CCourt
               else if (this.FlagsPerPlayer[player.CourtSlot & 1] || this.GetServerIndex() != (player.CourtSlot & 1))
               {
                 // Extrapolated movement is cut after half the run of matching frames. For example,
-                // MinValue 5 zeroes CarryPower once eiq reaches 3.
-                if (player.eiq > zone.MinValue >> 1)
+                // MinValue 5 zeroes CarryPower once GuessedFrames reaches 3.
+                if (player.GuessedFrames > zone.MinValue >> 1)
                   player.CarryPower = Fixed.dda(0);
-                if (player.eiq > zone.MaxValue >> 1)
+                if (player.GuessedFrames > zone.MaxValue >> 1)
                   player.Cooldown = Fixed.dda(0);
               }
               else if (player.AnimTimer != -125)
@@ -362,7 +362,7 @@ internal partial class CCourt
                 if (Fixed.ded(FixedMath.dbi(Fixed.ddj(trajectory.y, player.Anchor.y)), 75))
                   player.Cooldown = Fixed.dda(0);
               }
-              ++player.eiq;
+              ++player.GuessedFrames;
             }
             else
             {
@@ -400,7 +400,7 @@ internal partial class CCourt
                 }
                 zone.CurrentValue = frame + 1;
               }
-              player.eiq = 0;
+              player.GuessedFrames = 0;
             }
             // Airborne and Fast flag frames that fall within the player's Delay, counted from the
             // confirmation frame and from the start of the window respectively.

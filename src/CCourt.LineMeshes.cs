@@ -895,8 +895,8 @@ internal partial class CCourt
 		{
 			new StatsEntry
 			{
-				hft = "pt",
-				gjv = (int)(CGameTe.MatchTimer.dde() / 1000f),
+				Key = "pt",
+				Value = (int)(CGameTe.MatchTimer.dde() / 1000f),
 				Mode = StatMode.d
 			}
 		});
@@ -963,8 +963,8 @@ internal partial class CCourt
 				}
 				else if (Fixed.ddq(player.Boost, source.Boost) && Fixed.ddq(player.DefenseStat, source.DefenseStat))
 				{
-					player.Boost = PlayerController.dxu;
-					player.DefenseStat = PlayerController.dxv;
+					player.Boost = PlayerController.DefaultBoost;
+					player.DefenseStat = PlayerController.DefaultDefenseStat;
 				}
 			}
 		}

@@ -9,14 +9,14 @@ internal partial class CCourt
 	// The surface skill of this court among Surface_Slow..Surface_Fast (Attributes 37..41): the
 	// court's SurfaceSpeed (CourtZone03, -1 slow .. 1 fast) takes two slots per unit around
 	// Surface_Normal (39).
-	internal int vy
+	internal int SurfaceSkill
 	{
 		get { return 39 + Fixed.RoundToInt(this.SurfaceSlots()); }
 	}
 
 	// The rest of that slot position, -0.5 .. 0.5: how far the court leans toward the next
 	// surface skill (its sign picks the side).
-	internal Fixed wq
+	internal Fixed SurfaceSkillLean
 	{
 		get { return Fixed.Subtract(this.SurfaceSlots(), Fixed.RoundToInt(this.SurfaceSlots())); }
 	}

@@ -959,7 +959,7 @@ internal class CPlayerBnk {
 		//Initial Potential
 		if (isLocalTourGen) {
 			if (CGame.WorldTour.GetZoneCell(sta).Category == TourLevel.fni) {
-				float def = ConfigStore.Config.ene("WT_Training", TournamentScheduler.cze[CGame.WorldTour.Calendar.Difficulty], 100);
+				float def = ConfigStore.Config.ene("WT_Training", TournamentScheduler.PotentialKeys[CGame.WorldTour.Calendar.Difficulty], 100);
 				for (int i = 0; i < 42; i++) {
 					Potential[i] = TournamentScheduler.IsSkillDisabled((SkillKind)i) ? 100 : def;
 				}
@@ -1816,7 +1816,7 @@ internal class CPlayerBnk {
 	//-------------------------------------------------------------------
 	internal void AddStatValue(EAchievementStat a, float b) {
 		if (IsAchievementEligible()) {
-			AchievementTracker.dyg(a, b);
+			AchievementTracker.AddValue(a, b);
 		}
 	}
 	

@@ -171,7 +171,7 @@ internal class CSkinMeshLayer : SkinMeshRig
 		{
 			// Wraps the 12-bit heading into -2048..2047. The swing scale starts shrinking past
 			// |1024| and reaches 0.25 at |2048|. Example: heading 1536 gives 0.5, so a scale of
-			// 0.625 times aea.
+			// 0.625 times MomentumScale.
 			int num = sourceLayer.Heading.dcm() & 0xFFF;
 			if (num >= 2048)
 			{
@@ -180,7 +180,7 @@ internal class CSkinMeshLayer : SkinMeshRig
 			int num2 = Mathf.Abs(num);
 			float num3 = Mathf.Min(1f, (float)num2 / 1024f);
 			num3 = Mathf.Max(0f, (num3 - 0.5f) * 2f);
-			swingScale = Mathf.Lerp(1f, 0.25f, num3) * sourceLayer.aea;
+			swingScale = Mathf.Lerp(1f, 0.25f, num3) * sourceLayer.MomentumScale;
 		}
 		// handBone must have been found by Bind, or this throws.
 		sourceLayer.PalmBone.bone.localRotation = Quaternion.Lerp(localRotation, handBone.bone.localRotation, blendWeight * swingScale * 0.25f);

@@ -684,7 +684,7 @@ internal class MatchState2
 		WWWForm form = new WWWForm();
 		foreach (StatsEntry entry in stats)
 		{
-			form.AddField("Stat_" + entry.hft, entry.gjv.ToString());
+			form.AddField("Stat_" + entry.Key, entry.Value.ToString());
 		}
 		MatchState2.Send(now, form, done);
 	}

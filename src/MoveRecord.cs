@@ -31,7 +31,7 @@ internal class MoveRecord
 		get { return this.ivs; }
 	}
 
-	internal void eej(MoveRecord source)
+	internal void CopyFrom(MoveRecord source)
 	{
 		this.ivp = source.ivp;
 		this.ivq = source.ivq;

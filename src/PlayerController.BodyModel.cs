@@ -215,7 +215,7 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		ConfigStore.Clock.edu();
 		LoadTime = 0.0;
-		bool outfitChanged = cbs(bodyChanged);
+		bool outfitChanged = RebuildOutfitTextures(bodyChanged);
 		if (modelChanged | heightChanged | outfitChanged | bodyChanged)
 		{
 			LastImpact = Modifiers[33];
@@ -359,11 +359,11 @@ internal partial class PlayerController : SkinMeshRig
 		ApplyAnimations(modelChanged);
 		// The layer and probe settings change only when switching between menu and match, or when
 		// there is a new model.
-		if ((forMenu != eal) | modelChanged)
+		if ((forMenu != BuiltForMenu) | modelChanged)
 		{
 			SetLayerByName(forMenu ? "Menu3D" : "Player");
 			SetProbeUsage((!forMenu) ? LightProbeUsage.BlendProbes : LightProbeUsage.Off, forMenu ? ReflectionProbeUsage.Off : ReflectionProbeUsage.Simple);
-			eal = forMenu;
+			BuiltForMenu = forMenu;
 		}
 		if (!forMenu)
 		{
@@ -716,14 +716,14 @@ internal partial class PlayerController : SkinMeshRig
 		}
 		if (!CGame.TeEnabled)
 		{
-			Fixed offset = Court.wq;
-			weight = Attributes[Court.vy];
+			Fixed offset = Court.SurfaceSkillLean;
+			weight = Attributes[Court.SurfaceSkill];
 			if (Fixed.ddc(offset))
 			{
 				// A fractional court offset is handled by interpolating toward the neighbouring
 				// attribute on the side given by its sign.
 				int step = (Fixed.ded(offset, 0) ? (-1) : 1);
-				weight = FixedMath.dbw(weight, Attributes[Court.vy + step], FixedMath.dbi(offset));
+				weight = FixedMath.dbw(weight, Attributes[Court.SurfaceSkill + step], FixedMath.dbi(offset));
 			}
 			weight = FixedMath.dbr(Fixed.del(1, Fixed.dek(FixedMath.Min(Fixed.dda(100), weight), 100)), FixedFactory.dey(BaseSpeed));
 			weight = Fixed.ddo(weight, SurfaceLowering);
@@ -795,7 +795,7 @@ internal partial class PlayerController : SkinMeshRig
 		SideSpeed = Fixed.deh(-5, Fixed.dem(1, Fixed.ddo(Modifiers[9], FixedFactory.hio)));
 		Form = Fixed.dda(-1);
 		SetGrunt();
-		LockTime = dxw;
+		LockTime = BaseLockTime;
 		// The step value is kept at 1 or more.
 		LockTime = FixedMath.Max(FixedFactory.dey(1), Fixed.ddi(LockTime, Fixed.dek(Fixed.ddo(Fixed.ddj(Fixed.dek(Fixed.ddi(Attributes[19], Attributes[21]), 2), Attributes[34]), FixedFactory.dey(ShortRange)), 20)));
 		ImportStrategy(Bank.Strategy, rbSetGlobalArray: true);

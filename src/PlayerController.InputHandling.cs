@@ -57,7 +57,7 @@ internal partial class PlayerController : SkinMeshRig
 			TurnLatched = false;
 			// Stores the match time of the latch so the racket blend in UpdateFrame can measure
 			// elapsed time from it.
-			ead = Fixed.ddj(global::CGameTe.MatchTimer, global::CGameTe.FrameTimeMs);
+			LatchTime = Fixed.ddj(global::CGameTe.MatchTimer, global::CGameTe.FrameTimeMs);
 		}
 		if (IsLocked)
 		{
@@ -113,7 +113,7 @@ internal partial class PlayerController : SkinMeshRig
 			{
 				// Blend progress is elapsed time since the latch divided by BaseSpeed; once it
 				// reaches 1 the blend ends and a forced hold takes over.
-				float num = Fixed.dek(Fixed.ddj(global::CGameTe.MatchTimer, ead), BaseSpeed).dde();
+				float num = Fixed.dek(Fixed.ddj(global::CGameTe.MatchTimer, LatchTime), BaseSpeed).dde();
 				if (num < 1f)
 				{
 					CaptureStartB();
@@ -204,12 +204,12 @@ internal partial class PlayerController : SkinMeshRig
 		Transform.localPosition = new UnityEngine.Vector3(PosX.dde(), num, PosY.dde()) * 0.01f;
 		if (Court.IsLastRallyShot && Court.IsCameraLocked && Profile.Soul == PlayerRole.fdp && IsDiving)
 		{
-			// Blends toward the pivot over ten steps of eiq, ending at 0.2 with an action and 0.15
+			// Blends toward the pivot over ten steps of GuessedFrames, ending at 0.2 with an action and 0.15
 			// without.
-			float num2 = UnityEngine.Mathf.Lerp(1f, (ActionCost != 0) ? 0.2f : 0.15f, UnityEngine.Mathf.Min(1f, (float)eiq / 10f));
+			float num2 = UnityEngine.Mathf.Lerp(1f, (ActionCost != 0) ? 0.2f : 0.15f, UnityEngine.Mathf.Min(1f, (float)GuessedFrames / 10f));
 			Transform.localPosition = UnityEngine.Vector3.Lerp(Pivot, Transform.localPosition, num2);
 		}
-		aea = UnityEngine.Mathf.Min(1f, Momentum2.dde() / 0.15f);
+		MomentumScale = UnityEngine.Mathf.Min(1f, Momentum2.dde() / 0.15f);
 		float num3 = ((iOrientation != -1) ? iOrientation : (1024 * (1 + Physics.Value) - Heading.dde()));
 		// The heading runs 4096 units per turn, so 0.087890625 (360/4096) converts it to degrees;
 		// for example, 1024 units become 90 degrees.
@@ -708,7 +708,7 @@ internal partial class PlayerController : SkinMeshRig
 	{
 		if (IsLocallyControlled())
 		{
-			AchievementTracker.dyg(rAchievementStat, rvAmmount, true);
+			AchievementTracker.AddValue(rAchievementStat, rvAmmount, true);
 		}
 	}
 

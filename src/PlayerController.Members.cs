@@ -15,12 +15,12 @@ internal partial class PlayerController : SkinMeshRig
 	internal static Fixed SurfaceLowering = FixedFactory.dey(20);
 
 	// Default Boost and DefenseStat a human player returns to (CCourt treats 1 as unset).
-	internal static Fixed dxu = Fixed.dda(1);
+	internal static Fixed DefaultBoost = Fixed.dda(1);
 
-	internal static Fixed dxv = Fixed.dda(1);
+	internal static Fixed DefaultDefenseStat = Fixed.dda(1);
 
 	// Base of the per-player step value efu, which is kept at 0.01 or more.
-	internal static Fixed dxw = Fixed.dda(1);
+	internal static Fixed BaseLockTime = Fixed.dda(1);
 
 	internal static Fixed DefaultServeTempo = Fixed.dda(1);
 
@@ -95,19 +95,19 @@ internal partial class PlayerController : SkinMeshRig
 	internal Fixed dzy;
 
 	// Match time at which the racket blend was latched.
-	internal Fixed ead;
+	internal Fixed LatchTime;
 
 	internal bool eaj;
 
 	// Whether the model was last built for the menu.
-	internal bool eal;
+	internal bool BuiltForMenu;
 
 	// White-outfit state of the last outfit build.
-	internal bool eag;
+	internal bool BuiltWhiteOutfit;
 
-	internal float aea;
+	internal float MomentumScale;
 
-	internal int eiq;
+	internal int GuessedFrames;
 
 	// Height of the player in cm.
 	internal Fixed Height

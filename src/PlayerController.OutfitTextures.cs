@@ -14,7 +14,7 @@ internal partial class PlayerController : SkinMeshRig
     /// anything when nothing changed and force is false. It returns true after every slot's jobs
     /// have run and their textures have been finished and uploaded.
     /// </summary>
-    internal bool cbs(bool force)
+    internal bool RebuildOutfitTextures(bool force)
     {
         if (global::MatchState2.ieg != (global::MatchState2.EStatus)6 && global::GameSettings.m_DemoMode != (DemoMode)2)
         {
@@ -31,7 +31,7 @@ internal partial class PlayerController : SkinMeshRig
         // Early out: this only happens when the white-outfit state matches the last build and no
         // rebuild is forced. It also needs all 18 outfit entries in the bank to match what was
         // last built.
-        if (this.eag == Court.IsRanked && !force)
+        if (this.BuiltWhiteOutfit == Court.IsRanked && !force)
         {
             int index;
             for (index = 0; index < 18; index++)
@@ -47,7 +47,7 @@ internal partial class PlayerController : SkinMeshRig
         }
         // Stored before rebuilding, so the next call's early-out compares against the state this
         // build used.
-        this.eag = Court.IsRanked;
+        this.BuiltWhiteOutfit = Court.IsRanked;
         global::FileUtil.ehf(TextureBundle, !CGameTe.fn().m_UseBundle);
         bool shareShoes = Court.IsTrialMode && Court.Phase != global::MatchPhase.bjv && (this.CourtSlot & 2) != 0;
         bool newTexture = false;

@@ -62,7 +62,7 @@ internal partial class PlayerController : SkinMeshRig
 		RightFootShadow.Transform.localScale = markerScale;
 		// Court units are scaled by 0.01 into scene units; 0.4 lifts the markers just off the
 		// ground.
-		Vector3 markerPosition = new Vector3(state.equ.dde(), 0.4f, state.eqv.dde()) * 0.01f;
+		Vector3 markerPosition = new Vector3(state.LandingX.dde(), 0.4f, state.LandingY.dde()) * 0.01f;
 		LeftFootShadow.Transform.localPosition = markerPosition;
 		RightFootShadow.Transform.localPosition = markerPosition;
 		// Luck is an angle where 2048 units make a half turn, so 1024 becomes -90 degrees; the two
@@ -158,37 +158,37 @@ internal partial class PlayerController : SkinMeshRig
 			NeedsReset = false;
 		}
 		ClassKind hitClass = ClassKind.eta;
-		Fixed startX = state.equ;
-		Fixed startY = state.eqv;
+		Fixed startX = state.LandingX;
+		Fixed startY = state.LandingY;
 		Fixed power = Fixed.dda(0);
 		BallPhysics.SurfaceProfile profile = new BallPhysics.SurfaceProfile();
 		state.IsCaptain = false;
 		// Marks the shot when the target lies on the other side of the player from the ball along
 		// X, using the sign test in dbl.
-		if (state.Hand == 0 && Fixed.ddc(state.Pressure) && !Fixed.ddc(state.Form) && FixedMath.dbl(Fixed.ddj(state.equ, PosX), Fixed.ddj(ball.PositionX, PosX)))
+		if (state.Hand == 0 && Fixed.ddc(state.Pressure) && !Fixed.ddc(state.Form) && FixedMath.dbl(Fixed.ddj(state.LandingX, PosX), Fixed.ddj(ball.PositionX, PosX)))
 		{
 			state.IsCaptain = true;
 		}
 		while (true)
 		{
 			profile = Simulate(state, state.Speed, state.Form, state.Pressure, DataMode.dmj);
-			if (state.Equipment == PhaseKind.oz || (int)result >= 2 || Fixed.deg(state.Power, 0) || Fixed.deg(FixedMath.dbi(state.eqv), 1189))
+			if (state.Equipment == PhaseKind.oz || (int)result >= 2 || Fixed.deg(state.Power, 0) || Fixed.deg(FixedMath.dbi(state.LandingY), 1189))
 			{
 				break;
 			}
-			FixedVector target = new FixedVector(state.equ, state.eqv, Fixed.dda(0));
+			FixedVector target = new FixedVector(state.LandingX, state.LandingY, Fixed.dda(0));
 			if (!ball.CheckHazards(ref target, false, true))
 			{
 				break;
 			}
 			SetAction(state, state.Equipment, FrictionDamp);
 			state.Equipment = PhaseKind.oz;
-			state.equ = startX;
-			state.eqv = startY;
+			state.LandingX = startX;
+			state.LandingY = startY;
 			// Power for the retry grows with how far the target falls short of 1189: three times
 			// the shortfall halved, plus ShortRange, capped at ShortRange, so power cannot go
 			// negative below zero shortfall only if the min keeps it there.
-			power = FixedMath.Min(FixedFactory.dey(ShortRange), Fixed.ddi(Fixed.deh(3, Fixed.ddl(Fixed.dek(FixedMath.dbi(state.eqv), 1189), 1)), FixedFactory.dey(ShortRange)));
+			power = FixedMath.Min(FixedFactory.dey(ShortRange), Fixed.ddi(Fixed.deh(3, Fixed.ddl(Fixed.dek(FixedMath.dbi(state.LandingY), 1189), 1)), FixedFactory.dey(ShortRange)));
 		}
 		if (Fixed.ddc(power))
 		{
@@ -210,8 +210,8 @@ internal partial class PlayerController : SkinMeshRig
 			if (result == MoveResult.esy)
 			{
 				// Moves the target by BaseSpeed toward the side the shot came from.
-				state.equ = Fixed.ddk(startX, BaseSpeed * (Fixed.def(Fixed.ddj(ball.ShotStart.x, PosX), 0) ? 1 : -1));
-				state.eqv = startY;
+				state.LandingX = Fixed.ddk(startX, BaseSpeed * (Fixed.def(Fixed.ddj(ball.ShotStart.x, PosX), 0) ? 1 : -1));
+				state.LandingY = startY;
 				profile = Simulate(state, state.Speed, Fixed.ddo(state.Form, FixedFactory.dey(HalfRange)), Fixed.ddo(state.Pressure, FixedFactory.dey(HalfRange)), DataMode.dmh);
 				Fixed depth = FixedMath.Min(FixedFactory.hin, Fixed.dek(FixedMath.dbi(PosY), 1189));
 				// Lift is reduced as the incoming speed grows and reduced more near the net: the
@@ -221,8 +221,8 @@ internal partial class PlayerController : SkinMeshRig
 			}
 			else
 			{
-				state.equ = Fixed.ddi(PosX, Fixed.dei(Fixed.dem(400, Fixed.dei(FixedMath.dbs(state.Speed), HalfRange)), Fixed.def(Fixed.ddj(ball.ShotStart.x, PosX), 0) ? 1 : -1));
-				state.eqv = Fixed.ddi(PosY, Fixed.ddo(Fixed.ddj(CGameTe.RandomHb(), FixedFactory.dey(HalfRange)), Fixed.dem(MaxSpeed, Fixed.dei(state.Speed, 4))));
+				state.LandingX = Fixed.ddi(PosX, Fixed.dei(Fixed.dem(400, Fixed.dei(FixedMath.dbs(state.Speed), HalfRange)), Fixed.def(Fixed.ddj(ball.ShotStart.x, PosX), 0) ? 1 : -1));
+				state.LandingY = Fixed.ddi(PosY, Fixed.ddo(Fixed.ddj(CGameTe.RandomHb(), FixedFactory.dey(HalfRange)), Fixed.dem(MaxSpeed, Fixed.dei(state.Speed, 4))));
 				profile = Simulate(state, Fixed.ddo(state.Speed, FixedFactory.dey(40)), Fixed.ddo(state.Form, FixedFactory.dey(AnimOffset)), Fixed.ddo(state.Pressure, FixedFactory.dey(AnimOffset)), DataMode.dmi);
 				hitClass = ClassKind.etb;
 			}
@@ -240,8 +240,8 @@ internal partial class PlayerController : SkinMeshRig
 				}
 				else if (Fixed.ded(FixedMath.dbi(PosY), 1189) && ActionCost != 0)
 				{
-					state.equ = startX;
-					state.eqv = startY;
+					state.LandingX = startX;
+					state.LandingY = startY;
 					profile = Simulate(state, state.Speed, state.Form, state.Pressure, DataMode.dmh);
 					ball.ShotSpeed.d = Fixed.ddj(ball.ShotSpeed.d, Fixed.dek(Fixed.ddo(Fixed.dem(20, Fixed.deh(ShortRange, FixedMath.dbs(state.Power))), Fixed.ddk(Fixed.ddo(FixedMath.dbi(ball.ShotSpeed.y), FixedFactory.dey(66)), 600)), 1500));
 				}
@@ -250,16 +250,16 @@ internal partial class PlayerController : SkinMeshRig
 					// The lob target Y is 1214 minus Power/20, given the side sign by Physics; X
 					// is then scaled so the shot keeps the same line through the ball.
 					Fixed lobY = Fixed.ddf(Fixed.dem(1214, Fixed.dei(state.Power, 20))) * Physics;
-					state.equ = Fixed.ddi(Fixed.ddp(Fixed.ddo(Fixed.ddj(startX, ball.PositionX), Fixed.ddj(lobY, ball.CourtMode)), Fixed.ddj(startY, ball.CourtMode)), ball.PositionX);
-					state.eqv = lobY;
+					state.LandingX = Fixed.ddi(Fixed.ddp(Fixed.ddo(Fixed.ddj(startX, ball.PositionX), Fixed.ddj(lobY, ball.CourtMode)), Fixed.ddj(startY, ball.CourtMode)), ball.PositionX);
+					state.LandingY = lobY;
 					state.Precision = Fixed.dda(2);
 					profile = Simulate(state, state.Speed, state.Form, state.Pressure, DataMode.dmj);
 				}
 				LastDistance = state.Power.dde();
 			}
-			else if (Fixed.ded(FixedMath.dbi(PosY), 500) || (Fixed.ded(FixedMath.dbi(PosY), 715) && ball.BounceCount == 0 || Fixed.ded(FixedMath.dbi(state.eqv), 500)))
+			else if (Fixed.ded(FixedMath.dbi(PosY), 500) || (Fixed.ded(FixedMath.dbi(PosY), 715) && ball.BounceCount == 0 || Fixed.ded(FixedMath.dbi(state.LandingY), 500)))
 			{
-				if (Fixed.ded(FixedMath.dbi(state.eqv), 500) && Fixed.def(ball.ShotSpeed.d, 200))
+				if (Fixed.ded(FixedMath.dbi(state.LandingY), 500) && Fixed.def(ball.ShotSpeed.d, 200))
 				{
 					ball.ShotSpeed.d = Fixed.ddj(ball.ShotSpeed.d, Fixed.del(350, Fixed.dej(200, Fixed.ddk(state.Power, 1))));
 					ball.ShotSpeed.y = Fixed.ddo(ball.ShotSpeed.y, Fixed.ddj(FixedFactory.dey(BaseSpeed), Fixed.ddp(FixedFactory.dey(80), Fixed.ddk(state.Power, 1))));
@@ -270,10 +270,10 @@ internal partial class PlayerController : SkinMeshRig
 				}
 				else
 				{
-					state.eqv = Fixed.ddf(Fixed.dem(1219, Fixed.dei(FixedMath.dbs(state.Power), 125))) * Physics;
+					state.LandingY = Fixed.ddf(Fixed.dem(1219, Fixed.dei(FixedMath.dbs(state.Power), 125))) * Physics;
 					if (Fixed.ddc(startY))
 					{
-						state.equ = Fixed.ddo(state.equ, Fixed.ddp(state.eqv, startY));
+						state.LandingX = Fixed.ddo(state.LandingX, Fixed.ddp(state.LandingY, startY));
 					}
 					state.Precision = Fixed.dda(100);
 					profile = Simulate(state, FixedMath.Max(Fixed.dda(75), state.Speed), state.Form, state.Pressure, DataMode.dmj);
@@ -281,14 +281,14 @@ internal partial class PlayerController : SkinMeshRig
 			}
 			else
 			{
-				state.eqv = Fixed.ddf(Fixed.dem(1289, Fixed.dei(FixedMath.dbs(state.Power), 200))) * Physics;
+				state.LandingY = Fixed.ddf(Fixed.dem(1289, Fixed.dei(FixedMath.dbs(state.Power), 200))) * Physics;
 				if (state.Hand == DataMode.dme || state.Hand == DataMode.dmf)
 				{
-					state.eqv = Fixed.ddl(state.eqv, HalfRange * Physics);
+					state.LandingY = Fixed.ddl(state.LandingY, HalfRange * Physics);
 				}
 				if (Fixed.ddc(startY))
 				{
-					state.equ = Fixed.ddo(state.equ, Fixed.ddp(state.eqv, startY));
+					state.LandingX = Fixed.ddo(state.LandingX, Fixed.ddp(state.LandingY, startY));
 				}
 				state.Precision = Fixed.dda(100);
 				profile = Simulate(state, FixedMath.Min(Fixed.dda(110), Fixed.ddo(state.Speed, FixedFactory.dey(120))), state.Form, state.Pressure, DataMode.dmj);
@@ -627,8 +627,8 @@ internal partial class PlayerController : SkinMeshRig
 			args[19] = second.Peak.dde();
 			args[20] = LastStartX;
 			args[21] = LastStartY;
-			args[22] = state.equ.dde();
-			args[23] = state.eqv.dde();
+			args[22] = state.LandingX.dde();
+			args[23] = state.LandingY.dde();
 			args[24] = PosX.dde();
 			args[AnimOffset] = PosY.dde();
 			args[26] = BaseSpeed2.dde();
@@ -701,7 +701,7 @@ internal partial class PlayerController : SkinMeshRig
 			}
 		}
 		int partnerSlot = state.Age ^ 2;
-		if (Court.Players[state.Age].Profile.Level >= 3 && Court.Players[state.Age].Profile.Soul == PlayerRole.fdp || Court.FlagsPerPlayer[state.Age & 1] && Court.Players[partnerSlot].Profile.Soul == PlayerRole.fdp && Court.Players[partnerSlot].Profile.Level >= 3 && FixedMath.dbm(state.eqv, PosY))
+		if (Court.Players[state.Age].Profile.Level >= 3 && Court.Players[state.Age].Profile.Soul == PlayerRole.fdp || Court.FlagsPerPlayer[state.Age & 1] && Court.Players[partnerSlot].Profile.Soul == PlayerRole.fdp && Court.Players[partnerSlot].Profile.Level >= 3 && FixedMath.dbm(state.LandingY, PosY))
 		{
 			if (!Court.IsPaused || Fast || Profile.Soul != PlayerRole.fdp)
 			{

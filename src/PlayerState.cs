@@ -117,9 +117,9 @@ internal class PlayerState
 	internal FixedVector Approach;
 
 	// Aimed landing point of the shot (x, y).
-	internal Fixed equ;
+	internal Fixed LandingX;
 
-	internal Fixed eqv;
+	internal Fixed LandingY;
 
 	/// <summary>
 	/// Copies every field, including Control, Range, Timing and Sharpness, which are assigned last
@@ -171,7 +171,7 @@ internal class PlayerState
 		Kit = source.Kit;
 		// Snapshot is copied through its own method into the existing instance, not by reference,
 		// so the two states never share one MoveRecord after this call.
-		Snapshot.eej(source.Snapshot);
+		Snapshot.CopyFrom(source.Snapshot);
 		Ranking = source.Ranking;
 		Standing = source.Standing;
 		Ambition = source.Ambition;
@@ -187,7 +187,7 @@ internal class PlayerState
 		Timing = source.Timing;
 		Sharpness = source.Sharpness;
 		Approach = source.Approach;
-		equ = source.equ;
-		eqv = source.eqv;
+		LandingX = source.LandingX;
+		LandingY = source.LandingY;
 	}
 }

@@ -1241,7 +1241,7 @@ internal class ReplayRecorder
 					Clips[1].CopyFrom(a.AuxSettings.Pending);
 			}
 
-			TimeScaled = (short)(a.aea * 10000f);
+			TimeScaled = (short)(a.MomentumScale * 10000f);
 			// Clamped to fit a signed byte; the -125 marker passes through unchanged.
 			ArgValue = (sbyte)Mathf.Min(127, a.AnimTimer);
 			Mode = (sbyte)a.Mode;
@@ -1270,7 +1270,7 @@ internal class ReplayRecorder
 			if (CurrentAnim != AnimId.bhx)
 				a.AuxSettings.Pending.CopyFrom(Clips[1]);
 
-			a.aea = TimeScaled * 0.0001f;
+			a.MomentumScale = TimeScaled * 0.0001f;
 			a.AnimTimer = ArgValue;
 			a.Mode = (AnimState2)Mode;
 			a.FootState.IsReversed = (HasAlt != 0);
@@ -1326,7 +1326,7 @@ internal class ReplayRecorder
 			CurrentAnim = (AnimId)a.efw(0, true);
 			TimeScaled = a.efk(0, true);
 
-			b.aea = TimeScaled * 0.0001f;
+			b.MomentumScale = TimeScaled * 0.0001f;
 
 			int limit = CurrentAnim != AnimId.bhx ? 2 : 1;
 			for (int pi = 0; pi < limit; pi++)

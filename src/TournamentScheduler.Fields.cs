@@ -42,7 +42,7 @@ internal partial class TournamentScheduler
 
 	// Exponent of the entry chance of a player in his last season whose rank has fallen behind his
 	// planned year rank.
-	internal static float cup = 1f;
+	internal static float LastYearRankExponent = 1f;
 
 	// Scratch buffers.
 	internal static float[] MenuArgs = new float[4];
@@ -177,7 +177,7 @@ internal partial class TournamentScheduler
 
 	internal static string[] CoachDifficultyKeys = new string[] { "Fatigue0", "Fatigue1", "Fatigue2", "Fatigue3", "Fatigue4", "Fatigue5" };
 
-	internal static string[] cze = new string[] { "Potential0", "Potential1", "Potential2", "Potential3", "Potential4", "Potential5" };
+	internal static string[] PotentialKeys = new string[] { "Potential0", "Potential1", "Potential2", "Potential3", "Potential4", "Potential5" };
 
 	// The money columns of CoachState.PlayerState.Counters (see ActionType).
 	internal static string[] FieldKeys = new string[] { "Prize", "Taxes", "Income", "Sponsor", "Withdrawal", "CoachShare", "Staff", "Flight", "Hotel", "Equipment", "BasicNeeds", "Food", "Total" };
@@ -279,7 +279,7 @@ internal partial class TournamentScheduler
 		new TournamentScheduler.SkillWeight { Skill = (SkillKind)6, Weight = 1 },
 	};
 
-	internal static TournamentScheduler.SkillWeight[] div = new TournamentScheduler.SkillWeight[]
+	internal static TournamentScheduler.SkillWeight[] DefenseSkills = new TournamentScheduler.SkillWeight[]
 	{
 		new TournamentScheduler.SkillWeight { Skill = (SkillKind)9, Weight = 1 },
 		new TournamentScheduler.SkillWeight { Skill = (SkillKind)19, Weight = 1 },
@@ -363,7 +363,7 @@ internal partial class TournamentScheduler
 	// Agility when playing the tactic of the column with the style of the row.
 	internal static float[,] TacticMatrix = TournamentScheduler.BuildTacticMatrix();
 
-	internal static float[,] cza = new float[,]
+	internal static float[,] TacticFactors = new float[,]
 	{
 		{ 1f, 1f }, { 1f, 1f }, { 1f, 1f }, { 1f, 1f }, { 1f, 1f },
 		{ 1f, 1f }, { 1f, 1f }, { 1f, 1f }, { 1f, 1f }, { 1f, 1f },

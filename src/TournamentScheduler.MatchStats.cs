@@ -439,7 +439,7 @@ internal partial class TournamentScheduler
 			}
 			for (int j = 0; j < 2; j++)
 			{
-				TournamentScheduler.SkillWeight[] table = (j != 0) ? TournamentScheduler.div : TournamentScheduler.OffenseSkills;
+				TournamentScheduler.SkillWeight[] table = (j != 0) ? TournamentScheduler.DefenseSkills : TournamentScheduler.OffenseSkills;
 				float[] target = (j != 0) ? this.Defense : this.Offense;
 				int totalWeight = 0;
 				float sum = 0f;

@@ -185,7 +185,7 @@ internal partial class TournamentScheduler
 						// This applies only when the current rank is worse than the year rank. For
 						// example, yearRank 15 and Rank 35 give a base of 20 / 40 = 0.5 before the
 						// power.
-						bank.ConditionLevel = Mathf.Pow((yearRank + 5f) / (bank.Rank + 5f), cup);
+						bank.ConditionLevel = Mathf.Pow((yearRank + 5f) / (bank.Rank + 5f), LastYearRankExponent);
 					}
 				}
 				competitor.Suspended = (bank.Rank == -1);

@@ -1086,7 +1086,7 @@ public override bool ExecuteAction(ScriptHost a, ref int b, int c, ref bool d, r
             int _sex = a.htm[b].hso.dmp(1);
 
             CAssert.Check(false, "");
-            a.htm[b].hso.dmu(100f - TournamentScheduler.cza[_mode, _sex] * 100f, -1);
+            a.htm[b].hso.dmu(100f - TournamentScheduler.TacticFactors[_mode, _sex] * 100f, -1);
         }
         break;
 
