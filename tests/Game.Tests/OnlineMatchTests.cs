@@ -66,13 +66,14 @@ public class OnlineMatchTests
 			int[] ends = { host.IndexOf("Match over"), client.IndexOf("Match over") };
 			Assert.True(ends[0] > 0, "the host's match did not end");
 			Assert.True(ends[1] > 0, "the client's match did not end");
-			// One set of one game and a tie-break: the same sets, points, score and time on both.
+			// One set of one game (two to none, or a tie-break at one all): the same sets, points, score
+			// and time on both.
 			foreach (string label in new[] { "Sets won by player 1", "Sets won by player 2", "Points won by player 1", "Points won by player 2", "Score", "Time" })
 			{
 				Assert.Equal(MatchTests.ValueOf(host, ends[0], label), MatchTests.ValueOf(client, ends[1], label));
 			}
 			Assert.Equal(1, int.Parse(MatchTests.ValueOf(host, ends[0], "Sets won by player 1")) + int.Parse(MatchTests.ValueOf(host, ends[0], "Sets won by player 2")));
-			Assert.Matches(@"^(2/[01]|[01]/2)\(\d+\)$", MatchTests.ValueOf(host, ends[0], "Score"));
+			Assert.Matches(@"^(2/0|0/2|2/1\(\d+\)|1/2\(\d+\))$", MatchTests.ValueOf(host, ends[0], "Score"));
 			// The host's chat shows on both, then both are back at the main menu; the chat key refused
 			// while the ball is in play shows its notice.
 			Assert.Contains("\n> Hello!\n", host);
