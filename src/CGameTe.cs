@@ -1039,10 +1039,10 @@ internal class CGameTe : CGame
 				CGame.WorldTour.ModifierState.NbTrainingDay = Mathf.Ceil(CGame.WorldTour.ModifierState.NbTrainingHour / 6f - 0.01f);
 				// The minutes are rounded to nearest. For example, 2.5 h gives 150 % 60 = 30,
 				// shown as "2:30" when the text form is in use.
-				int num15 = Mathf.FloorToInt(CGame.WorldTour.ModifierState.NbTrainingHour * 60f + 0.5f) % 60;
+				int num15 = Mathf.FloorToInt(CGame.WorldTour.ModifierState.NbTrainingHour * 60f + 0.5f);
 				if (CGame.WorldTour.ModifierState.Notes.Length > 0)
 				{
-					CGame.WorldTour.ModifierState.Notes = string.Format("{0:D}:{1:D2}", Mathf.FloorToInt(CGame.WorldTour.ModifierState.NbTrainingHour * 60f + 0.5f) / 60, num15);
+					CGame.WorldTour.ModifierState.Notes = string.Format("{0:D}:{1:D2}", num15 / TournamentScheduler.MinutesPerHour, num15 % TournamentScheduler.MinutesPerHour);
 					ConfigStore.Config.SetString("WT_Intern", "NbTrainingHour", CGame.WorldTour.ModifierState.Notes);
 				}
 				else

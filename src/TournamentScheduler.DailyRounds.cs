@@ -137,8 +137,8 @@ partial class TournamentScheduler
 		{
 			// Rounds to the nearest minute. Example: 2.75 hours gives 165 minutes, which is 45
 			// past the hour.
-			int minutes = UnityEngine.Mathf.FloorToInt(ModifierState.NbTrainingHour * 60f + 0.5f) % MinutesPerHour;
-			ModifierState.Notes = string.Format("{0:D}:{1:D2}", UnityEngine.Mathf.FloorToInt(ModifierState.NbTrainingHour * 60f + 0.5f) / MinutesPerHour, minutes);
+			int minutes = UnityEngine.Mathf.FloorToInt(ModifierState.NbTrainingHour * 60f + 0.5f);
+			ModifierState.Notes = string.Format("{0:D}:{1:D2}", minutes / MinutesPerHour, minutes % MinutesPerHour);
 			ConfigStore.Config.SetString("WT_Intern", "NbTrainingHour", ModifierState.Notes);
 		}
 		else
