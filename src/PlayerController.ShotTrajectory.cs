@@ -61,8 +61,8 @@ internal partial class PlayerController : SkinMeshRig
 		state.Vision = Fixed.ddo(state.Vision, FixedFactory.hio);
 		state.Focus = Fixed.ddj(state.Stamina, Fixed.ddo(Fixed.ddo(Fixed.ddi(this.Attributes[20], this.Attributes[23]), FixedFactory.hiq), FixedFactory.hio));
 		state.Balance = Fixed.ddj(state.Stamina, this.GetLimbBase(SkillKind.fss, false));
-		// spread is half of (Vision − Stamina) / 20%. A positive value is halved again before it
-		// is used as the exponent base-2 input for Precision.
+		// spread is (Vision − Stamina) / 20% less one. A positive value is halved before it is
+		// used as the exponent base-2 input for Precision.
 		Fixed spread = Fixed.ddl(Fixed.ddp(Fixed.ddj(state.Vision, state.Stamina), FixedFactory.dey(20)), 1);
 		if (Fixed.def(spread, 0))
 		{
@@ -316,8 +316,8 @@ internal partial class PlayerController : SkinMeshRig
 			heightIndex++;
 		}
 		int curveIndex = 0;
-		// Scan the curve table for the last column at or below curveAmount, stopping at 11 so that
-		// the column after it still exists.
+		// Scan the curve table (topspin down to slice) for the last column at or above curveAmount,
+		// stopping at 11 so that the column after it still exists.
 		while (curveIndex < 11 && Fixed.ddv(BallPhysics.HeightTable.Speeds[curveIndex + 1], curveAmount))
 		{
 			curveIndex++;

@@ -296,7 +296,7 @@ internal partial class TournamentScheduler
 								}
 								else
 								{
-									int seedRank = (int)qualifInfo.SeedRanks[compet];
+									int seedRank = (int)qualifInfo.SeedRanks[kind];
 									outranked = (this.RankCounts[kind][1][mainIndex] < seedRank);
 									if (!outranked && mainFixture.Points3 != -1)
 									{
@@ -479,7 +479,7 @@ internal partial class TournamentScheduler
 							state.Tournaments[(int)target.Week].Double = true;
 							state.Tournaments[(int)target.Week].Tournament = (short)bankNum;
 						}
-						else if (target.SetPoints[0][1] != -1)
+						else if (target.SetPoints[1][1] != -1)
 						{
 							this.AllocateDrawSlot(playerId, EntryPhase.MainDraw, 1, 0, (int)target.SetPoints[1][1]);
 						}

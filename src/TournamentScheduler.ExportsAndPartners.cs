@@ -10,7 +10,7 @@ partial class TournamentScheduler {
         int sort = Mathf.Clamp((int)call.hso.dmp(0x3), 0, 7);
         TourLevel level = (TourLevel)Mathf.Clamp((int)call.hso.dmp(0x4), 0, 1);
 
-        string[] sortNames = new string[] { "", "byName", "byCountry" };
+        string[] sortNames = new string[] { "", "byName", "byCountry", "byWins", "byLosses", "byAge", "byMoves", "byPlayed" };
         string[] raceNames = new string[] { "Entry", "Race" };
         string[] typeNames = new string[] { "Singles", "Doubles" };
         string[] levelNames = new string[] { "Pro", "Junior" };
@@ -426,7 +426,7 @@ partial class TournamentScheduler {
         // returned without rescanning.
         if (search.Equals(this.EmptyString, StringComparison.OrdinalIgnoreCase)) {
             if (this.FilteredIndexes != null || (search.Length == 0x0)) {
-                if (doubles == this.LastFilterType && race == this.GameCount && placing == this.CurrentPlacing && sort == this.LastFilterSort && level == this.Division) {
+                if (doubles == this.LastFilterType && race == this.GameCount && placing == this.CurrentPlacing && sort == this.LastFilterSort && filter == this.LastFilterRecord && level == this.Division) {
                     if (this.FilteredCount >= 0x0) {
                         call.hso.dmu(this.FilteredCount);
                     }
@@ -439,6 +439,7 @@ partial class TournamentScheduler {
         this.GameCount = race;
         this.CurrentPlacing = placing;
         this.LastFilterSort = sort;
+        this.LastFilterRecord = filter;
         this.Division = level;
         // An empty search clears the filter: count -1 means no filtering and nothing is returned
         // to the script.

@@ -853,19 +853,19 @@ internal partial class TournamentScheduler
 	{
 		if (yearWeek == 0)
 		{
-			// A zero yearWeek derives the year: weeks over 52 and weeks already past in the
-			// current year both fall in the next year.
+			// A zero yearWeek derives the year: weeks over 52, or else weeks already past in the
+			// current year, fall in the next year.
 			yearWeek = this.Calendar.StartOffset + this.Calendar.StartYear;
 			if (startWeek > 52)
 			{
 				yearWeek++;
 			}
-			// The week is folded into 1..52, e.g. 53 becomes 1 and 52 stays 52.
-			startWeek = (startWeek - 1) % 52 + 1;
-			if (startWeek < this.Calendar.Week)
+			else if (startWeek < this.Calendar.Week)
 			{
 				yearWeek++;
 			}
+			// The week is folded into 1..52, e.g. 53 becomes 1 and 52 stays 52.
+			startWeek = (startWeek - 1) % 52 + 1;
 		}
 		// Repeat looks at the following week, with 52 wrapping to 1.
 		int week = repeat ? (startWeek % 52 + 1) : startWeek;

@@ -488,8 +488,8 @@ internal partial class TournamentScheduler
     bool currentYear = yearIndex == (int) this.Calendar.StartOffset && competitor.Active;
     if (!currentYear)
       this.RefreshSeats(playerNum, yearIndex, compet);
-    // The displayed week wraps into 1 to 52. In past years the base of 53 makes weeksBack 0 show
-    // week 52.
+    // The displayed week wraps into 1 to 52. A past year's slots run back from week 52 (slot 0)
+    // to week 1 (slot 51), so the base of 53 shows weeksBack 0 (slot 51) as week 1.
     int week = FixedMath.Modulo((currentYear ? (int) this.Calendar.Week : 53) + weeksBack - 1, 52) + 1;
     section.SetNumber("Week", (double) week, ConfigStore.Config);
     int weekIndex = 51 - weeksBack;

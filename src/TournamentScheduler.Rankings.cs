@@ -392,9 +392,10 @@ internal partial class TournamentScheduler
                     current.Pos = previous.Pos;
                 }
             }
-            // In the shown phase, Delta becomes the old position minus the new one. A pair
-            // with no earlier position keeps -1. Other phases use 9999 to mean "new".
-            if (phase == TournamentScheduler.RankPhase.Shown && (int)current.Delta != -1)
+            // Outside the shown phase, Delta (the old position) becomes the old position minus
+            // the new one, and a pair with no earlier position gets 9999 ("new"), as the players'
+            // doubles positions below. The shown phase leaves it as it is.
+            if (phase != TournamentScheduler.RankPhase.Shown && (int)current.Delta != -1)
             {
                 current.Delta -= (short)current.Pos;
             }

@@ -387,6 +387,8 @@ internal partial class TournamentScheduler
 
 	internal int LastFilterSort;
 
+	internal int LastFilterRecord;
+
 	internal TournamentScheduler.Placing CurrentPlacing;
 
 	internal TourLevel Division;

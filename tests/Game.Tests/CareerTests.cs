@@ -159,6 +159,11 @@ public class CareerTests
 		Assert.StartsWith("Name; Zed Typist", yearly);
 		Assert.DoesNotContain('\0', yearly);
 		Assert.Contains("\r\n2017; ", yearly);
+		// A sort the export takes beyond the menu's three (by age, set in the user's settings): its
+		// own file, named by the sort.
+		string ini = File.ReadAllText(Path.Combine(FileUtil.GetDataFolder(), "Tennis.Ini")) + "\n[WT_Menu]\nRankSort = 5\n";
+		ProgramRun.Run("wait 5\nclick Career\nclick Rankings\nclick Export the ranking to a CSV file\nquit\n", out user, ini, true);
+		Assert.StartsWith("Rank; Name; Country; Points", File.ReadAllText(Path.Combine(user, "TE4_ProRankingSinglesEntrybyAge_2016-52.csv")));
 	}
 
 	[Fact]
