@@ -856,11 +856,7 @@ internal partial class TournamentScheduler
 			// A zero yearWeek derives the year: weeks over 52, or else weeks already past in the
 			// current year, fall in the next year.
 			yearWeek = this.Calendar.StartOffset + this.Calendar.StartYear;
-			if (startWeek > 52)
-			{
-				yearWeek++;
-			}
-			else if (startWeek < this.Calendar.Week)
+			if (startWeek > 52 || startWeek < this.Calendar.Week)
 			{
 				yearWeek++;
 			}
