@@ -23,7 +23,8 @@ public class OnlineMatchTests
 
 	// The match: the stroke key every ten frames (with chat, the first preset message every fifty
 	// frames: it goes out only when leaving the match isn't blocked, such as between a point's end
-	// and the next serve), then back to the main menu and to the rooms.
+	// and the next serve), then back to the main menu and, once the room list asked for before the
+	// match is out of date (it is asked for again every 5 s of real time), to the rooms.
 	private static string Play(bool chat)
 	{
 		StringBuilder actions = new StringBuilder();
@@ -35,7 +36,7 @@ public class OnlineMatchTests
 		{
 			actions.Append("click Back to the main menu\n");
 		}
-		return actions.Append("wait 30\nclick Online\n").ToString();
+		return actions.Append("wait 30\npause 6\nclick Online\n").ToString();
 	}
 
 	// The host hosts a room and starts the match once the client is in; the client joins and its

@@ -7,6 +7,7 @@
 //                       text matches yet, the click waits for it for up to 600 frames, then is dropped with a warning
 //   type TEXT           type TEXT then Return, in one frame (Input.inputString)
 //   wait N              let N frames pass (the loop runs 60 frames a second)
+//   pause S             let S seconds of real time pass, whatever the frame rate (for what the game times by the clock)
 //   quit                ask the application to quit (Application.Quit); the end of the file does the same
 // One action is taken a frame. Whenever the text drawn in a frame differs from the previous frame's, the console
 // gets a "--- screen (frame N) ---" line and the drawn texts in drawing order, one a line, buttons in [brackets].
@@ -35,6 +36,8 @@ namespace UnityEngine
 		private static int nextLine;
 
 		private static int waitFrames;
+
+		private static DateTime pauseEnd;
 
 		private static bool quitSent;
 
@@ -71,6 +74,10 @@ namespace UnityEngine
 			if (UserActions.waitFrames > 0)
 			{
 				UserActions.waitFrames--;
+				return;
+			}
+			if (DateTime.UtcNow < UserActions.pauseEnd)
+			{
 				return;
 			}
 			string line = "";
@@ -118,6 +125,9 @@ namespace UnityEngine
 				{
 					Console.WriteLine("Action: wait needs a number of frames: '" + line + "'");
 				}
+				break;
+			case "pause":
+				UserActions.pauseEnd = DateTime.UtcNow.AddSeconds(double.Parse(argument, System.Globalization.CultureInfo.InvariantCulture));
 				break;
 			case "quit":
 				UserActions.quitSent = true;
