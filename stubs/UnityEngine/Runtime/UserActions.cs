@@ -127,7 +127,11 @@ namespace UnityEngine
 				}
 				break;
 			case "pause":
-				UserActions.pauseEnd = DateTime.UtcNow.AddSeconds(double.Parse(argument, System.Globalization.CultureInfo.InvariantCulture));
+				if (!double.TryParse(argument, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double seconds))
+				{
+					Console.WriteLine("Action: pause needs a number of seconds: '" + line + "'");
+				}
+				UserActions.pauseEnd = DateTime.UtcNow.AddSeconds(seconds);
 				break;
 			case "quit":
 				UserActions.quitSent = true;
